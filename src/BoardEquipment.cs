@@ -1,6 +1,5 @@
 using System;
 using JetBrains.Annotations;
-using ObraNex.ENA4.Actors;
 using ObraNex.ENA4.Audio.Components;
 using NaughtyAttributes;
 using Rewired;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using PathCreation;
+using PathCreation.Examples;
 using UnityEngine;
 using UnityEngine.Serialization;
 

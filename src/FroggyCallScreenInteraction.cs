@@ -31,7 +31,7 @@ namespace ObraNex.ENA4
             this.screenEffect = screenEffect;
             this.clearSubjectOverrides = clearSubjectOverrides;
             fitParameters = new LetterboxFilter.FitParameters(16, 9, LetterboxFilter.FitMode.UseEither, Color.black, 0.2f, 0.2f, 
-                objectiveContext: this);
+                key: this);
         }
 
         public override void OnPending()

@@ -3,11 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using ObraNex.ENA4.Saving;
 using ObraNex.ENA4.UI.HUD.Dialogue;
 using NaughtyAttributes;
 using UnityEngine;
-using Interactable = ObraNex.ENA4.Interactions.Interactable;
+using Interactable = ObraNex.ENA4.Interactable;
 
 namespace ObraNex.ENA4
 {

@@ -62,7 +62,7 @@ namespace ObraNex.ENA4
             // temporary equipment.
             if (isQuestItem && questID != "")
             {
-                Quests.QuestProgress currentProgress = Quests.GetObjectiveProgress(questID, questObjectiveID);
+                SaveDataPlayerQuestData.ObjectiveProgress currentProgress = Quests.GetObjectiveProgress(questID, questObjectiveID);
                 Quests.SetObjectiveProgress(questID, questObjectiveID, currentProgress.Completion + quantity, true);
                 
             }

@@ -85,7 +85,7 @@ namespace ObraNex.ENA4
         }
 
 		[Pure]
-        public static Vector3 GetHorizontalVectorDifference(Vector3 from, Vector3 to)
+        public static Vector3 GetHorizontalVectorDifference(this Vector3 from, Vector3 to)
         {
 	        Vector3 difference = to - from;
 	        difference.y = 0;
@@ -182,7 +182,7 @@ namespace ObraNex.ENA4
 			return Mathf.Clamp01(Mathf.Pow(10, decibel / 20));
 		}
 		
-		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
+		public static float SmoothDamp(this float current, float target, ref float currentVelocity, float smoothTime)
 		{
 			// When the frame time is zero (paused game), Unity's SmoothDamp would divide by zero,
 			// so the value is held.
@@ -260,7 +260,7 @@ namespace ObraNex.ENA4
 		}
 		
 		[Pure]
-		public static Vector2 ExponentialDecay(Vector2 a, Vector2 b, float decay, float deltaTime)
+		public static Vector2 ExponentialDecay(this Vector2 a, Vector2 b, float decay, float deltaTime)
 		{
 			return b + (a - b) * Mathf.Exp(-decay * deltaTime);
 		}

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using ObraNex.ENA4.Rendering;
-using ObraNex.ENA4.Rendering.SpriteAnimator;
+using static ObraNex.ENA4.Rendering.SpriteAnimator;
 using UnityEngine;
 using UnityEngine.Video;
 using Animation = ObraNex.ENA4.Rendering.SpriteAnimator.Animation;

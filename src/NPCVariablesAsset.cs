@@ -1,6 +1,6 @@
 using System;
 using ObraNex.ENA4.Rendering;
-using ObraNex.ENA4.Rendering.SpriteAnimator;
+using static ObraNex.ENA4.Rendering.SpriteAnimator;
 using UnityEngine;
 
 namespace ObraNex.ENA4

@@ -102,7 +102,7 @@ namespace ObraNex.ENA4
             
             if (PlayerCore.Instance)
                 PlayerCore.Instance.Equipment.SetActiveEquipmentByKey("empty");
-            HUDDialogue.StartDialogue(node, showChoices: false);
+            HUDDialogue.StartDialogue(node, active: false);
             hasEverEnqueued = true;
         }
 

@@ -222,7 +222,7 @@ namespace ObraNex.ENA4
             // Inventory
             // Is the player able to open the inventory? if so incrememnt was_able_to_open until we time out
             // Is the player opening the inventory for the first time? if so hide from inventory guides on startup.
-            bool canOpenInventory = CanOpenOverlay && ObraNex.ENA4.UI.GameOverlays.GetCanOpenInventory() && !ObraNex.ENA4.UI.HUD.Dialogue.HUDDialogue.Instance.CancelState.isOpen;
+            bool canOpenInventory = CanOpenOverlay && ObraNex.ENA4.UI.GameOverlays.GetCanOpenInventory() && !ObraNex.ENA4.UI.HUD.Dialogue.HUDDialogue.Instance.CancelState.canCancel;
             // The timer runs only while the inventory can be opened and no dialogue cancel prompt
             // is open. The hint shows after 15 s of this.
             canOpenInventoryTimer = Mathf.MoveTowards(canOpenInventoryTimer, canOpenInventory ? SuggestOpenInventoryAfterSeconds : 0f, Time.deltaTime);
@@ -248,7 +248,7 @@ namespace ObraNex.ENA4
                     // frame time.
                     findEquipmentTargetTimer %= FindEquipmentTargetRate;
 
-                    equipmentTarget = EquipmentTargets.GetNearestTarget(playerCore);
+                    equipmentTarget = EquipmentTargets.GetNearestTarget(playerCore, false);
                 }
             }
 

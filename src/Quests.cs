@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using JetBrains.Annotations;
-using ObraNex.ENA4.Communications;
 using LMirman.Utilities.LookupTable;
 using LMirman.VespaIO;
 using Yarn.Unity;

@@ -53,7 +53,7 @@ namespace ObraNex.ENA4
 			if (!GameFiles.ContainsKey(index))
 			{
 				RemoteGameFile<SaveFileData> newGameFile = new RemoteGameFile<SaveFileData>(GetSaveName(index),
-					DefaultEncryptor, GameFile<SaveFileData>.FileType.CompleteReadWrite);
+					Encryption.DefaultEncryptor, GameFile<SaveFileData>.FileType.CompleteReadWrite);
 				GameFiles.Add(index, newGameFile);
 				return newGameFile;
 			}

@@ -1,4 +1,3 @@
-using InputGlyphs;
 using JetBrains.Annotations;
 using LMirman.RewiredGlyphs;
 using LMirman.Utilities;
@@ -15,7 +14,7 @@ namespace ObraNex.ENA4
         /// <summary>
         /// Default display context for on-screen input guides.
         /// </summary>
-        public InputGuide.DisplayContext inputGuideContext = InputGuide.DisplayContext.Динамично;
+        public InputGuide.DisplayContext inputGuideContext = InputGuide.DisplayContext.Dynamic;
         public HardwarePreference hardwarePreference;
         public SymbolPreference symbolPreference;
         public bool showTutorialInputGuides = true;

@@ -1,6 +1,5 @@
 using System;
 using Cinemachine;
-using ObraNex.ENA4.AddressableExtensions;
 using NaughtyAttributes;
 using UnityEngine;
 
@@ -126,9 +125,9 @@ namespace ObraNex.ENA4.Rendering
 			switch (forwardMode)
 			{
 				case ForwardMode.ForwardTowardsCamera:
-					return Extensions.MathExtensions.GetVectorDifference(transform.position, brain.transform.position);
+					return MathExtensions.GetVectorDifference(transform.position, brain.transform.position);
 				case ForwardMode.ForwardAwayFromCamera:
-					return Extensions.MathExtensions.GetVectorDifference(brain.transform.position, transform.position);
+					return MathExtensions.GetVectorDifference(brain.transform.position, transform.position);
 				default:
 					throw new ArgumentOutOfRangeException();
 			}

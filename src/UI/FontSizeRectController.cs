@@ -45,7 +45,7 @@ namespace ObraNex.ENA4.UI
             // An empty array leaves the current sizeDelta untouched.
             if (sizeDeltas.Length == 0) return;
             
-            float size = AccessibilityPreferences.GetRuntimeFontSize();
+            float size = (float)AccessibilityPreferences.GetRuntimeFontSize();
             // Font size 1 maps to index 0; the size is truncated, so 2.7 gives index 1, and values
             // past the array end use the last entry.
             int index = Mathf.Clamp((int)size - 1, 0, sizeDeltas.Length - 1);

@@ -5,7 +5,6 @@ using FMODUnity;
 using ObraNex.ENA4.Audio;
 using ObraNex.ENA4.Rendering;
 using ObraNex.ENA4.UI.HUD.Dialogue;
-using ObraNex.ENA4.UI.MainMenu;
 using LMirman.RewiredGlyphs.UI;
 using LMirman.Utilities;
 using LMirman.Utilities.UI;
@@ -207,7 +206,7 @@ namespace ObraNex.ENA4.UI
                 .Any(pair => pair.Value.Quantity > 0);
 
             bool hasCompletedFirstQuest = SaveFile.CurrentSave.QuestData.AllQuestProgress
-                .Any(pair => pair.Value.Stage != QuestProgressStages.NotAccepted);
+                .Any(pair => pair.Value.Stage != SaveDataPlayerQuestData.Stage.Inactive);
 
             bool hasTransformed = PlayerCore.Instance != null && PlayerCore.Instance.Transformation.Active;
 

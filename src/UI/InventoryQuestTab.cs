@@ -49,7 +49,7 @@ namespace ObraNex.ENA4.UI
                     questProgressPair.Value))
                 .Where(questInstance =>
                     questInstance.quest != null && 
-                    questInstance.questProgress.Stage != SaveDataPlayerQuestData.Stage.Unbegun)
+                    questInstance.questProgress.Stage != SaveDataPlayerQuestData.Stage.Inactive)
                 .ToList();
             // Older quests come first, so they claim the first slots and keep their order between
             // openings.

@@ -162,21 +162,21 @@ namespace ObraNex.ENA4.UI
                     DecayFactor,
                     Time.deltaTime);
 
-            locationTextMesh.color = MathExtensions.ExponentialDecay(locationTextMesh.color, shouldBeHidden ? HiddenColor : Color.white, DecayFactor, Time.deltaTime, includeAlpha: true);
-            descriptionText.color = MathExtensions.ExponentialDecay(descriptionText.color, shouldBeHidden ? HiddenColor : Color.white, DecayFactor, Time.deltaTime, includeAlpha: true);
-            previewImage.color = MathExtensions.ExponentialDecay(previewImage.color, shouldBeHidden ? HiddenColor : Color.white, DecayFactor, Time.deltaTime, includeAlpha: true);
+            locationTextMesh.color = MathExtensions.ExponentialDecay(locationTextMesh.color, shouldBeHidden ? HiddenColor : Color.white, DecayFactor, Time.deltaTime, maintainAlpha: false);
+            descriptionText.color = MathExtensions.ExponentialDecay(descriptionText.color, shouldBeHidden ? HiddenColor : Color.white, DecayFactor, Time.deltaTime, maintainAlpha: false);
+            previewImage.color = MathExtensions.ExponentialDecay(previewImage.color, shouldBeHidden ? HiddenColor : Color.white, DecayFactor, Time.deltaTime, maintainAlpha: false);
 
             // Takes previewImage's colour as the start value, so the border follows the preview's
             // tween instead of its own.
-            borderImage.color = MathExtensions.ExponentialDecay(previewImage.color, shouldBeHidden ? HiddenColor : Color.white, DecayFactor, Time.deltaTime, includeAlpha: true);
+            borderImage.color = MathExtensions.ExponentialDecay(previewImage.color, shouldBeHidden ? HiddenColor : Color.white, DecayFactor, Time.deltaTime, maintainAlpha: false);
 
             Color goalFrameColor = shouldBeHidden ? HiddenColor : (hasData ? Color.white : FrameNoDataColor);
             frameImage.color =
-                MathExtensions.ExponentialDecay(frameImage.color, goalFrameColor, DecayFactor, Time.deltaTime, includeAlpha: true);
+                MathExtensions.ExponentialDecay(frameImage.color, goalFrameColor, DecayFactor, Time.deltaTime, maintainAlpha: false);
 
             Color goalBackgroundColor = shouldBeHidden ? backgroundColor * HiddenColorScale : (hasData ? backgroundColor * HasDataColorScale : backgroundColor);
             backgroundImage.color =
-                MathExtensions.ExponentialDecay(backgroundImage.color, goalBackgroundColor, DecayFactor, Time.deltaTime, includeAlpha: true);
+                MathExtensions.ExponentialDecay(backgroundImage.color, goalBackgroundColor, DecayFactor, Time.deltaTime, maintainAlpha: false);
 
             // Only the chosen slot flashes: the multiplier falls from 3, set in
             // ExecuteSaveSelection, back to 1, and the preview plays its chapter animation.

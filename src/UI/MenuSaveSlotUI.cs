@@ -106,7 +106,7 @@ namespace ObraNex.ENA4.UI
             void UpdateBackgroundColor()
             {
                 backgroundImage.color =
-                    MathExtensions.ExponentialDecay(backgroundImage.color, IsResetMode ? resetBackgroundColor : standardBackgroundColor, 16f, Time.deltaTime, includeAlpha: true);
+                    MathExtensions.ExponentialDecay(backgroundImage.color, IsResetMode ? resetBackgroundColor : standardBackgroundColor, 16f, Time.deltaTime, maintainAlpha: false);
             }
             
             UpdateBurningParticles();

@@ -1,0 +1,202 @@
+// Stand-in for UnityEngine.Vector2 and Vector2Int (UnityEngine): real 2D vector math.
+using System;
+using Newtonsoft.Json;
+
+namespace UnityEngine
+{
+	[Serializable]
+	[JsonObject(MemberSerialization.Fields)]
+	public struct Vector2 : IEquatable<Vector2>
+	{
+		public const float kEpsilon = 0.00001f;
+		public float x;
+		public float y;
+
+		public Vector2(float x, float y)
+		{
+			this.x = x;
+			this.y = y;
+		}
+
+		public float this[int index]
+		{
+			get
+			{
+				switch (index)
+				{
+					case 0: return x;
+					case 1: return y;
+					default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
+				}
+			}
+			set
+			{
+				switch (index)
+				{
+					case 0: x = value; break;
+					case 1: y = value; break;
+					default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
+				}
+			}
+		}
+
+		public static Vector2 zero => new Vector2(0f, 0f);
+		public static Vector2 one => new Vector2(1f, 1f);
+		public static Vector2 up => new Vector2(0f, 1f);
+		public static Vector2 down => new Vector2(0f, -1f);
+		public static Vector2 left => new Vector2(-1f, 0f);
+		public static Vector2 right => new Vector2(1f, 0f);
+
+		public float magnitude => (float)Math.Sqrt(x * x + y * y);
+		public float sqrMagnitude => x * x + y * y;
+
+		public Vector2 normalized
+		{
+			get
+			{
+				Vector2 v = this;
+				v.Normalize();
+				return v;
+			}
+		}
+
+		public void Set(float newX, float newY)
+		{
+			x = newX;
+			y = newY;
+		}
+
+		public void Normalize()
+		{
+			float mag = magnitude;
+			this = mag > kEpsilon ? this / mag : zero;
+		}
+
+		public static float Dot(Vector2 lhs, Vector2 rhs) => lhs.x * rhs.x + lhs.y * rhs.y;
+		public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
+		public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
+		public static Vector2 Min(Vector2 a, Vector2 b) => new Vector2(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
+		public static Vector2 Max(Vector2 a, Vector2 b) => new Vector2(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
+		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
+		public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
+		public static Vector2 Perpendicular(Vector2 inDirection) => new Vector2(-inDirection.y, inDirection.x);
+
+		public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
+		{
+			Vector2 delta = target - current;
+			float dist = delta.magnitude;
+			if (dist <= maxDistanceDelta || dist == 0f)
+			{
+				return target;
+			}
+			return current + delta / dist * maxDistanceDelta;
+		}
+
+		public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
+		{
+			float sqr = vector.sqrMagnitude;
+			if (sqr > maxLength * maxLength)
+			{
+				return vector / (float)Math.Sqrt(sqr) * maxLength;
+			}
+			return vector;
+		}
+
+		public static float Angle(Vector2 from, Vector2 to)
+		{
+			float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+			if (denominator < 1e-15f)
+			{
+				return 0f;
+			}
+			float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
+			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
+		}
+
+		public static float SignedAngle(Vector2 from, Vector2 to)
+		{
+			float sign = Math.Sign(from.x * to.y - from.y * to.x);
+			return Angle(from, to) * (sign == 0f ? 1f : sign);
+		}
+
+		public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime, float maxSpeed = float.PositiveInfinity)
+		{
+			return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
+		}
+
+		public static Vector2 SmoothDamp(Vector2 current, Vector2 target, ref Vector2 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+		{
+			Vector3 velocity = currentVelocity;
+			Vector3 result = Vector3.SmoothDamp(current, target, ref velocity, smoothTime, maxSpeed, deltaTime);
+			currentVelocity = velocity;
+			return result;
+		}
+
+		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
+		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
+		public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
+		public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
+		public static Vector2 operator /(Vector2 a, Vector2 b) => new Vector2(a.x / b.x, a.y / b.y);
+		public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
+		public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
+		public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
+		public static bool operator ==(Vector2 lhs, Vector2 rhs) => (lhs - rhs).sqrMagnitude < 9.99999944E-11f;
+		public static bool operator !=(Vector2 lhs, Vector2 rhs) => !(lhs == rhs);
+
+		public bool Equals(Vector2 other) => x.Equals(other.x) && y.Equals(other.y);
+		public override bool Equals(object other) => other is Vector2 v && Equals(v);
+		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
+		public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
+	}
+
+	[Serializable]
+	[JsonObject(MemberSerialization.Fields)]
+	public struct Vector2Int : IEquatable<Vector2Int>
+	{
+		public int x;
+		public int y;
+
+		public Vector2Int(int x, int y)
+		{
+			this.x = x;
+			this.y = y;
+		}
+
+		public static Vector2Int zero => new Vector2Int(0, 0);
+		public static Vector2Int one => new Vector2Int(1, 1);
+		public static Vector2Int up => new Vector2Int(0, 1);
+		public static Vector2Int down => new Vector2Int(0, -1);
+		public static Vector2Int left => new Vector2Int(-1, 0);
+		public static Vector2Int right => new Vector2Int(1, 0);
+
+		public float magnitude => (float)Math.Sqrt(x * x + y * y);
+		public int sqrMagnitude => x * x + y * y;
+
+		public void Set(int newX, int newY)
+		{
+			x = newX;
+			y = newY;
+		}
+
+		public static float Distance(Vector2Int a, Vector2Int b) => (a - b).magnitude;
+		public static Vector2Int Min(Vector2Int a, Vector2Int b) => new Vector2Int(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
+		public static Vector2Int Max(Vector2Int a, Vector2Int b) => new Vector2Int(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
+		public static Vector2Int RoundToInt(Vector2 v) => new Vector2Int(Mathf.RoundToInt(v.x), Mathf.RoundToInt(v.y));
+		public static Vector2Int FloorToInt(Vector2 v) => new Vector2Int(Mathf.FloorToInt(v.x), Mathf.FloorToInt(v.y));
+		public static Vector2Int CeilToInt(Vector2 v) => new Vector2Int(Mathf.CeilToInt(v.x), Mathf.CeilToInt(v.y));
+
+		public static Vector2Int operator +(Vector2Int a, Vector2Int b) => new Vector2Int(a.x + b.x, a.y + b.y);
+		public static Vector2Int operator -(Vector2Int a, Vector2Int b) => new Vector2Int(a.x - b.x, a.y - b.y);
+		public static Vector2Int operator -(Vector2Int a) => new Vector2Int(-a.x, -a.y);
+		public static Vector2Int operator *(Vector2Int a, int d) => new Vector2Int(a.x * d, a.y * d);
+		public static Vector2Int operator *(int d, Vector2Int a) => new Vector2Int(a.x * d, a.y * d);
+		public static bool operator ==(Vector2Int lhs, Vector2Int rhs) => lhs.x == rhs.x && lhs.y == rhs.y;
+		public static bool operator !=(Vector2Int lhs, Vector2Int rhs) => !(lhs == rhs);
+		public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);
+
+		public bool Equals(Vector2Int other) => x == other.x && y == other.y;
+		public override bool Equals(object other) => other is Vector2Int v && Equals(v);
+		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
+		public override string ToString() => "(" + x + ", " + y + ")";
+	}
+}
