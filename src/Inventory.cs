@@ -1,4 +1,5 @@
 using LMirman.VespaIO;
+using Console = LMirman.VespaIO.Console;
 using NaughtyAttributes;
 using UnityEngine;
 

@@ -202,7 +202,7 @@ namespace ObraNex.ENA4
 				// * There is a lantern interactable available in the scene
 				// * The player has waited some time after some action on the lantern interactable
 				// * The lantern isn't already recalling
-				if (switchDown && playerCore.ControlEnabled && hasLantern && thrownTime >= RecallDelay && LanternInteractable.Current.CurrentState == LanternInteractable.State.Idle)
+				if (switchDown && playerCore.ControlEnabled && hasLantern && thrownTime >= RecallDelay && LanternInteractable.Current.CurrentState == LanternInteractable.State.Thrown)
 				{
 					LanternInteractable.Current.SetState(LanternInteractable.State.Recalling);
 					InputGuide.SetSaveKey("lantern_guide_recall", true);

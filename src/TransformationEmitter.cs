@@ -5,7 +5,7 @@ namespace ObraNex.ENA4
     [AddComponentMenu("ENA/ Emitters/Player Transformation Emitter")]
     public class TransformationEmitter : MonoBehaviour
     {
-        [SerializeField] private TransformationConfig transformationConfig;
+        [SerializeField] private Transformation transformationConfig;
         
         public void ApplyTransformation()
         {

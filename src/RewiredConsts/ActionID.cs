@@ -106,5 +106,15 @@ namespace RewiredConsts {
         public const int UISpecial1 = 40;
         [Rewired.Dev.ActionIdFieldInfo(categoryName = "UI Navigation", friendlyName = "UI Special 2")]
         public const int UISpecial2 = 41;
+        /// <summary>
+        /// Names the game's scripts also use for actions above. Each shares the ID of the action it
+        /// names, so no new ID is made for it.
+        /// </summary>
+        [Rewired.Dev.ActionIdFieldInfo(categoryName = "UI Navigation", friendlyName = "Positive UI")]
+        public const int PositiveUI = UISubmit;
+        [Rewired.Dev.ActionIdFieldInfo(categoryName = "Player", friendlyName = "Dialogue Skip")]
+        public const int DialogueSkip = SkipCutscene;
+        [Rewired.Dev.ActionIdFieldInfo(categoryName = "UI Navigation", friendlyName = "Scroll Credits")]
+        public const int ScrollCredits = UIVertical;
     }
 }

@@ -3,7 +3,7 @@ using ObraNex.ENA4.UI.HUD.Dialogue;
 using LMirman.Utilities.UI;
 using NaughtyAttributes;
 using Rewired;
-using RewiredConsts;
+using ActionID = RewiredConsts.ActionID;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

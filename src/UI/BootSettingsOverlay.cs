@@ -4,7 +4,7 @@ using LMirman.Utilities;
 using LMirman.Utilities.UI;
 using NaughtyAttributes;
 using Rewired;
-using RewiredConsts;
+using ActionID = RewiredConsts.ActionID;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -5,7 +5,7 @@ using ObraNex.ENA4.Rendering;
 using ObraNex.ENA4.UI.HUD.Dialogue;
 using NaughtyAttributes;
 using Rewired;
-using RewiredConsts;
+using ActionID = RewiredConsts.ActionID;
 using Febucci.UI;
 using Febucci.UI.Core;
 using TMPro;

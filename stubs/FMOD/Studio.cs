@@ -1,0 +1,659 @@
+// Stand-in for the FMOD Studio API (FMOD): event instances, descriptions, buses and parameters keep their state; nothing is heard.
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+namespace FMOD.Studio
+{
+	public enum STOP_MODE
+	{
+		ALLOWFADEOUT,
+		IMMEDIATE
+	}
+
+	public enum PLAYBACK_STATE
+	{
+		PLAYING,
+		SUSTAINING,
+		STOPPED,
+		STARTING,
+		STOPPING
+	}
+
+	public enum LOADING_STATE
+	{
+		UNLOADING,
+		UNLOADED,
+		LOADING,
+		LOADED,
+		ERROR
+	}
+
+	[Flags]
+	public enum EVENT_CALLBACK_TYPE : uint
+	{
+		CREATED = 0x00000001,
+		DESTROYED = 0x00000002,
+		STARTING = 0x00000004,
+		STARTED = 0x00000008,
+		RESTARTED = 0x00000010,
+		STOPPED = 0x00000020,
+		START_FAILED = 0x00000040,
+		CREATE_PROGRAMMER_SOUND = 0x00000080,
+		DESTROY_PROGRAMMER_SOUND = 0x00000100,
+		PLUGIN_CREATED = 0x00000200,
+		PLUGIN_DESTROYED = 0x00000400,
+		TIMELINE_MARKER = 0x00000800,
+		TIMELINE_BEAT = 0x00001000,
+		SOUND_PLAYED = 0x00002000,
+		SOUND_STOPPED = 0x00004000,
+		REAL_TO_VIRTUAL = 0x00008000,
+		VIRTUAL_TO_REAL = 0x00010000,
+		START_EVENT_COMMAND = 0x00020000,
+		NESTED_TIMELINE_BEAT = 0x00040000,
+		ALL = 0xFFFFFFFF
+	}
+
+	public delegate RESULT EVENT_CALLBACK(EVENT_CALLBACK_TYPE type, IntPtr _event, IntPtr parameters);
+
+	public struct PARAMETER_ID : IEquatable<PARAMETER_ID>
+	{
+		public uint data1;
+		public uint data2;
+
+		public bool Equals(PARAMETER_ID other) => data1 == other.data1 && data2 == other.data2;
+
+		public override bool Equals(object obj) => obj is PARAMETER_ID other && Equals(other);
+
+		public override int GetHashCode() => HashCode.Combine(data1, data2);
+	}
+
+	public struct PARAMETER_DESCRIPTION
+	{
+		public StringWrapper name;
+		public PARAMETER_ID id;
+		public float minimum;
+		public float maximum;
+		public float defaultvalue;
+	}
+
+	public struct SOUND_INFO
+	{
+		public IntPtr name_or_data;
+		public MODE mode;
+		public CREATESOUNDEXINFO exinfo;
+		public int subsoundindex;
+	}
+
+	public struct PROGRAMMER_SOUND_PROPERTIES
+	{
+		public StringWrapper name;
+		public IntPtr sound;
+		public int subsoundIndex;
+	}
+
+	public struct TIMELINE_MARKER_PROPERTIES
+	{
+		public StringWrapper name;
+		public int position;
+	}
+
+	public struct TIMELINE_BEAT_PROPERTIES
+	{
+		public int bar;
+		public int beat;
+		public int position;
+		public float tempo;
+		public int timesignatureupper;
+		public int timesignaturelower;
+	}
+
+	/// <summary>Where the stand-in keeps every instance, description, bus and global parameter.</summary>
+	internal static class StudioState
+	{
+		internal class Instance
+		{
+			public string path;
+			public bool started;
+			public bool paused;
+			public bool released;
+			public float volume = 1f;
+			public float pitch = 1f;
+			public int timelinePosition;
+			public ATTRIBUTES_3D attributes;
+			public IntPtr userData;
+			public EVENT_CALLBACK callback;
+			public EVENT_CALLBACK_TYPE callbackMask;
+			public readonly Dictionary<string, float> parameters = new Dictionary<string, float>(StringComparer.OrdinalIgnoreCase);
+		}
+
+		internal class BusState
+		{
+			public string path;
+			public bool paused;
+			public bool mute;
+			public float volume = 1f;
+		}
+
+		private static long nextHandle = 1;
+		internal static readonly Dictionary<IntPtr, Instance> Instances = new Dictionary<IntPtr, Instance>();
+		internal static readonly Dictionary<string, IntPtr> DescriptionsByPath = new Dictionary<string, IntPtr>(StringComparer.OrdinalIgnoreCase);
+		internal static readonly Dictionary<IntPtr, string> DescriptionPaths = new Dictionary<IntPtr, string>();
+		internal static readonly Dictionary<IntPtr, LOADING_STATE> SampleStates = new Dictionary<IntPtr, LOADING_STATE>();
+		internal static readonly Dictionary<string, IntPtr> BusesByPath = new Dictionary<string, IntPtr>(StringComparer.OrdinalIgnoreCase);
+		internal static readonly Dictionary<IntPtr, BusState> Buses = new Dictionary<IntPtr, BusState>();
+		internal static readonly Dictionary<string, PARAMETER_ID> GlobalParameterIds = new Dictionary<string, PARAMETER_ID>(StringComparer.OrdinalIgnoreCase);
+		internal static readonly Dictionary<PARAMETER_ID, float> GlobalParameters = new Dictionary<PARAMETER_ID, float>();
+
+		internal static IntPtr NewHandle()
+		{
+			return new IntPtr(nextHandle++);
+		}
+
+		internal static EventDescription GetDescription(string path)
+		{
+			if (!DescriptionsByPath.TryGetValue(path, out IntPtr handle))
+			{
+				handle = NewHandle();
+				DescriptionsByPath.Add(path, handle);
+				DescriptionPaths.Add(handle, path);
+				SampleStates.Add(handle, LOADING_STATE.UNLOADED);
+			}
+			return new EventDescription(handle);
+		}
+
+		internal static PARAMETER_ID GetGlobalParameterId(string name)
+		{
+			string key = name.StartsWith("parameter:/", StringComparison.OrdinalIgnoreCase) ? name.Substring("parameter:/".Length) : name;
+			if (!GlobalParameterIds.TryGetValue(key, out PARAMETER_ID id))
+			{
+				id = new PARAMETER_ID { data1 = (uint)GlobalParameterIds.Count + 1, data2 = 0x5354414E };
+				GlobalParameterIds.Add(key, id);
+			}
+			return id;
+		}
+
+		internal static readonly Dictionary<PARAMETER_ID, string> LocalParameterNames = new Dictionary<PARAMETER_ID, string>();
+
+		internal static PARAMETER_ID GetLocalParameterId(string name)
+		{
+			foreach (KeyValuePair<PARAMETER_ID, string> pair in LocalParameterNames)
+			{
+				if (string.Equals(pair.Value, name, StringComparison.OrdinalIgnoreCase)) return pair.Key;
+			}
+			PARAMETER_ID id = new PARAMETER_ID { data1 = (uint)LocalParameterNames.Count + 1, data2 = 1 };
+			LocalParameterNames.Add(id, name);
+			return id;
+		}
+
+		/// <summary>A released instance that is not playing is destroyed, raising its DESTROYED callback.</summary>
+		internal static void DestroyIfDone(IntPtr handle)
+		{
+			if (!Instances.TryGetValue(handle, out Instance instance) || !instance.released || instance.started)
+			{
+				return;
+			}
+			if (instance.callback != null && (instance.callbackMask & EVENT_CALLBACK_TYPE.DESTROYED) != 0)
+			{
+				instance.callback(EVENT_CALLBACK_TYPE.DESTROYED, handle, IntPtr.Zero);
+			}
+			Instances.Remove(handle);
+		}
+	}
+
+	/// <summary>A playing sound: it plays from start() to stop(); a released one is gone once stopped.</summary>
+	public struct EventInstance
+	{
+		public IntPtr handle;
+
+		public EventInstance(IntPtr ptr)
+		{
+			handle = ptr;
+		}
+
+		private StudioState.Instance State => StudioState.Instances.TryGetValue(handle, out StudioState.Instance instance) ? instance : null;
+
+		public bool isValid() => State != null;
+
+		public bool hasHandle() => handle != IntPtr.Zero;
+
+		public void clearHandle() => handle = IntPtr.Zero;
+
+		public RESULT start()
+		{
+			StudioState.Instance state = State;
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			state.started = true;
+			state.timelinePosition = 0;
+			return RESULT.OK;
+		}
+
+		public RESULT stop(STOP_MODE mode)
+		{
+			StudioState.Instance state = State;
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			state.started = false;
+			StudioState.DestroyIfDone(handle);
+			return RESULT.OK;
+		}
+
+		public RESULT release()
+		{
+			StudioState.Instance state = State;
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			state.released = true;
+			StudioState.DestroyIfDone(handle);
+			return RESULT.OK;
+		}
+
+		public RESULT getPlaybackState(out PLAYBACK_STATE state)
+		{
+			StudioState.Instance instance = State;
+			state = instance != null && instance.started ? PLAYBACK_STATE.PLAYING : PLAYBACK_STATE.STOPPED;
+			return instance == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+		}
+
+		public RESULT getDescription(out EventDescription description)
+		{
+			StudioState.Instance state = State;
+			description = state == null ? default : StudioState.GetDescription(state.path);
+			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+		}
+
+		public RESULT setPaused(bool paused)
+		{
+			StudioState.Instance state = State;
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			state.paused = paused;
+			return RESULT.OK;
+		}
+
+		public RESULT getPaused(out bool paused)
+		{
+			StudioState.Instance state = State;
+			paused = state != null && state.paused;
+			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+		}
+
+		public RESULT setVolume(float volume)
+		{
+			StudioState.Instance state = State;
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			state.volume = volume;
+			return RESULT.OK;
+		}
+
+		public RESULT getVolume(out float volume)
+		{
+			StudioState.Instance state = State;
+			volume = state?.volume ?? 0f;
+			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+		}
+
+		public RESULT setPitch(float pitch)
+		{
+			StudioState.Instance state = State;
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			state.pitch = pitch;
+			return RESULT.OK;
+		}
+
+		public RESULT getPitch(out float pitch)
+		{
+			StudioState.Instance state = State;
+			pitch = state?.pitch ?? 0f;
+			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+		}
+
+		public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
+		{
+			StudioState.Instance state = State;
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			state.parameters[name] = value;
+			return RESULT.OK;
+		}
+
+		public RESULT getParameterByName(string name, out float value)
+		{
+			StudioState.Instance state = State;
+			value = 0f;
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			return state.parameters.TryGetValue(name, out value) ? RESULT.OK : RESULT.ERR_EVENT_NOTFOUND;
+		}
+
+		public RESULT setParameterByID(PARAMETER_ID id, float value, bool ignoreseekspeed = false)
+		{
+			StudioState.Instance state = State;
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			if (!StudioState.LocalParameterNames.TryGetValue(id, out string name)) return RESULT.ERR_INVALID_PARAM;
+			state.parameters[name] = value;
+			return RESULT.OK;
+		}
+
+		public RESULT set3DAttributes(ATTRIBUTES_3D attributes)
+		{
+			StudioState.Instance state = State;
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			state.attributes = attributes;
+			return RESULT.OK;
+		}
+
+		public RESULT get3DAttributes(out ATTRIBUTES_3D attributes)
+		{
+			StudioState.Instance state = State;
+			attributes = state?.attributes ?? default;
+			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+		}
+
+		public RESULT setTimelinePosition(int position)
+		{
+			StudioState.Instance state = State;
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			state.timelinePosition = position;
+			return RESULT.OK;
+		}
+
+		public RESULT getTimelinePosition(out int position)
+		{
+			StudioState.Instance state = State;
+			position = state?.timelinePosition ?? 0;
+			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+		}
+
+		public RESULT setCallback(EVENT_CALLBACK callback, EVENT_CALLBACK_TYPE callbackmask = EVENT_CALLBACK_TYPE.ALL)
+		{
+			StudioState.Instance state = State;
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			state.callback = callback;
+			state.callbackMask = callbackmask;
+			return RESULT.OK;
+		}
+
+		public RESULT setUserData(IntPtr userdata)
+		{
+			StudioState.Instance state = State;
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			state.userData = userdata;
+			return RESULT.OK;
+		}
+
+		public RESULT getUserData(out IntPtr userdata)
+		{
+			StudioState.Instance state = State;
+			userdata = state?.userData ?? IntPtr.Zero;
+			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+		}
+
+		public RESULT getChannelGroup(out ChannelGroup group)
+		{
+			StudioState.Instance state = State;
+			group = new ChannelGroup(state != null && state.started ? handle : IntPtr.Zero);
+			return group.handle == IntPtr.Zero ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+		}
+
+		/// <summary>Stand-in (not FMOD API): raises a timeline beat on this instance's callback, as the playing music would.</summary>
+		public void StandInTimelineBeat()
+		{
+			StudioState.Instance state = State;
+			if (state?.callback == null || (state.callbackMask & EVENT_CALLBACK_TYPE.TIMELINE_BEAT) == 0) return;
+			IntPtr properties = Marshal.AllocHGlobal(Marshal.SizeOf<TIMELINE_BEAT_PROPERTIES>());
+			try
+			{
+				Marshal.StructureToPtr(new TIMELINE_BEAT_PROPERTIES { bar = 1, beat = 1, tempo = 120f, timesignatureupper = 4, timesignaturelower = 4 }, properties, false);
+				state.callback(EVENT_CALLBACK_TYPE.TIMELINE_BEAT, handle, properties);
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(properties);
+			}
+		}
+
+		/// <summary>Stand-in (not FMOD API): raises a named timeline marker on this instance's callback.</summary>
+		public void StandInTimelineMarker(string markerName)
+		{
+			StudioState.Instance state = State;
+			if (state?.callback == null || (state.callbackMask & EVENT_CALLBACK_TYPE.TIMELINE_MARKER) == 0) return;
+			IntPtr name = Marshal.StringToCoTaskMemUTF8(markerName);
+			IntPtr properties = Marshal.AllocHGlobal(Marshal.SizeOf<TIMELINE_MARKER_PROPERTIES>());
+			try
+			{
+				Marshal.StructureToPtr(new TIMELINE_MARKER_PROPERTIES { name = new StringWrapper(name) }, properties, false);
+				state.callback(EVENT_CALLBACK_TYPE.TIMELINE_MARKER, handle, properties);
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(properties);
+				Marshal.FreeCoTaskMem(name);
+			}
+		}
+	}
+
+	/// <summary>An event as the banks describe it; the stand-in knows every path it is asked for and no parameters.</summary>
+	public struct EventDescription
+	{
+		public IntPtr handle;
+
+		public EventDescription(IntPtr ptr)
+		{
+			handle = ptr;
+		}
+
+		public bool isValid() => StudioState.DescriptionPaths.ContainsKey(handle);
+
+		public bool hasHandle() => handle != IntPtr.Zero;
+
+		public RESULT getPath(out string path)
+		{
+			bool valid = StudioState.DescriptionPaths.TryGetValue(handle, out path);
+			return valid ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+		}
+
+		public RESULT getID(out GUID id)
+		{
+			id = default;
+			if (!getPath(out string path).Equals(RESULT.OK)) return RESULT.ERR_INVALID_HANDLE;
+			id = FMODUnity.RuntimeManager.PathToGUID(path);
+			return RESULT.OK;
+		}
+
+		public RESULT createInstance(out EventInstance instance)
+		{
+			instance = default;
+			if (!StudioState.DescriptionPaths.TryGetValue(handle, out string path)) return RESULT.ERR_INVALID_HANDLE;
+			IntPtr instanceHandle = StudioState.NewHandle();
+			StudioState.Instances.Add(instanceHandle, new StudioState.Instance { path = path });
+			instance = new EventInstance(instanceHandle);
+			return RESULT.OK;
+		}
+
+		public RESULT loadSampleData()
+		{
+			if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
+			StudioState.SampleStates[handle] = LOADING_STATE.LOADED;
+			return RESULT.OK;
+		}
+
+		public RESULT unloadSampleData()
+		{
+			if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
+			StudioState.SampleStates[handle] = LOADING_STATE.UNLOADED;
+			return RESULT.OK;
+		}
+
+		public RESULT getSampleLoadingState(out LOADING_STATE state)
+		{
+			state = StudioState.SampleStates.TryGetValue(handle, out LOADING_STATE value) ? value : LOADING_STATE.ERROR;
+			return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+		}
+
+		public RESULT getParameterDescriptionCount(out int count)
+		{
+			count = 0;
+			return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+		}
+
+		public RESULT getParameterDescriptionByIndex(int index, out PARAMETER_DESCRIPTION parameter)
+		{
+			parameter = default;
+			return isValid() ? RESULT.ERR_INVALID_PARAM : RESULT.ERR_INVALID_HANDLE;
+		}
+
+		public RESULT getParameterDescriptionByName(string name, out PARAMETER_DESCRIPTION parameter)
+		{
+			parameter = new PARAMETER_DESCRIPTION { id = StudioState.GetLocalParameterId(name), maximum = 1f };
+			return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+		}
+	}
+
+	/// <summary>A mixer bus, kept per path. The stand-in routes every event through every bus.</summary>
+	public struct Bus
+	{
+		public IntPtr handle;
+
+		public Bus(IntPtr ptr)
+		{
+			handle = ptr;
+		}
+
+		private StudioState.BusState State => StudioState.Buses.TryGetValue(handle, out StudioState.BusState bus) ? bus : null;
+
+		public bool isValid() => State != null;
+
+		public bool hasHandle() => handle != IntPtr.Zero;
+
+		public RESULT getPath(out string path)
+		{
+			path = State?.path;
+			return path == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+		}
+
+		public RESULT setPaused(bool paused)
+		{
+			StudioState.BusState state = State;
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			state.paused = paused;
+			return RESULT.OK;
+		}
+
+		public RESULT getPaused(out bool paused)
+		{
+			StudioState.BusState state = State;
+			paused = state != null && state.paused;
+			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+		}
+
+		public RESULT setMute(bool mute)
+		{
+			StudioState.BusState state = State;
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			state.mute = mute;
+			return RESULT.OK;
+		}
+
+		public RESULT getMute(out bool mute)
+		{
+			StudioState.BusState state = State;
+			mute = state != null && state.mute;
+			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+		}
+
+		public RESULT setVolume(float volume)
+		{
+			StudioState.BusState state = State;
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			state.volume = volume;
+			return RESULT.OK;
+		}
+
+		public RESULT getVolume(out float volume)
+		{
+			StudioState.BusState state = State;
+			volume = state?.volume ?? 0f;
+			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+		}
+
+		public RESULT stopAllEvents(STOP_MODE mode)
+		{
+			if (State == null) return RESULT.ERR_INVALID_HANDLE;
+			foreach (IntPtr instance in new List<IntPtr>(StudioState.Instances.Keys))
+			{
+				if (StudioState.Instances.ContainsKey(instance))
+				{
+					new EventInstance(instance).stop(mode);
+				}
+			}
+			return RESULT.OK;
+		}
+	}
+
+	/// <summary>The Studio system: global parameters and lookups by path.</summary>
+	public struct System
+	{
+		public IntPtr handle;
+
+		public System(IntPtr ptr)
+		{
+			handle = ptr;
+		}
+
+		public bool isValid() => handle != IntPtr.Zero;
+
+		public RESULT update() => RESULT.OK;
+
+		public RESULT flushCommands() => RESULT.OK;
+
+		public RESULT getEvent(string path, out EventDescription description)
+		{
+			description = StudioState.GetDescription(path);
+			return RESULT.OK;
+		}
+
+		public RESULT getBus(string path, out Bus bus)
+		{
+			if (!StudioState.BusesByPath.TryGetValue(path, out IntPtr busHandle))
+			{
+				busHandle = StudioState.NewHandle();
+				StudioState.BusesByPath.Add(path, busHandle);
+				StudioState.Buses.Add(busHandle, new StudioState.BusState { path = path });
+			}
+			bus = new Bus(busHandle);
+			return RESULT.OK;
+		}
+
+		public RESULT getParameterDescriptionByName(string name, out PARAMETER_DESCRIPTION parameter)
+		{
+			parameter = new PARAMETER_DESCRIPTION { id = StudioState.GetGlobalParameterId(name), maximum = 1f };
+			return RESULT.OK;
+		}
+
+		public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
+		{
+			StudioState.GlobalParameters[StudioState.GetGlobalParameterId(name)] = value;
+			return RESULT.OK;
+		}
+
+		public RESULT getParameterByName(string name, out float value)
+		{
+			StudioState.GlobalParameters.TryGetValue(StudioState.GetGlobalParameterId(name), out value);
+			return RESULT.OK;
+		}
+
+		public RESULT setParameterByID(PARAMETER_ID id, float value, bool ignoreseekspeed = false)
+		{
+			StudioState.GlobalParameters[id] = value;
+			return RESULT.OK;
+		}
+
+		public RESULT getParameterByID(PARAMETER_ID id, out float value)
+		{
+			StudioState.GlobalParameters.TryGetValue(id, out value);
+			return RESULT.OK;
+		}
+
+		public RESULT getSoundInfo(string key, out SOUND_INFO info)
+		{
+			info = default;
+			return RESULT.ERR_EVENT_NOTFOUND;
+		}
+	}
+}

@@ -1,0 +1,162 @@
+// Stand-in for the overlays (LMirman.Utilities.UI): keyed interfaces under a manager, one open at a time.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace LMirman.Utilities.UI
+{
+	/// <summary>
+	/// An interface the OverlayManager above it can open. Open and Close set IsOpen; opening one
+	/// closes the manager's previously open interface.
+	/// </summary>
+	public class OverlayInterface : MonoBehaviour
+	{
+		[SerializeField]
+		private string key;
+
+		/// <summary>The serialized key, else the object's name.</summary>
+		public string Key => string.IsNullOrEmpty(key) ? name : key;
+		public bool IsOpen { get; private set; }
+
+		/// <summary>Whether the cursor and input guides show while this is open.</summary>
+		public virtual bool RevealInput => true;
+
+		/// <summary>Whether the game's controls are taken away while this is open.</summary>
+		public virtual bool LockInput => true;
+
+		protected OverlayManager Manager { get; private set; }
+
+		protected virtual void Awake()
+		{
+			Manager = GetComponentInParent<OverlayManager>();
+		}
+
+		public virtual void Open()
+		{
+			if (Manager == null)
+			{
+				Manager = GetComponentInParent<OverlayManager>();
+			}
+			IsOpen = true;
+			if (Manager != null)
+			{
+				Manager.NotifyOpened(this);
+			}
+		}
+
+		public virtual void Close()
+		{
+			IsOpen = false;
+			if (Manager != null)
+			{
+				Manager.NotifyClosed(this);
+			}
+		}
+
+		/// <summary>Asked to close (for example by a cancel press); true when it closed.</summary>
+		public virtual bool RequestClose()
+		{
+			Close();
+			return true;
+		}
+	}
+
+	public class OverlayManager : MonoBehaviour
+	{
+		private readonly Dictionary<string, OverlayInterface> interfaces = new Dictionary<string, OverlayInterface>(StringComparer.OrdinalIgnoreCase);
+		private OverlayInterface active;
+
+		/// <summary>The open interface, or null.</summary>
+		public OverlayInterface ActiveInterface => active != null && active.IsOpen ? active : null;
+
+		private void Awake()
+		{
+			FindInterfaces();
+		}
+
+		private void FindInterfaces()
+		{
+			interfaces.Clear();
+			foreach (OverlayInterface overlay in GetComponentsInChildren<OverlayInterface>(true))
+			{
+				if (!interfaces.ContainsKey(overlay.Key))
+				{
+					interfaces.Add(overlay.Key, overlay);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The interface with that key among the children. With checkBlocked, an interface whose
+		/// component or object is disabled counts as missing.
+		/// </summary>
+		public OverlayInterface GetInterface(string key, bool checkBlocked = true)
+		{
+			if (!interfaces.TryGetValue(key, out OverlayInterface overlay) || overlay == null)
+			{
+				FindInterfaces();
+				interfaces.TryGetValue(key, out overlay);
+			}
+
+			if (overlay == null || (checkBlocked && !overlay.isActiveAndEnabled))
+			{
+				return null;
+			}
+			return overlay;
+		}
+
+		public void SetActiveInterface(string key)
+		{
+			OverlayInterface overlay = GetInterface(key, false);
+			if (overlay == null)
+			{
+				Debug.LogWarning($"No overlay interface with key \"{key}\"");
+				return;
+			}
+			SetActiveInterface(overlay);
+		}
+
+		/// <summary>Opens the interface (closing the open one); null closes the open one.</summary>
+		public void SetActiveInterface(OverlayInterface overlay)
+		{
+			if (overlay == null)
+			{
+				if (ActiveInterface != null)
+				{
+					ActiveInterface.Close();
+				}
+				return;
+			}
+
+			OverlayInterface previous = ActiveInterface;
+			if (previous == overlay)
+			{
+				return;
+			}
+			active = overlay;
+			if (previous != null)
+			{
+				previous.Close();
+			}
+			overlay.Open();
+		}
+
+		internal void NotifyOpened(OverlayInterface overlay)
+		{
+			OverlayInterface previous = ActiveInterface;
+			active = overlay;
+			if (previous != null && previous != overlay)
+			{
+				previous.Close();
+			}
+		}
+
+		internal void NotifyClosed(OverlayInterface overlay)
+		{
+			if (active == overlay)
+			{
+				active = null;
+			}
+		}
+	}
+}

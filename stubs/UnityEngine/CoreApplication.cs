@@ -1,0 +1,251 @@
+// Stand-in for Application and Debug (UnityEngine): paths, quit, platform facts and console logging.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+	public enum LogType
+	{
+		Error = 0,
+		Assert = 1,
+		Warning = 2,
+		Log = 3,
+		Exception = 4
+	}
+
+	public static class Application
+	{
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+		public static event Action quitting;
+		public static event Func<bool> wantsToQuit;
+		public static event Action<bool> focusChanged;
+		public static event LogCallback logMessageReceived;
+
+		public static bool isPlaying => true;
+
+		public static bool isEditor => false;
+
+		public static bool isBatchMode => true;
+
+		public static bool isFocused { get; private set; } = true;
+
+		public static bool runInBackground { get; set; } = true;
+
+		public static int targetFrameRate { get; set; } = -1;
+
+		public static string version { get; set; } = "1.0.0";
+
+		public static string unityVersion => "2021.3.0f1";
+
+		public static string productName { get; set; } = "Game";
+
+		public static string companyName { get; set; } = "ObraNex";
+
+		public static string identifier { get; set; } = "com.ObraNex.Game";
+
+		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
+
+		public static string dataPath => AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+
+		public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
+
+		public static string temporaryCachePath
+		{
+			get
+			{
+				string path = Path.Combine(Path.GetTempPath(), "game-cache");
+				Directory.CreateDirectory(path);
+				return path;
+			}
+		}
+
+		public static string persistentDataPath
+		{
+			get
+			{
+				string path = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
+				if (string.IsNullOrEmpty(path))
+				{
+					path = Path.Combine(Path.GetTempPath(), "game-data");
+				}
+				Directory.CreateDirectory(path);
+				return path;
+			}
+		}
+
+		public static void Quit()
+		{
+			Quit(0);
+		}
+
+		public static void Quit(int exitCode)
+		{
+			if (wantsToQuit != null)
+			{
+				foreach (Func<bool> handler in wantsToQuit.GetInvocationList())
+				{
+					if (!handler())
+					{
+						return;
+					}
+				}
+			}
+			EngineHost.SendApplicationQuit();
+			quitting?.Invoke();
+			EngineHost.Running = false;
+		}
+
+		public static void OpenURL(string url)
+		{
+			Debug.Log($"[Application.OpenURL] {url}");
+		}
+
+		internal static void SetFocus(bool focus)
+		{
+			if (isFocused == focus)
+			{
+				return;
+			}
+			isFocused = focus;
+			focusChanged?.Invoke(focus);
+		}
+
+		internal static void RaiseLog(string message, string stackTrace, LogType type)
+		{
+			logMessageReceived?.Invoke(message, stackTrace, type);
+		}
+
+		internal static void ResetEvents()
+		{
+			quitting = null;
+			wantsToQuit = null;
+			focusChanged = null;
+			logMessageReceived = null;
+			isFocused = true;
+		}
+	}
+
+	public static class Debug
+	{
+		public static bool isDebugBuild => false;
+
+		private static string Text(object message)
+		{
+			return message == null ? "Null" : message.ToString();
+		}
+
+		private static void Write(string text, LogType type, string stackTrace = "")
+		{
+			if (type == LogType.Log)
+			{
+				Console.Out.WriteLine(text);
+			}
+			else if (type == LogType.Warning)
+			{
+				Console.Out.WriteLine("Warning: " + text);
+			}
+			else
+			{
+				Console.Error.WriteLine((type == LogType.Exception ? "Exception: " : "Error: ") + text);
+			}
+			Application.RaiseLog(text, stackTrace, type);
+		}
+
+		public static void Log(object message)
+		{
+			Write(Text(message), LogType.Log);
+		}
+
+		public static void Log(object message, Object context)
+		{
+			Write(Text(message), LogType.Log);
+		}
+
+		public static void LogFormat(string format, params object[] args)
+		{
+			Write(string.Format(format, args), LogType.Log);
+		}
+
+		public static void LogWarning(object message)
+		{
+			Write(Text(message), LogType.Warning);
+		}
+
+		public static void LogWarning(object message, Object context)
+		{
+			Write(Text(message), LogType.Warning);
+		}
+
+		public static void LogWarningFormat(string format, params object[] args)
+		{
+			Write(string.Format(format, args), LogType.Warning);
+		}
+
+		public static void LogError(object message)
+		{
+			Write(Text(message), LogType.Error);
+		}
+
+		public static void LogError(object message, Object context)
+		{
+			Write(Text(message), LogType.Error);
+		}
+
+		public static void LogErrorFormat(string format, params object[] args)
+		{
+			Write(string.Format(format, args), LogType.Error);
+		}
+
+		public static void LogException(Exception exception)
+		{
+			Write(exception == null ? "Null" : exception.ToString(), LogType.Exception, exception?.StackTrace ?? string.Empty);
+		}
+
+		public static void LogException(Exception exception, Object context)
+		{
+			LogException(exception);
+		}
+
+		public static void Assert(bool condition)
+		{
+			if (!condition)
+			{
+				Write("Assertion failed", LogType.Assert);
+			}
+		}
+
+		public static void Assert(bool condition, object message)
+		{
+			if (!condition)
+			{
+				Write(Text(message), LogType.Assert);
+			}
+		}
+
+		public static void Assert(bool condition, object message, Object context)
+		{
+			Assert(condition, message);
+		}
+
+		public static void DrawLine(Vector3 start, Vector3 end)
+		{
+		}
+
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true)
+		{
+		}
+
+		public static void DrawRay(Vector3 start, Vector3 dir)
+		{
+		}
+
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true)
+		{
+		}
+
+		public static void Break()
+		{
+		}
+	}
+}

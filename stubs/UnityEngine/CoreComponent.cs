@@ -1,0 +1,334 @@
+// Stand-in for Component, Behaviour, MonoBehaviour and ScriptableObject (UnityEngine): lifecycle and coroutines.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Component : Object
+	{
+		internal GameObject m_GameObject;
+		internal bool m_Awoken;
+		internal bool m_EnableState;
+		internal bool m_Started;
+
+		public GameObject gameObject => m_GameObject;
+
+		public Transform transform => (object)m_GameObject == null ? null : m_GameObject.m_Transform;
+
+		public string tag
+		{
+			get => m_GameObject.tag;
+			set => m_GameObject.tag = value;
+		}
+
+		public bool CompareTag(string tag)
+		{
+			return m_GameObject.CompareTag(tag);
+		}
+
+		internal virtual bool HostEnabled => true;
+
+		public T GetComponent<T>()
+		{
+			return m_GameObject.GetComponent<T>();
+		}
+
+		public Component GetComponent(Type type)
+		{
+			return m_GameObject.GetComponent(type);
+		}
+
+		public Component GetComponent(string type)
+		{
+			return m_GameObject.GetComponent(type);
+		}
+
+		public bool TryGetComponent<T>(out T component)
+		{
+			return m_GameObject.TryGetComponent(out component);
+		}
+
+		public bool TryGetComponent(Type type, out Component component)
+		{
+			return m_GameObject.TryGetComponent(type, out component);
+		}
+
+		public T[] GetComponents<T>()
+		{
+			return m_GameObject.GetComponents<T>();
+		}
+
+		public void GetComponents<T>(List<T> results)
+		{
+			m_GameObject.GetComponents(results);
+		}
+
+		public Component[] GetComponents(Type type)
+		{
+			return m_GameObject.GetComponents(type);
+		}
+
+		public T GetComponentInChildren<T>()
+		{
+			return m_GameObject.GetComponentInChildren<T>(false);
+		}
+
+		public T GetComponentInChildren<T>(bool includeInactive)
+		{
+			return m_GameObject.GetComponentInChildren<T>(includeInactive);
+		}
+
+		public Component GetComponentInChildren(Type type, bool includeInactive = false)
+		{
+			return m_GameObject.GetComponentInChildren(type, includeInactive);
+		}
+
+		public T[] GetComponentsInChildren<T>()
+		{
+			return m_GameObject.GetComponentsInChildren<T>(false);
+		}
+
+		public T[] GetComponentsInChildren<T>(bool includeInactive)
+		{
+			return m_GameObject.GetComponentsInChildren<T>(includeInactive);
+		}
+
+		public void GetComponentsInChildren<T>(List<T> results)
+		{
+			m_GameObject.GetComponentsInChildren(false, results);
+		}
+
+		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
+		{
+			m_GameObject.GetComponentsInChildren(includeInactive, results);
+		}
+
+		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
+		{
+			return m_GameObject.GetComponentsInChildren(type, includeInactive);
+		}
+
+		public T GetComponentInParent<T>()
+		{
+			return m_GameObject.GetComponentInParent<T>(false);
+		}
+
+		public T GetComponentInParent<T>(bool includeInactive)
+		{
+			return m_GameObject.GetComponentInParent<T>(includeInactive);
+		}
+
+		public Component GetComponentInParent(Type type, bool includeInactive = false)
+		{
+			return m_GameObject.GetComponentInParent(type, includeInactive);
+		}
+
+		public T[] GetComponentsInParent<T>()
+		{
+			return m_GameObject.GetComponentsInParent<T>(false);
+		}
+
+		public T[] GetComponentsInParent<T>(bool includeInactive)
+		{
+			return m_GameObject.GetComponentsInParent<T>(includeInactive);
+		}
+
+		public void SendMessage(string methodName)
+		{
+			m_GameObject.SendMessage(methodName);
+		}
+
+		public void SendMessage(string methodName, object value)
+		{
+			m_GameObject.SendMessage(methodName, value);
+		}
+
+		public void SendMessage(string methodName, SendMessageOptions options)
+		{
+			m_GameObject.SendMessage(methodName, options);
+		}
+
+		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		{
+			m_GameObject.SendMessage(methodName, value, options);
+		}
+
+		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		{
+			m_GameObject.SendMessageUpwards(methodName, value, options);
+		}
+
+		public void BroadcastMessage(string methodName)
+		{
+			m_GameObject.BroadcastMessage(methodName);
+		}
+
+		public void BroadcastMessage(string methodName, object parameter)
+		{
+			m_GameObject.BroadcastMessage(methodName, parameter);
+		}
+
+		public void BroadcastMessage(string methodName, SendMessageOptions options)
+		{
+			m_GameObject.BroadcastMessage(methodName, options);
+		}
+
+		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+		{
+			m_GameObject.BroadcastMessage(methodName, parameter, options);
+		}
+	}
+
+	public class Behaviour : Component
+	{
+		internal bool m_Enabled = true;
+
+		public bool enabled
+		{
+			get => m_Enabled;
+			set
+			{
+				if (m_Enabled == value)
+				{
+					return;
+				}
+				m_Enabled = value;
+				if (!m_Destroyed && (object)m_GameObject != null)
+				{
+					EngineHost.RefreshComponent(this);
+				}
+			}
+		}
+
+		public bool isActiveAndEnabled => m_EnableState && !m_Destroyed;
+
+		internal override bool HostEnabled => m_Enabled;
+	}
+
+	public class MonoBehaviour : Behaviour
+	{
+		public bool useGUILayout { get; set; } = true;
+
+		public static void print(object message)
+		{
+			Debug.Log(message);
+		}
+
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			if (routine == null)
+			{
+				throw new NullReferenceException("routine is null");
+			}
+			if (m_Destroyed || (object)m_GameObject == null || !m_GameObject.activeInHierarchy)
+			{
+				Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!");
+				return null;
+			}
+			return EngineHost.StartCoroutine(this, routine, null);
+		}
+
+		public Coroutine StartCoroutine(string methodName)
+		{
+			return StartCoroutine(methodName, null);
+		}
+
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			object result = EngineHost.CallByName(this, methodName, value);
+			if (result is IEnumerator routine)
+			{
+				if (m_Destroyed || !m_GameObject.activeInHierarchy)
+				{
+					Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!");
+					return null;
+				}
+				return EngineHost.StartCoroutine(this, routine, methodName);
+			}
+			Debug.LogError($"Coroutine '{methodName}' couldn't be started!");
+			return null;
+		}
+
+		public void StopCoroutine(Coroutine routine)
+		{
+			if (routine != null)
+			{
+				EngineHost.StopCoroutine(routine);
+			}
+		}
+
+		public void StopCoroutine(IEnumerator routine)
+		{
+			EngineHost.StopCoroutines(this, routine, null);
+		}
+
+		public void StopCoroutine(string methodName)
+		{
+			EngineHost.StopCoroutines(this, null, methodName);
+		}
+
+		public void StopAllCoroutines()
+		{
+			EngineHost.StopCoroutines(this, null, null);
+		}
+
+		public void Invoke(string methodName, float time)
+		{
+			EngineHost.AddInvoke(this, methodName, time, -1f);
+		}
+
+		public void InvokeRepeating(string methodName, float time, float repeatRate)
+		{
+			EngineHost.AddInvoke(this, methodName, time, repeatRate);
+		}
+
+		public void CancelInvoke()
+		{
+			EngineHost.CancelInvoke(this, null);
+		}
+
+		public void CancelInvoke(string methodName)
+		{
+			EngineHost.CancelInvoke(this, methodName);
+		}
+
+		public bool IsInvoking()
+		{
+			return EngineHost.IsInvoking(this, null);
+		}
+
+		public bool IsInvoking(string methodName)
+		{
+			return EngineHost.IsInvoking(this, methodName);
+		}
+	}
+
+	public class ScriptableObject : Object
+	{
+		public static T CreateInstance<T>() where T : ScriptableObject
+		{
+			return (T)CreateInstance(typeof(T));
+		}
+
+		public static ScriptableObject CreateInstance(Type type)
+		{
+			ScriptableObject instance = CreateUninitialized(type);
+			EngineHost.AwakeScriptable(instance);
+			return instance;
+		}
+
+		public static ScriptableObject CreateInstance(string className)
+		{
+			Type type = EngineHost.FindType(className);
+			return type == null ? null : CreateInstance(type);
+		}
+
+		internal static ScriptableObject CreateUninitialized(Type type)
+		{
+			ScriptableObject instance = (ScriptableObject)Activator.CreateInstance(type, true);
+			instance.name = string.Empty;
+			return instance;
+		}
+	}
+}

@@ -1,0 +1,160 @@
+// Stand-in for coroutines and yield instructions (UnityEngine): run by EngineHost's loop.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class YieldInstruction
+	{
+	}
+
+	public sealed class Coroutine : YieldInstruction
+	{
+		internal MonoBehaviour m_Owner;
+		internal IEnumerator m_Routine;
+		internal string m_MethodName;
+		internal readonly List<IEnumerator> m_Stack = new List<IEnumerator>();
+		internal object m_Wait;
+		internal int m_WaitFrame;
+		internal int m_WaitFixedStep;
+		internal double m_WaitUntil;
+		internal bool m_Done;
+
+		internal Coroutine()
+		{
+		}
+	}
+
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal readonly float m_Seconds;
+
+		public WaitForSeconds(float seconds)
+		{
+			m_Seconds = seconds;
+		}
+	}
+
+	public sealed class WaitForEndOfFrame : YieldInstruction
+	{
+	}
+
+	public sealed class WaitForFixedUpdate : YieldInstruction
+	{
+	}
+
+	public abstract class CustomYieldInstruction : IEnumerator
+	{
+		public abstract bool keepWaiting { get; }
+
+		public object Current => null;
+
+		public bool MoveNext()
+		{
+			return keepWaiting;
+		}
+
+		public virtual void Reset()
+		{
+		}
+	}
+
+	public class WaitForSecondsRealtime : CustomYieldInstruction
+	{
+		private double m_WaitUntilTime = -1d;
+
+		public float waitTime { get; set; }
+
+		public WaitForSecondsRealtime(float time)
+		{
+			waitTime = time;
+		}
+
+		public override bool keepWaiting
+		{
+			get
+			{
+				if (m_WaitUntilTime < 0d)
+				{
+					m_WaitUntilTime = Time.realtimeSinceStartupAsDouble + waitTime;
+				}
+				bool wait = Time.realtimeSinceStartupAsDouble < m_WaitUntilTime;
+				if (!wait)
+				{
+					Reset();
+				}
+				return wait;
+			}
+		}
+
+		public override void Reset()
+		{
+			m_WaitUntilTime = -1d;
+		}
+	}
+
+	public sealed class WaitUntil : CustomYieldInstruction
+	{
+		private readonly Func<bool> m_Predicate;
+
+		public WaitUntil(Func<bool> predicate)
+		{
+			m_Predicate = predicate;
+		}
+
+		public override bool keepWaiting => !m_Predicate();
+	}
+
+	public sealed class WaitWhile : CustomYieldInstruction
+	{
+		private readonly Func<bool> m_Predicate;
+
+		public WaitWhile(Func<bool> predicate)
+		{
+			m_Predicate = predicate;
+		}
+
+		public override bool keepWaiting => m_Predicate();
+	}
+
+	public class AsyncOperation : YieldInstruction
+	{
+		private Action<AsyncOperation> m_Completed;
+
+		public bool isDone { get; private set; }
+
+		public float progress { get; internal set; }
+
+		public int priority { get; set; }
+
+		public bool allowSceneActivation { get; set; } = true;
+
+		public event Action<AsyncOperation> completed
+		{
+			add
+			{
+				if (isDone)
+				{
+					value?.Invoke(this);
+					return;
+				}
+				m_Completed += value;
+			}
+			remove => m_Completed -= value;
+		}
+
+		internal void SetDone()
+		{
+			if (isDone)
+			{
+				return;
+			}
+			isDone = true;
+			progress = 1f;
+			Action<AsyncOperation> handlers = m_Completed;
+			m_Completed = null;
+			handlers?.Invoke(this);
+		}
+	}
+}

@@ -1,0 +1,413 @@
+// Stand-in for RectTransform, Canvas, CanvasGroup, CanvasRenderer (UnityEngine): plain layout math over Transform, state kept.
+using System;
+
+namespace UnityEngine
+{
+	[Flags]
+	public enum DrivenTransformProperties
+	{
+		None = 0,
+		All = -1,
+		AnchoredPositionX = 2,
+		AnchoredPositionY = 4,
+		AnchoredPositionZ = 8,
+		Rotation = 16,
+		ScaleX = 32,
+		ScaleY = 64,
+		ScaleZ = 128,
+		AnchorMinX = 256,
+		AnchorMinY = 512,
+		AnchorMaxX = 1024,
+		AnchorMaxY = 2048,
+		SizeDeltaX = 4096,
+		SizeDeltaY = 8192,
+		PivotX = 16384,
+		PivotY = 32768,
+		AnchoredPosition = AnchoredPositionX | AnchoredPositionY,
+		AnchoredPosition3D = AnchoredPosition | AnchoredPositionZ,
+		Scale = ScaleX | ScaleY | ScaleZ,
+		AnchorMin = AnchorMinX | AnchorMinY,
+		AnchorMax = AnchorMaxX | AnchorMaxY,
+		Anchors = AnchorMin | AnchorMax,
+		SizeDelta = SizeDeltaX | SizeDeltaY,
+		Pivot = PivotX | PivotY
+	}
+
+	/// <summary>Only marks properties as driven in the editor: nothing to do here.</summary>
+	public struct DrivenRectTransformTracker
+	{
+		public void Add(Object driver, RectTransform rectTransform, DrivenTransformProperties drivenProperties)
+		{
+		}
+
+		public void Clear()
+		{
+		}
+	}
+
+	/// <summary>
+	/// Anchors, pivot and size are kept here; the position lives in the Transform's localPosition
+	/// (anchoredPosition is read and written through it, relative to the parent rect's anchor point).
+	/// </summary>
+	public class RectTransform : Transform
+	{
+		public enum Axis
+		{
+			Horizontal,
+			Vertical
+		}
+
+		public enum Edge
+		{
+			Left,
+			Right,
+			Top,
+			Bottom
+		}
+
+		[SerializeField] private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
+		[SerializeField] private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
+		[SerializeField] private Vector2 m_SizeDelta = new Vector2(100, 100);
+		[SerializeField] private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
+
+		public Vector2 anchorMin
+		{
+			get => m_AnchorMin;
+			set => KeepPosition(() => m_AnchorMin = value);
+		}
+
+		public Vector2 anchorMax
+		{
+			get => m_AnchorMax;
+			set => KeepPosition(() => m_AnchorMax = value);
+		}
+
+		public Vector2 sizeDelta
+		{
+			get => m_SizeDelta;
+			set => KeepPosition(() => m_SizeDelta = value);
+		}
+
+		public Vector2 pivot
+		{
+			get => m_Pivot;
+			set => KeepPosition(() => m_Pivot = value);
+		}
+
+		public Vector2 anchoredPosition
+		{
+			get
+			{
+				Vector2 reference = AnchorReference();
+				Vector3 local = localPosition;
+				return new Vector2(local.x - reference.x, local.y - reference.y);
+			}
+			set
+			{
+				Vector2 reference = AnchorReference();
+				localPosition = new Vector3(reference.x + value.x, reference.y + value.y, localPosition.z);
+			}
+		}
+
+		public Vector3 anchoredPosition3D
+		{
+			get
+			{
+				Vector2 position = anchoredPosition;
+				return new Vector3(position.x, position.y, localPosition.z);
+			}
+			set
+			{
+				Vector2 reference = AnchorReference();
+				localPosition = new Vector3(reference.x + value.x, reference.y + value.y, value.z);
+			}
+		}
+
+		public Vector2 offsetMin
+		{
+			get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
+			set
+			{
+				Vector2 offset = value - (anchoredPosition - Vector2.Scale(sizeDelta, pivot));
+				sizeDelta -= offset;
+				anchoredPosition += Vector2.Scale(offset, Vector2.one - pivot);
+			}
+		}
+
+		public Vector2 offsetMax
+		{
+			get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
+			set
+			{
+				Vector2 offset = value - (anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot));
+				sizeDelta += offset;
+				anchoredPosition += Vector2.Scale(offset, pivot);
+			}
+		}
+
+		/// <summary>The rect in local space: the size from the parent rect and the anchors plus sizeDelta, placed by the pivot. A root screen-space canvas is the screen.</summary>
+		public Rect rect
+		{
+			get
+			{
+				Vector2 size = ScreenCanvasSize(out bool screen);
+				if (!screen)
+				{
+					size = ParentRect().size;
+					size = new Vector2(size.x * (m_AnchorMax.x - m_AnchorMin.x), size.y * (m_AnchorMax.y - m_AnchorMin.y)) + m_SizeDelta;
+				}
+				return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
+			}
+		}
+
+		public void SetSizeWithCurrentAnchors(Axis axis, float size)
+		{
+			Vector2 parentSize = ParentRect().size;
+			Vector2 delta = m_SizeDelta;
+			int i = (int)axis;
+			delta[i] = size - parentSize[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
+			sizeDelta = delta;
+		}
+
+		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
+		{
+			int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
+			bool end = edge == Edge.Top || edge == Edge.Right;
+			float anchor = end ? 1 : 0;
+			Vector2 min = anchorMin, max = anchorMax, delta = sizeDelta, position = anchoredPosition;
+			min[axis] = anchor;
+			max[axis] = anchor;
+			anchorMin = min;
+			anchorMax = max;
+			delta[axis] = size;
+			sizeDelta = delta;
+			position[axis] = end ? -inset - size * (1 - pivot[axis]) : inset + size * pivot[axis];
+			anchoredPosition = position;
+		}
+
+		public void GetLocalCorners(Vector3[] fourCornersArray)
+		{
+			Rect r = rect;
+			fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0);
+			fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0);
+			fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0);
+			fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0);
+		}
+
+		public void GetWorldCorners(Vector3[] fourCornersArray)
+		{
+			GetLocalCorners(fourCornersArray);
+			for (int i = 0; i < 4; i++)
+			{
+				fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
+			}
+		}
+
+		public void ForceUpdateRectTransforms()
+		{
+		}
+
+		private Rect ParentRect() => parent is RectTransform parentRect ? parentRect.rect : default;
+
+		private Vector2 ScreenCanvasSize(out bool screen)
+		{
+			Canvas canvas = parent is RectTransform ? null : GetComponent<Canvas>();
+			screen = canvas != null && canvas.renderMode != RenderMode.WorldSpace;
+			float scale = screen && canvas.scaleFactor > 0 ? canvas.scaleFactor : 1;
+			return screen ? new Vector2(Screen.width / scale, Screen.height / scale) : Vector2.zero;
+		}
+
+		private Vector2 AnchorReference()
+		{
+			if (!(parent is RectTransform parentRect))
+			{
+				return Vector2.zero;
+			}
+			Rect r = parentRect.rect;
+			return new Vector2(
+				r.x + r.width * Mathf.Lerp(m_AnchorMin.x, m_AnchorMax.x, m_Pivot.x),
+				r.y + r.height * Mathf.Lerp(m_AnchorMin.y, m_AnchorMax.y, m_Pivot.y));
+		}
+
+		private void KeepPosition(Action change)
+		{
+			Vector2 position = anchoredPosition;
+			change();
+			anchoredPosition = position;
+		}
+	}
+
+	public static class RectTransformUtility
+	{
+		public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+		{
+			localPoint = Vector2.zero;
+			Vector3 origin = new Vector3(screenPoint.x, screenPoint.y, 0);
+			Vector3 direction = Vector3.forward;
+			if (cam != null)
+			{
+				// The camera's ray through that pixel (perspective or orthographic).
+				float x = 2 * screenPoint.x / Mathf.Max(1, cam.pixelWidth) - 1;
+				float y = 2 * screenPoint.y / Mathf.Max(1, cam.pixelHeight) - 1;
+				float aspect = (float)cam.pixelWidth / Mathf.Max(1, cam.pixelHeight);
+				Transform view = cam.transform;
+				if (cam.orthographic)
+				{
+					origin = view.position + view.rotation * new Vector3(x * cam.orthographicSize * aspect, y * cam.orthographicSize, 0);
+					direction = view.forward;
+				}
+				else
+				{
+					float tan = Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
+					origin = view.position;
+					direction = (view.rotation * new Vector3(x * tan * aspect, y * tan, 1)).normalized;
+				}
+			}
+			Vector3 normal = rect.rotation * Vector3.back;
+			float denominator = Vector3.Dot(direction, normal);
+			if (Mathf.Abs(denominator) < 1e-6f)
+			{
+				return false;
+			}
+			float distance = Vector3.Dot(rect.position - origin, normal) / denominator;
+			Vector3 local = rect.InverseTransformPoint(origin + direction * distance);
+			localPoint = new Vector2(local.x, local.y);
+			return true;
+		}
+
+		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
+
+		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+		{
+			return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local) && rect.rect.Contains(local);
+		}
+	}
+
+	public enum RenderMode
+	{
+		ScreenSpaceOverlay,
+		ScreenSpaceCamera,
+		WorldSpace
+	}
+
+	[RequireComponent(typeof(RectTransform))]
+	public sealed class Canvas : Behaviour
+	{
+		[SerializeField] private RenderMode m_RenderMode;
+		[SerializeField] private Camera m_Camera;
+		[SerializeField] private int m_SortingOrder;
+		[SerializeField] private bool m_OverrideSorting;
+		[SerializeField] private bool m_PixelPerfect;
+		[SerializeField] private float m_PlaneDistance = 100;
+		[SerializeField] private float m_ScaleFactor = 1;
+
+		public RenderMode renderMode
+		{
+			get => m_RenderMode;
+			set => m_RenderMode = value;
+		}
+
+		public Camera worldCamera
+		{
+			get => m_Camera;
+			set => m_Camera = value;
+		}
+
+		public int sortingOrder
+		{
+			get => m_SortingOrder;
+			set => m_SortingOrder = value;
+		}
+
+		public bool overrideSorting
+		{
+			get => m_OverrideSorting;
+			set => m_OverrideSorting = value;
+		}
+
+		public bool pixelPerfect
+		{
+			get => m_PixelPerfect;
+			set => m_PixelPerfect = value;
+		}
+
+		public float planeDistance
+		{
+			get => m_PlaneDistance;
+			set => m_PlaneDistance = value;
+		}
+
+		public float scaleFactor
+		{
+			get => m_ScaleFactor;
+			set => m_ScaleFactor = value;
+		}
+
+		public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
+
+		public Canvas rootCanvas
+		{
+			get
+			{
+				Canvas root = this;
+				foreach (Canvas canvas in GetComponentsInParent<Canvas>())
+				{
+					root = canvas;
+				}
+				return root;
+			}
+		}
+
+		public static void ForceUpdateCanvases()
+		{
+		}
+	}
+
+	public sealed class CanvasGroup : Behaviour
+	{
+		[SerializeField] private float m_Alpha = 1;
+		[SerializeField] private bool m_Interactable = true;
+		[SerializeField] private bool m_BlocksRaycasts = true;
+		[SerializeField] private bool m_IgnoreParentGroups;
+
+		public float alpha
+		{
+			get => m_Alpha;
+			set => m_Alpha = Mathf.Clamp01(value);
+		}
+
+		public bool interactable
+		{
+			get => m_Interactable;
+			set => m_Interactable = value;
+		}
+
+		public bool blocksRaycasts
+		{
+			get => m_BlocksRaycasts;
+			set => m_BlocksRaycasts = value;
+		}
+
+		public bool ignoreParentGroups
+		{
+			get => m_IgnoreParentGroups;
+			set => m_IgnoreParentGroups = value;
+		}
+	}
+
+	public sealed class CanvasRenderer : Component
+	{
+		private float alpha = 1;
+		private Color color = Color.white;
+
+		public bool cull { get; set; }
+
+		public void SetAlpha(float value) => alpha = value;
+
+		public float GetAlpha() => alpha;
+
+		public void SetColor(Color value) => color = value;
+
+		public Color GetColor() => color;
+	}
+}

@@ -1,0 +1,290 @@
+// Stand-in for Unity's video player (UnityEngine.Video): nothing is decoded; playback time runs with the host loop and the events are raised.
+using System;
+
+namespace UnityEngine.Video
+{
+	public enum VideoSource
+	{
+		VideoClip = 0,
+		Url = 1
+	}
+
+	public enum VideoRenderMode
+	{
+		CameraFarPlane = 0,
+		CameraNearPlane = 1,
+		RenderTexture = 2,
+		MaterialOverride = 3,
+		APIOnly = 4
+	}
+
+	public enum VideoAspectRatio
+	{
+		NoScaling = 0,
+		FitVertically = 1,
+		FitHorizontally = 2,
+		FitInside = 3,
+		FitOutside = 4,
+		Stretch = 5
+	}
+
+	public enum VideoAudioOutputMode
+	{
+		None = 0,
+		AudioSource = 1,
+		Direct = 2,
+		APIOnly = 3
+	}
+
+	public enum VideoTimeReference
+	{
+		Freerun = 0,
+		InternalTime = 1,
+		ExternalTime = 2
+	}
+
+	public enum VideoTimeUpdateMode
+	{
+		DSPTime = 1,
+		GameTime = 2,
+		UnscaledGameTime = 3
+	}
+
+	public class VideoClip : Object
+	{
+		public double length;
+		public double frameRate = 30d;
+		public uint width = 1920;
+		public uint height = 1080;
+		public string originalPath = string.Empty;
+
+		public ulong frameCount => (ulong)Math.Round(length * frameRate);
+	}
+
+	public class VideoPlayer : Behaviour
+	{
+		public delegate void EventHandler(VideoPlayer source);
+		public delegate void ErrorEventHandler(VideoPlayer source, string message);
+		public delegate void FrameReadyEventHandler(VideoPlayer source, long frameIdx);
+		public delegate void TimeEventHandler(VideoPlayer source, double seconds);
+
+		[SerializeField] private VideoClip m_Clip;
+		[SerializeField] private string m_Url = string.Empty;
+		public VideoSource source = VideoSource.VideoClip;
+		public bool playOnAwake = true;
+		public bool waitForFirstFrame = true;
+		public bool skipOnDrop = true;
+		public bool isLooping;
+		public float playbackSpeed = 1f;
+		public VideoRenderMode renderMode = VideoRenderMode.MaterialOverride;
+		public RenderTexture targetTexture;
+		public Camera targetCamera;
+		public VideoAspectRatio aspectRatio = VideoAspectRatio.FitHorizontally;
+		public VideoAudioOutputMode audioOutputMode = VideoAudioOutputMode.AudioSource;
+		public VideoTimeReference timeReference = VideoTimeReference.Freerun;
+		public VideoTimeUpdateMode timeUpdateMode = VideoTimeUpdateMode.GameTime;
+		public double externalReferenceTime;
+		public bool sendFrameReadyEvents;
+
+		private double m_Time;
+		private bool playing;
+		private bool pausedState;
+		private bool prepared;
+		private bool preparePending;
+		private bool seekPending;
+		private float[] volumes = new float[8] { 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f };
+		private bool[] mutes = new bool[8];
+
+		public event EventHandler prepareCompleted;
+		public event EventHandler loopPointReached;
+		public event EventHandler started;
+		public event EventHandler seekCompleted;
+		public event ErrorEventHandler errorReceived;
+		public event FrameReadyEventHandler frameReady;
+
+		public VideoClip clip
+		{
+			get => m_Clip;
+			set
+			{
+				if (m_Clip == value)
+				{
+					return;
+				}
+				m_Clip = value;
+				ResetSource();
+			}
+		}
+
+		public string url
+		{
+			get => m_Url;
+			set
+			{
+				m_Url = value ?? string.Empty;
+				ResetSource();
+			}
+		}
+
+		public bool isPlaying => playing;
+		public bool isPaused => pausedState;
+		public bool isPrepared => prepared;
+		public bool canSetTime => true;
+		public bool canStep => true;
+		public double length => HasSource && m_Clip != null ? m_Clip.length : 0d;
+		public double frameRate => m_Clip != null ? m_Clip.frameRate : 0d;
+		public ulong frameCount => m_Clip != null ? m_Clip.frameCount : 0UL;
+		public uint width => m_Clip != null ? m_Clip.width : 0U;
+		public uint height => m_Clip != null ? m_Clip.height : 0U;
+		public double clockTime => m_Time;
+		public ushort audioTrackCount => 1;
+
+		public double time
+		{
+			get => m_Time;
+			set
+			{
+				m_Time = Math.Max(0d, value);
+				seekPending = true;
+			}
+		}
+
+		public long frame
+		{
+			get => (long)Math.Floor(m_Time * frameRate);
+			set => time = frameRate > 0d ? value / frameRate : 0d;
+		}
+
+		private bool HasSource => source == VideoSource.Url ? !string.IsNullOrEmpty(m_Url) : m_Clip != null;
+
+		private void OnEnable()
+		{
+			if (playOnAwake && HasSource)
+			{
+				Play();
+			}
+		}
+
+		private void OnDisable()
+		{
+			Stop();
+		}
+
+		// Preparing completes on the next frame, as the decoder would.
+		public void Prepare()
+		{
+			if (!HasSource)
+			{
+				errorReceived?.Invoke(this, "No video source set.");
+				return;
+			}
+			if (!prepared)
+			{
+				preparePending = true;
+			}
+		}
+
+		public void Play()
+		{
+			if (!HasSource)
+			{
+				return;
+			}
+			if (!prepared)
+			{
+				preparePending = true;
+			}
+			bool wasPlaying = playing;
+			playing = true;
+			pausedState = false;
+			if (!wasPlaying)
+			{
+				started?.Invoke(this);
+			}
+		}
+
+		public void Pause()
+		{
+			if (!HasSource)
+			{
+				return;
+			}
+			if (!prepared)
+			{
+				preparePending = true;
+			}
+			playing = false;
+			pausedState = true;
+		}
+
+		public void Stop()
+		{
+			playing = false;
+			pausedState = false;
+			prepared = false;
+			preparePending = false;
+			m_Time = 0d;
+		}
+
+		public void StepForward()
+		{
+			time = m_Time + (frameRate > 0d ? 1d / frameRate : 0d);
+		}
+
+		public void SetDirectAudioVolume(ushort trackIndex, float volume) => volumes[trackIndex % 8] = volume;
+		public float GetDirectAudioVolume(ushort trackIndex) => volumes[trackIndex % 8];
+		public void SetDirectAudioMute(ushort trackIndex, bool mute) => mutes[trackIndex % 8] = mute;
+		public bool GetDirectAudioMute(ushort trackIndex) => mutes[trackIndex % 8];
+		public void EnableAudioTrack(ushort trackIndex, bool enabled) => mutes[trackIndex % 8] = !enabled;
+
+		private void ResetSource()
+		{
+			bool wasPlaying = playing;
+			Stop();
+			if (wasPlaying && HasSource)
+			{
+				Play();
+			}
+		}
+
+		private void Update()
+		{
+			if (preparePending)
+			{
+				preparePending = false;
+				prepared = true;
+				prepareCompleted?.Invoke(this);
+			}
+			if (seekPending)
+			{
+				seekPending = false;
+				seekCompleted?.Invoke(this);
+			}
+			if (!playing || !prepared)
+			{
+				return;
+			}
+			// The decoder runs on real time; the game matches it to the time scale through playbackSpeed.
+			double dt = Time.unscaledDeltaTime;
+			m_Time = timeReference == VideoTimeReference.ExternalTime ? externalReferenceTime : m_Time + dt * playbackSpeed;
+			if (sendFrameReadyEvents)
+			{
+				frameReady?.Invoke(this, frame);
+			}
+			double end = length;
+			if (m_Time >= end)
+			{
+				if (isLooping)
+				{
+					m_Time = end > 0d ? m_Time % end : 0d;
+				}
+				else
+				{
+					m_Time = end;
+					playing = false;
+				}
+				loopPointReached?.Invoke(this);
+			}
+		}
+	}
+}
