@@ -2,7 +2,6 @@ using FMOD.Studio;
 using FMODUnity;
 using ObraNex.ENA4.Rendering;
 using ObraNex.ENA4.UI;
-using ObraNex.ENA4.Utility;
 using NaughtyAttributes;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

@@ -88,6 +88,20 @@ namespace ObraNex.ENA4
             /// </summary>
             public bool UseFallbackAction => useFallbackAction;
             public int FallbackAction => fallbackAction;
+
+            /// <summary>
+            /// Never hides every action and Always shows every action; Dynamic shows an action not
+            /// yet cleared whose prerequisites hold. Tutorial actions also need the tutorial guides
+            /// preference.
+            /// </summary>
+            public bool GetShouldDisplay()
+            {
+                UserInputPreferences preferences = Preferences.Current.input;
+                if (preferences.inputGuideContext == DisplayContext.Never || (category == Category.Tutorial && !preferences.showTutorialInputGuides))
+                    return false;
+                bool isCleared = !string.IsNullOrWhiteSpace(saveKey) && SaveFile.CurrentSave.GetStruct(DataType.InputGuide, saveKey, false);
+                return preferences.inputGuideContext == DisplayContext.Always || (!isCleared && Array.TrueForAll(prerequisites ?? Array.Empty<Prerequisite>(), prerequisite => prerequisite.IsFulfilled));
+            }
         }
 
         public enum Category

@@ -253,7 +253,7 @@ namespace ObraNex.ENA4
 		}
 		
 		[Pure]
-		public static float ExponentialDecay(float a, float b, float decay, float deltaTime)
+		public static float ExponentialDecay(this float a, float b, float decay, float deltaTime)
 		{
 			// Frame-rate independent easing: with decay 10 over 0.1 s, about 37% of the gap stays.
 			return b + (a - b) * Mathf.Exp(-decay * deltaTime);
@@ -266,12 +266,12 @@ namespace ObraNex.ENA4
 		}
 		
 		[Pure]
-		public static Vector3 ExponentialDecay(Vector3 a, Vector3 b, float decay, float deltaTime)
+		public static Vector3 ExponentialDecay(this Vector3 a, Vector3 b, float decay, float deltaTime)
 		{
 			return b + (a - b) * Mathf.Exp(-decay * deltaTime);
 		}
 		
-		public static Color ExponentialDecay(Color a, Color b, float decay, float deltaTime, bool maintainAlpha = true)
+		public static Color ExponentialDecay(this Color a, Color b, float decay, float deltaTime, bool maintainAlpha = true)
 		{
 			var newColor = b + (a - b) * Mathf.Exp(-decay * deltaTime);
 			// By default the start alpha is kept and only the RGB eases.

@@ -138,7 +138,7 @@ namespace ObraNex.ENA4.UI
 				return;
 			}
 
-			backgroundImage.color = backgroundImage.color.ExponentialDecay(backgroundColor, 20f, Time.deltaTime, forceComplete: false);
+			backgroundImage.color = backgroundImage.color.ExponentialDecay(backgroundColor, 20f, Time.deltaTime, maintainAlpha: false);
 
 			if (player.GetButtonDown(RewiredConsts.Action.UIOverlayLeft))
 				SetPreviousCandidate();

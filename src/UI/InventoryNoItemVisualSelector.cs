@@ -47,7 +47,7 @@ namespace ObraNex.ENA4.UI
 			if (hasInitialized) return;
 			
 			// Shuffles the serialized array in place, once per instance.
-			var random = new Random(SaveRandomizer.IdentifyHash(SaveRandomizerHashes.HardwareHash, SaveRandomizerKey));
+			var random = new System.Random(SaveRandomizer.IdentifyHash(SaveRandomizerHashes.HardwareHash, SaveRandomizerKey));
 
 			for (int i = 0; i < sprites.Length; i++)
 			{

@@ -112,7 +112,7 @@ namespace ObraNex.ENA4.UI
 			return true;
 		}
 
-		private void TabGroupOnItemChanged(LMirman.Utilities.UI.Tab tab)
+		private void TabGroupOnItemChanged(Tab tab)
 		{
 			preview.SetTabInfo((PanelName)Mathf.Clamp(tabGroup.CurrentIndex, 0, (int)PanelName.DialogueHistory));
 		}

@@ -3,7 +3,6 @@ using DG.Tweening;
 using FMOD.Studio;
 using FMODUnity;
 using ObraNex.ENA4.Audio;
-using ObraNex.ENA4.Visuals;
 using LMirman.Utilities.UI;
 using NaughtyAttributes;
 using UnityEngine;

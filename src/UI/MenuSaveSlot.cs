@@ -364,7 +364,7 @@ namespace ObraNex.ENA4.UI
                 $"Вы уверены, что хотите <color=#FF5C5C>сбросить</color> файл сохранения #{index + 1}?" + $"\n\n" + $"<i><color=#F8DE7E>Это действие необратимо.</color><i>",
                 "<color=#FF5C5C>Сбросить</color>",
                 "Отменить",
-                radius: 2.5f
+                holdSeconds: 2.5f
             ), Resources.Load<GameObject>("UI/Confirmation Window"), GetComponentInParent<Canvas>());
         }
 
@@ -378,7 +378,7 @@ namespace ObraNex.ENA4.UI
                 $"Пожалуйста, сбросьте файл сохранения, чтобы перезапустить игру, или вернитесь позже, когда сможете исследовать больше.",
                 "Понятно",
                 string.Empty,
-                radius: 0f
+                holdSeconds: 0f
             ), Resources.Load<GameObject>("UI/Confirmation Window"), GetComponentInParent<Canvas>());
         }
 

@@ -17,7 +17,9 @@ public class PivotedLayoutElement : MonoBehaviour
 		None,
 		ScaleHeightToParent,
 		ScaleToSpriteSize,
-		ScaleHeightToCustomHeight
+		ScaleHeightToCustomHeight,
+		Screen,
+		Letterbox
 	}
 
 	[SerializeField, Tooltip("The mechanism by which the image is automatically scaled and moved.")] 
@@ -141,6 +143,12 @@ public class PivotedLayoutElement : MonoBehaviour
 				// when no root CanvasScaler exists.
 				float unitSize = usePixelsPerUnit ? ppu / image.sprite.pixelsPerUnit : 1; //hack
 				SetSpriteByRect(customPixelRatio * unitSize);
+				break;
+			case ScalingMode.Screen:
+			case ScalingMode.Letterbox:
+				// Fills the root canvas's height, or the height inside the letterbox bars.
+				Rect screenRect = rectTransform.root.GetComponent<RectTransform>().rect;
+				SetSpriteByHeight(scalingMode == ScalingMode.Screen ? screenRect.height : LetterboxFilter.GetOutputSize(screenRect, screenRect.size, false).y);
 				break;
 			case ScalingMode.None:
 				tracker.Add(this, rectTransform, DrivenTransformProperties.Pivot | DrivenTransformProperties.SizeDelta);

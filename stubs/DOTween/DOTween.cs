@@ -56,46 +56,6 @@ namespace DG.Tweening
 			return count;
 		}
 
-		public static int KillAll(bool complete = false)
-		{
-			int count = 0;
-			foreach (Tween tween in TweenManager.All)
-			{
-				if (tween.active)
-				{
-					tween.Kill(complete);
-					count++;
-				}
-			}
-			return count;
-		}
-
-		public static int Complete(object targetOrId)
-		{
-			int count = 0;
-			foreach (Tween tween in TweenManager.All)
-			{
-				if (tween.active && Matches(tween, targetOrId))
-				{
-					tween.Complete();
-					count++;
-				}
-			}
-			return count;
-		}
-
-		public static bool IsTweening(object targetOrId)
-		{
-			foreach (Tween tween in TweenManager.All)
-			{
-				if (tween.active && tween.playing && Matches(tween, targetOrId))
-				{
-					return true;
-				}
-			}
-			return false;
-		}
-
 		private static bool Matches(Tween tween, object targetOrId)
 		{
 			return targetOrId != null && (Equals(tween.target, targetOrId) || Equals(tween.id, targetOrId));
@@ -234,35 +194,10 @@ namespace DG.Tweening
 			return t;
 		}
 
-		public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
-		{
-			t.onStart = action;
-			return t;
-		}
 
-		public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween
-		{
-			t.onPlay = action;
-			return t;
-		}
 
-		public static T OnPause<T>(this T t, TweenCallback action) where T : Tween
-		{
-			t.onPause = action;
-			return t;
-		}
 
-		public static T OnRewind<T>(this T t, TweenCallback action) where T : Tween
-		{
-			t.onRewind = action;
-			return t;
-		}
 
-		public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween
-		{
-			t.onStepComplete = action;
-			return t;
-		}
 	}
 
 	public static class TweenExtensions
@@ -270,19 +205,6 @@ namespace DG.Tweening
 		public static bool IsActive(this Tween t) => t != null && t.active;
 
 		public static bool IsPlaying(this Tween t) => t != null && t.active && t.playing;
-
-		public static bool IsComplete(this Tween t) => t != null && t.active && t.complete;
-
-		public static float Duration(this Tween t, bool includeLoops = true) => includeLoops ? t.TotalDuration : t.duration;
-
-		public static float Elapsed(this Tween t, bool includeLoops = true)
-		{
-			if (includeLoops || t.duration <= 0f)
-			{
-				return t.fullPosition;
-			}
-			return t.fullPosition % t.duration;
-		}
 
 		public static void Kill(this Tween t, bool complete = false)
 		{
@@ -313,7 +235,6 @@ namespace DG.Tweening
 			if (t != null && t.active && !t.playing)
 			{
 				t.playing = true;
-				t.onPlay?.Invoke();
 			}
 			return t;
 		}
@@ -323,21 +244,8 @@ namespace DG.Tweening
 			if (t != null && t.active && t.playing)
 			{
 				t.playing = false;
-				t.onPause?.Invoke();
 			}
 			return t;
-		}
-
-		public static void TogglePause(this Tween t)
-		{
-			if (t.IsPlaying())
-			{
-				t.Pause();
-			}
-			else
-			{
-				t.Play();
-			}
 		}
 
 		public static void Restart(this Tween t, bool includeDelay = true, float changeDelayTo = -1f)
@@ -351,7 +259,6 @@ namespace DG.Tweening
 				t.delay = changeDelayTo;
 			}
 			t.DoRewind(includeDelay);
-			t.Play();
 			t.playing = true;
 		}
 
@@ -383,17 +290,6 @@ namespace DG.Tweening
 			}
 			t.backwards = true;
 			t.Play();
-		}
-
-		public static void Goto(this Tween t, float to, bool andPlay = false)
-		{
-			if (t == null || !t.active)
-			{
-				return;
-			}
-			t.delayLeft = 0f;
-			t.Goto(to, false);
-			t.playing = andPlay;
 		}
 	}
 

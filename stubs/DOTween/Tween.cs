@@ -11,14 +11,9 @@ namespace DG.Tweening
 		public float timeScale = 1f;
 		public object id;
 		public object target;
-		public TweenCallback onPlay;
-		public TweenCallback onPause;
-		public TweenCallback onRewind;
 		public TweenCallback onUpdate;
-		public TweenCallback onStepComplete;
 		public TweenCallback onComplete;
 		public TweenCallback onKill;
-		internal TweenCallback onStart;
 
 		internal float duration;
 		internal float delay;
@@ -37,7 +32,6 @@ namespace DG.Tweening
 		internal bool isRelative;
 		internal float fullPosition;
 		internal float delayLeft;
-		private int lastLoop;
 
 		internal float TotalDuration => loops < 0 ? float.PositiveInfinity : duration * loops;
 
@@ -83,10 +77,6 @@ namespace DG.Tweening
 			{
 				started = true;
 				Startup();
-				if (events)
-				{
-					onStart?.Invoke();
-				}
 			}
 			float total = TotalDuration;
 			bool atEnd = position >= total;
@@ -126,11 +116,6 @@ namespace DG.Tweening
 				return;
 			}
 			onUpdate?.Invoke();
-			if (loop != lastLoop && !atEnd)
-			{
-				lastLoop = loop;
-				onStepComplete?.Invoke();
-			}
 			if (!atEnd)
 			{
 				complete = false;
@@ -142,7 +127,6 @@ namespace DG.Tweening
 				{
 					playing = false;
 				}
-				onStepComplete?.Invoke();
 				onComplete?.Invoke();
 				if (autoKill && !inSequence)
 				{
@@ -152,7 +136,6 @@ namespace DG.Tweening
 			else if (atStart && backwards && playing && !inSequence)
 			{
 				playing = false;
-				onRewind?.Invoke();
 			}
 		}
 
@@ -181,7 +164,6 @@ namespace DG.Tweening
 		{
 			backwards = false;
 			complete = false;
-			lastLoop = 0;
 			delayLeft = includeDelay ? delay : 0f;
 			OnRestart();
 			if (started)

@@ -108,11 +108,11 @@ namespace UnityEngine
 		private RuntimeAnimatorController controller;
 		private readonly Dictionary<int, object> values = new Dictionary<int, object>();
 		private readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
-		private RuntimeAnimatorController.State state;
-		private int stateHash;
-		private string stateName = string.Empty;
-		private float stateTime;
-		private bool entered;
+		[NonSerialized] private RuntimeAnimatorController.State state;
+		[NonSerialized] private int stateHash;
+		[NonSerialized] private string stateName = string.Empty;
+		[NonSerialized] private float stateTime;
+		[NonSerialized] private bool entered;
 
 		public float speed = 1f;
 		public bool keepAnimatorStateOnDisable;
@@ -155,17 +155,37 @@ namespace UnityEngine
 		public void SetFloat(int id, float value) => values[id] = value;
 		public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
 		public float GetFloat(string name) => GetFloat(StringToHash(name));
-		public float GetFloat(int id) => values.TryGetValue(id, out object v) ? Convert.ToSingle(v) : 0f;
+		public float GetFloat(int id) => Convert.ToSingle(Value(id, 0f));
 
 		public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
 		public void SetInteger(int id, int value) => values[id] = value;
 		public int GetInteger(string name) => GetInteger(StringToHash(name));
-		public int GetInteger(int id) => values.TryGetValue(id, out object v) ? Convert.ToInt32(v) : 0;
+		public int GetInteger(int id) => Convert.ToInt32(Value(id, 0));
 
 		public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
 		public void SetBool(int id, bool value) => values[id] = value;
 		public bool GetBool(string name) => GetBool(StringToHash(name));
-		public bool GetBool(int id) => values.TryGetValue(id, out object v) && v is bool b && b;
+		public bool GetBool(int id) => Value(id, false) is bool b && b;
+
+		// The value set, else the controller's default for that parameter.
+		private object Value(int id, object fallback)
+		{
+			if (values.TryGetValue(id, out object v))
+			{
+				return v;
+			}
+			if (controller != null)
+			{
+				foreach (AnimatorControllerParameter p in controller.parameters)
+				{
+					if (p.nameHash == id)
+					{
+						return p.type == AnimatorControllerParameterType.Float ? p.defaultFloat : p.type == AnimatorControllerParameterType.Int ? p.defaultInt : (object)(p.type == AnimatorControllerParameterType.Bool && p.defaultBool);
+					}
+				}
+			}
+			return fallback;
+		}
 
 		public void SetTrigger(string name) => SetTrigger(StringToHash(name));
 		public void SetTrigger(int id) => values[id] = true;

@@ -18,7 +18,6 @@ namespace UnityEngine
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
 		public static event Action quitting;
-		public static event Func<bool> wantsToQuit;
 		public static event Action<bool> focusChanged;
 		public static event LogCallback logMessageReceived;
 
@@ -26,39 +25,17 @@ namespace UnityEngine
 
 		public static bool isEditor => false;
 
-		public static bool isBatchMode => true;
-
-		public static bool isFocused { get; private set; } = true;
-
-		public static bool runInBackground { get; set; } = true;
+		public static bool isFocused => true;
 
 		public static int targetFrameRate { get; set; } = -1;
 
 		public static string version { get; set; } = "1.0.0";
-
-		public static string unityVersion => "2021.3.0f1";
-
-		public static string productName { get; set; } = "Game";
-
-		public static string companyName { get; set; } = "ObraNex";
-
-		public static string identifier { get; set; } = "com.ObraNex.Game";
 
 		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 
 		public static string dataPath => AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
 
 		public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-
-		public static string temporaryCachePath
-		{
-			get
-			{
-				string path = Path.Combine(Path.GetTempPath(), "game-cache");
-				Directory.CreateDirectory(path);
-				return path;
-			}
-		}
 
 		public static string persistentDataPath
 		{
@@ -81,16 +58,6 @@ namespace UnityEngine
 
 		public static void Quit(int exitCode)
 		{
-			if (wantsToQuit != null)
-			{
-				foreach (Func<bool> handler in wantsToQuit.GetInvocationList())
-				{
-					if (!handler())
-					{
-						return;
-					}
-				}
-			}
 			EngineHost.SendApplicationQuit();
 			quitting?.Invoke();
 			EngineHost.Running = false;
@@ -101,16 +68,6 @@ namespace UnityEngine
 			Debug.Log($"[Application.OpenURL] {url}");
 		}
 
-		internal static void SetFocus(bool focus)
-		{
-			if (isFocused == focus)
-			{
-				return;
-			}
-			isFocused = focus;
-			focusChanged?.Invoke(focus);
-		}
-
 		internal static void RaiseLog(string message, string stackTrace, LogType type)
 		{
 			logMessageReceived?.Invoke(message, stackTrace, type);
@@ -119,17 +76,13 @@ namespace UnityEngine
 		internal static void ResetEvents()
 		{
 			quitting = null;
-			wantsToQuit = null;
 			focusChanged = null;
 			logMessageReceived = null;
-			isFocused = true;
 		}
 	}
 
 	public static class Debug
 	{
-		public static bool isDebugBuild => false;
-
 		private static string Text(object message)
 		{
 			return message == null ? "Null" : message.ToString();
@@ -162,11 +115,6 @@ namespace UnityEngine
 			Write(Text(message), LogType.Log);
 		}
 
-		public static void LogFormat(string format, params object[] args)
-		{
-			Write(string.Format(format, args), LogType.Log);
-		}
-
 		public static void LogWarning(object message)
 		{
 			Write(Text(message), LogType.Warning);
@@ -177,11 +125,6 @@ namespace UnityEngine
 			Write(Text(message), LogType.Warning);
 		}
 
-		public static void LogWarningFormat(string format, params object[] args)
-		{
-			Write(string.Format(format, args), LogType.Warning);
-		}
-
 		public static void LogError(object message)
 		{
 			Write(Text(message), LogType.Error);
@@ -190,11 +133,6 @@ namespace UnityEngine
 		public static void LogError(object message, Object context)
 		{
 			Write(Text(message), LogType.Error);
-		}
-
-		public static void LogErrorFormat(string format, params object[] args)
-		{
-			Write(string.Format(format, args), LogType.Error);
 		}
 
 		public static void LogException(Exception exception)
@@ -244,8 +182,5 @@ namespace UnityEngine
 		{
 		}
 
-		public static void Break()
-		{
-		}
 	}
 }

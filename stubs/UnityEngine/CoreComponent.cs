@@ -39,11 +39,6 @@ namespace UnityEngine
 			return m_GameObject.GetComponent(type);
 		}
 
-		public Component GetComponent(string type)
-		{
-			return m_GameObject.GetComponent(type);
-		}
-
 		public bool TryGetComponent<T>(out T component)
 		{
 			return m_GameObject.TryGetComponent(out component);
@@ -134,47 +129,12 @@ namespace UnityEngine
 			return m_GameObject.GetComponentsInParent<T>(includeInactive);
 		}
 
-		public void SendMessage(string methodName)
-		{
-			m_GameObject.SendMessage(methodName);
-		}
-
-		public void SendMessage(string methodName, object value)
-		{
-			m_GameObject.SendMessage(methodName, value);
-		}
-
-		public void SendMessage(string methodName, SendMessageOptions options)
-		{
-			m_GameObject.SendMessage(methodName, options);
-		}
-
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			m_GameObject.SendMessage(methodName, value, options);
 		}
 
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			m_GameObject.SendMessageUpwards(methodName, value, options);
-		}
-
-		public void BroadcastMessage(string methodName)
-		{
-			m_GameObject.BroadcastMessage(methodName);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter)
-		{
-			m_GameObject.BroadcastMessage(methodName, parameter);
-		}
-
-		public void BroadcastMessage(string methodName, SendMessageOptions options)
-		{
-			m_GameObject.BroadcastMessage(methodName, options);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			m_GameObject.BroadcastMessage(methodName, parameter, options);
 		}
@@ -208,13 +168,6 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		public bool useGUILayout { get; set; } = true;
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			if (routine == null)
@@ -273,35 +226,11 @@ namespace UnityEngine
 			EngineHost.StopCoroutines(this, null, null);
 		}
 
-		public void Invoke(string methodName, float time)
-		{
-			EngineHost.AddInvoke(this, methodName, time, -1f);
-		}
-
 		public void InvokeRepeating(string methodName, float time, float repeatRate)
 		{
 			EngineHost.AddInvoke(this, methodName, time, repeatRate);
 		}
 
-		public void CancelInvoke()
-		{
-			EngineHost.CancelInvoke(this, null);
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			EngineHost.CancelInvoke(this, methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return EngineHost.IsInvoking(this, null);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return EngineHost.IsInvoking(this, methodName);
-		}
 	}
 
 	public class ScriptableObject : Object

@@ -77,9 +77,9 @@ namespace UnityEngine
 			{
 				if (m_WaitUntilTime < 0d)
 				{
-					m_WaitUntilTime = Time.realtimeSinceStartupAsDouble + waitTime;
+					m_WaitUntilTime = Time.s_UnscaledTime + waitTime;
 				}
-				bool wait = Time.realtimeSinceStartupAsDouble < m_WaitUntilTime;
+				bool wait = Time.s_UnscaledTime < m_WaitUntilTime;
 				if (!wait)
 				{
 					Reset();
@@ -125,8 +125,6 @@ namespace UnityEngine
 		public bool isDone { get; private set; }
 
 		public float progress { get; internal set; }
-
-		public int priority { get; set; }
 
 		public bool allowSceneActivation { get; set; } = true;
 

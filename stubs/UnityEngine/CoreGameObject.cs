@@ -80,8 +80,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool isStatic { get; set; }
-
 		public string tag
 		{
 			get => m_Tag;
@@ -179,18 +177,6 @@ namespace UnityEngine
 			foreach (Component component in m_Components)
 			{
 				if (type.IsInstanceOfType(component))
-				{
-					return component;
-				}
-			}
-			return null;
-		}
-
-		public Component GetComponent(string type)
-		{
-			foreach (Component component in m_Components)
-			{
-				if (component.GetType().Name == type || component.GetType().FullName == type)
 				{
 					return component;
 				}
@@ -415,22 +401,7 @@ namespace UnityEngine
 			return results.ToArray();
 		}
 
-		public void SendMessage(string methodName)
-		{
-			SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessage(string methodName, object value)
-		{
-			SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessage(string methodName, SendMessageOptions options)
-		{
-			SendMessage(methodName, null, options);
-		}
-
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			bool received = EngineHost.SendMessageTo(this, methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
@@ -439,35 +410,7 @@ namespace UnityEngine
 			}
 		}
 
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			bool received = false;
-			for (Transform t = m_Transform; (object)t != null; t = t.m_Parent)
-			{
-				received |= EngineHost.SendMessageTo(t.m_GameObject, methodName, value);
-			}
-			if (!received && options == SendMessageOptions.RequireReceiver)
-			{
-				Debug.LogError($"SendMessage {methodName} has no receiver!");
-			}
-		}
-
-		public void BroadcastMessage(string methodName)
-		{
-			BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter)
-		{
-			BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-		}
-
-		public void BroadcastMessage(string methodName, SendMessageOptions options)
-		{
-			BroadcastMessage(methodName, null, options);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			bool received = Broadcast(methodName, parameter);
 			if (!received && options == SendMessageOptions.RequireReceiver)
@@ -544,23 +487,6 @@ namespace UnityEngine
 			foreach (GameObject go in EngineHost.LiveGameObjects())
 			{
 				if (go.name == name && go.activeInHierarchy)
-				{
-					return go;
-				}
-			}
-			return null;
-		}
-
-		public static GameObject FindWithTag(string tag)
-		{
-			return FindGameObjectWithTag(tag);
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			foreach (GameObject go in EngineHost.LiveGameObjects())
-			{
-				if (go.m_Tag == tag && go.activeInHierarchy)
 				{
 					return go;
 				}

@@ -5,24 +5,13 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-	public enum FindObjectsSortMode
-	{
-		None = 0,
-		InstanceID = 1
-	}
-
-	public enum FindObjectsInactive
-	{
-		Exclude = 0,
-		Include = 1
-	}
-
 	public class Object
 	{
 		private static int s_NextId;
 		internal readonly int m_InstanceId;
 		internal bool m_Destroyed;
 		internal bool m_Destroying;
+		internal bool m_IsAsset;
 		private string m_Name = string.Empty;
 
 		public HideFlags hideFlags { get; set; }
@@ -232,16 +221,6 @@ namespace UnityEngine
 			return result;
 		}
 
-		public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
-		{
-			return FindObjectsOfType<T>(false);
-		}
-
-		public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
-		{
-			return FindObjectsOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
-		}
-
 		public static T FindObjectOfType<T>() where T : Object
 		{
 			return (T)FindObjectOfType(typeof(T), false);
@@ -257,19 +236,5 @@ namespace UnityEngine
 			return (T)FindObjectOfType(typeof(T), false);
 		}
 
-		public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-		{
-			return (T)FindObjectOfType(typeof(T), findObjectsInactive == FindObjectsInactive.Include);
-		}
-
-		public static T FindFirstObjectByType<T>() where T : Object
-		{
-			return (T)FindObjectOfType(typeof(T), false);
-		}
-
-		public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-		{
-			return (T)FindObjectOfType(typeof(T), findObjectsInactive == FindObjectsInactive.Include);
-		}
 	}
 }

@@ -52,8 +52,6 @@ namespace UnityEngine
 
 		public byte[] bytes => m_Bytes ??= System.Text.Encoding.UTF8.GetBytes(m_Text);
 
-		public long dataSize => bytes.LongLength;
-
 		public override string ToString()
 		{
 			return text;
@@ -193,6 +191,7 @@ namespace UnityEngine
 				? ScriptableObject.CreateUninitialized(type)
 				: (Object)SerializedFields.CreateObject(type);
 			asset.name = name;
+			asset.m_IsAsset = true;
 			(serializer ?? Serializer(null)).Populate(fields.CreateReader(), asset);
 			if (asset is ScriptableObject scriptable)
 			{
@@ -281,11 +280,6 @@ namespace UnityEngine
 			return result.ToArray();
 		}
 
-		public static Object[] LoadAll(string path)
-		{
-			return LoadAll(path, typeof(Object));
-		}
-
 		public static Object[] LoadAll(string path, Type systemTypeInstance)
 		{
 			List<Object> result = new List<Object>();
@@ -320,22 +314,5 @@ namespace UnityEngine
 			return result.ToArray();
 		}
 
-		public static void UnloadAsset(Object assetToUnload)
-		{
-			foreach (KeyValuePair<string, Object> entry in new List<KeyValuePair<string, Object>>(s_Cache))
-			{
-				if (ReferenceEquals(entry.Value, assetToUnload))
-				{
-					s_Cache.Remove(entry.Key);
-				}
-			}
-		}
-
-		public static AsyncOperation UnloadUnusedAssets()
-		{
-			AsyncOperation operation = new AsyncOperation();
-			operation.SetDone();
-			return operation;
-		}
 	}
 }

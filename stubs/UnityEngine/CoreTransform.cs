@@ -12,8 +12,6 @@ namespace UnityEngine
 		internal Transform m_Parent;
 		internal readonly List<Transform> m_Children = new List<Transform>();
 
-		public bool hasChanged { get; set; } = true;
-
 		internal void TakeOver(Transform old)
 		{
 			m_LocalPosition = old.m_LocalPosition;
@@ -35,7 +33,6 @@ namespace UnityEngine
 
 		private void Changed()
 		{
-			hasChanged = true;
 			OnTransformChanged();
 		}
 
@@ -91,11 +88,7 @@ namespace UnityEngine
 			set => localRotation = (object)m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value;
 		}
 
-		public Vector3 eulerAngles
-		{
-			get => rotation.eulerAngles;
-			set => rotation = Quaternion.Euler(value);
-		}
+		public Vector3 eulerAngles => rotation.eulerAngles;
 
 		public Vector3 lossyScale
 		{
@@ -109,23 +102,11 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector3 forward
-		{
-			get => rotation * Vector3.forward;
-			set => rotation = Quaternion.LookRotation(value);
-		}
+		public Vector3 forward => rotation * Vector3.forward;
 
-		public Vector3 right
-		{
-			get => rotation * Vector3.right;
-			set => rotation = Quaternion.FromToRotation(Vector3.right, value);
-		}
+		public Vector3 right => rotation * Vector3.right;
 
-		public Vector3 up
-		{
-			get => rotation * Vector3.up;
-			set => rotation = Quaternion.FromToRotation(Vector3.up, value);
-		}
+		public Vector3 up => rotation * Vector3.up;
 
 		public Matrix4x4 localToWorldMatrix => Matrix4x4.TRS(position, rotation, lossyScale);
 
@@ -227,28 +208,10 @@ namespace UnityEngine
 			this.rotation = rotation;
 		}
 
-		public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation)
-		{
-			m_LocalPosition = localPosition;
-			m_LocalRotation = localRotation;
-			Changed();
-		}
-
-		public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation)
-		{
-			position = this.position;
-			rotation = this.rotation;
-		}
-
 		public Vector3 TransformPoint(Vector3 point)
 		{
 			Vector3 result = m_LocalPosition + m_LocalRotation * Vector3.Scale(m_LocalScale, point);
 			return (object)m_Parent == null ? result : m_Parent.TransformPoint(result);
-		}
-
-		public Vector3 TransformPoint(float x, float y, float z)
-		{
-			return TransformPoint(new Vector3(x, y, z));
 		}
 
 		public Vector3 InverseTransformPoint(Vector3 point)
@@ -263,11 +226,6 @@ namespace UnityEngine
 			return rotation * direction;
 		}
 
-		public Vector3 TransformDirection(float x, float y, float z)
-		{
-			return TransformDirection(new Vector3(x, y, z));
-		}
-
 		public Vector3 InverseTransformDirection(Vector3 direction)
 		{
 			return Quaternion.Inverse(rotation) * direction;
@@ -277,33 +235,6 @@ namespace UnityEngine
 		{
 			Vector3 result = m_LocalRotation * Vector3.Scale(m_LocalScale, vector);
 			return (object)m_Parent == null ? result : m_Parent.TransformVector(result);
-		}
-
-		public Vector3 InverseTransformVector(Vector3 vector)
-		{
-			Vector3 local = (object)m_Parent == null ? vector : m_Parent.InverseTransformVector(vector);
-			Vector3 unrotated = Quaternion.Inverse(m_LocalRotation) * local;
-			return new Vector3(Div(unrotated.x, m_LocalScale.x), Div(unrotated.y, m_LocalScale.y), Div(unrotated.z, m_LocalScale.z));
-		}
-
-		public void Translate(Vector3 translation)
-		{
-			Translate(translation, Space.Self);
-		}
-
-		public void Translate(Vector3 translation, Space relativeTo)
-		{
-			position += relativeTo == Space.World ? translation : TransformDirection(translation);
-		}
-
-		public void Translate(float x, float y, float z, Space relativeTo = Space.Self)
-		{
-			Translate(new Vector3(x, y, z), relativeTo);
-		}
-
-		public void Translate(Vector3 translation, Transform relativeTo)
-		{
-			position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
 		}
 
 		public void Rotate(Vector3 eulers)
@@ -324,32 +255,10 @@ namespace UnityEngine
 			}
 		}
 
-		public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self)
-		{
-			Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
-		}
-
 		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
 		{
 			Vector3 worldAxis = relativeTo == Space.Self ? TransformDirection(axis) : axis;
 			rotation = Quaternion.AngleAxis(angle, worldAxis) * rotation;
-		}
-
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion delta = Quaternion.AngleAxis(angle, axis);
-			position = point + delta * (position - point);
-			rotation = delta * rotation;
-		}
-
-		public void LookAt(Transform target)
-		{
-			LookAt(target.position, Vector3.up);
-		}
-
-		public void LookAt(Transform target, Vector3 worldUp)
-		{
-			LookAt(target.position, worldUp);
 		}
 
 		public void LookAt(Vector3 worldPosition)
@@ -397,11 +306,6 @@ namespace UnityEngine
 			return current;
 		}
 
-		public Transform FindChild(string n)
-		{
-			return Find(n);
-		}
-
 		public bool IsChildOf(Transform parent)
 		{
 			for (Transform t = this; (object)t != null; t = t.m_Parent)
@@ -414,48 +318,16 @@ namespace UnityEngine
 			return false;
 		}
 
-		public int GetSiblingIndex()
-		{
-			if ((object)m_Parent != null)
-			{
-				return m_Parent.m_Children.IndexOf(this);
-			}
-			return EngineHost.GetRootIndex(m_GameObject);
-		}
-
-		public void SetSiblingIndex(int index)
+		public void SetAsLastSibling()
 		{
 			if ((object)m_Parent == null)
 			{
-				EngineHost.SetRootIndex(m_GameObject, index);
+				EngineHost.SetRootIndex(m_GameObject, int.MaxValue);
 				return;
 			}
-			List<Transform> siblings = m_Parent.m_Children;
-			siblings.Remove(this);
-			if (index < 0)
-			{
-				index = 0;
-			}
-			siblings.Insert(index > siblings.Count ? siblings.Count : index, this);
+			m_Parent.m_Children.Remove(this);
+			m_Parent.m_Children.Add(this);
 			OnParentChanged();
-		}
-
-		public void SetAsFirstSibling()
-		{
-			SetSiblingIndex(0);
-		}
-
-		public void SetAsLastSibling()
-		{
-			SetSiblingIndex(int.MaxValue);
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform child in m_Children.ToArray())
-			{
-				child.SetParent(null, true);
-			}
 		}
 
 		public IEnumerator GetEnumerator()

@@ -12,7 +12,7 @@ namespace UnityEngine
 	/// <summary>
 	/// The host loop. Boot() runs the [RuntimeInitializeOnLoadMethod]s and loads the first scene;
 	/// Step(seconds) runs one frame: Start, FixedUpdate + Physics.HostFixedStep (as many fixed steps as fit),
-	/// Update, HostUpdate, Invoke timers, coroutines, LateUpdate, HostLateUpdate, WaitForEndOfFrame,
+	/// Update, Invoke timers, coroutines, LateUpdate, WaitForEndOfFrame,
 	/// pending destroys, pending scene loads. Reset() destroys everything and clears scenes, time and events.
 	/// </summary>
 	public static class EngineHost
@@ -54,6 +54,7 @@ namespace UnityEngine
 		private static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
 		private static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
 		private static readonly List<PendingDestroy> s_Destroys = new List<PendingDestroy>();
+		private static List<(MethodInfo, RuntimeInitializeLoadType)> s_Initializers;
 		private static int s_FixedSteps;
 		private static bool s_Stepping;
 
@@ -68,10 +69,6 @@ namespace UnityEngine
 
 		/// <summary>Exceptions thrown by message methods, coroutines and invokes (logged and swallowed as Unity does).</summary>
 		public static readonly List<Exception> Exceptions = new List<Exception>();
-
-		internal static event Action HostUpdate;
-		internal static event Action HostLateUpdate;
-		internal static event Action HostReset;
 
 		private static List<string> DefaultBuildScenes()
 		{
@@ -95,7 +92,7 @@ namespace UnityEngine
 		public static void Boot()
 		{
 			Running = true;
-			List<(MethodInfo method, RuntimeInitializeLoadType type)> methods = FindInitializers();
+			List<(MethodInfo method, RuntimeInitializeLoadType type)> methods = s_Initializers ??= FindInitializers();
 			RuntimeInitializeLoadType[] before =
 			{
 				RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
@@ -318,7 +315,6 @@ namespace UnityEngine
 			while (Time.s_FixedTime + fixedStep <= Time.s_Time + 1e-7)
 			{
 				Time.s_FixedTime += fixedStep;
-				Time.s_FixedUnscaledTime += fixedStep;
 				Time.s_InFixedStep = true;
 				foreach (Component component in behaviours)
 				{
@@ -342,7 +338,6 @@ namespace UnityEngine
 					Call(component, update, null);
 				}
 			}
-			RaiseHostEvent(HostUpdate);
 			TickInvokes();
 			TickCoroutines(Phase.Update);
 
@@ -354,7 +349,6 @@ namespace UnityEngine
 					Call(component, lateUpdate, null);
 				}
 			}
-			RaiseHostEvent(HostLateUpdate);
 
 			TickCoroutines(Phase.EndOfFrame);
 			ProcessDestroys();
@@ -374,23 +368,8 @@ namespace UnityEngine
 			}
 		}
 
-		private static void RaiseHostEvent(Action hostEvent)
-		{
-			if (hostEvent == null)
-			{
-				return;
-			}
-			try
-			{
-				hostEvent();
-			}
-			catch (Exception e)
-			{
-				Report(e);
-			}
-		}
-
-		/// <summary>Destroys every object (OnDisable/OnDestroy run), clears scenes, time, events, caches and Exceptions.</summary>
+		/// <summary>Destroys every scene object and runtime ScriptableObject (OnDisable/OnDestroy run; assets loaded by Resources stay valid
+		/// but are loaded afresh next time), clears scenes, time, scene/application events, SceneBuilders, BuildScenes and Exceptions.</summary>
 		public static void Reset()
 		{
 			foreach (GameObject go in s_GameObjects.ToArray())
@@ -402,7 +381,10 @@ namespace UnityEngine
 			}
 			foreach (ScriptableObject scriptable in s_Scriptables.ToArray())
 			{
-				DestroyNow(scriptable);
+				if (!scriptable.m_IsAsset)
+				{
+					DestroyNow(scriptable);
+				}
 			}
 			s_GameObjects.Clear();
 			s_Behaviours.Clear();
@@ -417,7 +399,6 @@ namespace UnityEngine
 			Resources.ClearCache();
 			SceneBuilders.Clear();
 			BuildScenes = DefaultBuildScenes();
-			RaiseHostEvent(HostReset);
 			Exceptions.Clear();
 			Running = true;
 		}

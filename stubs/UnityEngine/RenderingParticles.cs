@@ -206,12 +206,12 @@ namespace UnityEngine
 		[SerializeField] private MinMaxCurve velocityY;
 		[SerializeField] private MinMaxCurve velocityZ;
 
-		private List<Particle> alive = new List<Particle>();
-		private bool? playing;
-		private bool emitting = true;
-		private float lastTime = -1f;
-		private float playTime;
-		private float emitCarry;
+		[NonSerialized] private List<Particle> alive = new List<Particle>();
+		[NonSerialized] private bool? playing;
+		[NonSerialized] private bool emitting = true;
+		[NonSerialized] private float lastTime = -1f;
+		[NonSerialized] private float playTime;
+		[NonSerialized] private float emitCarry;
 
 		public MainModule main => new MainModule(this);
 		public EmissionModule emission => new EmissionModule(this);

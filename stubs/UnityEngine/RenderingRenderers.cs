@@ -7,8 +7,8 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		[SerializeField] private Material[] m_Materials = Array.Empty<Material>();
-		private bool instanced;
-		private readonly Dictionary<int, MaterialPropertyBlock> blocks = new Dictionary<int, MaterialPropertyBlock>();
+		[NonSerialized] private bool instanced;
+		[NonSerialized] private readonly Dictionary<int, MaterialPropertyBlock> blocks = new Dictionary<int, MaterialPropertyBlock>();
 
 		public bool enabled = true;
 		public uint renderingLayerMask = 1;

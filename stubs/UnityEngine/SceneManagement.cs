@@ -47,8 +47,6 @@ namespace UnityEngine.SceneManagement
 
 		public bool isLoaded => m_Data != null && m_Data.isLoaded;
 
-		public int rootCount => m_Data?.roots.Count ?? 0;
-
 		public bool IsValid()
 		{
 			return m_Data != null;
@@ -57,15 +55,6 @@ namespace UnityEngine.SceneManagement
 		public GameObject[] GetRootGameObjects()
 		{
 			return m_Data == null ? new GameObject[0] : m_Data.roots.ToArray();
-		}
-
-		public void GetRootGameObjects(List<GameObject> rootGameObjects)
-		{
-			rootGameObjects.Clear();
-			if (m_Data != null)
-			{
-				rootGameObjects.AddRange(m_Data.roots);
-			}
 		}
 
 		public bool Equals(Scene other)
@@ -142,10 +131,6 @@ namespace UnityEngine.SceneManagement
 			public AsyncOperation operation;
 		}
 
-		public static int sceneCount => s_Scenes.Count;
-
-		public static int loadedSceneCount => s_Scenes.Count;
-
 		public static int sceneCountInBuildSettings => EngineHost.BuildScenes.Count;
 
 		internal static SceneData ActiveData
@@ -199,36 +184,6 @@ namespace UnityEngine.SceneManagement
 			return true;
 		}
 
-		public static Scene GetSceneAt(int index)
-		{
-			return new Scene(s_Scenes[index]);
-		}
-
-		public static Scene GetSceneByName(string name)
-		{
-			string wanted = SceneUtility.NameOf(name);
-			foreach (SceneData data in s_Scenes)
-			{
-				if (data.name == wanted)
-				{
-					return new Scene(data);
-				}
-			}
-			return default;
-		}
-
-		public static Scene GetSceneByBuildIndex(int buildIndex)
-		{
-			foreach (SceneData data in s_Scenes)
-			{
-				if (data.buildIndex == buildIndex)
-				{
-					return new Scene(data);
-				}
-			}
-			return default;
-		}
-
 		public static void LoadScene(string sceneName)
 		{
 			LoadScene(sceneName, LoadSceneMode.Single);
@@ -263,61 +218,6 @@ namespace UnityEngine.SceneManagement
 			AsyncOperation operation = new AsyncOperation();
 			Queue(SceneUtility.NameOf(sceneName), mode, operation);
 			return operation;
-		}
-
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-		{
-			return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-		}
-
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-		{
-			string name = NameOfIndex(sceneBuildIndex);
-			if (name == null)
-			{
-				return null;
-			}
-			AsyncOperation operation = new AsyncOperation();
-			Queue(name, mode, operation);
-			return operation;
-		}
-
-		public static AsyncOperation UnloadSceneAsync(string sceneName)
-		{
-			return UnloadSceneAsync(GetSceneByName(sceneName));
-		}
-
-		public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex)
-		{
-			return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
-		}
-
-		public static AsyncOperation UnloadSceneAsync(Scene scene)
-		{
-			if (scene.m_Data == null || !scene.m_Data.isLoaded || s_Scenes.Count <= 1)
-			{
-				return null;
-			}
-			AsyncOperation operation = new AsyncOperation();
-			Unload(scene.m_Data);
-			if (s_ActiveScene == scene.m_Data)
-			{
-				s_ActiveScene = s_Scenes[0];
-				EngineHost.Guard(() => activeSceneChanged?.Invoke(scene, new Scene(s_ActiveScene)));
-			}
-			operation.SetDone();
-			return operation;
-		}
-
-		public static void MoveGameObjectToScene(GameObject go, Scene scene)
-		{
-			if (go == null || scene.m_Data == null || (object)go.transform.parent != null)
-			{
-				return;
-			}
-			EngineHost.RemoveRoot(go);
-			EngineHost.SetSceneOfTree(go, scene.m_Data, false);
-			EngineHost.AddRoot(go);
 		}
 
 		private static string NameOfIndex(int buildIndex)

@@ -48,6 +48,7 @@ namespace Yarn.Unity
 		private Program program;
 		private Localization localization;
 		private object compiledFrom;
+		private int compiledCount;
 
 		/// <summary>The compiled nodes (built from the JSON on first use).</summary>
 		public Program Program
@@ -77,11 +78,12 @@ namespace Yarn.Unity
 
 		private void Compile()
 		{
-			if (program != null && ReferenceEquals(compiledFrom, nodes))
+			if (program != null && ReferenceEquals(compiledFrom, nodes) && (nodes == null || nodes.Count == compiledCount))
 			{
 				return;
 			}
 			compiledFrom = nodes;
+			compiledCount = nodes?.Count ?? 0;
 			program = new Program();
 			localization = new Localization();
 			if (nodes == null)

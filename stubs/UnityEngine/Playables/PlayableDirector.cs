@@ -11,7 +11,7 @@ namespace UnityEngine.Playables
 		void Pause(PlayableNode root);
 	}
 
-	public class PlayableDirector : MonoBehaviour, IExposedPropertyTable
+	public class PlayableDirector : Behaviour, IExposedPropertyTable
 	{
 		[SerializeField] private PlayableAsset m_PlayableAsset;
 		[SerializeField] private DirectorWrapMode m_WrapMode = DirectorWrapMode.None;

@@ -86,12 +86,12 @@ namespace UnityEngine.Video
 		public double externalReferenceTime;
 		public bool sendFrameReadyEvents;
 
-		private double m_Time;
-		private bool playing;
-		private bool pausedState;
-		private bool prepared;
-		private bool preparePending;
-		private bool seekPending;
+		[NonSerialized] private double m_Time;
+		[NonSerialized] private bool playing;
+		[NonSerialized] private bool pausedState;
+		[NonSerialized] private bool prepared;
+		[NonSerialized] private bool preparePending;
+		[NonSerialized] private bool seekPending;
 		private float[] volumes = new float[8] { 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f };
 		private bool[] mutes = new bool[8];
 
