@@ -12,7 +12,6 @@ namespace ObraNex.ENA4.UI
 	/// preview; a close request plays the closing animation, which closes the overlay at its end.
 	/// While open, the tab buttons step through the tabs and the preview takes its rotate input.
 	/// </summary>
-	[RequireComponent(typeof(InventoryOverlayAnimations))]
 	public class InventoryOverlay : OverlayInterface
 	{
 		/// <summary>

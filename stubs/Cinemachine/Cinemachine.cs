@@ -81,8 +81,6 @@ namespace Cinemachine
 
 	public class CinemachineBlend
 	{
-		public ICinemachineCamera CamA;
-		public ICinemachineCamera CamB;
 		public float TimeInBlend;
 		public float Duration;
 
@@ -209,15 +207,8 @@ namespace Cinemachine
 
 	public class CinemachineComposer : CinemachineComponentBase
 	{
-		public Vector3 m_TrackedObjectOffset;
-		public float m_HorizontalDamping = 0.5f;
-		public float m_VerticalDamping = 0.5f;
 		public float m_ScreenX = 0.5f;
 		public float m_ScreenY = 0.5f;
-		public float m_DeadZoneWidth;
-		public float m_DeadZoneHeight;
-		public float m_SoftZoneWidth = 0.8f;
-		public float m_SoftZoneHeight = 0.8f;
 	}
 
 	// Connects itself to the virtual camera on its object.
@@ -255,15 +246,12 @@ namespace Cinemachine
 	public class CinemachineBrain : MonoBehaviour
 	{
 		public bool m_IgnoreTimeScale;
-		public Transform m_WorldUpOverride;
 		public CinemachineBlend ActiveBlend => null;
-		public bool IsBlending => false;
 		public CameraState CurrentCameraState { get; private set; } = CameraState.Default;
 		public Camera OutputCamera => GetComponent<Camera>();
 
+		// Cuts only: the live camera is the top one, with no blend.
 		public ICinemachineCamera ActiveVirtualCamera => CinemachineCore.GetTopCamera();
-
-		public bool IsLive(ICinemachineCamera vcam) => vcam != null && ReferenceEquals(ActiveVirtualCamera, vcam);
 
 		private void LateUpdate()
 		{

@@ -24,13 +24,6 @@ namespace UnityEngine
 		public int nameHash => Animator.StringToHash(name);
 	}
 
-	public class AnimationClip : Object
-	{
-		public float length = 1f;
-		public float frameRate = 60f;
-		public bool isLooping;
-	}
-
 	// The controller asset: its parameters and its states (the first is the default state).
 	public class RuntimeAnimatorController : Object
 	{
@@ -46,9 +39,6 @@ namespace UnityEngine
 
 		public List<AnimatorControllerParameter> parameters = new List<AnimatorControllerParameter>();
 		public List<State> states = new List<State>();
-		public List<AnimationClip> clips = new List<AnimationClip>();
-
-		public AnimationClip[] animationClips => clips.ToArray();
 
 		internal State FindState(int hash)
 		{
@@ -93,7 +83,6 @@ namespace UnityEngine
 		public float normalizedTime => m_Time;
 		public float length => m_Length;
 		public float speed => m_Speed;
-		public float speedMultiplier => 1f;
 		public bool loop => m_Loop;
 
 		public bool IsName(string name)
@@ -116,7 +105,6 @@ namespace UnityEngine
 
 		public float speed = 1f;
 		public bool keepAnimatorStateOnDisable;
-		public bool applyRootMotion;
 
 		public RuntimeAnimatorController runtimeAnimatorController
 		{
@@ -132,9 +120,6 @@ namespace UnityEngine
 		}
 
 		public AnimatorControllerParameter[] parameters => controller != null ? controller.parameters.ToArray() : Array.Empty<AnimatorControllerParameter>();
-		public int parameterCount => controller != null ? controller.parameters.Count : 0;
-		public bool isInitialized => controller != null;
-		public bool hasBoundPlayables => controller != null;
 
 		// Unity's hash of a name: the CRC-32 of its characters.
 		public static int StringToHash(string name)
@@ -153,7 +138,6 @@ namespace UnityEngine
 
 		public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
 		public void SetFloat(int id, float value) => values[id] = value;
-		public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
 		public float GetFloat(string name) => GetFloat(StringToHash(name));
 		public float GetFloat(int id) => Convert.ToSingle(Value(id, 0f));
 
@@ -193,7 +177,6 @@ namespace UnityEngine
 		public void ResetTrigger(int id) => values[id] = false;
 
 		public void SetLayerWeight(int layerIndex, float weight) => layerWeights[layerIndex] = weight;
-		public float GetLayerWeight(int layerIndex) => layerWeights.TryGetValue(layerIndex, out float w) ? w : layerIndex == 0 ? 1f : 0f;
 
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{
@@ -203,21 +186,6 @@ namespace UnityEngine
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{
 			EnterState(stateNameHash, null, normalizedTime);
-		}
-
-		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-		{
-			Play(stateName, layer, normalizedTimeOffset);
-		}
-
-		public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-		{
-			Play(stateHashName, layer, normalizedTimeOffset);
-		}
-
-		public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
-		{
-			Play(stateName, layer, 0f);
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -232,8 +200,6 @@ namespace UnityEngine
 				m_Loop = state != null && state.loop
 			};
 		}
-
-		public bool IsInTransition(int layerIndex) => false;
 
 		// Parameters back to the controller's defaults and the default state entered again.
 		public void Rebind()

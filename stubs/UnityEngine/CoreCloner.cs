@@ -103,7 +103,6 @@ namespace UnityEngine
 			clone.m_ActiveSelf = source.m_ActiveSelf;
 			clone.tag = source.tag;
 			clone.layer = source.layer;
-			clone.isStatic = source.isStatic;
 			clone.hideFlags = source.hideFlags;
 			map[source] = clone;
 

@@ -161,7 +161,7 @@ namespace UnityEngine
 			}
 		}
 
-		public bool isActiveAndEnabled => m_EnableState && !m_Destroyed;
+		public bool isActiveAndEnabled => m_Enabled && !m_Destroyed && (object)m_GameObject != null && m_GameObject.activeInHierarchy;
 
 		internal override bool HostEnabled => m_Enabled;
 	}

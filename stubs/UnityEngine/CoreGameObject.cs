@@ -1,7 +1,6 @@
 // Stand-in for GameObject (UnityEngine): components, activation down the tree, tags, messages and find.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine

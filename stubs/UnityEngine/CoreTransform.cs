@@ -88,7 +88,11 @@ namespace UnityEngine
 			set => localRotation = (object)m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value;
 		}
 
-		public Vector3 eulerAngles => rotation.eulerAngles;
+		public Vector3 eulerAngles
+		{
+			get => rotation.eulerAngles;
+			set => rotation = Quaternion.Euler(value);
+		}
 
 		public Vector3 lossyScale
 		{

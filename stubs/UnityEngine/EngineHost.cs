@@ -136,6 +136,9 @@ namespace UnityEngine
 					}
 				}
 			}
+			// Unity sets no order within one load type; here it is by type name, so that the meta save
+			// (MetaSaveFile.LoadSave) is read before the save slot that it names (SaveFile.InitializeSave).
+			result.Sort((a, b) => string.CompareOrdinal(a.Item1.DeclaringType?.FullName, b.Item1.DeclaringType?.FullName));
 			return result;
 		}
 

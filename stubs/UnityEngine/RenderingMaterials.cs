@@ -45,29 +45,18 @@ namespace UnityEngine
 			return nameID == PropertyToID("_CameraColorTexture") ? new RenderTexture(Screen.width, Screen.height, 0) : null;
 		}
 
-		public static Texture GetGlobalTexture(string name) => GetGlobalTexture(PropertyToID(name));
 		public static void SetGlobalTexture(int nameID, Texture value) => Globals[nameID] = value;
-		public static void SetGlobalFloat(int nameID, float value) => Globals[nameID] = value;
-		public static void SetGlobalVector(int nameID, Vector4 value) => Globals[nameID] = value;
-		public static void SetGlobalColor(int nameID, Color value) => Globals[nameID] = value;
 	}
 
 	public class MaterialPropertyBlock
 	{
 		internal readonly Dictionary<int, object> values = new Dictionary<int, object>();
 
-		public bool isEmpty => values.Count == 0;
 		public void Clear() => values.Clear();
 		public void SetFloat(int nameID, float value) => values[nameID] = value;
-		public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
 		public void SetVector(int nameID, Vector4 value) => values[nameID] = value;
-		public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
-		public void SetColor(int nameID, Color value) => values[nameID] = value;
-		public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-		public void SetTexture(int nameID, Texture value) => values[nameID] = value;
 		public float GetFloat(int nameID) => values.TryGetValue(nameID, out object v) && v is float f ? f : 0f;
 		public Vector4 GetVector(int nameID) => values.TryGetValue(nameID, out object v) && v is Vector4 f ? f : Vector4.zero;
-		public Color GetColor(int nameID) => values.TryGetValue(nameID, out object v) && v is Color f ? f : default;
 	}
 
 	public class Material : Object
@@ -106,23 +95,10 @@ namespace UnityEngine
 			set => SetColor("_Color", value);
 		}
 
-		public Texture mainTexture
-		{
-			get => GetTexture("_MainTex");
-			set => SetTexture("_MainTex", value);
-		}
-
-		public bool HasProperty(int nameID) => values.ContainsKey(nameID);
-		public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
-
 		public void SetFloat(int nameID, float value) => values[nameID] = value;
 		public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
 		public float GetFloat(int nameID) => values.TryGetValue(nameID, out object v) && v is float f ? f : 0f;
 		public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-		public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-		public void SetInt(string name, int value) => SetFloat(name, value);
-		public int GetInt(int nameID) => (int)GetFloat(nameID);
-		public int GetInt(string name) => (int)GetFloat(name);
 
 		public void SetColor(int nameID, Color value) => values[nameID] = value;
 		public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
@@ -137,7 +113,6 @@ namespace UnityEngine
 		public void SetTexture(int nameID, Texture value) => values[nameID] = value;
 		public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
 		public Texture GetTexture(int nameID) => values.TryGetValue(nameID, out object v) ? v as Texture : null;
-		public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
 
 		public void SetTextureOffset(int nameID, Vector2 value) => values[-nameID] = value;
 		public void SetTextureOffset(string name, Vector2 value) => SetTextureOffset(Shader.PropertyToID(name), value);
@@ -145,7 +120,6 @@ namespace UnityEngine
 		public Vector2 GetTextureOffset(string name) => GetTextureOffset(Shader.PropertyToID(name));
 
 		public void EnableKeyword(string keyword) => keywords.Add(keyword);
-		public void DisableKeyword(string keyword) => keywords.Remove(keyword);
 		public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 	}
 
@@ -153,13 +127,6 @@ namespace UnityEngine
 	{
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
-	}
-
-	public enum TextureFormat
-	{
-		RGBA32 = 4,
-		RGB24 = 3,
-		ARGB32 = 5
 	}
 
 	public class Texture2D : Texture
@@ -173,30 +140,12 @@ namespace UnityEngine
 			pixels = new Color32[Math.Max(width, 0) * Math.Max(height, 0)];
 		}
 
-		public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height)
-		{
-		}
-
-		public void SetPixel(int x, int y, Color color)
-		{
-			if (x >= 0 && y >= 0 && x < width && y < height)
-			{
-				pixels[y * width + x] = color;
-			}
-		}
-
-		public Color GetPixel(int x, int y) => x >= 0 && y >= 0 && x < width && y < height ? (Color)pixels[y * width + x] : Color.clear;
-
 		// Nothing is drawn: reading back the active render texture gives its blank pixels.
 		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
 		{
 		}
 
 		public void Apply()
-		{
-		}
-
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false)
 		{
 		}
 
@@ -295,16 +244,10 @@ namespace UnityEngine
 			this.format = format;
 		}
 
-		public bool IsCreated() => created;
-		private bool created;
-
-		public bool Create()
+		// Frees the GPU side; the object stays usable.
+		public void Release()
 		{
-			created = true;
-			return true;
 		}
-
-		public void Release() => created = false;
 	}
 
 	public class Sprite : Object
@@ -315,7 +258,6 @@ namespace UnityEngine
 		public float pixelsPerUnit = 100f;
 
 		public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
-		public Rect textureRect => rect;
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
 		{
@@ -326,24 +268,7 @@ namespace UnityEngine
 
 	public class Mesh : Object
 	{
-		public Vector3[] vertices = Array.Empty<Vector3>();
-		public int[] triangles = Array.Empty<int>();
 		public Bounds bounds = new Bounds(Vector3.zero, Vector3.one);
-		public int blendShapeCount;
-
-		public void RecalculateBounds()
-		{
-			if (vertices.Length == 0)
-			{
-				return;
-			}
-			Bounds b = new Bounds(vertices[0], Vector3.zero);
-			foreach (Vector3 v in vertices)
-			{
-				b.Encapsulate(v);
-			}
-			bounds = b;
-		}
 	}
 
 	public static class Graphics

@@ -13,12 +13,8 @@ namespace UnityEngine
 	public enum ParticleSystemShapeType
 	{
 		Sphere = 0,
-		Hemisphere = 2,
 		Cone = 4,
-		Box = 5,
-		Mesh = 6,
-		Circle = 10,
-		Edge = 12
+		Box = 5
 	}
 
 	public enum ParticleSystemCustomData
@@ -77,14 +73,10 @@ namespace UnityEngine
 		public struct MinMaxGradient
 		{
 			public Color color;
-			public Color colorMin;
-			public Color colorMax;
 
 			public MinMaxGradient(Color color)
 			{
 				this.color = color;
-				colorMin = color;
-				colorMax = color;
 			}
 
 			public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
@@ -95,10 +87,7 @@ namespace UnityEngine
 			public Vector3 position;
 			public Vector3 velocity;
 			public Color32 startColor;
-			public float startSize;
-			public float startLifetime;
 			public float remainingLifetime;
-			public uint randomSeed;
 			internal Vector4 custom1;
 			internal Vector4 custom2;
 		}
@@ -106,25 +95,15 @@ namespace UnityEngine
 		public struct EmitParams
 		{
 			private Vector3? m_Position;
-			private Vector3? m_Velocity;
-			private Color32? m_StartColor;
-			private float? m_StartLifetime;
-			private float? m_StartSize;
 
 			public Vector3 position { get => m_Position ?? Vector3.zero; set => m_Position = value; }
-			public Vector3 velocity { get => m_Velocity ?? Vector3.zero; set => m_Velocity = value; }
-			public Color32 startColor { get => m_StartColor ?? new Color32(255, 255, 255, 255); set => m_StartColor = value; }
-			public float startLifetime { get => m_StartLifetime ?? 0f; set => m_StartLifetime = value; }
-			public float startSize { get => m_StartSize ?? 0f; set => m_StartSize = value; }
-			public bool applyShapeToPosition { get; set; }
 
 			internal Particle Apply(Particle p)
 			{
-				if (m_Position.HasValue) p.position = m_Position.Value;
-				if (m_Velocity.HasValue) p.velocity = m_Velocity.Value;
-				if (m_StartColor.HasValue) p.startColor = m_StartColor.Value;
-				if (m_StartLifetime.HasValue) p.startLifetime = p.remainingLifetime = m_StartLifetime.Value;
-				if (m_StartSize.HasValue) p.startSize = m_StartSize.Value;
+				if (m_Position.HasValue)
+				{
+					p.position = m_Position.Value;
+				}
 				return p;
 			}
 		}
@@ -137,12 +116,6 @@ namespace UnityEngine
 			public int maxParticles { get => system.maxParticles; set => system.maxParticles = value; }
 			public MinMaxGradient startColor { get => system.startColor; set => system.startColor = value; }
 			public MinMaxCurve startLifetime { get => system.startLifetime; set => system.startLifetime = value; }
-			public MinMaxCurve startSpeed { get => system.startSpeed; set => system.startSpeed = value; }
-			public MinMaxCurve startSize { get => system.startSize; set => system.startSize = value; }
-			public float duration { get => system.duration; set => system.duration = value; }
-			public bool loop { get => system.loop; set => system.loop = value; }
-			public bool playOnAwake { get => system.playOnAwake; set => system.playOnAwake = value; }
-			public float simulationSpeed { get => system.simulationSpeed; set => system.simulationSpeed = value; }
 		}
 
 		public struct EmissionModule
@@ -153,7 +126,6 @@ namespace UnityEngine
 			public bool enabled { get => system.emissionEnabled; set => system.emissionEnabled = value; }
 			public MinMaxCurve rateOverTime { get => system.rateOverTime; set => system.rateOverTime = value; }
 			public float rateOverTimeMultiplier { get => system.rateOverTime.constant; set => system.rateOverTime.constant = value; }
-			public MinMaxCurve rateOverDistance { get => system.rateOverDistance; set => system.rateOverDistance = value; }
 			public float rateOverDistanceMultiplier { get => system.rateOverDistance.constant; set => system.rateOverDistance.constant = value; }
 		}
 
@@ -165,9 +137,7 @@ namespace UnityEngine
 			public bool enabled { get => system.shapeEnabled; set => system.shapeEnabled = value; }
 			public ParticleSystemShapeType shapeType { get => system.shapeType; set => system.shapeType = value; }
 			public Vector3 position { get => system.shapePosition; set => system.shapePosition = value; }
-			public Vector3 rotation { get => system.shapeRotation; set => system.shapeRotation = value; }
 			public Vector3 scale { get => system.shapeScale; set => system.shapeScale = value; }
-			public float radius { get => system.shapeRadius; set => system.shapeRadius = value; }
 			public float radiusThickness { get => system.shapeRadiusThickness; set => system.shapeRadiusThickness = value; }
 		}
 
@@ -176,17 +146,13 @@ namespace UnityEngine
 			private readonly ParticleSystem system;
 			internal VelocityOverLifetimeModule(ParticleSystem system) => this.system = system;
 
-			public bool enabled { get => system.velocityEnabled; set => system.velocityEnabled = value; }
 			public MinMaxCurve x { get => system.velocityX; set => system.velocityX = value; }
-			public MinMaxCurve y { get => system.velocityY; set => system.velocityY = value; }
-			public MinMaxCurve z { get => system.velocityZ; set => system.velocityZ = value; }
 		}
 
 		[SerializeField] private int maxParticles = 1000;
 		[SerializeField] private MinMaxGradient startColor = new MinMaxGradient(Color.white);
 		[SerializeField] private MinMaxCurve startLifetime = new MinMaxCurve(5f);
 		[SerializeField] private MinMaxCurve startSpeed = new MinMaxCurve(5f);
-		[SerializeField] private MinMaxCurve startSize = new MinMaxCurve(1f);
 		[SerializeField] private float duration = 5f;
 		[SerializeField] private bool loop = true;
 		[SerializeField] private bool playOnAwake = true;
@@ -197,14 +163,9 @@ namespace UnityEngine
 		[SerializeField] private bool shapeEnabled = true;
 		[SerializeField] private ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
 		[SerializeField] private Vector3 shapePosition;
-		[SerializeField] private Vector3 shapeRotation;
 		[SerializeField] private Vector3 shapeScale = Vector3.one;
-		[SerializeField] private float shapeRadius = 1f;
 		[SerializeField] private float shapeRadiusThickness = 1f;
-		[SerializeField] private bool velocityEnabled;
 		[SerializeField] private MinMaxCurve velocityX;
-		[SerializeField] private MinMaxCurve velocityY;
-		[SerializeField] private MinMaxCurve velocityZ;
 
 		[NonSerialized] private List<Particle> alive = new List<Particle>();
 		[NonSerialized] private bool? playing;
@@ -226,9 +187,6 @@ namespace UnityEngine
 				return playing ?? playOnAwake;
 			}
 		}
-
-		public bool isEmitting => isPlaying && emitting;
-		public bool isStopped => !isPlaying && particleCount == 0;
 
 		public int particleCount
 		{
@@ -252,12 +210,6 @@ namespace UnityEngine
 			{
 				ForChildren(s => s.Play(false));
 			}
-		}
-
-		public void Pause(bool withChildren = true)
-		{
-			Simulate();
-			playing = false;
 		}
 
 		public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
@@ -366,10 +318,7 @@ namespace UnityEngine
 				position = transform.TransformPoint(shapePosition),
 				velocity = transform.forward * startSpeed.Evaluate(Random.value),
 				startColor = c,
-				startSize = startSize.Evaluate(Random.value),
-				startLifetime = life,
-				remainingLifetime = life,
-				randomSeed = (uint)Random.Range(0, int.MaxValue)
+				remainingLifetime = life
 			};
 		}
 

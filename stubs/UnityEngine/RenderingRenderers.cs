@@ -12,9 +12,6 @@ namespace UnityEngine
 
 		public bool enabled = true;
 		public uint renderingLayerMask = 1;
-		public int sortingOrder;
-		public int sortingLayerID;
-		public bool isVisible => enabled && gameObject.activeInHierarchy;
 
 		public Material sharedMaterial
 		{
@@ -55,30 +52,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Material[] materials
-		{
-			get
-			{
-				if (!instanced)
-				{
-					for (int i = 0; i < m_Materials.Length; i++)
-					{
-						if (m_Materials[i] != null)
-						{
-							m_Materials[i] = new Material(m_Materials[i]);
-						}
-					}
-					instanced = true;
-				}
-				return (Material[])m_Materials.Clone();
-			}
-			set
-			{
-				sharedMaterials = value;
-				instanced = true;
-			}
-		}
-
 		public void SetPropertyBlock(MaterialPropertyBlock properties) => SetPropertyBlock(properties, -1);
 
 		// One block for the whole renderer (index -1) or one per material index.
@@ -108,8 +81,6 @@ namespace UnityEngine
 				}
 			}
 		}
-
-		public bool HasPropertyBlock() => blocks.Count > 0;
 
 		protected virtual Bounds GetLocalBounds()
 		{
@@ -167,7 +138,6 @@ namespace UnityEngine
 		private Bounds? custom;
 
 		public Mesh sharedMesh;
-		public Transform rootBone;
 
 		public void SetBlendShapeWeight(int index, float value) => weights[index] = value;
 		public float GetBlendShapeWeight(int index) => weights.TryGetValue(index, out float v) ? v : 0f;
@@ -180,8 +150,6 @@ namespace UnityEngine
 	{
 		public Sprite sprite;
 		public Color color = Color.white;
-		public bool flipX;
-		public bool flipY;
 
 		protected override Bounds GetLocalBounds() => sprite != null ? sprite.bounds : new Bounds(Vector3.zero, Vector3.zero);
 	}

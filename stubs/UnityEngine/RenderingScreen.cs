@@ -1,6 +1,5 @@
 // Stand-in for Unity's camera, screen, cursor and display settings (UnityEngine): they keep what is set; the screen is 1920x1080.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -20,8 +19,6 @@ namespace UnityEngine
 		public float farClipPlane = 1000f;
 		public bool orthographic;
 		public float orthographicSize = 5f;
-		public int cullingMask = -1;
-		public float depth;
 		public RenderTexture targetTexture;
 		public Color backgroundColor = Color.black;
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
@@ -44,7 +41,6 @@ namespace UnityEngine
 
 		public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
 		public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
-		public float aspect => pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight;
 	}
 
 	public struct Resolution
@@ -77,7 +73,6 @@ namespace UnityEngine
 
 		public static int width => current.width;
 		public static int height => current.height;
-		public static float dpi => 96f;
 		public static Resolution currentResolution => current;
 		public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
 
@@ -111,7 +106,6 @@ namespace UnityEngine
 	public static class QualitySettings
 	{
 		public static int vSyncCount { get; set; } = 1;
-		public static int antiAliasing { get; set; }
 	}
 
 	public enum CursorLockMode

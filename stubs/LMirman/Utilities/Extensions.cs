@@ -35,4 +35,16 @@ namespace LMirman.Utilities
 
 		public static bool InBounds<T>(this int index, IList<T> list) => list.InBounds(index);
 	}
+
+	public static class VectorExtensions
+	{
+		/// <summary>The vector turned counter-clockwise by the given degrees.</summary>
+		public static Vector2 Rotate(this Vector2 vector, float degrees)
+		{
+			float radians = degrees * Mathf.Deg2Rad;
+			float sin = Mathf.Sin(radians);
+			float cos = Mathf.Cos(radians);
+			return new Vector2(vector.x * cos - vector.y * sin, vector.x * sin + vector.y * cos);
+		}
+	}
 }

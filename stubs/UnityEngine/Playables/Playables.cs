@@ -34,15 +34,11 @@ namespace UnityEngine.Playables
 			Playback = 1
 		}
 
-		public ulong frameId { get; internal set; }
 		public float deltaTime { get; internal set; }
 		public float weight { get; internal set; }
 		public float effectiveWeight { get; internal set; }
 		public float effectiveSpeed { get; internal set; }
 		public EvaluationType evaluationType { get; internal set; }
-		public bool seekOccurred { get; internal set; }
-		public bool timeLooped { get; internal set; }
-		public bool timeHeld { get; internal set; }
 	}
 
 	public interface IPlayableBehaviour
@@ -105,7 +101,6 @@ namespace UnityEngine.Playables
 		public double duration = double.MaxValue;
 		public double speed = 1d;
 		public PlayState state = PlayState.Playing;
-		public bool done;
 		public bool destroyed;
 
 		public PlayableNode(PlayableGraphData graph, IPlayableBehaviour behaviour, int inputCount)
@@ -147,8 +142,6 @@ namespace UnityEngine.Playables
 		}
 
 		public PlayableHandle GetHandle() => new PlayableHandle { node = node };
-
-		public Type GetPlayableType() => node?.behaviour != null ? typeof(ScriptPlayable<>).MakeGenericType(node.behaviour.GetType()) : typeof(Playable);
 
 		public bool Equals(Playable other) => node == other.node;
 		public override bool Equals(object obj) => obj is Playable other && Equals(other);
@@ -212,19 +205,13 @@ namespace UnityEngine.Playables
 
 		public static bool IsNull<U>(this U playable) where U : struct, IPlayable => playable.GetHandle().node == null;
 		public static bool IsValid<U>(this U playable) where U : struct, IPlayable => playable.GetHandle().IsValid();
-		public static void Destroy<U>(this U playable) where U : struct, IPlayable => Node(playable).graph.DestroyNode(Node(playable));
-		public static PlayableGraph GetGraph<U>(this U playable) where U : struct, IPlayable => new PlayableGraph(Node(playable).graph);
 		public static double GetTime<U>(this U playable) where U : struct, IPlayable => Node(playable).time;
 		public static void SetTime<U>(this U playable, double value) where U : struct, IPlayable => Node(playable).time = value;
 		public static double GetDuration<U>(this U playable) where U : struct, IPlayable => Node(playable).duration;
 		public static void SetDuration<U>(this U playable, double value) where U : struct, IPlayable => Node(playable).duration = value;
 		public static double GetSpeed<U>(this U playable) where U : struct, IPlayable => Node(playable).speed;
 		public static void SetSpeed<U>(this U playable, double value) where U : struct, IPlayable => Node(playable).speed = value;
-		public static PlayState GetPlayState<U>(this U playable) where U : struct, IPlayable => Node(playable).state;
-		public static void Play<U>(this U playable) where U : struct, IPlayable => Node(playable).state = PlayState.Playing;
 		public static void Pause<U>(this U playable) where U : struct, IPlayable => Node(playable).state = PlayState.Paused;
-		public static bool IsDone<U>(this U playable) where U : struct, IPlayable => Node(playable).done;
-		public static void SetDone<U>(this U playable, bool value) where U : struct, IPlayable => Node(playable).done = value;
 		public static int GetInputCount<U>(this U playable) where U : struct, IPlayable => Node(playable).inputs.Count;
 
 		public static void SetInputCount<U>(this U playable, int value) where U : struct, IPlayable
@@ -252,15 +239,6 @@ namespace UnityEngine.Playables
 		{
 			PlayableNode node = Node(playable);
 			return inputIndex >= 0 && inputIndex < node.weights.Count ? node.weights[inputIndex] : 0f;
-		}
-
-		public static void SetInputWeight<U>(this U playable, int inputIndex, float weight) where U : struct, IPlayable
-		{
-			PlayableNode node = Node(playable);
-			if (inputIndex >= 0 && inputIndex < node.weights.Count)
-			{
-				node.weights[inputIndex] = weight;
-			}
 		}
 
 		public static int AddInput<U, V>(this U playable, V sourcePlayable, int sourceOutputIndex, float weight = 0f) where U : struct, IPlayable where V : struct, IPlayable
@@ -330,11 +308,8 @@ namespace UnityEngine.Playables
 		public static PlayableGraph Create(string name) => new PlayableGraph(new PlayableGraphData(name));
 
 		public bool IsValid() => data != null && !data.destroyed;
-		public bool IsPlaying() => IsValid() && data.playing;
-		public string GetEditorName() => data?.name;
 		public IExposedPropertyTable GetResolver() => data?.resolver;
 		public void SetResolver(IExposedPropertyTable resolver) => Data.resolver = resolver;
-		public int GetPlayableCount() => Data.nodes.Count;
 		public int GetRootPlayableCount() => Data.roots.Count;
 
 		public Playable GetRootPlayable(int index)
@@ -408,13 +383,10 @@ namespace UnityEngine.Playables
 
 	internal static class PlayableEvaluator
 	{
-		private static ulong frameId;
-
 		public static FrameData Frame(float deltaTime, float weight, double speed)
 		{
 			return new FrameData
 			{
-				frameId = ++frameId,
 				deltaTime = deltaTime,
 				weight = weight,
 				effectiveWeight = weight,

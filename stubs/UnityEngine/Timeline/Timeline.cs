@@ -34,14 +34,6 @@ namespace UnityEngine.Timeline
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
-	public class TrackBindingTypeAttribute : Attribute
-	{
-		public readonly Type type;
-
-		public TrackBindingTypeAttribute(Type type) => this.type = type;
-	}
-
-	[AttributeUsage(AttributeTargets.Class)]
 	public class TrackColorAttribute : Attribute
 	{
 		public readonly Color color;
@@ -62,7 +54,6 @@ namespace UnityEngine.Timeline
 		public string displayName = string.Empty;
 
 		public double end => start + duration;
-		public TrackAsset parentTrack { get; internal set; }
 
 		// 1 inside the clip, ramping linearly through the ease-in and ease-out.
 		internal float WeightAt(double time)
@@ -94,7 +85,6 @@ namespace UnityEngine.Timeline
 		[SerializeField] private double m_Time;
 
 		public double time { get => m_Time; set => m_Time = value; }
-		public TrackAsset parent { get; internal set; }
 	}
 
 	public class SignalAsset : ScriptableObject
@@ -105,7 +95,6 @@ namespace UnityEngine.Timeline
 	{
 		public SignalAsset asset;
 		public bool retroactive;
-		public bool emitOnce;
 
 		public PropertyName id => new PropertyName(name);
 	}
@@ -118,18 +107,8 @@ namespace UnityEngine.Timeline
 
 		public TimelineAsset timelineAsset { get; internal set; }
 
-		public IEnumerable<TimelineClip> GetClips()
-		{
-			foreach (TimelineClip clip in m_Clips)
-			{
-				clip.parentTrack = this;
-			}
-			return m_Clips.ToArray();
-		}
-
+		public IEnumerable<TimelineClip> GetClips() => m_Clips.ToArray();
 		public IEnumerable<IMarker> GetMarkers() => m_Markers.ToArray();
-		public int GetMarkerCount() => m_Markers.Count;
-		public bool hasClips => m_Clips.Count > 0;
 
 		public double end
 		{
@@ -162,7 +141,7 @@ namespace UnityEngine.Timeline
 
 		public TimelineClip CreateDefaultClip()
 		{
-			TimelineClip clip = new TimelineClip { parentTrack = this, start = end };
+			TimelineClip clip = new TimelineClip { start = end };
 			m_Clips.Add(clip);
 			return clip;
 		}
@@ -185,19 +164,12 @@ namespace UnityEngine.Timeline
 		{
 			T marker = ScriptableObject.CreateInstance<T>();
 			marker.time = time;
-			marker.parent = this;
 			m_Markers.Add(marker);
 			return marker;
 		}
-
-		public bool DeleteClip(TimelineClip clip) => m_Clips.Remove(clip);
 	}
 
 	public class MarkerTrack : TrackAsset
-	{
-	}
-
-	public class SignalTrack : MarkerTrack
 	{
 	}
 
@@ -251,9 +223,6 @@ namespace UnityEngine.Timeline
 			}
 		}
 
-		public int outputTrackCount => m_Tracks.Count;
-		public int rootTrackCount => m_Tracks.Count;
-
 		public IEnumerable<TrackAsset> GetOutputTracks()
 		{
 			List<TrackAsset> tracks = new List<TrackAsset>();
@@ -268,10 +237,6 @@ namespace UnityEngine.Timeline
 			return tracks;
 		}
 
-		public IEnumerable<TrackAsset> GetRootTracks() => GetOutputTracks();
-
-		public TrackAsset GetOutputTrack(int index) => m_Tracks[index];
-
 		public T CreateTrack<T>(string name) where T : TrackAsset, new()
 		{
 			T track = CreateInstance<T>();
@@ -280,8 +245,6 @@ namespace UnityEngine.Timeline
 			m_Tracks.Add(track);
 			return track;
 		}
-
-		public bool DeleteTrack(TrackAsset track) => m_Tracks.Remove(track);
 
 		public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
 		{
@@ -502,20 +465,5 @@ namespace UnityEngine.Timeline
 			int index = m_Signals.IndexOf(key);
 			return index >= 0 ? m_Events[index] : null;
 		}
-
-		public void ChangeReactionAtIndex(int idx, UnityEvent reaction) => m_Events[idx] = reaction;
-
-		public void Remove(SignalAsset asset)
-		{
-			int index = m_Signals.IndexOf(asset);
-			if (index >= 0)
-			{
-				m_Signals.RemoveAt(index);
-				m_Events.RemoveAt(index);
-			}
-		}
-
-		public int Count() => m_Signals.Count;
-		public IEnumerable<SignalAsset> GetRegisteredSignals() => m_Signals.ToArray();
 	}
 }

@@ -43,20 +43,12 @@ namespace UnityEngine.Video
 		ExternalTime = 2
 	}
 
-	public enum VideoTimeUpdateMode
-	{
-		DSPTime = 1,
-		GameTime = 2,
-		UnscaledGameTime = 3
-	}
-
 	public class VideoClip : Object
 	{
 		public double length;
 		public double frameRate = 30d;
 		public uint width = 1920;
 		public uint height = 1080;
-		public string originalPath = string.Empty;
 
 		public ulong frameCount => (ulong)Math.Round(length * frameRate);
 	}
@@ -64,9 +56,6 @@ namespace UnityEngine.Video
 	public class VideoPlayer : Behaviour
 	{
 		public delegate void EventHandler(VideoPlayer source);
-		public delegate void ErrorEventHandler(VideoPlayer source, string message);
-		public delegate void FrameReadyEventHandler(VideoPlayer source, long frameIdx);
-		public delegate void TimeEventHandler(VideoPlayer source, double seconds);
 
 		[SerializeField] private VideoClip m_Clip;
 		[SerializeField] private string m_Url = string.Empty;
@@ -78,13 +67,10 @@ namespace UnityEngine.Video
 		public float playbackSpeed = 1f;
 		public VideoRenderMode renderMode = VideoRenderMode.MaterialOverride;
 		public RenderTexture targetTexture;
-		public Camera targetCamera;
 		public VideoAspectRatio aspectRatio = VideoAspectRatio.FitHorizontally;
 		public VideoAudioOutputMode audioOutputMode = VideoAudioOutputMode.AudioSource;
 		public VideoTimeReference timeReference = VideoTimeReference.Freerun;
-		public VideoTimeUpdateMode timeUpdateMode = VideoTimeUpdateMode.GameTime;
 		public double externalReferenceTime;
-		public bool sendFrameReadyEvents;
 
 		[NonSerialized] private double m_Time;
 		[NonSerialized] private bool playing;
@@ -93,14 +79,10 @@ namespace UnityEngine.Video
 		[NonSerialized] private bool preparePending;
 		[NonSerialized] private bool seekPending;
 		private float[] volumes = new float[8] { 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f };
-		private bool[] mutes = new bool[8];
 
 		public event EventHandler prepareCompleted;
 		public event EventHandler loopPointReached;
-		public event EventHandler started;
 		public event EventHandler seekCompleted;
-		public event ErrorEventHandler errorReceived;
-		public event FrameReadyEventHandler frameReady;
 
 		public VideoClip clip
 		{
@@ -129,15 +111,9 @@ namespace UnityEngine.Video
 		public bool isPlaying => playing;
 		public bool isPaused => pausedState;
 		public bool isPrepared => prepared;
-		public bool canSetTime => true;
-		public bool canStep => true;
 		public double length => HasSource && m_Clip != null ? m_Clip.length : 0d;
-		public double frameRate => m_Clip != null ? m_Clip.frameRate : 0d;
-		public ulong frameCount => m_Clip != null ? m_Clip.frameCount : 0UL;
-		public uint width => m_Clip != null ? m_Clip.width : 0U;
-		public uint height => m_Clip != null ? m_Clip.height : 0U;
 		public double clockTime => m_Time;
-		public ushort audioTrackCount => 1;
+		private double frameRate => m_Clip != null ? m_Clip.frameRate : 0d;
 
 		public double time
 		{
@@ -173,12 +149,7 @@ namespace UnityEngine.Video
 		// Preparing completes on the next frame, as the decoder would.
 		public void Prepare()
 		{
-			if (!HasSource)
-			{
-				errorReceived?.Invoke(this, "No video source set.");
-				return;
-			}
-			if (!prepared)
+			if (HasSource && !prepared)
 			{
 				preparePending = true;
 			}
@@ -194,13 +165,8 @@ namespace UnityEngine.Video
 			{
 				preparePending = true;
 			}
-			bool wasPlaying = playing;
 			playing = true;
 			pausedState = false;
-			if (!wasPlaying)
-			{
-				started?.Invoke(this);
-			}
 		}
 
 		public void Pause()
@@ -226,16 +192,8 @@ namespace UnityEngine.Video
 			m_Time = 0d;
 		}
 
-		public void StepForward()
-		{
-			time = m_Time + (frameRate > 0d ? 1d / frameRate : 0d);
-		}
-
 		public void SetDirectAudioVolume(ushort trackIndex, float volume) => volumes[trackIndex % 8] = volume;
 		public float GetDirectAudioVolume(ushort trackIndex) => volumes[trackIndex % 8];
-		public void SetDirectAudioMute(ushort trackIndex, bool mute) => mutes[trackIndex % 8] = mute;
-		public bool GetDirectAudioMute(ushort trackIndex) => mutes[trackIndex % 8];
-		public void EnableAudioTrack(ushort trackIndex, bool enabled) => mutes[trackIndex % 8] = !enabled;
 
 		private void ResetSource()
 		{
@@ -267,10 +225,6 @@ namespace UnityEngine.Video
 			// The decoder runs on real time; the game matches it to the time scale through playbackSpeed.
 			double dt = Time.unscaledDeltaTime;
 			m_Time = timeReference == VideoTimeReference.ExternalTime ? externalReferenceTime : m_Time + dt * playbackSpeed;
-			if (sendFrameReadyEvents)
-			{
-				frameReady?.Invoke(this, frame);
-			}
 			double end = length;
 			if (m_Time >= end)
 			{
