@@ -1,5 +1,7 @@
 using System;
+using LMirman.VespaIO;
 using ObraNex.ENA4;
+using ObraNex.ENA4.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -8,6 +10,8 @@ namespace Example
 	/// <summary>
 	/// The host's part: boots the engine stand-in, builds the boot scene as Unity would load it (a
 	/// GameObject holding BootDirector) and steps frames until the boot has chosen its scene.
+	/// Then it plays the console window: opens it, runs each line of standard input and prints what
+	/// the console logs.
 	/// </summary>
 	public static class Program
 	{
@@ -20,6 +24,22 @@ namespace Example
 
 			Console.WriteLine($"Active scene: {SceneManager.GetActiveScene().name}");
 			Console.WriteLine($"Save folder: {Application.persistentDataPath}");
+
+			// The console window: open, kept across scenes, its context restricting the game.
+			DevConsole.Logged += (text, styling) => Console.WriteLine($"[console{(styling == LMirman.VespaIO.Console.LogStyling.Plain ? "" : " " + styling.ToString().ToLowerInvariant())}] {text}");
+			DevConsole.ConsoleActive = true;
+			GameObject window = new GameObject("Dev Console", typeof(DevConsoleContext));
+			UnityEngine.Object.DontDestroyOnLoad(window);
+			string line;
+			while ((line = Console.ReadLine()) != null)
+			{
+				Console.WriteLine($"> {line}");
+				DevConsole.ProcessInput(line);
+				for (int i = 0; i < 5; i++)
+				{
+					EngineHost.Step();
+				}
+			}
 		}
 	}
 }

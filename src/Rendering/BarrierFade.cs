@@ -17,7 +17,7 @@ namespace ObraNex.ENA4.Rendering
         /// <summary>
         /// The curve is sampled with t/timeToFade, which goes from 1 down to 0 over the fade.
         /// </summary>
-        [SerializeField] private AnimationCurve fadeCurve = AnimationCurve.Linear(1, 0, 1, 0);
+        [SerializeField] private AnimationCurve fadeCurve = AnimationCurve.Linear(0, 0, 1, 1);
         [SerializeField] private UnityEvent onFade;
         
         private bool fading;

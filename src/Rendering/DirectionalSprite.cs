@@ -25,7 +25,7 @@ namespace ObraNex.ENA4.Rendering
         
         [SerializeField,Range(0f,30f)] private float frameRate;
 
-        private int lastAngleIndex = 0;
+        private int lastAngleIndex = -1;
         private int lastUsedFrame = 0;
 
         private void LateUpdate()

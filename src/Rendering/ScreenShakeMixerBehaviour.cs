@@ -19,9 +19,6 @@ namespace ObraNex.ENA4.Rendering
 
         public override void ProcessFrame(Playable playable, FrameData frameData, object playerData)
         {
-            // Every clip is evaluated with the track's time rather than its own local clip time.
-            double playableTime = playable.GetTime();
-
             int inputCount = playable.GetInputCount();
             // Values are reset each frame; a frame with no inputs adds zero shake.
             values.Reset();
@@ -32,6 +29,7 @@ namespace ObraNex.ENA4.Rendering
                 ScriptPlayable<ScreenShakePlayableBehaviour> inputPlayable =
                     (ScriptPlayable<ScreenShakePlayableBehaviour>)playable.GetInput(i);
                 ScreenShakePlayableBehaviour input = inputPlayable.GetBehaviour();
+                float progress = (float)(inputPlayable.GetTime() / inputPlayable.GetDuration());
 
                 float falloffScalar = 1.0f;
                 // Falloff applies only when the object, curve and brain are all set; otherwise
@@ -43,8 +41,8 @@ namespace ObraNex.ENA4.Rendering
                 }
 
                 values.position +=
-                    input.screenShakeParams.EvaluatePosition((float)playableTime) * inputWeight * falloffScalar;
-                values.angle += input.screenShakeParams.EvaluateAngle((float)playableTime) * inputWeight * falloffScalar;
+                    input.screenShakeParams.EvaluatePosition(progress) * inputWeight * falloffScalar;
+                values.angle += input.screenShakeParams.EvaluateAngle(progress) * inputWeight * falloffScalar;
             }
 
             // Only this source's values have changed here, but the total is rebuilt from every

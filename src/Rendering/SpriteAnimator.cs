@@ -189,6 +189,10 @@ namespace ObraNex.ENA4.Rendering
 								// sprite is still set below.
 								Destroy(gameObject);
 								break;
+
+							case AnimationEndBehavior.Stop:
+								Stop();
+								return;
 							
 							case AnimationEndBehavior.GoToNewState:
 								// An unknown next state leaves index out of range, which throws

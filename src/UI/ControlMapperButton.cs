@@ -186,8 +186,7 @@ namespace ObraNex.ENA4.UI
                 return AxisRange.Full;
             }
 
-            // Split rows capture with a Positive range for both halves.
-            return AxisRange.Positive;
+            return targetType == UserInputMapPreferences.ElementTargetType.NegativeSplit ? AxisRange.Negative : AxisRange.Positive;
         }
         
         private string GetDescription()

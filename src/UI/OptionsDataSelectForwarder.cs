@@ -13,7 +13,7 @@ namespace ObraNex.ENA4.UI
     /// Passes Select events from a child selectable to the settings data so the preview panel
     /// follows keyboard or gamepad focus.
     /// </summary>
-    public class OptionsDataSelectForwarder : MonoBehaviour, ISelectHandler
+    public class OptionsDataSelectForwarder : MonoBehaviour, ISelectHandler, IDeselectHandler
     {
         [SerializeField, Required]
         private OptionsSettingData settingData;
@@ -22,5 +22,7 @@ namespace ObraNex.ENA4.UI
         {
             settingData.OnSelect(eventData);
         }
+
+        public void OnDeselect(BaseEventData eventData) => settingData.OnDeselect(eventData);
     }
 }

@@ -58,9 +58,9 @@ namespace ObraNex.ENA4.UI
             
             switch (initialState)
             {
-                // The state is left at Null here.
                 case State.Inactive:
                     onInitialize.Invoke();
+                    CurrentState = State.Inactive;
                     break;
                 case State.Active:
                     onInitialize.Invoke();

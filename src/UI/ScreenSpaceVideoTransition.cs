@@ -30,7 +30,7 @@ public class ScreenSpaceVideoTransition : SceneChangeEmitter
 
         // Loads the FMOD event's sample data early so its start is not delayed when the transition
         // plays.
-        fmodEvent.Preload = true;
+        if (fmodEvent != null) fmodEvent.Preload = true;
 
         screenVideo.Player.loopPointReached += VideoEnded;
     }

@@ -125,7 +125,7 @@ namespace ObraNex.ENA4.UI {
                     value => Preferences.Current.video.FrameRateLimit.Value = Mathf.RoundToInt(value), 
                     () => Preferences.Current.video.FrameRateLimit,
                     () => Preferences.Current.video.FrameRateLimit.Min, () => Preferences.Current.video.FrameRateLimit.Max,
-                    wholeNumbers: true, floatStepSize: 5f)
+                    wholeNumbers: true, wholeStepSize: 5)
             }, {
                 Target.ScreenShakeStrength, new SliderVariable(PreferenceCategory.Gameplay,
                     value => Preferences.Current.accessibility.screenShakeScalar.Value = value, 

@@ -43,11 +43,9 @@ namespace ObraNex.ENA4.Audio.Components
             
             foreach (var eventInstance in eventInstances)
             {
-                // This return leaves the whole loop, not just this instance, so instances after a
-                // failing one are not checked.
                 if (!eventInstance.isValid() || eventInstance.getDescription(out var desc) != RESULT.OK || desc.getPath(out var path) != RESULT.OK)
                 {
-                    return;
+                    continue;
                 }
 
                 // The path comparison is ordinal and case-sensitive, unlike the key lookups in

@@ -10,7 +10,8 @@ namespace LMirman.VespaIO.LLAPI
 {
 	/// <summary>
 	/// The [VespaCommand] and [CommandAutofill] static methods of the loaded assemblies, by command
-	/// key (case-insensitive). Rebuilt when more assemblies have been loaded.
+	/// key (case-insensitive). Rebuilt when more assemblies have been loaded. A command on an instance
+	/// method runs on the object of its type found in the scene.
 	/// </summary>
 	public static class CommandSet
 	{
@@ -78,7 +79,7 @@ namespace LMirman.VespaIO.LLAPI
 
 				foreach (Type type in GetTypes(assembly))
 				{
-					foreach (MethodInfo method in type.GetMethods(StaticMethods))
+					foreach (MethodInfo method in type.GetMethods(StaticMethods | BindingFlags.Instance))
 					{
 						foreach (VespaCommandAttribute command in method.GetCustomAttributes<VespaCommandAttribute>())
 						{
@@ -198,9 +199,16 @@ namespace LMirman.VespaIO.LLAPI
 
 		private static void Invoke(string key, MethodInfo method, object[] values)
 		{
+			UnityEngine.Object target = method.IsStatic ? null : UnityEngine.Object.FindObjectOfType(method.DeclaringType);
+			if (!method.IsStatic && target == null)
+			{
+				DevConsole.Log($"\"{key}\" needs a {method.DeclaringType.Name} in the scene.", Console.LogStyling.Error);
+				return;
+			}
+
 			try
 			{
-				method.Invoke(null, values);
+				method.Invoke(target, values);
 			}
 			catch (TargetInvocationException exception)
 			{

@@ -270,6 +270,7 @@ namespace UnityEngine.Timeline
 					if (!mixer.IsNull() && !clipPlayable.IsNull())
 					{
 						mixer.ConnectInput(i, clipPlayable, 0, 0f);
+						clipPlayable.SetDuration(clips[i].duration);
 						clipPlayable.Pause();
 					}
 				}
