@@ -25,11 +25,14 @@ namespace Example
 			Console.WriteLine($"Active scene: {SceneManager.GetActiveScene().name}");
 			Console.WriteLine($"Save folder: {Application.persistentDataPath}");
 
+			// What the typed commands do to the save, and what the console logs.
+			SaveFile.CurrentFileSaved += () => Console.WriteLine("Save written.");
+			SaveFileUpdated.AnySaveMutated += target => Console.WriteLine($"Save changed: {target}");
+			DevConsole.Logged += (text, styling) => Console.WriteLine($"[{styling}] {text}");
+
 			// The console window: open, kept across scenes, its context restricting the game.
-			DevConsole.Logged += (text, styling) => Console.WriteLine($"[console{(styling == LMirman.VespaIO.Console.LogStyling.Plain ? "" : " " + styling.ToString().ToLowerInvariant())}] {text}");
 			DevConsole.ConsoleActive = true;
-			GameObject window = new GameObject("Dev Console", typeof(DevConsoleContext));
-			UnityEngine.Object.DontDestroyOnLoad(window);
+			UnityEngine.Object.DontDestroyOnLoad(new GameObject("Dev Console", typeof(DevConsoleContext)));
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{

@@ -293,17 +293,19 @@ namespace ObraNex.ENA4
 			// Triggers are included here so buffer volumes count; at most 8 hits are returned, in
 			// no set order.
 			var hitCount = Physics.RaycastNonAlloc(ray, searchHits, distance, searchLayerMask, QueryTriggerInteraction.Collide);
+			BoardTarget best = null;
+			float bestDistance = float.MaxValue;
 			for (int i = 0; i < searchHits.Length && i < hitCount; i++)
 			{
 				var hit = searchHits[i];
-				// The first hit in range wins, and this is not always the nearest one.
-				if (hit.transform.TryGetComponent(out BoardTarget target) && target.BoardInteractable.IsInRange(hit.distance))
+				if (hit.distance < bestDistance && hit.transform.TryGetComponent(out BoardTarget target) && target.BoardInteractable.IsInRange(hit.distance))
 				{
-					return target;
+					best = target;
+					bestDistance = hit.distance;
 				}
 			}
 
-			return null;
+			return best;
 		}
 
 		private enum ChargeState

@@ -127,11 +127,10 @@ namespace ObraNex.ENA4
                         }
 
                         break;
-                    // All: every obstructing condition must be met to block the group. With an
-                    // empty list All is true, so under this style an empty obstructing list always
-                    // returns not pending.
+                    // All: every obstructing condition must be met to block the group. An empty
+                    // obstructing list blocks nothing.
                     case ConditionStyle.All:
-                        if (obstructingConditions.All(obstructingCondition => obstructingCondition.IsConditionMet()))
+                        if (obstructingConditions.Length > 0 && obstructingConditions.All(obstructingCondition => obstructingCondition.IsConditionMet()))
                         {
                             return false;
                         }

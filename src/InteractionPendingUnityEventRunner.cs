@@ -27,12 +27,9 @@ namespace ObraNex.ENA4
         /// </summary>
         private State state = State.Default;
         
-        /// <summary>
-        /// Start forces the not-pending events even if Awake already reported pending, then records
-        /// NotPending, so a pending evaluator is shown as not pending until its next change.
-        /// </summary>
         private void Start()
         {
+            if (state != State.Default) return;
             onStateUpdated.Invoke(false);
             onNotPending.Invoke();
             state = State.NotPending;

@@ -136,7 +136,7 @@ namespace ObraNex.ENA4
 
             // This timer counts only after the goal is reached when a throw goal exists, since
             // FixedUpdate adds to it there as well.
-            if (CurrentState == State.Thrown)
+            if (CurrentState == State.Thrown && !hasThrowGoal)
             {
                 autoRecallTimer += Time.deltaTime;
                 if (autoRecallTimer >= AutoRecallDelay)

@@ -68,7 +68,7 @@ namespace ObraNex.ENA4
 
         /// <summary>
         /// The checks run in order: eligibility, then max distance, then the min-distance override,
-        /// then angle. Only the final path advances the look timer.
+        /// then angle.
         /// </summary>
         private void FixedUpdate()
         {
@@ -82,14 +82,11 @@ namespace ObraNex.ENA4
                 this.SetIsInView(false);
                 return;
             }
-            // Inside minDistance the target counts as in view whatever the angle, but this path
-            // returns before timeInView grows.
             if (Vector3.Distance(viewPoint.position, Target.position) < minDistance)
             {
                 SetIsInView(true);
-                return;
             }
-            if (!this.WithinAngle)
+            else if (!this.WithinAngle)
             {
                 this.SetIsInView(false);
                 return;

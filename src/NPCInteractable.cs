@@ -260,8 +260,7 @@ namespace ObraNex.ENA4
 				animator.SetTrigger(DialogueEndAnimTriggerID);
 			}
 
-			// The visual is always re-shown here, even when hideCharacter is false.
-			SetCharacterVisualState(true);
+			if (hideCharacter) SetCharacterVisualState(true);
 			HUDDialogue.DialogueEnded -= HUDDialogue_DialogueEnded;
 
 			subscribed = false;

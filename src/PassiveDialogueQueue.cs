@@ -47,10 +47,10 @@ namespace ObraNex.ENA4
 				dialogueRequest.Source.StartDialoguePassive(dialogueRequest.startNode);
 			} else 
 			{
-				// Without a source the HUD is started directly, and the event runner is assigned
-				// after the start.
-				ObraNex.ENA4.UI.HUD.Dialogue.HUDDialogue.StartDialogue(dialogueRequest.startNode, false);
+				// Without a source the HUD is started directly, with the event runner assigned
+				// before the start.
 				ObraNex.ENA4.UI.HUD.Dialogue.HUDDialogue.Instance.EventRunner = dialogueRequest.EventRunner;
+				ObraNex.ENA4.UI.HUD.Dialogue.HUDDialogue.StartDialogue(dialogueRequest.startNode, false);
 			}
 		}
 

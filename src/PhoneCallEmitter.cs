@@ -52,8 +52,9 @@ namespace ObraNex.ENA4
 
         public void EnqueueDialogue()
         {
-            // Move and look overrides are applied before the call is queued, so the player is
-            // already heading there when the interaction appears.
+            if (onlyExecuteOnce && hasEverEnqueued) return;
+            // Move and look overrides of a call that will be queued are applied first, so the
+            // player is already heading there when the interaction appears.
             if (moveToOverride != null)
             {
                 PlayerCore.Instance.Mover.SetMoveTarget(moveToOverride);

@@ -172,7 +172,7 @@ namespace ObraNex.ENA4
                 return false;
             }
             
-            int startIndex = 0;
+            int startIndex = -1;
             List<Equipment> group = equipmentGroups[index];
             
             // Find the index of the current equipment in this group (if provided)

@@ -165,12 +165,11 @@ namespace ObraNex.ENA4
         #endregion
 
         /// <summary>
-        /// ResetTarget is called only when the target is cleared, not when it changes to another
-        /// interactable. InteractionUpdated fires on every call, even when nothing changed.
+        /// InteractionUpdated fires on every call, even when nothing changed.
         /// </summary>
         private void SetTarget(Interactable interactable)
         {
-            if (interactable == null && Target != null)
+            if (Target != null && Target != interactable)
             {
                 Target.ResetTarget();
             }

@@ -126,7 +126,7 @@ namespace ObraNex.ENA4
 					CompleteQuest(questKey, notify);
 				} else if (previousObjective != newObjective && progress.Stage == Stage.InProgress) {
 					progress.RecordUpdateTime();
-				    HUDSlotMachineMain.TryPlayNotification("ЗАКАЗ ОБНОВЛЁН", HUDSlotMachineMain.Style.BadRoll, HUDSlotMachineMain.Type.QuestUpdate);
+				    if (notify) HUDSlotMachineMain.TryPlayNotification("ЗАКАЗ ОБНОВЛЁН", HUDSlotMachineMain.Style.BadRoll, HUDSlotMachineMain.Type.QuestUpdate);
 				}
             } catch (Exception e) {
 				Debug.LogError(e);

@@ -133,8 +133,7 @@ namespace ObraNex.ENA4
 			}
 			current = newGameFile;
 			
-			// Stores the raw index, not idx, so a negative argument is saved as the meta index.
-			MetaSaveFile.Current.SetSaveIndex(index);
+			MetaSaveFile.Current.SetSaveIndex(idx);
 			CurrentFileLoaded.Invoke();
 		}
 		

@@ -17,12 +17,12 @@ namespace ObraNex.ENA4.Locations
 		}
 
 		/// <summary>
-		/// Unlocks only when the board was never marked as placed; calling MarkHumanBoardAsPlaced
-		/// first blocks it permanently for this instance.
+		/// Unlocks only once the board has been marked as placed; before MarkHumanBoardAsPlaced it
+		/// does nothing.
 		/// </summary>
 		public void EvaluateAchievement()
 		{
-			if (hasPlacedHumanBoard)
+			if (!hasPlacedHumanBoard)
 			{
 				return;
 			}

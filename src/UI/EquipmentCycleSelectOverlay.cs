@@ -240,6 +240,7 @@ namespace ObraNex.ENA4.UI
 			currentSelectImage.sprite = hasCurrentItem ? currentItem.SelectedIcon : null;
 			currentPreviewImage.sprite = hasCurrentItem ? currentItem.Icon : null;
 			currentSelectImage.enabled = hasCurrentItem;
+			currentPreviewImage.enabled = hasCurrentItem;
 			// The side previews come from the already updated selection, so they show the
 			// neighbours of the new item.
 			bool hasLeftItem = Items.Lookup.TryGetValue(GetPreviousCandidate()?.ItemReference ?? string.Empty, out Item leftItem);

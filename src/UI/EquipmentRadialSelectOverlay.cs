@@ -380,6 +380,7 @@ namespace ObraNex.ENA4.UI
             
             if (this.player.GetButtonDown(32))
             {
+                this.lastNearest?.SetSelection(false);
                 this.lastNearest = null;
                 this.Close();
             }

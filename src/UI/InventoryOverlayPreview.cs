@@ -97,7 +97,7 @@ namespace ObraNex.ENA4.UI
             previewContainer.SetActive(panelName == InventoryOverlay.PanelName.ItemsAndTools
                                     || panelName == InventoryOverlay.PanelName.DialogueHistory);
             previewRect.anchoredPosition = previewPositions[Mathf.Clamp((int) panelName, 0, previewPositions.Length - 1)];
-            previewRect.localEulerAngles = previewRotations[Mathf.Clamp((int) panelName, 0, previewPositions.Length - 1)];
+            previewRect.localEulerAngles = previewRotations[Mathf.Clamp((int) panelName, 0, previewRotations.Length - 1)];
             if (panelName == InventoryOverlay.PanelName.DialogueHistory)
             {
                 SetPreviewItem(null);

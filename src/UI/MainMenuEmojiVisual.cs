@@ -60,8 +60,7 @@ namespace ObraNex.ENA4.UI
         public void SetSpriteImmediately(Sprite sprite)
         {
             image.sprite = sprite;
-            // Only the base image gets the sprite; the upper image is left without one.
-            upperImage.sprite = null;
+            upperImage.sprite = sprite;
         }
 
         public void SetAnimator(RuntimeAnimatorController animatorController)

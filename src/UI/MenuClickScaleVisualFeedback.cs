@@ -55,10 +55,6 @@ namespace ObraNex.ENA4.UI
         
         public int PokeEventIndex { get; set; } = -1;
 
-        /// <summary>
-        /// Read from clickRectTransform but applied to scaleRectTransform, so both should start at
-        /// the same scale.
-        /// </summary>
         private Vector3 baseScale;
 
         private Player player;
@@ -66,7 +62,7 @@ namespace ObraNex.ENA4.UI
         private void Awake()
         {
             player = ReInput.players.GetPlayer(0);
-            baseScale = clickRectTransform.localScale;
+            baseScale = scaleRectTransform.localScale;
         }
 
         private void Update()

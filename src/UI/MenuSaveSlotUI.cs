@@ -83,7 +83,7 @@ namespace ObraNex.ENA4.UI
             {
                 var main = resetModeParticleSystem.emission;
                 // Emission stays off unless reset mode is on and a selectable, interactable object
-                // whose parent is a MenuSaveSlot is currently selected.
+                // that is a MenuSaveSlot is currently selected.
                 if (!IsResetMode || EventSystem.current == null || EventSystem.current.currentSelectedGameObject == null)
                 {
                     main.enabled = false;
@@ -94,7 +94,7 @@ namespace ObraNex.ENA4.UI
                 
                 if (!selected.TryGetComponent(out Selectable selectable) ||
                     !selectable.IsInteractable() ||
-                    !selected.transform.parent.TryGetComponent(out MenuSaveSlot menuSaveSlot))
+                    !selected.TryGetComponent(out MenuSaveSlot menuSaveSlot))
                 {
                     main.enabled = false;
                     return;

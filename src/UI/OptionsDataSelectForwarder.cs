@@ -10,7 +10,7 @@ using Slider = UnityEngine.UI.Slider;
 namespace ObraNex.ENA4.UI
 {
     /// <summary>
-    /// Passes Select events from a child selectable to the settings data so the preview panel
+    /// Passes Select and Deselect events from a child selectable to the settings data so the preview panel
     /// follows keyboard or gamepad focus.
     /// </summary>
     public class OptionsDataSelectForwarder : MonoBehaviour, ISelectHandler, IDeselectHandler

@@ -58,9 +58,7 @@ namespace ObraNex.ENA4.UI {
                 // the current text and sprite.
                 if (Application.isPlaying) {
                     image.sprite = glyph.GetSprite(axisRange);
-                    // The lookup index is clamped to 0 or 1, but OnPointerDown passes the
-                    // unclamped functionID. The two agree only when functionID is 0 or 1.
-                    var action = uiActionEmitter.GetAction(Mathf.Clamp(functionID, 0, 1));
+                    var action = uiActionEmitter.GetAction(functionID);
                     if (action == null) {
                         // With no action the width collapses to 0 and the canvas group hides the
                         // button and stops it taking input, so it takes no space in a layout.

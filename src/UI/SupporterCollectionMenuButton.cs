@@ -224,8 +224,8 @@ namespace ObraNex.ENA4.UI
             backgroundImage.sprite = hasUnlock ? backgroundUnlockedSprite : backgroundLockedSprite;
             // The unseen colour takes priority over both the locked and unlocked colours.
             backgroundImage.color = isUnseen ? unseenBackgroundColor : (hasUnlock ? unlockedBackgroundColor : lockedBackgroundColor);
-            dogBase.enabled = hasUnlock;
-            dogSkin.enabled = hasUnlock;
+            dogBase.enabled = true;
+            dogSkin.enabled = true;
             dogBase.material = hasUnlock ? standardMaterial : lockedMaterial;
             dogSkin.material = hasUnlock ? standardMaterial : lockedMaterial;
             unseenBadge.enabled = isUnseen;

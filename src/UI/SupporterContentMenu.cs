@@ -194,11 +194,9 @@ namespace ObraNex.ENA4.UI
                 // them.
                 int unlockedCount = CollectionSet != null ? CollectionSet.Collections.Count(collection => collection.HasUnlockAccess) : 0;
 
-                // When the set is empty, 0/0 counts as perfect, and the percentage divides 0f by 0
-                // and formats NaN.
-                progressTextMesh.color = unlockedCount >= possibleCount ? perfectProgressTextColor : progressTextColor;
+                progressTextMesh.color = possibleCount > 0 && unlockedCount >= possibleCount ? perfectProgressTextColor : progressTextColor;
                 // Example: 3 of 12 unlocked gives "3/12 - 25%".
-                progressTextMesh.text = $"{unlockedCount}/{possibleCount} - {(float)unlockedCount/possibleCount:P0}";
+                progressTextMesh.text = $"{unlockedCount}/{possibleCount} - {(possibleCount > 0 ? (float)unlockedCount/possibleCount : 0):P0}";
             }
 
             // Reads the set again on every enable, because the loader may have finished since the

@@ -83,7 +83,7 @@ namespace ObraNex.ENA4.UI.HUD.Dialogue
 			if (Application.isPlaying)
 			{
 				var instance = HUDDialogue.Instance;
-				if (didStartDialogue == false && instance != null && instance.LastNodeStarted != node && activeLine > -1)
+				if (didStartDialogue == false && instance != null && instance.IsDialogueRunning == false && instance.LastNodeStarted != node && activeLine > -1)
 				{
 					StartDialogue(instance);
 				}

@@ -1111,8 +1111,8 @@ namespace ObraNex.ENA4.UI.HUD.Dialogue {
         }
 
         /// <summary>
-        /// The wait ends when cinematic.IsActive becomes true, not when the cutscene ends; a
-        /// missing target or component returns at once.
+        /// Waits for the cutscene to start and then to end; a missing target or component returns
+        /// at once.
         /// </summary>
         [YarnCommand("cutscene_play_yielded")]
         public static IEnumerator YieldForCutscene(string targetName) {
@@ -1120,6 +1120,7 @@ namespace ObraNex.ENA4.UI.HUD.Dialogue {
             if (target != null && target.TryGetComponent(out TimelineCinematic cinematic)) {
                 cinematic.PlayCutscene();
                 yield return new WaitUntil(() => cinematic.IsActive);
+                yield return new WaitUntil(() => !cinematic.IsActive);
             }
         }
 
@@ -1748,6 +1749,7 @@ namespace ObraNex.ENA4.UI.HUD.Dialogue {
         /// The node-existence check only logs; RunDialogue is still tried and handles the failure
         /// itself.
         /// </summary>
+        [VespaCommand("dialogue_run_node", Cheat = true)]
         private static void StartDialogueCheat(string startNode = "Start", bool active = true) {
             if (!Instance.dialogueRunner.NodeExists(startNode))
                 DevConsole.Log($"No dialogue node exists with name {startNode}");

@@ -7,7 +7,8 @@ namespace LMirman.Utilities.UI
 {
 	/// <summary>
 	/// An interface the OverlayManager above it can open. Open and Close set IsOpen; opening one
-	/// closes the manager's previously open interface.
+	/// closes the manager's previously open interface. Open shows an inactive interface object
+	/// (its Awake runs then); Close leaves the object as it is.
 	/// </summary>
 	public class OverlayInterface : MonoBehaviour
 	{
@@ -33,6 +34,10 @@ namespace LMirman.Utilities.UI
 
 		public virtual void Open()
 		{
+			if (!gameObject.activeSelf)
+			{
+				gameObject.SetActive(true);
+			}
 			if (Manager == null)
 			{
 				Manager = GetComponentInParent<OverlayManager>();
@@ -88,7 +93,7 @@ namespace LMirman.Utilities.UI
 
 		/// <summary>
 		/// The interface with that key among the children. With checkBlocked, an interface whose
-		/// component or object is disabled counts as missing.
+		/// component is disabled counts as missing (an inactive object is opened by Open).
 		/// </summary>
 		public OverlayInterface GetInterface(string key, bool checkBlocked = true)
 		{
@@ -98,7 +103,7 @@ namespace LMirman.Utilities.UI
 				interfaces.TryGetValue(key, out overlay);
 			}
 
-			if (overlay == null || (checkBlocked && !overlay.isActiveAndEnabled))
+			if (overlay == null || (checkBlocked && !overlay.enabled))
 			{
 				return null;
 			}

@@ -1,0 +1,644 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Cinemachine;
+using FMOD.Studio;
+using FMODUnity;
+using LMirman.VespaIO;
+using ObraNex.ENA4;
+using ObraNex.ENA4.Audio;
+using ObraNex.ENA4.Audio.Components;
+using ObraNex.ENA4.Rendering;
+using ObraNex.ENA4.UI;
+using ObraNex.ENA4.UI.HUD;
+using Rewired;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.Playables;
+using UnityEngine.SceneManagement;
+using UnityEngine.Timeline;
+using UnityEngine.UI;
+using UnityEngine.Video;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests
+{
+	internal static class Issue09
+	{
+		public static void Set(object target, string field, object value)
+		{
+			for (Type type = target.GetType(); type != null; type = type.BaseType)
+			{
+				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (info != null)
+				{
+					info.SetValue(target, value);
+					return;
+				}
+			}
+			throw new MissingFieldException(target.GetType().Name, field);
+		}
+
+		public static T Get<T>(object target, string field)
+		{
+			for (Type type = target.GetType(); type != null; type = type.BaseType)
+			{
+				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (info != null)
+				{
+					return (T)info.GetValue(target);
+				}
+			}
+			throw new MissingFieldException(target.GetType().Name, field);
+		}
+
+		/// <summary>Gives a component built in code the empty UnityEvents the editor serializes.</summary>
+		public static T WithEvents<T>(T component) where T : Component
+		{
+			foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+			{
+				if (field.FieldType == typeof(UnityEvent) && field.GetValue(component) == null)
+				{
+					field.SetValue(component, new UnityEvent());
+				}
+			}
+			return component;
+		}
+
+		/// <summary>A main camera at the origin looking down +z, and a player standing under it, as a level holds them.</summary>
+		public static PlayerCore BuildPlayer()
+		{
+			GameObject cameraObject = new GameObject("Main Camera");
+			cameraObject.SetActive(false);
+			CameraController cameraController = cameraObject.AddComponent<CameraController>();
+			Set(cameraController, "mainCamera", cameraObject.AddComponent<Camera>());
+			Set(cameraController, "viewModelCamera", new GameObject("View Model Camera").AddComponent<Camera>());
+			cameraObject.SetActive(true);
+
+			GameObject body = new GameObject("Player") { tag = "Player" };
+			body.SetActive(false);
+			body.transform.position = new Vector3(0f, -1.5f, 0f);
+			PlayerCore core = body.AddComponent<PlayerCore>();
+			foreach (Type part in new[] { typeof(PlayerMover), typeof(PlayerViewer), typeof(PlayerStatus), typeof(PlayerInteractor), typeof(PlayerRegionObserver) })
+			{
+				body.AddComponent(part);
+			}
+			Transform view = new GameObject("View").transform;
+			view.SetParent(body.transform, false);
+			view.localPosition = new Vector3(0f, 1.5f, 0f);
+			Transform horizontal = new GameObject("Horizontal").transform;
+			horizontal.SetParent(body.transform, false);
+			GameObject head = new GameObject("Head");
+			head.transform.SetParent(view, false);
+			Set(core, "viewPoint", view);
+			Set(core, "horizontalPoint", horizontal);
+			Set(core, "headRegionObserver", head.AddComponent<PlayerRegionObserver>());
+			Set(core, "config", ScriptableObject.CreateInstance<PlayerConfig>());
+			body.SetActive(true);
+			return core;
+		}
+	}
+
+	public class J32_HudTests
+	{
+		[Fact]
+		public void J32_Hud()
+		{
+			TestHost.Start();
+			GameObject hud = Object.Instantiate(Resources.Load<GameObject>("HUD"));
+			PlayerCore player = Issue09.BuildPlayer();
+			TestHost.Step(2);
+
+			// An input guide in the level puts its action on the HUD until its save key is cleared.
+			GameObject guideObject = new GameObject("Guide");
+			guideObject.SetActive(false);
+			InputGuide guide = guideObject.AddComponent<InputGuide>();
+			InputGuide.InputAction action = new InputGuide.InputAction();
+			Issue09.Set(action, "description", "Walk around");
+			Issue09.Set(action, "saveKey", "s9_walk");
+			Issue09.Set(guide, "inputActions", new List<InputGuide.InputAction> { action });
+			guideObject.SetActive(true);
+			TestHost.Step();
+			HUDInputGuideGlyph row = hud.GetComponentsInChildren<HUDInputGuideGlyph>(true).Single(glyph => glyph.GetComponentInChildren<TMP_Text>(true).text == "Walk around");
+			Assert.True(row.gameObject.activeSelf);
+			guide.MarkSaveKeyTrue("s9_walk");
+			TestHost.Step();
+			Assert.False(row.gameObject.activeSelf);
+
+			// Looking at an interactable shows the prompt.
+			CanvasGroup prompt = hud.transform.Find("Interaction").GetComponent<CanvasGroup>();
+			Assert.Equal(0f, prompt.alpha);
+			GameObject box = new GameObject("Box");
+			box.transform.position = new Vector3(0f, 0f, 2f);
+			box.AddComponent<BoxCollider>();
+			box.AddComponent<Interactable>();
+			TestHost.Step(3);
+			Assert.Same(box.GetComponent<Interactable>(), player.Interactor.Target);
+			Assert.Equal(1f, prompt.alpha);
+
+			// A save plays the save notice.
+			Animator notice = hud.transform.Find("Save Notification").GetComponent<Animator>();
+			SaveFile.WriteSave();
+			TestHost.Step(6);
+			Assert.True(notice.GetBool("Save"));
+
+			// The quick-time meter shows only during a quick-time event.
+			Canvas meter = hud.transform.Find("Quick Time Event").GetComponent<Canvas>();
+			Assert.False(meter.enabled);
+			player.Status.StartQuickTimeAction(1f, 0.5f);
+			TestHost.Step();
+			Assert.True(meter.enabled);
+			Assert.InRange(meter.transform.Find("Fill").GetComponent<Image>().fillAmount, 0.2f, 0.5f);
+			player.Status.ClearQuickTimeAction();
+			Assert.False(meter.enabled);
+
+			// Quest banners are queued and shown one after another.
+			HUDSlotMachineMain.TryPlayNotification("NEW QUEST", HUDSlotMachineMain.Style.GoodRoll, HUDSlotMachineMain.Type.QuestStart);
+			HUDSlotMachineMain.TryPlayNotification("QUEST DONE", HUDSlotMachineMain.Style.Spinning, HUDSlotMachineMain.Type.QuestComplete);
+			Transform banner = hud.transform.Find("Slot Machine");
+			TMP_Text bannerText = banner.Find("Text").GetComponent<TMP_Text>();
+			TestHost.Step(60);
+			Assert.Equal("NEW QUEST", bannerText.text);
+			Assert.True(banner.GetComponent<CanvasGroup>().alpha > 0f);
+			TestHost.Step(300);
+			Assert.Equal("NEW QUEST", bannerText.text);
+			TestHost.Step(60);
+			Assert.Equal("QUEST DONE", bannerText.text);
+		}
+
+	}
+
+	public class J33_ScreenEffectsTests
+	{
+		[Fact]
+		public void J33_ScreenEffects()
+		{
+			TestHost.Start();
+			Issue09.BuildPlayer();
+
+			// A fade emitter spawns its effect through the manager and fades it in, then out.
+			GameObject template = new GameObject("Fade Effect");
+			template.SetActive(false);
+			Issue09.WithEvents(template.AddComponent<ScreenSpaceEffect>());
+			template.AddComponent<FadeScreenEffect>();
+			template.SetActive(true);
+			FadeEffectEmitter fade = TestHost.Add<FadeEffectEmitter>();
+			Issue09.Set(fade, "effectTemplate", template);
+			fade.Play();
+			TestHost.Step(70);
+			Image fadeImage = ScreenSpaceEffectManager.FindScreenSpaceEffect(template).GetComponent<Image>();
+			Assert.NotSame(template.GetComponent<Image>(), fadeImage);
+			Assert.Equal(1f, fadeImage.color.a, 3);
+			fade.Stop();
+			TestHost.Step(70);
+			Assert.False(fadeImage.enabled);
+
+			// A letterbox emitter draws 4:3 side bars on the 16:9 screen for its duration.
+			LetterboxFilterEmitter letterbox = TestHost.Add<LetterboxFilterEmitter>();
+			Type instanceType = typeof(LetterboxFilterEmitter).GetNestedType("LetterboxInstance", BindingFlags.NonPublic);
+			Array instances = Array.CreateInstance(instanceType, 1);
+			object instance = Activator.CreateInstance(instanceType, true);
+			LetterboxFilter.SerializedFitParameters fit = new LetterboxFilter.SerializedFitParameters();
+			Issue09.Set(fit, "ratio", new Vector2Int(4, 3));
+			Issue09.Set(fit, "color", Color.black);
+			Issue09.Set(instance, "fitParameters", fit);
+			Issue09.Set(instance, "duration", 1f);
+			instances.SetValue(instance, 0);
+			Issue09.Set(letterbox, "letterboxInstances", instances);
+			letterbox.SetFit(0);
+			TestHost.Step(10);
+			Assert.True(LetterboxFilter.GetIsActive());
+			Assert.Equal(new Vector2(1f, 0f), LetterboxFilter.GetStrengthValues());
+			LetterboxFilter filter = LetterboxFilter.GetInstance();
+			Assert.Equal(240f, Issue09.Get<Image>(filter, "left").rectTransform.sizeDelta.x);
+			TestHost.Step(60);
+			Assert.False(LetterboxFilter.GetIsActive());
+
+			// A video transition plays its clip full screen and changes scene at its end.
+			GameObject videoObject = new GameObject("Video Transition");
+			videoObject.SetActive(false);
+			ScreenSpaceVideoTransition transition = videoObject.AddComponent<ScreenSpaceVideoTransition>();
+			Issue09.Set(transition, "clip", new VideoClip { name = "Ending", length = 0.5 });
+			object changer = Issue09.Get<object>(transition, "sceneChanger");
+			Issue09.Set(changer, "destinationName", "S9 After Video");
+			videoObject.SetActive(true);
+			TestHost.Step();
+			transition.PlayVideoTransition();
+			ScreenSpaceVideo video = Issue09.Get<ScreenSpaceVideo>(transition, "screenVideo");
+			Assert.True(video.CanvasComponent.enabled && video.Player.isPlaying);
+			TestHost.Step(40);
+			Assert.Equal("S9 After Video", SceneManager.GetActiveScene().name);
+			GameContext.RemoveRestriction(transition);
+
+			// A character animation is shown full screen, and a stop hides it.
+			Sprite face = Sprite.Create(null, new Rect(0, 0, 8, 8), Vector2.zero);
+			SpriteAnimator.Animation talk = new SpriteAnimator.Animation();
+			Issue09.Set(talk, "sprites", new[] { face });
+			ScreenSpaceCharacter.Play(talk);
+			SpriteAnimator characterAnimator = Object.FindObjectsOfType<SpriteAnimator>().Single(a => a.Current == talk);
+			Assert.Same(face, characterAnimator.GetComponent<Image>().sprite);
+			Assert.True(characterAnimator.gameObject.activeInHierarchy);
+			ScreenSpaceCharacter.Stop();
+			Assert.False(characterAnimator.gameObject.activeInHierarchy);
+		}
+	}
+
+	public class J34_ScreenShakeAndVibrationTests
+	{
+		[Fact]
+		public void J34_ScreenShakeAndVibration()
+		{
+			TestHost.Start();
+			Issue09.BuildPlayer();
+			TestHost.Step();
+
+			// An emitter's shake reaches the camera through the player's viewer and ends with its duration.
+			SinShakeAsset shake = ScriptableObject.CreateInstance<SinShakeAsset>();
+			Issue09.Set(shake, "screenShake", new SinScreenShake { duration = 1f });
+			ScreenShakeEmitter emitter = TestHost.Add<ScreenShakeEmitter>();
+			Issue09.Set(emitter, "screenShakes", new List<ScreenShakeAsset> { shake });
+			emitter.PlayShake(0);
+			TestHost.Step(8);
+			Assert.InRange(GlobalScreenShake.Angle.x, 0.9f, 1f);
+			TestHost.Step(60);
+			Assert.Equal(Vector2.zero, GlobalScreenShake.Angle);
+
+			// Rumble is scaled by the vibration preference, from the emitter and the console.
+			Joystick pad = ReInput.StandInConnectJoystick();
+			try
+			{
+				Preferences.Current.accessibility.vibrationScalar.Value = 0.5f;
+				TestHost.Add<VibrationEmitter>().VibrateModerate(1f);
+				Assert.Equal(0.1f, pad.GetVibration(0), 4);
+				DevConsole.ProcessInput("vibrate_stop");
+				Assert.Equal(0f, Vibration.GetVibration());
+				DevConsole.ProcessInput("vibrate_play 0.8");
+				Assert.Equal(0.4f, Vibration.GetVibration(), 4);
+				Preferences.Current.input.vibrationPreference = VibrationPreference.Никогда;
+				Vibration.StopVibration();
+				Vibration.PlayVibration(1f);
+				Assert.Equal(0f, Vibration.GetVibration());
+			}
+			finally
+			{
+				Preferences.Current.accessibility.vibrationScalar.Value = 1f;
+				Preferences.Current.input.vibrationPreference = VibrationPreference.КогдаКонтроллерЯвляетсяОсновным;
+				ReInput.StandInDisconnectJoystick(pad);
+			}
+		}
+
+		[Fact]
+		public void ShakeInstances_ExpireAndScaleByPreference()
+		{
+			TestHost.Start();
+			PlayerCore player = Issue09.BuildPlayer();
+			TestHost.Step();
+			Preferences.Current.accessibility.screenShakeScalar.Value = 0.5f;
+			try
+			{
+				// A quarter into the scaled shake its vertical sine peaks at half strength; the shake
+				// that ignores the preference is an eighth in, at full strength.
+				SinScreenShake scaled = new SinScreenShake { duration = 1f };
+				SinScreenShake fixedShake = new SinScreenShake { duration = 2f, ignorePreferences = true };
+				player.Viewer.ApplyScreenShake(new ScreenShakeInstance(scaled));
+				player.Viewer.ApplyScreenShake(new ScreenShakeInstance(fixedShake));
+				TestHost.Step(15);
+				Assert.Equal(1f, GlobalScreenShake.Angle.x, 2);
+				Assert.Equal(0.5f + Mathf.Sin(Mathf.PI / 4f), GlobalScreenShake.Angle.y, 2);
+				player.Viewer.CancelScreenShake(scaled);
+				player.Viewer.CancelScreenShake(fixedShake);
+				TestHost.Step();
+				Assert.Equal(Vector2.zero, GlobalScreenShake.Angle);
+
+				// A random shake holds its strength to its end, then expires.
+				RandomizeScreenShake random = new RandomizeScreenShake { duration = 0.5f };
+				player.Viewer.ApplyScreenShake(new ScreenShakeInstance(random));
+				TestHost.Step(20);
+				Assert.NotEqual(Vector2.zero, GlobalScreenShake.Angle);
+				TestHost.Step(20);
+				Assert.Equal(Vector2.zero, GlobalScreenShake.Angle);
+			}
+			finally
+			{
+				Preferences.Current.accessibility.screenShakeScalar.Value = 1f;
+			}
+		}
+
+		[Fact]
+		public void ScreenShakeTrack_RunsEachClipOverItsOwnLength()
+		{
+			TestHost.Start();
+			TimelineAsset timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+			TimelineClip clip = timeline.CreateTrack<ScreenShakeTrack>("Shake").CreateClip<SinScreenShakePlayableAsset>();
+			clip.start = 1d;
+			clip.duration = 2d;
+			PlayableDirector director = TestHost.Add<PlayableDirector>();
+			director.Play(timeline);
+			// A quarter second into the clip is an eighth of its length: the peak of two cycles.
+			TestHost.Step(75);
+			Assert.InRange(GlobalScreenShake.Angle.x, 0.95f, 1f);
+			// Seven eighths through, the second cycle is at its trough; after the clip the shake is gone.
+			TestHost.Step(90);
+			Assert.InRange(GlobalScreenShake.Angle.x, -1f, -0.95f);
+			TestHost.Step(20);
+			Assert.Equal(Vector2.zero, GlobalScreenShake.Angle);
+		}
+	}
+
+	public class J35_AudioTests
+	{
+		private static Bus Bus(string path) => RuntimeManager.GetBus(path);
+
+		private static bool Paused(string path)
+		{
+			Bus(path).getPaused(out bool paused);
+			return paused;
+		}
+
+		[Fact]
+		public void J35_Audio()
+		{
+			TestHost.Start();
+			string[] content = { "bus:/Music", "bus:/SFX", "bus:/Voicelines", "bus:/Ambience" };
+
+			// Pausing pauses the content buses and opens the pause reverb; unpausing undoes both.
+			EventInstance music = RuntimeManager.CreateInstance("event:/Music/S9 Theme");
+			music.start();
+			AudioPlayback.PauseAudio();
+			Assert.All(content, path => Assert.True(Paused(path)));
+			Bus("bus:/PauseReverb").getMute(out bool reverbMuted);
+			Assert.False(reverbMuted);
+			AudioPlayback.UnpauseAudio();
+			Assert.All(content, path => Assert.False(Paused(path)));
+			Bus("bus:/PauseReverb").getMute(out reverbMuted);
+			Assert.True(reverbMuted);
+			AudioPlayback.StopAllAudio();
+			music.getPlaybackState(out PLAYBACK_STATE state);
+			Assert.Equal(PLAYBACK_STATE.STOPPED, state);
+
+			// The music volume preference sets the music bus.
+			Preferences.Current.audio.SetPrefValue(AudioPreferences.PrefCategory.Music, 0.3f);
+			Bus("bus:/Music").getVolume(out float volume);
+			Assert.Equal(0.3f, volume, 4);
+			Preferences.Current.audio.SetPrefValue(AudioPreferences.PrefCategory.Music, 0.8f);
+
+			// Selecting a control plays its UI sound; a one-shot emitter does not stack its event.
+			EventSystem events = TestHost.Add<EventSystem>();
+			GameObject button = new GameObject("Button");
+			button.SetActive(false);
+			InterfaceAudioEmitter ui = button.AddComponent<InterfaceAudioEmitter>();
+			Issue09.Set(ui, "emitOnSelect", true);
+			button.SetActive(true);
+			TestHost.Step(10);
+			int played = RuntimeManager.StandInPlayedOneShots.Count;
+			events.SetSelectedGameObject(button);
+			Assert.Equal("event:/UI/Components/ui_selectable_select", RuntimeManager.StandInPlayedOneShots.Last());
+			Assert.True(RuntimeManager.StandInPlayedOneShots.Count > played);
+
+			OneShotEmitter oneShot = TestHost.Add<OneShotEmitter>();
+			Issue09.Set(oneShot, "eventRef", EventReference.Find("event:/SFX/S9 Bell"));
+			oneShot.PlayEvent();
+			EventInstance first = Issue09.Get<EventInstance>(oneShot, "instance");
+			oneShot.PlayEvent();
+			Assert.Equal(first.handle, Issue09.Get<EventInstance>(oneShot, "instance").handle);
+			first.getPlaybackState(out state);
+			Assert.Equal(PLAYBACK_STATE.PLAYING, state);
+			AudioPlayback.StopAllAudio();
+		}
+
+		[Fact]
+		public void MusicController_KeyedSurvivesSceneLoadAndHandsOver()
+		{
+			TestHost.Start();
+			MusicController Build(string param)
+			{
+				GameObject go = new GameObject("Music");
+				go.SetActive(false);
+				MusicController controller = go.AddComponent<MusicController>();
+				StudioEventEmitter emitter = go.GetComponent<StudioEventEmitter>();
+				emitter.EventReference = EventReference.Find("event:/Music/S9 Theme");
+				emitter.Params = param == null ? new ParamRef[0] : new[] { new ParamRef { Name = param, Value = 1f } };
+				Issue09.Set(controller, "key", "s9_theme");
+				Issue09.Set(controller, "isScenePersistent", true);
+				Issue09.Set(controller, "paramTransferMethod", MusicController.ParamTransferMethod.ApplyToOther);
+				go.SetActive(true);
+				return controller;
+			}
+
+			MusicController playing = Build(null);
+			TestHost.Step();
+			EventInstance instance = playing.EventEmitter.EventInstance;
+			Assert.True(playing.EventEmitter.IsPlaying());
+			SceneManager.LoadScene("S9 Music A");
+			TestHost.Step();
+			Assert.True(playing != null && playing.EventEmitter.IsPlaying());
+
+			// The next scene's controller of the same key hands its parameters over and goes.
+			MusicController newcomer = Build("Intensity");
+			TestHost.Step();
+			Assert.True(newcomer == null);
+			instance.getParameterByName("Intensity", out float intensity);
+			Assert.Equal(1f, intensity);
+			Assert.Same(playing, MusicController.Lookup["S9_THEME"]);
+			SceneManager.LoadScene("S9 Music B");
+			TestHost.Step();
+			Assert.True(playing != null);
+
+			// A scene without that key ends it.
+			SceneManager.LoadScene("S9 Quiet");
+			TestHost.Step(2);
+			Assert.True(playing == null);
+			Assert.False(instance.isValid());
+			Assert.False(MusicController.Lookup.ContainsKey("s9_theme"));
+		}
+	}
+
+	public class J36_SpritesAndAnimationTests
+	{
+		private static Sprite[] Sprites(int count) => Enumerable.Range(0, count).Select(i => Sprite.Create(null, new Rect(0, 0, 4, 4), Vector2.zero)).ToArray();
+
+		private static SpriteAnimator.Animation Animation(Sprite[] sprites, SpriteAnimator.AnimationEndBehavior end)
+		{
+			SpriteAnimator.Animation animation = new SpriteAnimator.Animation();
+			Issue09.Set(animation, "sprites", sprites);
+			Issue09.Set(animation, "endBehavior", end);
+			return animation;
+		}
+
+		[Fact]
+		public void J36_SpritesAndAnimation()
+		{
+			TestHost.Start();
+			Issue09.BuildPlayer();
+
+			// A keyed sprite animation advances a frame every interval.
+			Sprite[] walk = Sprites(3);
+			GameObject npc = new GameObject("Npc");
+			npc.SetActive(false);
+			SpriteRenderer npcRenderer = npc.AddComponent<SpriteRenderer>();
+			SpriteAnimator animator = npc.AddComponent<SpriteAnimator>();
+			SpriteAnimator.SAnimationClip clip = new SpriteAnimator.SAnimationClip { key = "walk", animation = Animation(walk, SpriteAnimator.AnimationEndBehavior.Restart) };
+			Issue09.Set(animator, "animationClips", new[] { clip });
+			npc.SetActive(true);
+			animator.Play("Walk");
+			Assert.Same(walk[0], npcRenderer.sprite);
+			TestHost.Step(9);
+			Assert.Same(walk[1], npcRenderer.sprite);
+			TestHost.Step(12);
+			Assert.Same(walk[0], npcRenderer.sprite);
+
+			// A directional sprite shows the view facing the camera, from its first frame.
+			DirectionalSpriteFrames frames = ScriptableObject.CreateInstance<DirectionalSpriteFrames>();
+			Sprite[] views = Sprites(4);
+			Type viewType = typeof(DirectionalSpriteFrames.DirectionSpriteFrames);
+			Issue09.Set(frames, "directionFrames", views.Select(view =>
+			{
+				DirectionalSpriteFrames.DirectionSpriteFrames set = new DirectionalSpriteFrames.DirectionSpriteFrames();
+				Issue09.Set(set, "frames", new[] { view });
+				return set;
+			}).ToArray());
+			GameObject statue = new GameObject("Statue");
+			statue.SetActive(false);
+			statue.transform.position = new Vector3(0f, 0f, 5f);
+			statue.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+			DirectionalSprite directional = statue.AddComponent<DirectionalSprite>();
+			SpriteRenderer statueRenderer = new GameObject("Sprite").AddComponent<SpriteRenderer>();
+			Issue09.Set(directional, "spriteRenderer", statueRenderer);
+			Issue09.Set(directional, "frames", frames);
+			List<int> updates = new List<int>();
+			directional.OnSpriteUpdated += (sprite, frame, angle) => updates.Add(angle);
+			statue.SetActive(true);
+			TestHost.Step();
+			Assert.Same(views[0], statueRenderer.sprite);
+			statue.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+			TestHost.Step();
+			Assert.Same(views[1], statueRenderer.sprite);
+			Assert.Equal(new[] { 0, 1 }, updates);
+
+			// A billboard turns to face the camera.
+			GameObject sign = new GameObject("Sign");
+			sign.transform.position = new Vector3(3f, 1f, 3f);
+			sign.AddComponent<SpriteBillboard>();
+			TestHost.Step();
+			Vector3 toCamera = new Vector3(-3f, 0f, -3f).normalized;
+			Assert.True(Vector3.Distance(toCamera, sign.transform.forward) < 0.01f);
+
+			// A shape key animation sets its blend shapes frame by frame.
+			GameObject face = new GameObject("Face");
+			face.SetActive(false);
+			SkinnedMeshRenderer mesh = face.AddComponent<SkinnedMeshRenderer>();
+			ShapeKeyAnimator shapes = face.AddComponent<ShapeKeyAnimator>();
+			ShapeKeyAnimator.Animation blink = new ShapeKeyAnimator.Animation { frameInterval = 0.1f, endBehavior = ShapeKeyAnimator.AnimationEndBehavior.Stop };
+			foreach (float weight in new[] { 100f, 50f })
+			{
+				ShapeKeyAnimator.AnimationFrame frame = new ShapeKeyAnimator.AnimationFrame();
+				frame.states.Add(new ShapeKeyAnimator.AnimationState { index = 2, value = weight });
+				blink.frames.Add(frame);
+			}
+			blink.stopStates.Add(new ShapeKeyAnimator.AnimationState { index = 2, value = 0f });
+			shapes.animationClips = new List<ShapeKeyAnimator.SAnimationClip> { new ShapeKeyAnimator.SAnimationClip { key = "blink", animation = blink } };
+			face.SetActive(true);
+			TestHost.Step();
+			shapes.PlayAnimation("blink");
+			Assert.Equal(100f, mesh.GetBlendShapeWeight(2));
+			TestHost.Step(8);
+			Assert.Equal(50f, mesh.GetBlendShapeWeight(2));
+			TestHost.Step(8);
+			Assert.Equal(0f, mesh.GetBlendShapeWeight(2));
+		}
+
+		[Fact]
+		public void SpriteAnimation_EndBehaviours()
+		{
+			TestHost.Start();
+			Sprite[] idle = Sprites(1);
+			Sprite[] wave = Sprites(2);
+			SpriteAnimator Run(SpriteAnimator.AnimationEndBehavior end)
+			{
+				GameObject go = new GameObject(end.ToString());
+				go.SetActive(false);
+				go.AddComponent<SpriteRenderer>();
+				SpriteAnimator animator = go.AddComponent<SpriteAnimator>();
+				Issue09.Set(animator, "defaultAnimation", Animation(idle, SpriteAnimator.AnimationEndBehavior.Restart));
+				go.SetActive(true);
+				animator.Play(Animation(wave, end));
+				return animator;
+			}
+
+			SpriteAnimator stop = Run(SpriteAnimator.AnimationEndBehavior.Stop);
+			SpriteAnimator hold = Run(SpriteAnimator.AnimationEndBehavior.HoldLastFrame);
+			SpriteAnimator fallBack = Run(SpriteAnimator.AnimationEndBehavior.PlayDefault);
+			SpriteAnimator gone = Run(SpriteAnimator.AnimationEndBehavior.Destroy);
+			TestHost.Step(40);
+			Assert.Null(stop.Current);
+			Assert.Null(stop.GetComponent<SpriteRenderer>().sprite);
+			Assert.Same(wave[1], hold.GetComponent<SpriteRenderer>().sprite);
+			Assert.Same(fallBack.Default, fallBack.Current);
+			Assert.Same(idle[0], fallBack.GetComponent<SpriteRenderer>().sprite);
+			Assert.True(gone == null);
+		}
+	}
+
+	public class Issue09_RuleTests
+	{
+		[Fact]
+		public void Letterbox_OldestRequestWinsAndClearsByKey()
+		{
+			TestHost.Start();
+			object first = new object();
+			object second = new object();
+			LetterboxFilter.SetFit(new LetterboxFilter.FitParameters(4, 3, LetterboxFilter.FitMode.UseVerticals, Color.black, 0f, 0f, first));
+			LetterboxFilter.SetFit(new LetterboxFilter.FitParameters(21, 9, LetterboxFilter.FitMode.UseHorizontals, Color.black, 0f, 0f, second));
+			TestHost.Step();
+			Assert.Equal(new Vector2(1f, 0f), LetterboxFilter.GetStrengthValues());
+			LetterboxFilter.ClearFit(first);
+			TestHost.Step();
+			Assert.Equal(new Vector2(0f, 1f), LetterboxFilter.GetStrengthValues());
+
+			// At twice the reference resolution the bars overlap the screen edge along their own axis.
+			Screen.SetResolution(3840, 2160, true);
+			try
+			{
+				TestHost.Step();
+				LetterboxFilter filter = LetterboxFilter.GetInstance();
+				Assert.Equal(new Vector2(0f, 1f), Issue09.Get<Image>(filter, "top").rectTransform.anchoredPosition);
+				Assert.Equal(new Vector2(-1f, 0f), Issue09.Get<Image>(filter, "left").rectTransform.anchoredPosition);
+			}
+			finally
+			{
+				Screen.SetResolution(1920, 1080, true);
+			}
+			LetterboxFilter.ClearFit(second);
+			TestHost.Step(2);
+			Assert.Equal(Vector2.zero, LetterboxFilter.GetStrengthValues());
+			Assert.False(LetterboxFilter.GetIsActive());
+		}
+
+		[Fact]
+		public void ScreenSpaceEffect_AuthoredInactiveStartsOnPlay()
+		{
+			TestHost.Start();
+			GameObject template = new GameObject("Inactive Effect");
+			ScreenSpaceEffect authored = Issue09.WithEvents(template.AddComponent<ScreenSpaceEffect>());
+			Issue09.Set(authored, "initialState", ScreenSpaceEffect.State.Inactive);
+			int plays = 0;
+			ScreenSpaceEffectEmitter emitter = TestHost.Add<ScreenSpaceEffectEmitter>();
+			emitter.screenEffectTemplates = new[] { template };
+			ScreenSpaceEffect effect = emitter.GetScreenEffect(0);
+			effect.OnPlay.AddListener(() => plays++);
+			Assert.Equal(ScreenSpaceEffect.State.Inactive, effect.CurrentState);
+			emitter.PlayEffect(0);
+			Assert.Equal(ScreenSpaceEffect.State.Active, effect.CurrentState);
+			emitter.PauseEffect(0);
+			emitter.PlayEffect(0);
+			emitter.StopEffect(0);
+			Assert.Equal(ScreenSpaceEffect.State.Inactive, effect.CurrentState);
+			Assert.Equal(1, plays);
+			Assert.Same(effect, emitter.GetScreenEffect(0));
+		}
+	}
+}

@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using LMirman.Utilities;
+using LMirman.VespaIO;
+using LMirman.VespaIO.Console;
+using ObraNex.ENA4;
+using ObraNex.ENA4.UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class J37_DeveloperConsoleTests
+	{
+		private enum Shade
+		{
+			Light,
+			Dark
+		}
+
+		private static Shade lastShade;
+
+		[VespaCommand("test_shade")]
+		private static void SetShade(Shade shade) => lastShade = shade;
+
+		/// <summary>Types the lines as the console window does, a few frames apart; returns what they logged.</summary>
+		private static List<(string Text, LogStyling Styling)> Type(params string[] lines)
+		{
+			List<(string, LogStyling)> logged = new List<(string, LogStyling)>();
+			Action<string, LogStyling> onLogged = (text, styling) => logged.Add((text, styling));
+			DevConsole.Logged += onLogged;
+			try
+			{
+				foreach (string line in lines)
+				{
+					DevConsole.ProcessInput(line);
+					TestHost.Step(3);
+				}
+			}
+			finally
+			{
+				DevConsole.Logged -= onLogged;
+			}
+			return logged;
+		}
+
+		private static int Errors(List<(string Text, LogStyling Styling)> logged) => logged.Count(entry => entry.Styling == LogStyling.Error);
+
+		[Fact]
+		public void J37_DeveloperConsole()
+		{
+			TestHost.Start();
+			DevConsole.ConsoleActive = true;
+			TestHost.Add<DevConsoleContext>("Dev Console");
+			TestHost.Step();
+			Assert.False(GameContext.CanControlPlayer);
+
+			// Start a quest, write the save with a quoted entrance, forget both in memory and read them back.
+			string quest = Quests.Lookup.Keys.First();
+			int index = MetaSaveFile.Current.SaveIndex;
+			List<(string, LogStyling)> logged = Type($"quest_start {quest}", "save_write \"North Gate\"", $"quest_revoke {quest}", $"save_load {index}", "time_pause");
+			Assert.Equal(0, Errors(logged));
+			Assert.Equal("North Gate", SaveFile.CurrentSave.GameState.SavedSceneEntrance);
+			Assert.True(Quests.DoesQuestExist(quest));
+			Assert.True(TimeManager.IsPaused);
+
+			Type("time_unpause", $"quest_revoke {quest}", "save_write");
+			DevConsole.ConsoleActive = false;
+			TestHost.Step();
+			Assert.True(GameContext.CanControlPlayer);
+			Assert.False(TimeManager.IsPaused);
+
+			Type("menu");
+			Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+		}
+
+		[Fact]
+		public void OverloadIsChosenByArgumentCount()
+		{
+			TestHost.Start();
+			List<(string Text, LogStyling Styling)> logged = Type("time_scale 0.5", "time_scale");
+			Assert.Equal(0.5f, TimeManager.TimeScalar);
+			Assert.Equal(new[] { "Time Scale: 0.5 ", "Time Scale: 0.5 " }, logged.Select(entry => entry.Text));
+			Type("time_scale 1");
+		}
+
+		[Fact]
+		public void MissingArgumentTakesItsDefault()
+		{
+			TestHost.Start();
+			int before = Application.targetFrameRate;
+			Type("pref_target_fps 30");
+			Assert.Equal(30, Application.targetFrameRate);
+			Type("pref_target_fps");
+			Assert.Equal(-1, Application.targetFrameRate);
+			Application.targetFrameRate = before;
+		}
+
+		[Fact]
+		public void EnumArgumentIsReadByName()
+		{
+			TestHost.Start();
+			Assert.Equal(0, Errors(Type("test_shade dark")));
+			Assert.Equal(Shade.Dark, lastShade);
+			Assert.Equal(0, Errors(Type("test_shade Light")));
+			Assert.Equal(Shade.Light, lastShade);
+		}
+
+		[Fact]
+		public void UnknownCommandOrBadArgumentLogsAnError()
+		{
+			TestHost.Start();
+			int index = MetaSaveFile.Current.SaveIndex;
+			foreach (string line in new[] { "nosuchcommand", "save_load abc", "save_load", "time_scale 1 2", "test_shade purple" })
+			{
+				List<(string Text, LogStyling Styling)> logged = Type(line);
+				Assert.Equal(LogStyling.Error, Assert.Single(logged).Styling);
+			}
+			Assert.Equal(index, MetaSaveFile.Current.SaveIndex);
+			Assert.Equal(1f, TimeManager.TimeScalar);
+		}
+
+		[Fact]
+		public void AutofillOffersTheQuestKeys()
+		{
+			TestHost.Start();
+			Assert.Equal(Quests.Lookup.Keys.OrderBy(key => key), DevConsole.GetAutofillValues("quest_start ").OrderBy(key => key));
+			string quest = Quests.Lookup.Keys.First();
+			AutofillValue value = DevConsole.GetAutofill("quest_start " + quest.Substring(0, 1).ToLowerInvariant(), Quests.Lookup.Keys.Where(key => key != quest && key.StartsWith(quest.Substring(0, 1), StringComparison.OrdinalIgnoreCase)));
+			Assert.Equal($"quest_start {quest}", value.Line);
+		}
+	}
+}
