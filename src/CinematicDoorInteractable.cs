@@ -141,15 +141,14 @@ namespace ObraNex.ENA4
             {
                 HUDDialogue.StartDialogue(askNode);
 
-                // LookAt is only applied when MoveTo is also set.
                 if (MoveTo != null)
                 {
                     HUDDialogue.SetMoveLocation(MoveTo);
+                }
 
-                    if (LookAt != null)
-                    {
-                        HUDDialogue.SetSubject(LookAt);
-                    }
+                if (LookAt != null)
+                {
+                    HUDDialogue.SetSubject(LookAt);
                 }
             }
             else

@@ -56,26 +56,27 @@ namespace ObraNex.ENA4
 
         private void OnCollisionEnter(Collision collision)
         {
-            if (!collision.gameObject.CompareTag("Player") || pressed)
+            if (!collision.gameObject.CompareTag("Player"))
                 return;
 
             // Counts only as a stomp when the impulse is mostly upward, meaning a landing from
             // above rather than a bump from the side.
             if (Vector3.Dot(collision.impulse.normalized, Vector3.up) > .8f)
             {
-                // Goes through TriggerBehavior, so the stomp works whatever the trigger condition,
-                // cooldown or enabled state.
-                TriggerBehavior();
-                OnStomped.Invoke();
+                if (!pressed)
+                {
+                    // Goes through TriggerBehavior, so the stomp works whatever the trigger condition,
+                    // cooldown or enabled state.
+                    TriggerBehavior();
+                    OnStomped.Invoke();
 
-                key.localPosition = Vector3.up * -pressDistance;
-                pressed = true;
+                    key.localPosition = Vector3.up * -pressDistance;
+                    pressed = true;
+                }
 
                 pressCount++;
             }
 
-            // The stomp sets pressed, so this method returns early from then on; the count can
-            // reach 10 only if pressed is cleared elsewhere.
             if (pressCount == 10 && secretParticles != null)
             {
                 secretParticles.Play();

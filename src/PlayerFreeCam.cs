@@ -22,10 +22,6 @@ namespace ObraNex.ENA4
         private float cameraRotation;
         private float speed;
 
-        /// <summary>
-        /// Shown code never assigns instance, so these accessors only report a camera that is set
-        /// elsewhere.
-        /// </summary>
         public static bool IsActive => instance != null;
         public static Vector3 Position => instance != null ? instance.transform.position : Vector3.zero;
         public static RotationValue Rotation => instance != null ? new RotationValue(instance.cameraRotation, instance.cameraAngle) : RotationValue.Zero;
@@ -42,12 +38,15 @@ namespace ObraNex.ENA4
             player = ReInput.players.GetPlayer(0);
         }
 
+        private void OnEnable() => instance = this;
+
         /// <summary>
         /// Drops the generic restriction that Update sets every frame, so controls return when the
         /// camera is turned off.
         /// </summary>
         private void OnDisable()
         {
+            if (instance == this) instance = null;
             GameContext.RemoveRestriction(this);
         }
 

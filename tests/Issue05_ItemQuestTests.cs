@@ -1,101 +1,532 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using LMirman.Utilities.UI;
 using LMirman.VespaIO;
 using ObraNex.ENA4;
 using ObraNex.ENA4.Locations;
-using ObraNex.ENA4.Rendering;
 using ObraNex.ENA4.UI;
 using ObraNex.ENA4.UI.HUD;
+using ObraNex.ENA4.UI.HUD.Dialogue;
 using Steamworks;
+using TMPro;
 using UnityEngine;
-using UnityEngine.Playables;
+using UnityEngine.Events;
+using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-	public class Issue05_Explore
+	/// <summary>Scene building for the issue 5 tests: serialized fields set as the editor would.</summary>
+	internal static class Issue05Scene
 	{
-		private readonly ITestOutputHelper o;
-		public Issue05_Explore(ITestOutputHelper o) { this.o = o; }
+		public const uint SupporterEditionAppId = 3416090;
 
-		static void Set(object t, string f, object v) => t.GetType().GetField(f, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.FlattenHierarchy)?.SetValue(t, v);
-
-		[Fact]
-		public void J14_Explore()
+		public static void Set(object target, string field, object value)
 		{
-			TestHost.Start();
-			GameObject hud = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("HUD"));
-			TestHost.Step(2);
-			var main = hud.GetComponentInChildren<HUDSlotMachineMain>(true);
-			var q = (ICollection)typeof(HUDSlotMachineMain).GetField("notifications", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
-			o.WriteLine("q " + q.Count);
-			DevConsole.ProcessInput("quest_start missingWitch");
-			o.WriteLine("q " + q.Count + " " + Quests.GetQuestStage("missingWitch"));
-			DevConsole.ProcessInput("quest_objective missingWitch witchQuest_puzzleSolved 1");
-			o.WriteLine("q " + q.Count + " " + Quests.GetQuestStage("missingWitch"));
-			TestHost.Step(60);
-			o.WriteLine("q " + q.Count);
-			DevConsole.ProcessInput("quest_revoke missingWitch");
-			o.WriteLine("stage " + Quests.GetQuestStage("missingWitch"));
-			foreach (var l in DevConsole.LogHistory) o.WriteLine("LOG " + l);
+			for (Type type = target.GetType(); type != null; type = type.BaseType)
+			{
+				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (info != null)
+				{
+					info.SetValue(target, value);
+					return;
+				}
+			}
+			throw new MissingFieldException(target.GetType().Name, field);
 		}
 
-		[Fact]
-		public void J15_Explore()
-		{
-			TestHost.Start();
-			var ach = TestHost.Add<CoreHumanBoardAchievement>();
-			ach.MarkHumanBoardAsPlaced();
-			ach.EvaluateAchievement();
-			o.WriteLine("state " + Achievements.GetUnlockState("ACH_CORE_CROSS_W_BOARD"));
-			SteamManager.StartStandIn();
-			TestHost.Step();
-			ach.EvaluateAchievement();
-			o.WriteLine("state " + Achievements.GetUnlockState("ACH_CORE_CROSS_W_BOARD"));
-			Achievements.UnlockAchievement("ACH_NOPE");
-			SteamManager.StopStandIn();
-		}
+		public static T Get<T>(object target, string field) => (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
-		[Fact]
-		public void J16_Explore()
+		/// <summary>Adds a component to an inactive object, sets its fields, then activates it (Awake sees the fields).</summary>
+		public static T Build<T>(string name, params (string field, object value)[] fields) where T : Component
 		{
-			TestHost.Start();
-			var go = new GameObject("dog pickup");
+			GameObject go = new GameObject(name);
 			go.SetActive(false);
-			var dog = new GameObject("dog");
-			dog.AddComponent<Animator>();
-			var pick = go.AddComponent<HourglassDogPickup>();
-			Set(pick, "saveKey", "hgd_default_value");
-			Set(pick, "dog", dog);
-			Set(pick, "lookAt", dog.transform);
+			T component = go.AddComponent<T>();
+			foreach ((string field, object value) in fields)
+			{
+				Set(component, field, value);
+			}
 			go.SetActive(true);
+			return component;
+		}
+
+		public static T Part<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
+
+		/// <summary>The texts of the quest banners the HUD's slot machine has queued.</summary>
+		public static List<string> Banners(GameObject hud)
+		{
+			HUDSlotMachineMain slotMachine = hud.GetComponentInChildren<HUDSlotMachineMain>(true);
+			return Get<IEnumerable>(slotMachine, "notifications").Cast<object>().Select(n => (string)n.GetType().GetField("text").GetValue(n)).ToList();
+		}
+
+		public static List<string> CaptureErrors()
+		{
+			List<string> errors = new List<string>();
+			Application.logMessageReceived += (message, _, type) =>
+			{
+				if (type == LogType.Error)
+				{
+					errors.Add(message);
+				}
+			};
+			return errors;
+		}
+	}
+
+	public class J13_InventoryAndItemsTests
+	{
+		[Fact]
+		public void J13_InventoryAndItems()
+		{
+			TestHost.Start();
+			Inventory.PurgeItem("item_chocolates");
+			object cutscene = new object();
+			// The popup waits until the player has control, so it stays queued here.
+			GameContext.SetRestriction(cutscene, GameContext.RestrictContext.Cutscene);
+			try
+			{
+				ItemAcquiredOverlay overlay = Issue05Scene.Build<ItemAcquiredOverlay>("Item Acquired Overlay", ("animator", Issue05Scene.Part<Animator>("Animator")));
+
+				ItemPickupEmitter pickup = Issue05Scene.Build<ItemPickupEmitter>("Chocolates", ("itemID", "item_chocolates"), ("quantity", 3));
+				pickup.gameObject.SetActive(false);
+				ItemInteractable interactable = pickup.gameObject.AddComponent<ItemInteractable>();
+				Issue05Scene.Set(interactable, "onTrigger", new UnityEvent());
+				pickup.gameObject.SetActive(true);
+				TestHost.Step();
+
+				interactable.TriggerBehavior();
+				Assert.Equal(3, Inventory.GetItemCount("item_chocolates"));
+				Assert.False(interactable.IsReady);
+				TestHost.Step(2);
+				Assert.True(pickup == null);
+				Assert.Equal(new[] { "item_chocolates" }, Issue05Scene.Get<Queue<Item>>(overlay, "notifications").Select(item => item.Key));
+
+				int successes = 0, failures = 0;
+				UnityEvent success = new UnityEvent(), fail = new UnityEvent();
+				success.AddListener(() => successes++);
+				fail.AddListener(() => failures++);
+				ItemChecker checker = Issue05Scene.Build<ItemChecker>("Checker", ("checkForItem", Items.Lookup["item_chocolates"]), ("numberOfItems", 3),
+					("evaluateOnStart", true), ("onEvaluateSuccess", success), ("onEvaluateFail", fail));
+				TestHost.Step();
+				Assert.Equal((1, 0), (successes, failures));
+
+				DevConsole.ProcessInput("item_revoke item_chocolates");
+				Assert.Equal(2, Inventory.GetItemCount("item_chocolates"));
+				checker.Evaluate();
+				Assert.Equal((1, 1), (successes, failures));
+
+				DevConsole.ProcessInput("item_grant item_chocolates 2");
+				Assert.Equal(4, Inventory.GetItemCount("item_chocolates"));
+				// Only the first grant of an item raises the large popup.
+				Assert.Single(Issue05Scene.Get<Queue<Item>>(overlay, "notifications"));
+
+				DevConsole.ProcessInput("item_purge item_chocolates");
+				Assert.False(Inventory.HasItem("item_chocolates"));
+			}
+			finally
+			{
+				GameContext.RemoveRestriction(cutscene);
+			}
+		}
+
+		[Fact]
+		public void Items_CarryLimitIsHeldByEveryGrant()
+		{
+			TestHost.Start();
+			Inventory.PurgeItem("item_chocolates");
+			Inventory.PurgeItem("equip_board");
+			int errors = DevConsole.LogHistory.Count;
+
+			// A grant over the limit is clipped to it; a grant at the limit is refused.
+			DevConsole.ProcessInput("item_grant item_chocolates 70");
+			Assert.Equal(64, Inventory.GetItemCount("item_chocolates"));
+			DevConsole.ProcessInput("item_grant item_chocolates");
+			Assert.Equal(64, Inventory.GetItemCount("item_chocolates"));
+			Assert.Contains(DevConsole.LogHistory.Skip(errors), line => line.Text == "Inventory at capacity of item: item_chocolates");
+
+			// A pickup at the limit fails and its prop stays to be tried again.
+			HUDDialogue.GrantItem("equip_board");
+			ItemPickupEmitter pickup = Issue05Scene.Build<ItemPickupEmitter>("Board", ("itemID", "equip_board"));
+			Assert.False(pickup.TryPickup());
+			TestHost.Step(2);
+			Assert.True(pickup != null);
+			Assert.Equal(1, Inventory.GetItemCount("equip_board"));
+			Assert.False(Inventory.ItemHasVacantSpace("equip_board"));
+			Assert.False(Inventory.ItemHasVacantSpace("not_an_item"));
+
+			Inventory.PurgeItem("item_chocolates");
+			Inventory.PurgeItem("equip_board");
+		}
+
+		[Fact]
+		public void Items_RevokeBelowZeroAndPurgeDropTheEntry()
+		{
+			TestHost.Start();
+			Inventory.PurgeItem("item_chocolates");
+			Inventory.GrantItem("item_chocolates", 2);
+
+			DevConsole.ProcessInput("item_revoke item_chocolates 5");
+			Assert.Equal(0, Inventory.GetItemCount("item_chocolates"));
+			Assert.False(SaveFile.CurrentSave.Inventory.Lookup.ContainsKey("item_chocolates"));
+
+			Inventory.GrantItem("item_chocolates", 5);
+			Assert.Equal(5, Inventory.GetItemCount("item_chocolates"));
+			HUDDialogue.PurgeItem("item_chocolates");
+			Assert.False(SaveFile.CurrentSave.Inventory.Lookup.ContainsKey("item_chocolates"));
+
+			int lines = DevConsole.LogHistory.Count;
+			DevConsole.ProcessInput("item_revoke not_an_item");
+			Assert.Equal("No item found in database with name: not_an_item", DevConsole.LogHistory.Skip(lines).Single().Text);
+		}
+	}
+
+	public class J14_QuestsTests
+	{
+		private const string Quest = "missingWitch";
+
+		[Fact]
+		public void J14_Quests()
+		{
+			TestHost.Start();
+			Quests.RevokeQuest(Quest);
+			GameObject hud = Object.Instantiate(Resources.Load<GameObject>("HUD"));
 			TestHost.Step();
-			o.WriteLine("active " + go.activeSelf + " has " + MetaSaveFile.Current.HasCollectable("hgd_default_value"));
-			pick.TriggerBehavior();
-			o.WriteLine("has " + MetaSaveFile.Current.HasCollectable("hgd_default_value") + " cine " + TimelineCinematic.AnyCinematicActive);
+
+			QuestEmitter emitter = Issue05Scene.Build<QuestEmitter>("Quest Emitter");
+			JsonUtility.FromJsonOverwrite("{\"objectiveActions\":[{\"questKey\":\"missingWitch\",\"objectiveKey\":\"witchQuest_puzzleSolved\",\"value\":1}]}", emitter);
+			emitter.StartQuest(Quest);
+			Assert.Equal(SaveDataPlayerQuestData.Stage.InProgress, Quests.GetQuestStage(Quest));
+			Assert.Equal("witchQuest_puzzleSolved", Quests.GetCurrentObjective(Quest).Key);
+
+			// Its only objective done, the quest completes.
+			emitter.SetObjectiveCompletion(0);
+			Assert.True(Quests.IsQuestCompleted(Quest));
+			Assert.Equal(new[] { "ЗАКАЗ ПРИНЯТ", "ЗАКАЗ ВЫПОЛНЕН" }, Issue05Scene.Banners(hud));
+
+			QuestAsset asset = Resources.Load<QuestAsset>("Collections/Quests/missingWitch");
+			QuestFailSuccessEmitter failSuccess = Issue05Scene.Build<QuestFailSuccessEmitter>("Fail Success", ("quests", new[] { asset }));
+			failSuccess.FailQuests();
+			Assert.True(Quests.IsQuestCompleted(Quest));
+
+			DevConsole.ProcessInput("quest_revoke missingWitch");
+			Assert.True(Quests.IsQuestInactive(Quest));
+			failSuccess.FailQuests();
+			Assert.True(Quests.IsQuestInactive(Quest));
+			Issue05Scene.Set(failSuccess, "appliesToInactiveQuests", true);
+			failSuccess.FailQuests();
+
+			// The stage is kept in the save file.
+			SaveFile.WriteSave();
+			SaveFile.LoadSave(MetaSaveFile.Current.SaveIndex);
+			Assert.True(Quests.IsQuestFailed(Quest));
+			Quests.RevokeQuest(Quest);
+			SaveFile.WriteSave();
+		}
+
+		[Fact]
+		public void Quests_CompleteWithTheLastObjective_UpdateBannerHonoursNotify()
+		{
+			TestHost.Start();
+			GameObject hud = Object.Instantiate(Resources.Load<GameObject>("HUD"));
+			TestHost.Step();
+			ObraNex.ENA4.Quest quest = JsonUtility.FromJson<ObraNex.ENA4.Quest>("{\"key\":\"s5_two_steps\",\"objectives\":[{\"key\":\"a\"},{\"key\":\"b\"}]}");
+			Quests.Lookup[quest.Key] = quest;
+			try
+			{
+				DevConsole.ProcessInput("quest_start s5_two_steps");
+				DevConsole.ProcessInput("quest_objective s5_two_steps a 1 false");
+				Assert.Equal("b", Quests.GetCurrentObjective(quest.Key).Key);
+				DevConsole.ProcessInput("quest_objective s5_two_steps a 0");
+				Assert.Equal("a", Quests.GetCurrentObjective(quest.Key).Key);
+				// b is done but a is not: still in progress, the current objective unchanged.
+				DevConsole.ProcessInput("quest_objective s5_two_steps b 1");
+				Assert.True(Quests.IsQuestInProgress(quest.Key));
+				DevConsole.ProcessInput("quest_objective s5_two_steps a 1");
+				Assert.True(Quests.IsQuestCompleted(quest.Key));
+				Assert.Null(Quests.GetCurrentObjective(quest.Key));
+				Assert.Equal(new[] { "ЗАКАЗ ПРИНЯТ", "ЗАКАЗ ОБНОВЛЁН", "ЗАКАЗ ВЫПОЛНЕН" }, Issue05Scene.Banners(hud));
+			}
+			finally
+			{
+				Quests.Lookup.Remove(quest.Key);
+				Quests.RevokeQuest(quest.Key);
+			}
+		}
+
+		[Fact]
+		public void Quests_FailedStaysFailed_RevokeForgets_NoObjectiveCompletesAtOnce()
+		{
+			TestHost.Start();
+			Quests.RevokeQuest(Quest);
+			DevConsole.ProcessInput("quest_start missingWitch");
+			DevConsole.ProcessInput("quest_fail missingWitch");
+			DevConsole.ProcessInput("quest_complete missingWitch");
+			DevConsole.ProcessInput("quest_objective missingWitch witchQuest_puzzleSolved 1");
+			Assert.True(Quests.IsQuestFailed(Quest));
+			Assert.Null(Quests.GetCurrentObjective(Quest));
+
+			DevConsole.ProcessInput("quest_revoke missingWitch");
+			Assert.False(Quests.DoesQuestExist(Quest));
+			Assert.Equal(0f, Quests.GetObjectiveProgress(Quest, "witchQuest_puzzleSolved").Completion);
+
+			// A quest that the collection does not hold has no objective, so it completes as it starts.
+			DevConsole.ProcessInput("quest_start s5_not_in_collection");
+			Assert.True(Quests.IsQuestCompleted("s5_not_in_collection"));
+			Quests.RevokeQuest("s5_not_in_collection");
+			Quests.RevokeQuest(Quest);
+		}
+	}
+
+	public class J15_AchievementsTests
+	{
+		[Fact]
+		public void J15_Achievements()
+		{
+			TestHost.Start();
+			SteamManager.StartStandIn();
+			try
+			{
+				TestHost.Step();
+				CoreHumanBoardAchievement board = TestHost.Add<CoreHumanBoardAchievement>();
+				board.EvaluateAchievement();
+				Assert.Equal(Achievements.UnlockState.Locked, Achievements.GetUnlockState("ACH_CORE_CROSS_W_BOARD"));
+				board.MarkHumanBoardAsPlaced();
+				board.EvaluateAchievement();
+				Assert.True(Achievements.GetIsUnlocked("ACH_CORE_CROSS_W_BOARD"));
+				Assert.True(SteamUserStats.GetAchievement("ACH_CORE_CROSS_W_BOARD", out bool achieved) && achieved);
+
+				// A dialogue's achievement_grant command goes the same way.
+				HUDDialogue.GrantAchievement("ACH_ENA_BLINK");
+				Assert.True(SteamUserStats.GetAchievement("ACH_ENA_BLINK", out achieved) && achieved);
+			}
+			finally
+			{
+				SteamManager.StopStandIn();
+			}
+		}
+
+		[Fact]
+		public void Achievements_UnknownKeyAndSteamOffUnlockNothing()
+		{
+			TestHost.Start();
+			List<string> errors = Issue05Scene.CaptureErrors();
+
+			// Steam not started: nothing answers, nothing is reported.
+			Achievements.UnlockAchievement("ACH_ENA_BLINK");
+			Assert.Equal(Achievements.UnlockState.Uninitialized, Achievements.GetUnlockState("ACH_ENA_BLINK"));
+			Assert.Empty(errors);
+
+			SteamManager.StartStandIn();
+			try
+			{
+				Assert.Same(AchievementsLookup.GetAchievementDataOrDefault(""), AchievementsLookup.GetAchievementDataOrDefault("ACH_NOT_A_KEY"));
+				Achievements.UnlockAchievement("ACH_NOT_A_KEY");
+				Assert.Equal(Achievements.UnlockState.Uninitialized, Achievements.GetUnlockState("ACH_NOT_A_KEY"));
+				Assert.True(SteamUserStats.GetAchievement("ACH_NOT_A_KEY", out bool achieved) && !achieved);
+				Assert.Single(errors);
+			}
+			finally
+			{
+				SteamManager.StopStandIn();
+			}
+		}
+	}
+
+	public class J16_CollectablesTests
+	{
+		private const string Key = "hgd_default_value";
+
+		private static HourglassDogPickup BuildDog()
+		{
+			GameObject dog = new GameObject("Dog");
+			dog.AddComponent<Animator>();
+			return Issue05Scene.Build<HourglassDogPickup>("Hourglass Dog", ("saveKey", Key), ("dog", dog), ("lookAt", dog.transform), ("onTrigger", new UnityEvent()));
+		}
+
+		[Fact]
+		public void J16_Collectables()
+		{
+			TestHost.Start();
+			Assert.Equal(new[] { Key }, CollectableLookup.Keys);
+			MetaSaveFile.Current.SetCollectableFound(Key, false);
+
+			HourglassDogPickup pickup = BuildDog();
+			TestHost.Step();
+			Assert.True(pickup.gameObject.activeSelf);
+			pickup.TriggerBehavior();
+			Assert.True(MetaSaveFile.Current.HasCollectable(Key));
+
+			// Written at once: the meta save read back from disk holds it.
+			MetaSaveFile.LoadSave();
+			Assert.True(MetaSaveFile.Current.HasCollectable(Key));
+			HourglassDogPickup again = BuildDog();
+			TestHost.Step();
+			Assert.False(again.gameObject.activeSelf);
+
+			DevConsole.ProcessInput("collectable_revoke " + Key);
+			Assert.False(MetaSaveFile.Current.HasCollectable(Key));
+			DevConsole.ProcessInput("collectable_grant_all");
+			Assert.True(MetaSaveFile.Current.HasCollectable(Key));
 			DevConsole.ProcessInput("collectable_revoke_all");
+			Assert.Empty(MetaSaveFile.Current.FoundCollectables);
 			MetaSaveFile.WriteSave();
 		}
+	}
+
+	public class J17_SupporterContentTests
+	{
+		private sealed class Menu
+		{
+			public SupporterContentMenu menu;
+			public SupporterContentMenuButton big;
+			public SupporterCollectionMenuButton collection;
+			public TMP_Text title, missing, progress;
+			public Material locked;
+		}
+
+		private static Menu BuildMenu()
+		{
+			Menu m = new Menu { locked = new Material((Shader)null) };
+			GameObject bigObject = new GameObject("Big Content");
+			bigObject.SetActive(false);
+			m.big = bigObject.AddComponent<SupporterContentMenuButton>();
+			foreach ((string field, object value) in new (string, object)[]
+			{
+				("aspectRatioFitter", bigObject.AddComponent<AspectRatioFitter>()), ("aspectRatioCalculator", bigObject.AddComponent<AspectRatioCalculator>()),
+				("button", bigObject.GetComponent<Button>()), ("videoIconImage", Issue05Scene.Part<Image>("Video Icon")),
+				("thumbnailImage", Issue05Scene.Part<Image>("Thumbnail")), ("lockedMaterial", m.locked)
+			})
+			{
+				Issue05Scene.Set(m.big, field, value);
+			}
+			bigObject.SetActive(true);
+
+			GameObject buttonObject = new GameObject("Collection Button");
+			buttonObject.SetActive(false);
+			buttonObject.AddComponent<RectTransform>();
+			m.collection = buttonObject.AddComponent<SupporterCollectionMenuButton>();
+			foreach (string field in new[] { "backgroundImage", "dogBase", "dogSkin", "unseenBadge", "borderImage" })
+			{
+				Issue05Scene.Set(m.collection, field, Issue05Scene.Part<Image>(field));
+			}
+			Issue05Scene.Set(m.collection, "lockedMaterial", m.locked);
+			buttonObject.SetActive(true);
+
+			m.title = Issue05Scene.Part<TextMeshProUGUI>("Title");
+			m.missing = Issue05Scene.Part<TextMeshProUGUI>("Missing Collectable");
+			m.progress = Issue05Scene.Part<TextMeshProUGUI>("Progress");
+			m.menu = Issue05Scene.Build<SupporterContentMenu>("Supporter Content Menu",
+				("collectionButtonParent", Issue05Scene.Part<RectTransform>("Collections")), ("collectionButtonPrefab", buttonObject),
+				("menuButtons", new List<SupporterCollectionMenuButton> { m.collection }), ("canvasGroup", Issue05Scene.Part<CanvasGroup>("Group")),
+				("actionEmitter", Issue05Scene.Part<ActionEmitter>("Actions")), ("titleTextMesh", m.title), ("missingCollectableTextMesh", m.missing),
+				("contentButtons", new SupporterContentMenuButton[0]), ("theBigContentButton", m.big), ("progressTextMesh", m.progress));
+			return m;
+		}
+
+		private static (DLCContentInitializer, List<string>) BuildInitializer()
+		{
+			List<string> raised = new List<string>();
+			UnityEvent owned = new UnityEvent(), notOwned = new UnityEvent();
+			owned.AddListener(() => raised.Add("owned"));
+			notOwned.AddListener(() => raised.Add("not owned"));
+			return (Issue05Scene.Build<DLCContentInitializer>("DLC", ("contentOwnedEvent", owned), ("contentNotOwnedEvent", notOwned)), raised);
+		}
+
+		private static ENAConfirmationWindow Popup(MainMenuPanelGroup panels)
+		{
+			MainMenuSupporterPopup popup = Issue05Scene.Build<MainMenuSupporterPopup>("Supporter Popup", ("mainMenuPanelGroup", panels));
+			popup.AttemptToDisplayPopup();
+			return Object.FindObjectOfType<ENAConfirmationWindow>();
+		}
 
 		[Fact]
-		public void J17_Explore()
+		public void J17_SupporterContent()
 		{
 			TestHost.Start();
-			o.WriteLine("owns " + DLCOwnership.OwnsSupporterEdition);
-			var loader = TestHost.Add<SupporterContentLoader>();
-			TestHost.Step();
-			o.WriteLine("set " + SupporterContentLoader.CollectionSet + " " + SupporterContentLoader.CollectionSet?.Collections.Count);
-			var c = SupporterContentLoader.CollectionSet.Collections[0];
-			o.WriteLine("c " + c.SaveKey + " " + c.HasUnlockAccess + " " + c.Contents.Length + " " + c.Contents[0]);
-			SteamManager.StartStandIn();
-			SteamApps.StandInGrant(3416090);
 			MetaSaveFile.Current.SetCollectableFound("hgd_default_value");
-			o.WriteLine("c " + c.HasUnlockAccess);
-			MetaSaveFile.Current.SetCollectableFound("hgd_default_value", false);
-			SteamManager.StopStandIn();
+			try
+			{
+				// The menu opened before the content has loaded shows an empty set.
+				Menu m = BuildMenu();
+				Assert.StartsWith("0/0 - 0", m.progress.text);
+				m.menu.gameObject.SetActive(false);
+
+				TestHost.Add<SupporterContentLoader>();
+				(_, List<string> raised) = BuildInitializer();
+				TestHost.Step();
+				Assert.Equal(new[] { "not owned" }, raised);
+
+				// Not owned: the dog was found, yet the collection stays locked.
+				m.menu.gameObject.SetActive(true);
+				Assert.Equal("Dog ??", m.title.text);
+				Assert.True(m.missing.enabled);
+				Assert.False(m.big.GetComponent<Button>().interactable);
+				Assert.StartsWith("0/1", m.progress.text);
+				Image dog = Issue05Scene.Get<Image>(m.collection, "dogBase");
+				Assert.True(dog.enabled);
+				Assert.Same(m.locked, dog.material);
+
+				// The popup offers the store; either answer goes back to the extras.
+				MainMenuPanelGroup panels = Issue05Scene.Build<MainMenuPanelGroup>("Panels");
+				ENAConfirmationWindow window = Popup(panels);
+				Assert.Equal("<size=33>Показать магазин", window.CurrentRequest.ConfirmText);
+				window.Confirm();
+				Assert.Equal("extras", panels.TransitionTarget);
+
+				// Only a test's own grant unlocks.
+				SteamManager.StartStandIn();
+				SteamApps.StandInGrant(Issue05Scene.SupporterEditionAppId);
+				Assert.True(DLCOwnership.OwnsContent(DLCOwnership.DLCType.SupporterEdition));
+				(_, raised) = BuildInitializer();
+				TestHost.Step();
+				Assert.Equal(new[] { "owned" }, raised);
+				m.menu.gameObject.SetActive(false);
+				m.menu.gameObject.SetActive(true);
+				Assert.Equal("Title", m.title.text);
+				Assert.False(m.missing.enabled);
+				Assert.True(m.big.GetComponent<Button>().interactable);
+				Assert.StartsWith("1/1", m.progress.text);
+				Assert.Equal("Благодарим за поддержку Барбекю Мечты!", Popup(panels).CurrentRequest.Title);
+			}
+			finally
+			{
+				SteamManager.StopStandIn();
+				MetaSaveFile.Current.SetCollectableFound("hgd_default_value", false);
+			}
+		}
+
+		[Fact]
+		public void SupporterContent_StaysLockedWithoutTheTestsOwnGrant()
+		{
+			TestHost.Start();
+			MetaSaveFile.Current.SetCollectableFound("hgd_default_value");
+			SteamManager.StartStandIn();
+			try
+			{
+				// Steam running and another app owned: the supporter edition is still not owned.
+				SteamApps.StandInGrant(480);
+				TestHost.Add<SupporterContentLoader>();
+				TestHost.Step();
+				Assert.False(DLCOwnership.OwnsSupporterEdition);
+				Assert.False(SupporterContentLoader.CollectionSet.Collections[0].HasUnlockAccess);
+				Assert.False(MetaSaveFile.Current.GetHasAnyUnseenSupporterContent(SupporterContentLoader.CollectionSet));
+
+				Menu m = BuildMenu();
+				m.menu.ForceAccessToCollection();
+				Assert.True(m.missing.enabled);
+				Assert.False(m.big.GetComponent<Button>().interactable);
+				Assert.Throws<ArgumentOutOfRangeException>(() => DLCOwnership.OwnsContent(DLCOwnership.DLCType.Undefined));
+			}
+			finally
+			{
+				SteamManager.StopStandIn();
+				MetaSaveFile.Current.SetCollectableFound("hgd_default_value", false);
+			}
 		}
 	}
 }

@@ -1,67 +1,410 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using Febucci.UI;
+using LMirman.VespaIO;
 using ObraNex.ENA4;
+using ObraNex.ENA4.Rendering;
 using ObraNex.ENA4.UI.HUD.Dialogue;
 using Rewired;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
+using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 using Yarn.Unity;
 using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-	public class J18_DialogueTests
+	/// <summary>The scene side of dialogue: the HUD from the ContentSpawner, nodes of a test project, a player.</summary>
+	internal static class Issue06
 	{
-		private readonly ITestOutputHelper output;
+		public static Rewired.Player Input => ReInput.players.GetPlayer(0);
 
-		public J18_DialogueTests(ITestOutputHelper output)
+		public static void Set(object target, string field, object value)
 		{
-			this.output = output;
+			for (Type type = target.GetType(); type != null; type = type.BaseType)
+			{
+				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+				if (info != null)
+				{
+					info.SetValue(target, value);
+					return;
+				}
+			}
+			throw new MissingFieldException(target.GetType().Name, field);
 		}
 
+		/// <summary>A scene's ContentSpawner spawns the HUD; the dialogue runs the given nodes (a node is its title then its lines).</summary>
+		public static HUDDialogue Hud(params string[][] nodes)
+		{
+			TestHost.Start();
+			GameObject spawner = new GameObject("Content Spawner");
+			spawner.SetActive(false);
+			Set(spawner.AddComponent<ContentSpawner>(), "spawnOverlays", false);
+			spawner.SetActive(true);
+			TestHost.Step();
+			YarnProject project = ScriptableObject.CreateInstance<YarnProject>();
+			foreach (string[] node in nodes)
+			{
+				project.nodes.Add(new YarnNodeSource { title = node[0], lines = node.Skip(1).ToList() });
+			}
+			HUDDialogue.Instance.GetComponent<DialogueRunner>().SetProject(project);
+			return HUDDialogue.Instance;
+		}
+
+		public static T Inactive<T>(string name) where T : Component
+		{
+			GameObject gameObject = new GameObject(name);
+			gameObject.SetActive(false);
+			return gameObject.AddComponent<T>();
+		}
+
+		/// <summary>Presses and releases the advance button until the condition holds.</summary>
+		public static void AdvanceUntil(Func<bool> condition, int maxFrames = 600)
+		{
+			for (int i = 0; i < maxFrames && !condition(); i++)
+			{
+				Input.SetButton(2, i % 2 == 0);
+				TestHost.Step();
+			}
+			Input.SetButton(2, false);
+			TestHost.Step();
+			Assert.True(condition());
+		}
+
+		public static string Text => HUDDialogue.Instance.GetComponentInChildren<TextMeshProUGUI>(true).text;
+
+		public static UnityEvent Counter(Action action)
+		{
+			UnityEvent unityEvent = new UnityEvent();
+			unityEvent.AddListener(() => action());
+			return unityEvent;
+		}
+
+		/// <summary>A player body with the parts dialogue and calls reach, standing at the origin.</summary>
+		public static PlayerCore Player()
+		{
+			GameObject cameraObject = new GameObject("Main Camera");
+			cameraObject.SetActive(false);
+			CameraController cameraController = cameraObject.AddComponent<CameraController>();
+			Set(cameraController, "mainCamera", cameraObject.AddComponent<Camera>());
+			Set(cameraController, "viewModelCamera", new GameObject("View Model Camera").AddComponent<Camera>());
+			cameraObject.AddComponent<Cinemachine.CinemachineBrain>();
+			cameraObject.SetActive(true);
+			GameObject body = new GameObject("Player") { tag = "Player" };
+			body.SetActive(false);
+			PlayerCore core = body.AddComponent<PlayerCore>();
+			foreach (Type part in new[] { typeof(Rigidbody), typeof(PlayerMover), typeof(PlayerViewer), typeof(PlayerInteractor), typeof(PlayerEquipment), typeof(PlayerTransformation), typeof(PlayerStatus), typeof(PlayerRegionObserver) })
+			{
+				body.AddComponent(part);
+			}
+			Transform view = new GameObject("View").transform;
+			view.SetParent(body.transform, false);
+			view.localPosition = new Vector3(0f, 1.5f, 0f);
+			Set(core, "viewPoint", view);
+			Set(core, "horizontalPoint", body.transform);
+			Set(core, "headRegionObserver", view.gameObject.AddComponent<PlayerRegionObserver>());
+			Set(core, "config", ScriptableObject.CreateInstance<PlayerConfig>());
+			Set(body.GetComponent<PlayerViewer>(), "firstPersonCamera", new GameObject("Camera").AddComponent<Cinemachine.CinemachineVirtualCamera>());
+			Set(body.GetComponent<PlayerEquipment>(), "equipmentTransform", view);
+			return core;
+		}
+	}
+
+	public class J18_DialogueTests
+	{
 		[Fact]
 		public void J18_Dialogue()
 		{
-			TestHost.Start();
-			GameObject spawnerObject = new GameObject("Content Spawner");
-			spawnerObject.SetActive(false);
-			ContentSpawner spawner = spawnerObject.AddComponent<ContentSpawner>();
-			typeof(ContentSpawner).GetField("spawnOverlays", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(spawner, false);
-			spawnerObject.SetActive(true);
+			HUDDialogue hud = Issue06.Hud(new[] { "S6Flavor", "Ena: Hello there.", "-> Yes", "    Ena: You said yes.", "-> No", "    Ena: You said no." });
+			int visits = SaveFile.CurrentSave.NodeHistory.GetNodeVisitCount("S6Flavor");
+			FlavorTextInteractable flavor = Issue06.Inactive<FlavorTextInteractable>("Sign");
+			Issue06.Set(flavor, "startNode", "S6Flavor");
+			Issue06.Set(flavor, "onTrigger", new UnityEvent());
+			flavor.gameObject.SetActive(true);
 			TestHost.Step();
-			HUDDialogue hud = HUDDialogue.Instance;
-			Assert.NotNull(hud);
-			YarnProject project = ScriptableObject.CreateInstance<YarnProject>();
-			project.nodes.Add(new YarnNodeSource { title = "Test", lines = new List<string> { "Ena: Hello there.", "-> Yes", "    Ena: You said yes.", "-> No", "    Ena: You said no.", "Ena: Bye." } });
-			hud.GetComponent<DialogueRunner>().SetProject(project);
-			HUDDialogue.StartDialogue("Test");
-			Assert.True(HUDDialogue.IsRunning);
-			TMP_Text text = hud.GetComponentInChildren<TMP_Text>();
+
+			// The interactor's press starts the node: an active dialogue that holds the player.
+			flavor.KeyDown();
+			Assert.True(HUDDialogue.IsActiveDialogueRunning);
+			Assert.False(GameContext.CanControlPlayer);
+			Assert.False(flavor.IsReady);
+
+			// The line is typed out one character at a time.
+			TextAnimator animator = hud.GetComponentInChildren<TextAnimator>();
 			TestHost.Step(3);
-			output.WriteLine(text.text);
-			Player player = ReInput.players.GetPlayer(0);
-			for (int i = 0; i < 200 && !HUDDialogue.RevealCursor; i++)
+			Assert.Equal("Ena: Hello there.", Issue06.Text);
+			Assert.InRange(animator.maxVisibleCharacters, 1, animator.charactersCount - 1);
+
+			// Advancing reaches the options; the second one chosen runs its own line.
+			Issue06.AdvanceUntil(() => HUDDialogue.RevealCursor);
+			HUDDialogueOptionButton[] options = hud.GetComponentsInChildren<HUDDialogueOptionButton>();
+			Assert.Equal(2, options.Length);
+			options[1].GetComponent<Button>().onClick.Invoke();
+			Assert.False(HUDDialogue.RevealCursor);
+			TestHost.Step();
+			Assert.Equal("Ena: You said no.", Issue06.Text);
+
+			// The end releases the player; the visit and the conversation are in the save.
+			Issue06.AdvanceUntil(() => !HUDDialogue.IsRunning);
+			Assert.True(GameContext.CanControlPlayer && GameContext.CanPlayerInteract);
+			Assert.Equal(visits + 1, SaveFile.CurrentSave.NodeHistory.GetNodeVisitCount("S6Flavor"));
+			Assert.Equal(new[] { "Ena: You said no.", "Ena: Hello there." }, SaveFile.CurrentSave.DialogueLog.GetRecentEntries().First().GetRecentLines());
+		}
+
+		[Fact]
+		public void J18_NpcDialogueWaitsForPlayerAndRefusesSecondStart()
+		{
+			Issue06.Hud(new[] { "S6Npc", "<<npc_set_visible false>>", "Npc: I am here.", "<<invoke waved>>" }, new[] { "S6Other", "Npc: Another." });
+			PlayerCore player = Issue06.Player();
+			int waved = 0;
+			NPCInteractable npc = Issue06.Inactive<NPCInteractable>("Npc");
+			npc.transform.position = new Vector3(2f, 1.5f, 3f);
+			GameObject visual = new GameObject("Visual");
+			visual.transform.SetParent(npc.transform);
+			Issue06.Set(npc, "startNode", "S6Npc");
+			Issue06.Set(npc, "onTrigger", new UnityEvent());
+			Issue06.Set(npc, "characterVisual", visual);
+			Issue06.Set(npc, "npcEvents", new[] { new DialogueEventRunner.DialogueEvent("waved", Issue06.Counter(() => waved++)) });
+			player.gameObject.SetActive(true);
+			npc.gameObject.SetActive(true);
+			TestHost.Step();
+
+			// The character dialogue waits for the player to settle, holding the player meanwhile.
+			Assert.True(npc.IsReady);
+			npc.KeyDown();
+			Assert.False(HUDDialogue.IsRunning);
+			Assert.True(GameContext.InActiveDialogue);
+			TestHost.Step();
+			Assert.False(HUDDialogue.IsRunning);
+			for (int i = 0; i < 200 && !HUDDialogue.IsRunning; i++)
 			{
-				player.SetButton(2, i % 2 == 0);
 				TestHost.Step();
 			}
-			output.WriteLine("options " + HUDDialogue.RevealCursor);
-			var buttons = hud.GetComponentsInChildren<HUDDialogueOptionButton>();
-			output.WriteLine("buttons " + buttons.Length);
-			buttons[1].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			Assert.True(HUDDialogue.IsActiveDialogueRunning);
+			Assert.True(player.Viewer.GetAtLookAtTarget(5f));
+			Assert.Same(npc, HUDDialogue.Instance.TargetCharacter);
+			Assert.False(visual.activeSelf);
+
+			// A running dialogue refuses every second start.
+			Assert.False(npc.IsReady);
+			HUDDialogue.StartDialogue("S6Other");
+			HUDDialogue.StartCharacterDialogue("S6Other");
+			TestHost.Step(3);
+			Assert.Equal("S6Npc", HUDDialogue.Instance.LastNodeStarted);
+			Assert.Equal("Npc: I am here.", Issue06.Text);
+
+			// At the end the NPC's event ran and the visual hidden by the node stays hidden.
+			Issue06.AdvanceUntil(() => !HUDDialogue.IsRunning);
+			Assert.Equal(1, waved);
+			Assert.False(visual.activeSelf);
+			Assert.True(GameContext.CanPlayerInteract);
+		}
+	}
+
+	public class J19_YarnCommandsAndVariablesTests
+	{
+		[Fact]
+		public void J19_YarnCommandsAndVariables()
+		{
+			HUDDialogue hud = Issue06.Hud(
+				new[] { "S6Grant", "<<set $saveData_s6_flag to true>>", "<<set $local_s6_count to 3>>", "<<set $s6_mood to \"calm\">>", "<<quest_start missingWitch>>", "<<item_grant item_chocolates 2>>", "<<save_write>>", "<<vo_play event:/S6/Voice>>", "<<screen_letterbox_set 4 3>>", "Ena: Granted." },
+				new[] { "S6Revoke", "<<quest_revoke missingWitch>>", "<<item_revoke item_chocolates 2>>", "<<save_write>>", "Ena: Revoked." });
+			int chocolates = Inventory.GetItemCount("item_chocolates");
+			int saves = 0;
+			Action saved = () => saves++;
+			SaveFile.CurrentFileSaved += saved;
+			try
+			{
+				// The console's dialogue_run_node starts the node; its commands run before its line.
+				DevConsole.ProcessInput("dialogue_run_node S6Grant");
+				Assert.Equal("S6Grant", hud.LastNodeStarted);
+				Assert.True(SaveFile.CurrentSave.TryGetValue(DataType.Generic, "s6_flag", out bool flag) && flag);
+				Assert.True(SaveFile.CurrentSave.TryGetValue(DataType.DialogueLocal, "$local_s6_count", out float count) && count == 3f);
+				Assert.True(SaveFile.CurrentSave.TryGetValue(DataType.Dialogue, "$s6_mood", out string mood) && mood == "calm");
+				Assert.True(hud.TryGetVariable("$saveData_s6_flag", out bool read) && read);
+				Assert.True(Quests.IsQuestInProgress("missingWitch"));
+				Assert.Equal(chocolates + 2, Inventory.GetItemCount("item_chocolates"));
+
+				// save_write writes once the dialogue is over.
+				Assert.Equal(0, saves);
+				Issue06.AdvanceUntil(() => !HUDDialogue.IsRunning);
+				Assert.Equal(1, saves);
+
+				HUDDialogue.StartDialogue("S6Revoke");
+				Issue06.AdvanceUntil(() => !HUDDialogue.IsRunning);
+				Assert.False(Quests.IsQuestInProgress("missingWitch"));
+				Assert.Equal(chocolates, Inventory.GetItemCount("item_chocolates"));
+				Assert.Equal(2, saves);
+			}
+			finally
+			{
+				SaveFile.CurrentFileSaved -= saved;
+			}
+		}
+
+		[Fact]
+		public void Cutscene_YieldedCommandWaitsForTheEnd_TrackWaitsForRunningDialogue()
+		{
+			HUDDialogue hud = Issue06.Hud(
+				new[] { "S6Watch", "<<cutscene_play_yielded S6Plain>>", "Ena: After the cutscene." },
+				new[] { "S6Passive", "Ena: A passive line that lasts a while." },
+				new[] { "S6Track", "Ena: First clip.", "Ena: Second clip." });
+			TimelineCinematic plain = Cinematic<TrackAsset>("S6Plain", null);
+			TimelineCinematic tracked = Cinematic<DialogueTrack>("S6Tracked", track => track.dialogueNode = "S6Track");
+
+			// The yielded command holds the node until the cutscene has ended.
+			HUDDialogue.StartDialogue("S6Watch");
+			Assert.True(plain.IsActive);
+			TestHost.Step(30);
+			Assert.NotEqual("Ena: After the cutscene.", Issue06.Text);
+			TestHost.Step(100);
+			Assert.False(plain.IsActive);
+			Assert.Equal("Ena: After the cutscene.", Issue06.Text);
+			Issue06.AdvanceUntil(() => !HUDDialogue.IsRunning);
+
+			// A dialogue track reached while another dialogue runs leaves it alone and starts after it.
+			HUDDialogue.StartDialogue("S6Passive", false);
+			tracked.PlayCutscene();
+			TestHost.Step(5);
+			Assert.Equal("S6Passive", hud.LastNodeStarted);
+			Assert.False(hud.HasDirector);
+			HUDDialogue.KillCurrentDialogue();
 			TestHost.Step(2);
-			output.WriteLine(text.text);
-			for (int i = 0; i < 400 && HUDDialogue.IsRunning; i++)
+			Assert.Equal("S6Track", hud.LastNodeStarted);
+			Assert.True(hud.HasDirector);
+			TestHost.Step(60);
+			Assert.Equal("Ena: Second clip.", Issue06.Text);
+			TestHost.Step(60);
+			Assert.False(HUDDialogue.IsRunning);
+		}
+
+		/// <summary>A cutscene of one track with two one-second clips.</summary>
+		private static TimelineCinematic Cinematic<T>(string name, Action<T> setUp) where T : TrackAsset, new()
+		{
+			TimelineAsset timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+			T track = timeline.CreateTrack<T>(name);
+			setUp?.Invoke(track);
+			track.CreateClip<DialoguePlayableAsset>().duration = 1d;
+			track.CreateClip<DialoguePlayableAsset>().duration = 1d;
+			TimelineCinematic cinematic = Issue06.Inactive<TimelineCinematic>(name);
+			cinematic.gameObject.tag = "Dialogue Target";
+			PlayableDirector director = cinematic.GetComponent<PlayableDirector>();
+			director.playOnAwake = false;
+			director.playableAsset = timeline;
+			cinematic.gameObject.SetActive(true);
+			return cinematic;
+		}
+	}
+
+	public class J20_PassiveMessagesAndPhoneTests
+	{
+		[Fact]
+		public void J20_PassiveMessagesAndPhone()
+		{
+			Issue06.Hud(new[] { "S6PassiveA", "<<invoke ping>>", "Ena: First message." }, new[] { "S6PassiveB", "Ena: Second message." });
+			int pings = 0;
+			PassiveDialogueEmitter emitter = Issue06.Inactive<PassiveDialogueEmitter>("Radio");
+			DialogueEventRunner runner = emitter.gameObject.AddComponent<DialogueEventRunner>();
+			Issue06.Set(runner, "events", new[] { new DialogueEventRunner.DialogueEvent("ping", Issue06.Counter(() => pings++)) });
+			Issue06.Set(emitter, "requests", new[] { new PassiveDialogueEmitter.DialogueRequest("S6PassiveA"), new PassiveDialogueEmitter.DialogueRequest("S6PassiveB") });
+			emitter.gameObject.SetActive(true);
+
+			// Both messages are queued; the first runs passively and reaches the emitter's events.
+			emitter.EnqueueMessage(0);
+			emitter.EnqueueMessage(1);
+			Assert.True(HUDDialogue.IsPassiveDialogueRunning);
+			Assert.Equal("S6PassiveA", HUDDialogue.Instance.LastNodeStarted);
+			Assert.Equal(1, pings);
+			Assert.True(GameContext.CanControlPlayer);
+			Assert.False(GameContext.CanPlayerInteract);
+
+			// It ends by itself, then the second one runs.
+			TestHost.Step(60, 0.1f);
+			Assert.Equal("S6PassiveB", HUDDialogue.Instance.LastNodeStarted);
+			TestHost.Step(60, 0.1f);
+			Assert.False(HUDDialogue.IsRunning);
+		}
+
+		[Fact]
+		public void Phone_DialedNumberRaisesOnlyItsEntry_CallAnsweredOnce()
+		{
+			Issue06.Hud(new[] { "S6Call", "Froggy: Hello?" });
+			PlayerCore player = Issue06.Player();
+			Phonebook phonebook = ScriptableObject.CreateInstance<Phonebook>();
+			Phonebook.Number call = new Phonebook.Number();
+			Issue06.Set(call, "onDialEventIdentifier", "s6_call");
+			Issue06.Set(call, "numberValue", 5550123ul);
+			Phonebook.Number other = new Phonebook.Number();
+			Issue06.Set(other, "onDialEventIdentifier", "s6_other");
+			Issue06.Set(other, "numberValue", 5550199ul);
+			Issue06.Set(phonebook, "numbers", new[] { call, other });
+			Issue06.Set(player.gameObject.AddComponent<PlayerPhoneDial>(), "phonebook", phonebook);
+
+			// The scene's call: a listener for each number, the call emitter moving the player to its spot.
+			PhoneCallEmitter emitter = Issue06.Inactive<PhoneCallEmitter>("Phone");
+			Transform spot = new GameObject("Spot").transform;
+			spot.position = new Vector3(0f, 0f, 3f);
+			Issue06.Set(emitter, "startNode", "S6Call");
+			Issue06.Set(emitter, "onExecute", new UnityEvent());
+			Issue06.Set(emitter, "moveToOverride", spot);
+			int others = 0;
+			PhoneDialListener listener = emitter.gameObject.AddComponent<PhoneDialListener>();
+			Type dialEvent = typeof(PhoneDialListener).GetNestedType("DialEvent", BindingFlags.NonPublic);
+			Array dialEvents = Array.CreateInstance(dialEvent, 2);
+			foreach ((int index, string id, UnityEvent unityEvent) in new[] { (0, "s6_call", Issue06.Counter(emitter.EnqueueDialogue)), (1, "s6_other", Issue06.Counter(() => others++)) })
 			{
-				player.SetButton(2, i % 2 == 0);
-				TestHost.Step();
-				if (i % 20 == 0) output.WriteLine(i + " " + text.text);
+				object entry = Activator.CreateInstance(dialEvent, true);
+				Issue06.Set(entry, "onDialEventIdentifier", id);
+				Issue06.Set(entry, "onDialEvent", unityEvent);
+				dialEvents.SetValue(entry, index);
 			}
-			output.WriteLine("running " + HUDDialogue.IsRunning + " ctx " + GameContext.Current);
-			output.WriteLine(string.Join(",", SaveFile.CurrentSave.DialogueLog.EntryCount));
+			Issue06.Set(listener, "dialEvents", dialEvents);
+			player.gameObject.SetActive(true);
+			emitter.gameObject.SetActive(true);
+			TestHost.Step();
+
+			// Seven digits arm the dial; a wrong number raises nothing; the call's number queues the call only.
+			Dial("0000000");
+			Dial("5550100");
+			Assert.False(ScreenInteractionQueue.HasPendingInteraction);
+			Dial("5550123");
+			Assert.Equal(0, others);
+			Assert.IsType<FroggyCallScreenInteraction>(ScreenInteractionQueue.PendingInteraction);
+			Assert.Same(spot, player.Mover.LerpTarget);
+			Assert.False(GameContext.CanPlayerInteract);
+
+			// Interact answers: the call's dialogue runs and the player is let go of the spot.
+			Issue06.Input.SetButton(5, true);
+			TestHost.Step();
+			Issue06.Input.SetButton(5, false);
+			Assert.False(ScreenInteractionQueue.HasPendingInteraction);
+			Assert.Equal("S6Call", HUDDialogue.Instance.LastNodeStarted);
+			Assert.False(player.Mover.HasLerpTarget);
+			Issue06.AdvanceUntil(() => !HUDDialogue.IsRunning);
+
+			// The call runs once: dialing again neither queues it nor moves the player.
+			Dial("5550123");
+			Assert.False(ScreenInteractionQueue.HasPendingInteraction);
+			Assert.False(player.Mover.HasLerpTarget);
+		}
+
+		private static void Dial(string digits)
+		{
+			Keyboard keyboard = ReInput.controllers.Keyboard;
+			foreach (char digit in digits)
+			{
+				KeyCode key = KeyCode.Alpha0 + (digit - '0');
+				keyboard.SetKey(key, true);
+				TestHost.Step();
+				keyboard.SetKey(key, false);
+				TestHost.Step();
+			}
 		}
 	}
 }

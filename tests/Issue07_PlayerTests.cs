@@ -69,6 +69,7 @@ namespace Game.Tests
 		public static PlayerCore Player(Vector3 position, PlayerEquipmentConfig equipment = null)
 		{
 			ResetInput();
+			errors = EngineHost.Exceptions.Count;
 			GameObject cameraObject = new GameObject("Main Camera");
 			cameraObject.SetActive(false);
 			Camera camera = cameraObject.AddComponent<Camera>();
@@ -80,7 +81,7 @@ namespace Game.Tests
 
 			Ground(new Vector3(0f, -0.5f, 0f), new Vector3(60f, 1f, 60f));
 
-			GameObject root = new GameObject("Player") { tag = "Player" };
+			GameObject root = new GameObject("Player") { tag = "Player", layer = 8 };
 			root.SetActive(false);
 			root.transform.position = position;
 			root.AddComponent<Rigidbody>();
@@ -129,6 +130,15 @@ namespace Game.Tests
 			return core;
 		}
 
+		private static int errors;
+
+		/// <summary>Releases the input and checks that nothing threw since the player was built.</summary>
+		public static void Done()
+		{
+			ResetInput();
+			Assert.True(EngineHost.Exceptions.Count == errors, string.Join("\n", EngineHost.Exceptions.GetRange(errors, EngineHost.Exceptions.Count - errors)));
+		}
+
 		public static void ResetInput()
 		{
 			foreach (FieldInfo field in typeof(ActionID).GetFields(BindingFlags.Public | BindingFlags.Static))
@@ -147,7 +157,24 @@ namespace Game.Tests
 			TestHost.Step(framesAfter);
 		}
 
-		public static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0f, v.z);
+		/// <summary>An interactable box at the given point, built as the editor would and switched on.</summary>
+		public static T Interactable<T>(Vector3 position, Action<T> setup = null) where T : Interactable
+		{
+			T interactable = Box<T>(position, Vector3.one * 0.5f, false);
+			setup?.Invoke(interactable);
+			interactable.gameObject.SetActive(true);
+			return interactable;
+		}
+
+		public static T New<T>(params (string field, object value)[] fields) where T : new()
+		{
+			T value = new T();
+			foreach ((string field, object fieldValue) in fields)
+			{
+				Set(value, field, fieldValue);
+			}
+			return value;
+		}
 	}
 
 	public class J21_PlayerBodyAndViewTests
@@ -156,24 +183,210 @@ namespace Game.Tests
 		public void J21_PlayerBodyAndView()
 		{
 			TestHost.Start();
-			PlayerCore player = Issue07.Activate(Issue07.Player(new Vector3(0f, 0.5f, 0f)));
+			// A scene change carries the entrance flag; the new scene holds a default and a flagged entrance.
+			SceneChanger changer = new SceneChanger("Hub");
+			changer.SetDestination("Hub", "north");
+			changer.GoToDestination();
+			TestHost.Step();
+			SceneEntrance fallback = TestHost.Add<SceneEntrance>();
+			fallback.SetValues(true, string.Empty);
+			SceneEntrance north = TestHost.Add<SceneEntrance>();
+			north.SetValues(false, "North");
+			north.transform.SetPositionAndRotation(new Vector3(5f, 0f, 5f), Quaternion.Euler(0f, 90f, 0f));
+			bool used = false;
+			north.OnEntranceUsed.AddListener(() => used = true);
+
+			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
 			Assert.Same(player, PlayerCore.Instance);
-			Assert.True(player.Mover.OnGround, $"pos {player.Mover.Position} vel {player.Mover.Velocity} ex {string.Join("; ", EngineHost.Exceptions)}");
-			Assert.Equal(0f, player.Mover.Position.y, 3);
+			Assert.True(used);
+			Assert.Equal(5f, player.Mover.Position.x, 2);
+			Assert.Equal(90f, player.Viewer.PlayerRotation, 1);
+			Assert.True(player.Mover.OnGround);
 
-			// Walking forward with the move axis reaches the config's walk speed along +z.
+			// Forward input walks along the facing (+x) at the config's walk speed; sprint at sprint speed.
 			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
-			TestHost.Step(60);
-			Assert.Equal(player.Config.WalkSpeed, player.Mover.Velocity.z, 1);
-			Assert.True(player.Mover.Position.z > 3f);
+			TestHost.Step(40);
+			Assert.Equal(player.Config.WalkSpeed, player.Mover.Velocity.x, 1);
+			Issue07.Input.SetButton(ActionID.Sprint, true);
+			TestHost.Step(40);
+			Assert.True(player.Mover.Sprinting);
+			Assert.Equal(player.Config.SprintSpeed, player.Mover.Velocity.x, 1);
 			Issue07.ResetInput();
+			TestHost.Step(30);
+			Assert.Equal(0f, player.Mover.Velocity.magnitude, 2);
 
-			// Looking right turns the body's yaw, and the view point with it.
+			// Look input turns the body and pitches the view point.
 			Issue07.Input.SetAxis(ActionID.LookH, 1f);
+			Issue07.Input.SetAxis(ActionID.LookV, -1f);
 			TestHost.Step(10);
 			Issue07.ResetInput();
-			Assert.True(player.Viewer.PlayerRotation > 1f);
-			Assert.Equal(player.Viewer.PlayerRotation, player.ViewPoint.eulerAngles.y, 1);
+			Assert.True(player.Viewer.PlayerRotation > 95f);
+			Assert.True(player.Viewer.CameraAngle > 5f);
+			Assert.Equal(player.Viewer.PlayerRotation, player.HorizontalPoint.eulerAngles.y, 1);
+			Assert.Equal(player.Viewer.CameraAngle, player.ViewPoint.eulerAngles.x, 1);
+
+			new SceneChanger("Hub").CommitToScene();
+			Issue07.Done();
+		}
+	}
+
+	public class Issue07_BodyRules
+	{
+		[Fact]
+		public void RestrictionsStackAndLiftPerOwner()
+		{
+			TestHost.Start();
+			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
+			object cutscene = new object(), prompt = new object();
+			GameContext.SetRestriction(cutscene, GameContext.RestrictContext.Cutscene);
+			GameContext.SetRestriction(prompt, GameContext.RestrictContext.KeepControls);
+			Assert.False(GameContext.CanControlPlayer);
+			Assert.True(GameContext.InCutscene);
+
+			// Held input does not move a restricted player.
+			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
+			TestHost.Step(20);
+			Assert.Equal(0f, player.Mover.Position.z, 3);
+
+			// Lifting one owner leaves the other's: control returns, interaction and overlays stay blocked.
+			GameContext.RemoveRestriction(cutscene);
+			Assert.True(GameContext.CanControlPlayer);
+			Assert.False(GameContext.CanPlayerInteract);
+			Assert.False(GameContext.CanOpenOverlay);
+			TestHost.Step(20);
+			Assert.True(player.Mover.Position.z > 0.5f);
+
+			// Setting None releases an owner; a destroyed owner never keeps the player locked.
+			GameContext.SetRestriction(prompt, GameContext.RestrictContext.None);
+			GameObject scripted = new GameObject("Scripted");
+			GameContext.SetRestriction(scripted, GameContext.RestrictContext.Generic);
+			Assert.False(GameContext.CanUseEquipment);
+			UnityEngine.Object.Destroy(scripted);
+			TestHost.Step();
+			Assert.True(GameContext.CanPlayerInteract && GameContext.CanUseEquipment && GameContext.CanOpenOverlay);
+			Issue07.ResetInput();
+		}
+
+		[Fact]
+		public void EntranceWithoutFlagIsTheDefault()
+		{
+			TestHost.Start();
+			new SceneChanger("Hub").CommitToScene();
+			TestHost.Step();
+			SceneEntrance fallback = TestHost.Add<SceneEntrance>();
+			fallback.SetValues(true, string.Empty);
+			fallback.transform.position = new Vector3(-3f, 0f, 2f);
+			TestHost.Add<SceneEntrance>().SetValues(false, "north");
+			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
+			Assert.Equal(new Vector3(-3f, 0f, 2f).ToString(), player.Mover.Position.ToString());
+		}
+
+		[Fact]
+		public void SlowZoneCapsWalkAndSprintSpeeds()
+		{
+			TestHost.Start();
+			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
+			SlowZone zone = Issue07.Box<SlowZone>(new Vector3(0f, 1f, 0f), new Vector3(4f, 2f, 4f));
+			Issue07.Set(zone, "preventJump", true);
+			zone.gameObject.SetActive(true);
+			Issue07.Input.SetAxis(ActionID.MoveH, 1f);
+			TestHost.Step(30);
+			Assert.True(player.BodyRegionObserver.InSlowZone);
+			Assert.Equal(player.Config.SlowSpeed, player.Mover.Velocity.x, 1);
+			Issue07.Tap(ActionID.Jump);
+			Assert.True(player.Mover.OnGround);
+
+			// Custom speeds replace the config's slow speeds; sprint takes the slow sprint speed.
+			zone.SetSpeedValues(1f, 1.5f);
+			Issue07.Input.SetButton(ActionID.Sprint, true);
+			TestHost.Step(20);
+			Assert.Equal(1.5f, player.Mover.Velocity.x, 1);
+
+			// Leaving the zone restores the config's sprint speed.
+			Issue07.Input.SetButton(ActionID.Sprint, true);
+			TestHost.Step(90);
+			Assert.False(player.BodyRegionObserver.InSlowZone);
+			Assert.Equal(player.Config.SprintSpeed, player.Mover.Velocity.x, 1);
+			Issue07.ResetInput();
+		}
+
+		[Fact]
+		public void MoveAndLookTargetsAreReachedAndClearedByTheirOwner()
+		{
+			TestHost.Start();
+			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
+			Transform spot = new GameObject("Spot").transform;
+			spot.position = new Vector3(2f, 0f, 3f);
+			Transform subject = new GameObject("Subject").transform;
+			subject.position = new Vector3(-5f, 1.25f, 3f);
+			MoveAndLookTargetEmitter emitter = TestHost.Add<MoveAndLookTargetEmitter>();
+			Issue07.Set(emitter, "moveTarget", spot);
+			Issue07.Set(emitter, "lookTarget", subject);
+			emitter.SetMoveTarget();
+			emitter.SetLookTarget();
+
+			// Input is ignored while carried: the player arrives after 1/speed seconds and faces the subject.
+			Issue07.Input.SetAxis(ActionID.MoveV, -1f);
+			TestHost.Step(45);
+			Assert.True(player.Mover.GetAtLerpTarget(0.05f));
+			Assert.True(player.Viewer.GetAtLookAtTarget(2f));
+			Assert.InRange(player.Viewer.PlayerRotation, 268f, 272f);
+
+			// Another's target is left alone; the emitter clears only its own.
+			player.Mover.ClearMoveTarget(subject);
+			Assert.True(player.Mover.HasLerpTarget);
+			emitter.ClearMoveTarget();
+			emitter.ClearLookTarget();
+			Assert.False(player.Mover.HasLerpTarget || player.Viewer.HasLookAtTarget);
+			TestHost.Step(20);
+			Assert.True(Vector3.Distance(spot.position, player.Mover.Position) > 0.5f);
+			Issue07.ResetInput();
+		}
+	}
+
+	public class J22_InteractionTests
+	{
+		[Fact]
+		public void J22_Interaction()
+		{
+			TestHost.Start();
+			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
+			int opened = 0;
+			Interactable door = Issue07.Interactable<Interactable>(new Vector3(0f, 1.25f, 2f), d => Issue07.Set(d, "onTrigger", new UnityEvent()));
+			Issue07.Get<UnityEvent>(door, "onTrigger").AddListener(() => opened++);
+
+			// The marker is pending until the door has been used: an "All" group with no obstructing conditions.
+			GameObject marker = new GameObject("Marker");
+			marker.SetActive(false);
+			InteractionPendingEvaluator evaluator = marker.AddComponent<InteractionPendingEvaluator>();
+			InteractionPendingEvaluator.Condition unused = Issue07.New<InteractionPendingEvaluator.Condition>(
+				("criteria", InteractionPendingEvaluator.Criteria.InteractableTriggerCountSum), ("interactableTargets", new[] { door }),
+				("interactableTriggerCount", 1), ("invertOutput", true));
+			Issue07.Set(evaluator, "evaluationGroups", new[]
+			{
+				Issue07.New<InteractionPendingEvaluator.EvaluationGroup>(("pendingConditions", new[] { unused }),
+					("obstructingConditionStyle", InteractionPendingEvaluator.ConditionStyle.All))
+			});
+			InteractionPendingUnityEventRunner runner = marker.AddComponent<InteractionPendingUnityEventRunner>();
+			bool shownPending = false;
+			Issue07.Set(runner, "evaluator", evaluator);
+			Issue07.Set(runner, "onStateUpdated", new UnityEvent<bool>());
+			Issue07.Set(runner, "onPending", new UnityEvent());
+			Issue07.Set(runner, "onNotPending", new UnityEvent());
+			Issue07.Get<UnityEvent<bool>>(runner, "onStateUpdated").AddListener(value => shownPending = value);
+			marker.SetActive(true);
+			TestHost.Step(5);
+			Assert.True(evaluator.State);
+			Assert.True(shownPending);
+
+			// The crosshair finds the door; the interact press triggers it and the marker clears.
+			Assert.Same(door, player.Interactor.Target);
+			Issue07.Tap(PlayerControls.Player.Interact);
+			Assert.Equal(1, opened);
+			Assert.Equal(1, door.TriggerCount);
+			Assert.False(evaluator.State);
+			Assert.False(shownPending);
+			Issue07.Done();
 		}
 	}
 }

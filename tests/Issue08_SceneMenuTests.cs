@@ -1,8 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using FMODUnity;
+using LMirman.Utilities;
+using LMirman.Utilities.UI;
 using ObraNex.ENA4;
+using ObraNex.ENA4.Rendering;
+using ObraNex.ENA4.UI;
+using Rewired;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -25,6 +33,37 @@ namespace Game.Tests
 				}
 			}
 			throw new MissingFieldException(name);
+		}
+
+		/// <summary>Presses and releases a button of player 0, a frame each.</summary>
+		public static void Press(int action)
+		{
+			Player player = ReInput.players.GetPlayer(0);
+			player.SetButton(action, true);
+			TestHost.Step();
+			player.SetButton(action, false);
+			TestHost.Step();
+		}
+
+		/// <summary>The game's start spawns the HUD and the overlays into a fresh scene.</summary>
+		public static OverlayManager SpawnOverlays()
+		{
+			TestHost.Start();
+			CameraController rig = TestHost.Add<CameraController>();
+			Set(rig, "mainCamera", rig.gameObject.AddComponent<Camera>());
+			Set(rig, "viewModelCamera", new GameObject("View Model").AddComponent<Camera>());
+			Set(rig, "worldInterfaceCamera", new GameObject("World Interface").AddComponent<Camera>());
+			TestHost.Add<ContentSpawner>();
+			TestHost.Step(2);
+			return GameOverlays.Instance;
+		}
+
+		public static void Click(GameObject root, string path) => root.transform.Find(path).GetComponent<Button>().onClick.Invoke();
+
+		public static bool BusPaused(string path)
+		{
+			RuntimeManager.GetBus(path).getPaused(out bool paused);
+			return paused;
 		}
 	}
 
@@ -78,6 +117,229 @@ namespace Game.Tests
 			{
 				SceneChanger.SceneChangeEvent -= record;
 				EngineHost.SceneBuilders.Remove("Hub");
+				SaveFile.ResetGame();
+			}
+		}
+	}
+
+	public class J30_PauseAndOverlays
+	{
+		[Fact]
+		public void J30_PauseAndOverlays_PauseMenuPausesAndReturnsToMenuAfterConfirming()
+		{
+			EngineHost.Exceptions.Clear();
+			OverlayManager overlays = Issue08.SpawnOverlays();
+			OverlayInterface pause = overlays.GetInterface("pause_menu");
+			Issue08.Press(RewiredConsts.ActionID.Pause);
+			Assert.Same(pause, overlays.ActiveInterface);
+			Assert.True(TimeManager.IsPaused);
+			Assert.Equal(0f, Time.timeScale);
+			Assert.True(Issue08.BusPaused("bus:/Music"));
+			Assert.False(GameContext.CanControlPlayer);
+
+			// Return to menu asks first; cancelling keeps the game paused here.
+			Issue08.Click(pause.gameObject, "Panels/main/Return To Menu");
+			ENAConfirmationWindow window = pause.GetComponentInChildren<ENAConfirmationWindow>();
+			window.Cancel();
+			TestHost.Step(3);
+			Assert.True(pause.IsOpen);
+			Assert.NotEqual("Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+
+			Issue08.Click(pause.gameObject, "Panels/main/Return To Menu");
+			window = pause.GetComponentInChildren<ENAConfirmationWindow>();
+			window.Confirm();
+			Assert.True(window.IsOpen);
+			TestHost.Step(70);
+			window.Confirm();
+			Assert.True(EngineHost.StepUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Menu", 200));
+			TestHost.Step();
+			Assert.False(TimeManager.IsPaused);
+			Assert.Equal(1f, Time.timeScale);
+			Assert.False(Issue08.BusPaused("bus:/Music"));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+	}
+
+	public class J31_InventoryScreen
+	{
+		[Fact]
+		public void J31_InventoryScreen_TabsListItemsQuestsAndDialogueFromTheSave()
+		{
+			EngineHost.Exceptions.Clear();
+			OverlayManager overlays = Issue08.SpawnOverlays();
+			SaveFile.ResetGame();
+			try
+			{
+				Inventory.GrantItem("item_chocolates", 3);
+				Inventory.GrantItem("equip_lantern");
+				Quests.ActivateQuest("missingWitch");
+				SaveDataDialogueLog.Entry entry = new SaveDataDialogueLog.Entry("Witch", SaveDataDialogueLog.Priority.Standard);
+				entry.RecordLine("Witch: where did I go?");
+				SaveFile.CurrentSave.DialogueLog.AddEntry(entry);
+
+				Issue08.Press(RewiredConsts.ActionID.Inventory);
+				InventoryOverlay inventory = Assert.IsType<InventoryOverlay>(overlays.ActiveInterface);
+				TestHost.Step(200);
+				Transform tabs = inventory.transform.Find("Functionality/Tabs");
+				List<string> shown = new List<string>();
+				foreach (InventoryItemElement element in tabs.Find("items").GetComponentsInChildren<InventoryItemElement>())
+				{
+					Item item = Issue08.Get<Item>(element, "item");
+					if (item != null)
+					{
+						shown.Add(item.Key + " " + Issue08.Get<TMPro.TextMeshProUGUI>(element, "countText").text);
+					}
+				}
+				shown.Sort();
+				Assert.Equal(new[] { "equip_lantern ", "item_chocolates 3" }, shown);
+
+				Issue08.Press(RewiredConsts.ActionID.UINextTab);
+				TestHost.Step(60);
+				Assert.Empty(EngineHost.Exceptions);
+				InventoryQuestElement quest = tabs.Find("quests").GetComponentInChildren<InventoryQuestElement>();
+				Assert.Equal("missingWitch", Issue08.Get<Quest>(quest, "quest").Key);
+
+				Issue08.Press(RewiredConsts.ActionID.UINextTab);
+				TestHost.Step(60);
+				Assert.Empty(EngineHost.Exceptions);
+				TMPro.TMP_Text line = tabs.Find("dialogue history/Scroll/Layout").GetComponentInChildren<TMPro.TMP_Text>();
+				Assert.Equal("Witch: where did I go?", line.text);
+
+				Issue08.Press(RewiredConsts.ActionID.Inventory);
+				TestHost.Step(60);
+				Assert.Null(overlays.ActiveInterface);
+				Assert.Empty(EngineHost.Exceptions);
+			}
+			finally
+			{
+				SaveFile.ResetGame();
+			}
+		}
+	}
+
+	/// <summary>The menu scene's objects: the panel group with its borders, the save slots and the credits.</summary>
+	internal sealed class MenuScene
+	{
+		public readonly GameObject Root = new GameObject("Menu");
+		public readonly MainMenuPanelGroup Panels;
+		public readonly MenuSaveSlotUI SlotUI;
+		public readonly MenuSaveSlot[] Slots = new MenuSaveSlot[3];
+
+		public MenuScene()
+		{
+			TestHost.Add<EventSystem>();
+			Root.SetActive(false);
+			Root.AddComponent<Canvas>();
+			Panels = Root.AddComponent<MainMenuPanelGroup>();
+			MainMenu menu = Root.AddComponent<MainMenu>();
+			Root.AddComponent<PanelGroupInput>();
+			MainMenuBorders borders = Root.AddComponent<MainMenuBorders>();
+			foreach (string field in new[] { "bordersSizer", "topBordersRect", "bottomBordersRect", "contentMask", "topTriangleRect", "bottomTriangleRect" })
+			{
+				Issue08.Set(borders, field, Ui<RectTransform>(Root, field));
+			}
+			Issue08.Set(borders, "borderLayout", new MainMenuBorders.Layout());
+			MainMenuBordersAnimator animator = Root.AddComponent<MainMenuBordersAnimator>();
+			Issue08.Set(animator, "fallbackLayout", new MainMenuBorders.Layout());
+			Issue08.Set(animator, "borders", borders);
+			Issue08.Set(animator, "panelGroup", Panels);
+			Issue08.Set(animator, "emojiVisuals", new MainMenuEmojiVisual[0]);
+			Issue08.Set(animator, "backButtonRect", Ui<RectTransform>(Root, "Back"));
+
+			MainMenuPanel title = Panel("title", null);
+			MainMenuPanel saves = Panel("saves", title);
+			CreditsMainMenu credits = Panel("credits", title).gameObject.AddComponent<CreditsMainMenu>();
+			Issue08.Set(credits, "creditsRect", Ui<RectTransform>(credits.gameObject, "Credits"));
+			Issue08.Set(credits, "mainMenuPanelGroup", Panels);
+			Panel("null", null);
+
+			SlotUI = saves.gameObject.AddComponent<MenuSaveSlotUI>();
+			Issue08.Set(SlotUI, "mainMenu", menu);
+			Issue08.Set(SlotUI, "toggleResetEmitter", saves.gameObject.AddComponent<ActionEmitter>());
+			Issue08.Set(SlotUI, "headerTextMesh", Ui<TMPro.TextMeshProUGUI>(saves.gameObject, "Header"));
+			Issue08.Set(SlotUI, "backgroundImage", Ui<Image>(saves.gameObject, "Background"));
+			foreach (string particles in new[] { "resetModeParticle", "resetFinalizedParticle" })
+			{
+				Issue08.Set(SlotUI, particles + "System", Ui<ParticleSystem>(saves.gameObject, particles));
+				Issue08.Set(SlotUI, particles + "Rect", Ui<RectTransform>(saves.gameObject, particles));
+			}
+			for (int i = 0; i < Slots.Length; i++)
+			{
+				MenuSaveSlot slot = Slots[i] = Ui<MenuSaveSlot>(saves.gameObject, "Slot " + i);
+				Issue08.Set(slot, "index", i);
+				Issue08.Set(slot, "saveSlotUI", SlotUI);
+				Issue08.Set(slot, "button", slot.gameObject.AddComponent<Button>());
+				Issue08.Set(slot, "locationTextMesh", Ui<TMPro.TextMeshProUGUI>(slot.gameObject, "Location"));
+				Issue08.Set(slot, "descriptionText", Ui<TMPro.TextMeshProUGUI>(slot.gameObject, "Description"));
+				foreach (string image in new[] { "borderImage", "backgroundImage", "frameImage", "previewImage" })
+				{
+					Issue08.Set(slot, image, Ui<Image>(slot.gameObject, image));
+				}
+				foreach (string sequence in new[] { "noDataSelectSequence", "introSelectSequence", "lonelyDoorSelectSequence", "crowdDoorSelectSequence", "horseDoorSelectSequence" })
+				{
+					Issue08.Set(slot, sequence, new[] { Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero) });
+				}
+			}
+			Root.SetActive(true);
+		}
+
+		public string Current => Panels.CurrentItem.Key;
+
+		/// <summary>The window a request opened under the menu's canvas.</summary>
+		public ENAConfirmationWindow Window => Root.GetComponentInChildren<ENAConfirmationWindow>();
+
+		/// <summary>Steps until the borders have turned to the target panel.</summary>
+		public void StepToPanel(string key) => Assert.True(EngineHost.StepUntil(() => Current == key && Panels.TransitionTarget == null, 600), "panel " + key + string.Join("\n", EngineHost.Exceptions));
+
+		private MainMenuPanel Panel(string key, MainMenuPanel parent)
+		{
+			MainMenuPanel panel = Ui<MainMenuPanel>(Root, key);
+			Issue08.Set(panel, "parentPanel", parent);
+			Issue08.Set(panel, "borderLayout", new MainMenuBorders.Layout());
+			return panel;
+		}
+
+		private static T Ui<T>(GameObject parent, string name) where T : Component
+		{
+			GameObject child = new GameObject(name, typeof(RectTransform));
+			child.transform.SetParent(parent.transform, false);
+			return child.GetComponent<T>() ?? child.AddComponent<T>();
+		}
+	}
+
+	public class J29_MainMenu
+	{
+		[Fact]
+		public void J29_MainMenu_SlotShowsSavedPlaceAndTimeAndContinueLoadsIt()
+		{
+			TestHost.Start();
+			SaveFile.LoadSave(0);
+			SaveFile.CurrentSave.GameState.SetAtSceneName("Hub", "north");
+			Issue08.Set(SaveFile.CurrentSave.Timer, "totalGameTimeRealtime", 3725d);
+			SaveFile.WriteSave();
+			SaveFile.DeleteSave(1);
+			try
+			{
+				MenuScene scene = new MenuScene();
+				Assert.Equal("title", scene.Current);
+				scene.Panels.TransitionToPanel("saves");
+				scene.StepToPanel("saves");
+
+				MenuSaveSlot slot = scene.Slots[0];
+				Assert.Equal("HUB", Issue08.Get<TMPro.TMP_Text>(slot, "locationTextMesh").text);
+				string description = Issue08.Get<TMPro.TMP_Text>(slot, "descriptionText").text;
+				Assert.StartsWith("1час. 2мин. 5сек.\n", description);
+				Assert.Contains("1 мин. назад", description);
+				Assert.Contains("+", Issue08.Get<TMPro.TMP_Text>(scene.Slots[1], "descriptionText").text);
+
+				slot.SelectSave();
+				Assert.Equal(0, scene.SlotUI.SelectedSlotIndex);
+				Assert.True(EngineHost.StepUntil(() => SceneManager.GetActiveScene().name == "Hub", 900));
+				Assert.Equal(0, MetaSaveFile.Current.SaveIndex);
+				Assert.Equal("north", SceneChanger.ActiveEntranceFlag);
+			}
+			finally
+			{
 				SaveFile.ResetGame();
 			}
 		}

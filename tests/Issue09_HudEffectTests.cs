@@ -223,8 +223,7 @@ namespace Game.Tests
 			videoObject.SetActive(false);
 			ScreenSpaceVideoTransition transition = videoObject.AddComponent<ScreenSpaceVideoTransition>();
 			Issue09.Set(transition, "clip", new VideoClip { name = "Ending", length = 0.5 });
-			object changer = Issue09.Get<object>(transition, "sceneChanger");
-			Issue09.Set(changer, "destinationName", "S9 After Video");
+			Issue09.Set(transition, "sceneChanger", new SceneChanger("S9 After Video"));
 			videoObject.SetActive(true);
 			TestHost.Step();
 			transition.PlayVideoTransition();

@@ -172,7 +172,7 @@ namespace ObraNex.ENA4.UI
         [SerializeField] private InputFieldType inputFieldType;
         [SerializeField] private TMP_InputField inputField;
 
-        private readonly Dictionary<InputFieldType, string> fieldTypeLookup;
+        private readonly Dictionary<InputFieldType, string> fieldTypeLookup = new() { {InputFieldType.Percentage,"P0"},{InputFieldType.Percentage1,"P1"},{InputFieldType.Percentage2,"P2"},{InputFieldType.FixedPoint,"F0"},{InputFieldType.FixedPoint1,"F1"},{InputFieldType.FixedPoint2,"F2"},{InputFieldType.FixedPoint3,"F3"},{InputFieldType.RoundToInt,"0"} };
 
         private ComponentVisuals componentVisuals;
 

@@ -35,8 +35,8 @@ namespace ObraNex.ENA4.UI
 				this.horizontalRule = horizontalRule;
 				rectTransform = gameObject.GetComponent<RectTransform>();
 				
-				textMesh = gameObject.GetComponentInChildren<TMP_Text>();
-				textAnimator = gameObject.GetComponentInChildren<TextAnimator>();
+				textMesh = gameObject.GetComponentInChildren<TMP_Text>(true);
+				textAnimator = gameObject.GetComponentInChildren<TextAnimator>(true);
 			}
 
 			public void SetText(string value)

@@ -22,9 +22,14 @@ namespace UnityEngine.UI
 			set => m_RaycastTarget = value;
 		}
 
+		private static Material s_DefaultGraphicMaterial;
+
+		/// <summary>The material a graphic draws with when none is set.</summary>
+		public static Material defaultGraphicMaterial => s_DefaultGraphicMaterial ??= new Material(Shader.Find("UI/Default"));
+
 		public virtual Material material
 		{
-			get => m_Material;
+			get => m_Material != null ? m_Material : defaultGraphicMaterial;
 			set => m_Material = value;
 		}
 
