@@ -25,7 +25,7 @@ namespace ObraNex.ENA4
 
             // Capacity is checked for one unit only, so a larger quantity may push the stored
             // count past CarryLimit.
-            if (false)
+            if (!ItemHasVacantSpace(item, 1))
             {
                 DevConsole.Log($"Inventory at capacity of item: {key}", Console.LogStyling.Error);
                 return;
