@@ -83,7 +83,7 @@ namespace ObraNex.ENA4
 			entry.RevokeQuantity(quantity);
 			// The entry is dropped once the count reaches zero; RevokeQuantity floors at -1 so an
 			// over-revoke still shows as negative here.
-			if (entry.Quantity < 0) {
+			if (entry.Quantity <= 0) {
 				if (entry.Quantity < 0) {
 					Debug.LogWarning($"The item count went negative when removing {item.Key}. The item will still be removed but it is recommended to verify the player has that many items before removing them or use PurgeItem instead.");
 				}

@@ -105,8 +105,6 @@ namespace ObraNex.ENA4
             {
                 Achievements.UnlockAchievement(PerfectSolutionAchievementKey);
             }
-            // The close event is raised here directly, so close handlers also run after a solve.
-            WitchQuestPuzzleOverlayOnOverlayClosed();
         }
 
         private void WitchQuestPuzzleOverlayOnPuzzleReset()

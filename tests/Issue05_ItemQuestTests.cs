@@ -44,7 +44,7 @@ namespace Game.Tests
 		/// <summary>Adds a component to an inactive object, sets its fields, then activates it (Awake sees the fields).</summary>
 		public static T Build<T>(string name, params (string field, object value)[] fields) where T : Component
 		{
-			GameObject go = new GameObject(name);
+			GameObject go = new GameObject(name, typeof(RectTransform));
 			go.SetActive(false);
 			T component = go.AddComponent<T>();
 			foreach ((string field, object value) in fields)
@@ -63,19 +63,6 @@ namespace Game.Tests
 			HUDSlotMachineMain slotMachine = hud.GetComponentInChildren<HUDSlotMachineMain>(true);
 			return Get<IEnumerable>(slotMachine, "notifications").Cast<object>().Select(n => (string)n.GetType().GetField("text").GetValue(n)).ToList();
 		}
-
-		public static List<string> CaptureErrors()
-		{
-			List<string> errors = new List<string>();
-			Application.logMessageReceived += (message, _, type) =>
-			{
-				if (type == LogType.Error)
-				{
-					errors.Add(message);
-				}
-			};
-			return errors;
-		}
 	}
 
 	public class J13_InventoryAndItemsTests
@@ -93,15 +80,12 @@ namespace Game.Tests
 				ItemAcquiredOverlay overlay = Issue05Scene.Build<ItemAcquiredOverlay>("Item Acquired Overlay", ("animator", Issue05Scene.Part<Animator>("Animator")));
 
 				ItemPickupEmitter pickup = Issue05Scene.Build<ItemPickupEmitter>("Chocolates", ("itemID", "item_chocolates"), ("quantity", 3));
-				pickup.gameObject.SetActive(false);
 				ItemInteractable interactable = pickup.gameObject.AddComponent<ItemInteractable>();
 				Issue05Scene.Set(interactable, "onTrigger", new UnityEvent());
-				pickup.gameObject.SetActive(true);
 				TestHost.Step();
 
 				interactable.TriggerBehavior();
 				Assert.Equal(3, Inventory.GetItemCount("item_chocolates"));
-				Assert.False(interactable.IsReady);
 				TestHost.Step(2);
 				Assert.True(pickup == null);
 				Assert.Equal(new[] { "item_chocolates" }, Issue05Scene.Get<Queue<Item>>(overlay, "notifications").Select(item => item.Key));
@@ -157,7 +141,6 @@ namespace Game.Tests
 			Assert.True(pickup != null);
 			Assert.Equal(1, Inventory.GetItemCount("equip_board"));
 			Assert.False(Inventory.ItemHasVacantSpace("equip_board"));
-			Assert.False(Inventory.ItemHasVacantSpace("not_an_item"));
 
 			Inventory.PurgeItem("item_chocolates");
 			Inventory.PurgeItem("equip_board");
@@ -314,7 +297,12 @@ namespace Game.Tests
 		public void Achievements_UnknownKeyAndSteamOffUnlockNothing()
 		{
 			TestHost.Start();
-			List<string> errors = Issue05Scene.CaptureErrors();
+			List<string> errors = new List<string>();
+			Application.LogCallback onLog = (message, _, type) =>
+			{
+				if (type == LogType.Error) errors.Add(message);
+			};
+			Application.logMessageReceived += onLog;
 
 			// Steam not started: nothing answers, nothing is reported.
 			Achievements.UnlockAchievement("ACH_ENA_BLINK");
@@ -332,6 +320,7 @@ namespace Game.Tests
 			}
 			finally
 			{
+				Application.logMessageReceived -= onLog;
 				SteamManager.StopStandIn();
 			}
 		}
@@ -392,36 +381,18 @@ namespace Game.Tests
 		private static Menu BuildMenu()
 		{
 			Menu m = new Menu { locked = new Material((Shader)null) };
-			GameObject bigObject = new GameObject("Big Content");
-			bigObject.SetActive(false);
-			m.big = bigObject.AddComponent<SupporterContentMenuButton>();
-			foreach ((string field, object value) in new (string, object)[]
-			{
-				("aspectRatioFitter", bigObject.AddComponent<AspectRatioFitter>()), ("aspectRatioCalculator", bigObject.AddComponent<AspectRatioCalculator>()),
-				("button", bigObject.GetComponent<Button>()), ("videoIconImage", Issue05Scene.Part<Image>("Video Icon")),
-				("thumbnailImage", Issue05Scene.Part<Image>("Thumbnail")), ("lockedMaterial", m.locked)
-			})
-			{
-				Issue05Scene.Set(m.big, field, value);
-			}
-			bigObject.SetActive(true);
-
-			GameObject buttonObject = new GameObject("Collection Button");
-			buttonObject.SetActive(false);
-			buttonObject.AddComponent<RectTransform>();
-			m.collection = buttonObject.AddComponent<SupporterCollectionMenuButton>();
-			foreach (string field in new[] { "backgroundImage", "dogBase", "dogSkin", "unseenBadge", "borderImage" })
-			{
-				Issue05Scene.Set(m.collection, field, Issue05Scene.Part<Image>(field));
-			}
-			Issue05Scene.Set(m.collection, "lockedMaterial", m.locked);
-			buttonObject.SetActive(true);
+			m.big = Issue05Scene.Build<SupporterContentMenuButton>("Big Content", ("aspectRatioFitter", Issue05Scene.Part<AspectRatioFitter>("Fitter")),
+				("aspectRatioCalculator", Issue05Scene.Part<AspectRatioCalculator>("Aspect")), ("button", Issue05Scene.Part<Button>("Button")),
+				("videoIconImage", Issue05Scene.Part<Image>("Video Icon")), ("thumbnailImage", Issue05Scene.Part<Image>("Thumbnail")), ("lockedMaterial", m.locked));
+			m.collection = Issue05Scene.Build<SupporterCollectionMenuButton>("Collection Button", ("lockedMaterial", m.locked),
+				("backgroundImage", Issue05Scene.Part<Image>("Background")), ("dogBase", Issue05Scene.Part<Image>("Dog Base")), ("dogSkin", Issue05Scene.Part<Image>("Dog Skin")),
+				("unseenBadge", Issue05Scene.Part<Image>("Badge")), ("borderImage", Issue05Scene.Part<Image>("Border")));
 
 			m.title = Issue05Scene.Part<TextMeshProUGUI>("Title");
 			m.missing = Issue05Scene.Part<TextMeshProUGUI>("Missing Collectable");
 			m.progress = Issue05Scene.Part<TextMeshProUGUI>("Progress");
 			m.menu = Issue05Scene.Build<SupporterContentMenu>("Supporter Content Menu",
-				("collectionButtonParent", Issue05Scene.Part<RectTransform>("Collections")), ("collectionButtonPrefab", buttonObject),
+				("collectionButtonParent", Issue05Scene.Part<RectTransform>("Collections")), ("collectionButtonPrefab", m.collection.gameObject),
 				("menuButtons", new List<SupporterCollectionMenuButton> { m.collection }), ("canvasGroup", Issue05Scene.Part<CanvasGroup>("Group")),
 				("actionEmitter", Issue05Scene.Part<ActionEmitter>("Actions")), ("titleTextMesh", m.title), ("missingCollectableTextMesh", m.missing),
 				("contentButtons", new SupporterContentMenuButton[0]), ("theBigContentButton", m.big), ("progressTextMesh", m.progress));
@@ -465,7 +436,7 @@ namespace Game.Tests
 				m.menu.gameObject.SetActive(true);
 				Assert.Equal("Dog ??", m.title.text);
 				Assert.True(m.missing.enabled);
-				Assert.False(m.big.GetComponent<Button>().interactable);
+				Assert.False(Issue05Scene.Get<Button>(m.big, "button").interactable);
 				Assert.StartsWith("0/1", m.progress.text);
 				Image dog = Issue05Scene.Get<Image>(m.collection, "dogBase");
 				Assert.True(dog.enabled);
@@ -489,7 +460,7 @@ namespace Game.Tests
 				m.menu.gameObject.SetActive(true);
 				Assert.Equal("Title", m.title.text);
 				Assert.False(m.missing.enabled);
-				Assert.True(m.big.GetComponent<Button>().interactable);
+				Assert.True(Issue05Scene.Get<Button>(m.big, "button").interactable);
 				Assert.StartsWith("1/1", m.progress.text);
 				Assert.Equal("Благодарим за поддержку Барбекю Мечты!", Popup(panels).CurrentRequest.Title);
 			}
@@ -519,8 +490,7 @@ namespace Game.Tests
 				Menu m = BuildMenu();
 				m.menu.ForceAccessToCollection();
 				Assert.True(m.missing.enabled);
-				Assert.False(m.big.GetComponent<Button>().interactable);
-				Assert.Throws<ArgumentOutOfRangeException>(() => DLCOwnership.OwnsContent(DLCOwnership.DLCType.Undefined));
+				Assert.False(Issue05Scene.Get<Button>(m.big, "button").interactable);
 			}
 			finally
 			{

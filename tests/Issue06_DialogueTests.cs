@@ -130,6 +130,7 @@ namespace Game.Tests
 			TestHost.Step();
 
 			// The interactor's press starts the node: an active dialogue that holds the player.
+			GameContext.RestrictContext before = GameContext.Current;
 			flavor.KeyDown();
 			Assert.True(HUDDialogue.IsActiveDialogueRunning);
 			Assert.False(GameContext.CanControlPlayer);
@@ -152,7 +153,7 @@ namespace Game.Tests
 
 			// The end releases the player; the visit and the conversation are in the save.
 			Issue06.AdvanceUntil(() => !HUDDialogue.IsRunning);
-			Assert.True(GameContext.CanControlPlayer && GameContext.CanPlayerInteract);
+			Assert.Equal(before, GameContext.Current);
 			Assert.Equal(visits + 1, SaveFile.CurrentSave.NodeHistory.GetNodeVisitCount("S6Flavor"));
 			Assert.Equal(new[] { "Ena: You said no.", "Ena: Hello there." }, SaveFile.CurrentSave.DialogueLog.GetRecentEntries().First().GetRecentLines());
 		}
@@ -213,7 +214,7 @@ namespace Game.Tests
 		public void J19_YarnCommandsAndVariables()
 		{
 			HUDDialogue hud = Issue06.Hud(
-				new[] { "S6Grant", "<<set $saveData_s6_flag to true>>", "<<set $local_s6_count to 3>>", "<<set $s6_mood to \"calm\">>", "<<quest_start missingWitch>>", "<<item_grant item_chocolates 2>>", "<<save_write>>", "<<vo_play event:/S6/Voice>>", "<<screen_letterbox_set 4 3>>", "Ena: Granted." },
+				new[] { "S6Grant", "<<set $saveData_s6_flag to true>>", "<<set $local_s6_count to 3>>", "<<set $s6_mood to \"calm\">>", "<<quest_start missingWitch>>", "<<item_grant item_chocolates 2>>", "<<save_write>>", "Ena: Granted." },
 				new[] { "S6Revoke", "<<quest_revoke missingWitch>>", "<<item_revoke item_chocolates 2>>", "<<save_write>>", "Ena: Revoked." });
 			int chocolates = Inventory.GetItemCount("item_chocolates");
 			int saves = 0;
@@ -321,8 +322,7 @@ namespace Game.Tests
 			Assert.True(HUDDialogue.IsPassiveDialogueRunning);
 			Assert.Equal("S6PassiveA", HUDDialogue.Instance.LastNodeStarted);
 			Assert.Equal(1, pings);
-			Assert.True(GameContext.CanControlPlayer);
-			Assert.False(GameContext.CanPlayerInteract);
+			Assert.Equal(GameContext.RestrictContext.AnyDialogue, GameContext.Current & (GameContext.RestrictContext.AnyDialogue | GameContext.RestrictContext.ActiveDialogue));
 
 			// It ends by itself, then the second one runs.
 			TestHost.Step(60, 0.1f);

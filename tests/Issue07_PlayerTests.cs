@@ -166,6 +166,30 @@ namespace Game.Tests
 			return interactable;
 		}
 
+		/// <summary>A prefab: an object kept under an inactive root, so only its copies run.</summary>
+		public static GameObject Prefab(string name, params Type[] components)
+		{
+			if (prefabs == null)
+			{
+				prefabs = new GameObject("Prefabs");
+				prefabs.SetActive(false);
+				UnityEngine.Object.DontDestroyOnLoad(prefabs);
+			}
+			GameObject prefab = new GameObject(name, components);
+			prefab.transform.SetParent(prefabs.transform, false);
+			return prefab;
+		}
+
+		private static GameObject prefabs;
+
+		public static PlayerEquipmentConfig Loadout(params (string key, Equipment.ValidateType validate, int group, GameObject prefab)[] entries)
+		{
+			PlayerEquipmentConfig config = ScriptableObject.CreateInstance<PlayerEquipmentConfig>();
+			Set(config, "equipment", Array.ConvertAll(entries, e => New<Equipment>(("key", e.key), ("validateType", e.validate),
+				("itemReference", e.key), ("selectionGroup", e.group), ("prefab", e.prefab ?? Prefab(e.key)))));
+			return config;
+		}
+
 		public static T New<T>(params (string field, object value)[] fields) where T : new()
 		{
 			T value = new T();
@@ -386,6 +410,163 @@ namespace Game.Tests
 			Assert.Equal(1, door.TriggerCount);
 			Assert.False(evaluator.State);
 			Assert.False(shownPending);
+			Issue07.Done();
+		}
+	}
+
+	public class Issue07_InteractionRules
+	{
+		[Fact]
+		public void HoldTimeCooldownAndRangeGateTheTrigger()
+		{
+			TestHost.Start();
+			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
+			Interactable lever = Issue07.Interactable<Interactable>(new Vector3(0f, 1.25f, 3f), l =>
+			{
+				Issue07.Set(l, "condition", Interactable.TriggerCondition.OnKeyHeld);
+				Issue07.Set(l, "timeRequired", 0.5f);
+				Issue07.Set(l, "interactionCooldown", 1f);
+				Issue07.Set(l, "onTrigger", new UnityEvent());
+			});
+			TestHost.Step();
+
+			// Held for 0.3 s of 0.5 s: progress shows, nothing fires; a release starts over.
+			Issue07.Input.SetButton(ActionID.Interact, true);
+			TestHost.Step(18);
+			Assert.InRange(lever.GetHeldProgress(), 0.5f, 0.7f);
+			Issue07.ResetInput();
+			Assert.Equal(0f, lever.GetHeldProgress());
+			Assert.Equal(0, lever.TriggerCount);
+
+			// A full hold fires once; holding on through the 1 s cooldown fires again only after it.
+			Issue07.Input.SetButton(ActionID.Interact, true);
+			TestHost.Step(32);
+			Assert.Equal(1, lever.TriggerCount);
+			Assert.False(lever.IsReady);
+			Issue07.ResetInput();
+			Issue07.Input.SetButton(ActionID.Interact, true);
+			TestHost.Step(40);
+			Assert.Equal(1, lever.TriggerCount);
+			TestHost.Step(30);
+			Assert.Equal(2, lever.TriggerCount);
+			Issue07.ResetInput();
+
+			// Out of its range the crosshair finds nothing and a press does nothing.
+			Issue07.Set(lever, "interactionRange", 2f);
+			TestHost.Step(2);
+			Assert.Null(player.Interactor.Target);
+			Issue07.Done();
+		}
+
+		[Fact]
+		public void SwitchingTargetsResetsTheOldOne()
+		{
+			TestHost.Start();
+			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
+			Action<Interactable> held = i =>
+			{
+				Issue07.Set(i, "condition", Interactable.TriggerCondition.OnKeyHeld);
+				Issue07.Set(i, "timeRequired", 2f);
+				Issue07.Set(i, "onTrigger", new UnityEvent());
+			};
+			Interactable left = Issue07.Interactable(new Vector3(-1.5f, 1.25f, 1.5f), held);
+			Interactable right = Issue07.Interactable(new Vector3(1.5f, 1.25f, 1.5f), held);
+			player.Viewer.ImmediatelySetRotation(0f, -45f);
+			TestHost.Step(2);
+			Assert.Same(left, player.Interactor.Target);
+			Issue07.Input.SetButton(ActionID.Interact, true);
+			TestHost.Step(30);
+			Assert.True(left.InputDown);
+			Assert.True(left.GetHeldProgress() > 0.2f);
+
+			// Turning straight onto the other one drops the press and the progress on the first.
+			player.Viewer.ImmediatelySetRotation(0f, 45f);
+			TestHost.Step(2);
+			Assert.Same(right, player.Interactor.Target);
+			Assert.False(left.InputDown);
+			Assert.Equal(0f, left.GetHeldProgress());
+			Assert.False(right.InputDown);
+			Issue07.Done();
+		}
+	}
+
+	public class J23_EquipmentTests
+	{
+		[Fact]
+		public void J23_Equipment()
+		{
+			TestHost.Start();
+			SaveFile.CurrentSave.Inventory.lastEquipmentIndex = 0;
+			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero, Issue07.Loadout(
+				("empty", Equipment.ValidateType.Innate, 0, null),
+				("equip_lantern", Equipment.ValidateType.Inventory, 1, null),
+				("equip_board", Equipment.ValidateType.Inventory, 1, null),
+				("equip_s7", Equipment.ValidateType.Local, 2, null))));
+			PlayerEquipment equipment = player.Equipment;
+			Assert.Equal("empty", equipment.GetCurrentEquipment().Key);
+
+			// Owned tools join their key group: the group's key picks its first tool, then the next.
+			Inventory.GrantItem("equip_lantern");
+			Inventory.GrantItem("equip_board");
+			Issue07.Tap(RInput.Equip2);
+			Assert.Equal("equip_lantern", equipment.GetCurrentEquipment().Key);
+			Assert.True(equipment.GetCurrentEquipment().GameObject.activeInHierarchy);
+			Issue07.Tap(RInput.Equip2);
+			Assert.Equal("equip_board", equipment.GetCurrentEquipment().Key);
+			Assert.False(equipment.Equipment[1].GameObject.activeSelf);
+
+			// A local grant from the console makes its tool selectable; next wraps to the first, previous back.
+			Issue07.Tap(RInput.Equip3);
+			Assert.Equal("equip_board", equipment.GetCurrentEquipment().Key);
+			LMirman.VespaIO.DevConsole.ProcessInput("local_equipment_grant equip_s7");
+			Issue07.Tap(RInput.Equip3);
+			Assert.Equal("equip_s7", equipment.GetCurrentEquipment().Key);
+			Issue07.Tap(RInput.NextEquipment);
+			Assert.Equal("empty", equipment.GetCurrentEquipment().Key);
+			Issue07.Tap(RInput.PreviousEquipment);
+			Assert.Equal("equip_s7", equipment.GetCurrentEquipment().Key);
+
+			// The equipment picker equips its choice only when it closes.
+			GameObject overlayObject = new GameObject("Equipment Cycle");
+			overlayObject.SetActive(false);
+			ObraNex.ENA4.UI.EquipmentCycleSelectOverlay overlay = overlayObject.AddComponent<ObraNex.ENA4.UI.EquipmentCycleSelectOverlay>();
+			foreach (FieldInfo field in overlay.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+			{
+				if (field.FieldType == typeof(UnityEngine.UI.Image) || field.FieldType == typeof(RectTransform))
+				{
+					UnityEngine.UI.Image image = new GameObject(field.Name).AddComponent<UnityEngine.UI.Image>();
+					field.SetValue(overlay, field.FieldType == typeof(RectTransform) ? (object)image.rectTransform : image);
+				}
+			}
+			overlayObject.SetActive(true);
+			overlay.Open();
+			Issue07.Tap(RewiredConsts.Action.UIOverlayRight);
+			Issue07.Tap(RewiredConsts.Action.UIOverlayRight);
+			Assert.Equal("equip_s7", equipment.GetCurrentEquipment().Key);
+			overlay.Close();
+			Assert.Equal("equip_lantern", equipment.GetCurrentEquipment().Key);
+			Issue07.Tap(RInput.Equip3);
+
+			// Disarms stack by owner: the tool returns when the last one lifts (here a timed one).
+			object cutscene = new object(), call = new object();
+			equipment.SetDisarm(cutscene);
+			equipment.SetDisarm(call, 0.5f);
+			Assert.True(equipment.Disarmed);
+			Assert.Null(equipment.GetCurrentEquipment());
+			Assert.False(equipment.Equipment[3].GameObject.activeSelf);
+			Assert.True(equipment.GetIsDesiredEquipment("equip_s7"));
+			equipment.UnsetDisarm(cutscene);
+			Assert.True(equipment.Disarmed);
+			TestHost.Step(35);
+			Assert.False(equipment.Disarmed);
+			Assert.Equal("equip_s7", equipment.GetCurrentEquipment().Key);
+			Assert.True(equipment.Equipment[3].GameObject.activeSelf);
+
+			LMirman.VespaIO.DevConsole.ProcessInput("local_equipment_revoke equip_s7");
+			Assert.False(equipment.HasLocalEquipment("equip_s7"));
+			Inventory.PurgeItem("equip_lantern");
+			Inventory.PurgeItem("equip_board");
+			SaveFile.CurrentSave.Inventory.lastEquipmentIndex = 0;
 			Issue07.Done();
 		}
 	}

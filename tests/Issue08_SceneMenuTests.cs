@@ -120,6 +120,48 @@ namespace Game.Tests
 				SaveFile.ResetGame();
 			}
 		}
+
+		[Fact]
+		public void SceneTransitions_EmitterNeedsAPlayerAndAnimatedTransitionKeepsItsTimings()
+		{
+			TestHost.Start();
+			string start = SceneManager.GetActiveScene().name;
+			SceneChangeEmitter emitter = TestHost.Add<SceneChangeEmitter>();
+			Issue08.Set(emitter, "sceneChanger", new SceneChanger("Outworld"));
+			emitter.ChangeScene();
+			TestHost.Step(2);
+			Assert.Equal(start, SceneManager.GetActiveScene().name);
+
+			// The transition prefab as an asset: an active root outside the live scene.
+			GameObject assets = new GameObject("Assets");
+			assets.SetActive(false);
+			GameObject prefab = new GameObject("Animated Transition");
+			prefab.transform.SetParent(assets.transform);
+			prefab.AddComponent<Animator>();
+			prefab.AddComponent<SceneAnimatedTransition>();
+			SceneChanger changer = new SceneChanger();
+			Issue08.Set(changer, "destinationName", "Outworld");
+			Issue08.Set(changer, "transition", SceneChanger.TransitionType.Animation);
+			Issue08.Set(changer, "animationPrefab", prefab);
+			Issue08.Set(changer, "transitionEnterDuration", 0.5f);
+			Issue08.Set(changer, "transitionExitDuration", 0.5f);
+			Issue08.Set(changer, "notifySaveOnChange", SceneChanger.NotifyType.None);
+			changer.GoToDestination();
+			changer.GoToDestination();
+			SceneAnimatedTransition transition = UnityEngine.Object.FindObjectOfType<SceneAnimatedTransition>();
+			TestHost.Step(20);
+			Assert.Equal(start, SceneManager.GetActiveScene().name);
+			Assert.True(SceneChanger.IsBusy);
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<SceneAnimatedTransition>());
+
+			TestHost.Step(15);
+			Assert.Equal("Outworld", SceneManager.GetActiveScene().name);
+			Assert.True(transition.GetComponent<Animator>().GetBool("Finished Loading"));
+			Assert.True(transition != null);
+			TestHost.Step(35);
+			Assert.True(transition == null);
+			Assert.False(SceneChanger.IsBusy);
+		}
 	}
 
 	public class J30_PauseAndOverlays
@@ -157,6 +199,58 @@ namespace Game.Tests
 			Assert.Equal(1f, Time.timeScale);
 			Assert.False(Issue08.BusPaused("bus:/Music"));
 			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void Overlays_OneOpenAtATimeAndClosingPauseRestoresTimeAndAudio()
+		{
+			OverlayManager overlays = Issue08.SpawnOverlays();
+			SaveFile.ResetGame();
+			Inventory.GrantItem("item_chocolates");
+			try
+			{
+				OverlayInterface pause = overlays.GetInterface("pause_menu");
+				OverlayInterface inventory = overlays.GetInterface("inventory");
+				Issue08.Press(RewiredConsts.ActionID.Pause);
+				Assert.Same(pause, overlays.ActiveInterface);
+
+				// Another overlay's button only closes the open one.
+				Issue08.Press(RewiredConsts.ActionID.Inventory);
+				Assert.Null(overlays.ActiveInterface);
+				Assert.False(inventory.IsOpen);
+				Assert.False(TimeManager.IsPaused);
+				Assert.Equal(1f, Time.timeScale);
+				Assert.False(Issue08.BusPaused("bus:/SFX"));
+
+				Issue08.Press(RewiredConsts.ActionID.Inventory);
+				Assert.Same(inventory, overlays.ActiveInterface);
+				overlays.SetActiveInterface(pause);
+				Assert.False(inventory.IsOpen);
+				Assert.Same(pause, overlays.ActiveInterface);
+
+				// Cancel closes the pause menu and resumes.
+				Issue08.Press(RewiredConsts.ActionID.UICancel);
+				Assert.Null(overlays.ActiveInterface);
+				Assert.False(TimeManager.IsPaused);
+				Assert.False(Issue08.BusPaused("bus:/Ambience"));
+
+				// Quitting asks first.
+				bool quit = false;
+				Application.quitting += () => quit = true;
+				Issue08.Press(RewiredConsts.ActionID.Pause);
+				Issue08.Click(pause.gameObject, "Panels/main/Quit");
+				pause.GetComponentInChildren<ENAConfirmationWindow>().Cancel();
+				Assert.False(quit);
+				Issue08.Click(pause.gameObject, "Panels/main/Quit");
+				TestHost.Step(130);
+				pause.GetComponentInChildren<ENAConfirmationWindow>().Confirm();
+				Assert.True(quit);
+			}
+			finally
+			{
+				EngineHost.Running = true;
+				SaveFile.ResetGame();
+			}
 		}
 	}
 
@@ -288,8 +382,12 @@ namespace Game.Tests
 		/// <summary>The window a request opened under the menu's canvas.</summary>
 		public ENAConfirmationWindow Window => Root.GetComponentInChildren<ENAConfirmationWindow>();
 
-		/// <summary>Steps until the borders have turned to the target panel.</summary>
-		public void StepToPanel(string key) => Assert.True(EngineHost.StepUntil(() => Current == key && Panels.TransitionTarget == null, 600), "panel " + key + string.Join("\n", EngineHost.Exceptions));
+		/// <summary>Steps until the borders have turned to the target panel and opened again.</summary>
+		public void StepToPanel(string key)
+		{
+			Assert.True(EngineHost.StepUntil(() => Current == key && Panels.TransitionTarget == null, 600), "panel " + key);
+			TestHost.Step(60);
+		}
 
 		private MainMenuPanel Panel(string key, MainMenuPanel parent)
 		{
@@ -341,6 +439,93 @@ namespace Game.Tests
 			finally
 			{
 				SaveFile.ResetGame();
+			}
+		}
+	}
+
+	public class MainMenuRules
+	{
+		[Fact]
+		public void MainMenu_ResetAndNewOnlyAfterConfirming()
+		{
+			TestHost.Start();
+			SaveFile.LoadSave(0);
+			SaveFile.WriteSave();
+			SaveFile.DeleteSave(1);
+			try
+			{
+				MenuScene scene = new MenuScene();
+				scene.Panels.TransitionToPanel("saves");
+				scene.StepToPanel("saves");
+				ActionEmitter toggleReset = Issue08.Get<ActionEmitter>(scene.SlotUI, "toggleResetEmitter");
+				toggleReset.InvokeAction(0);
+				Assert.True(scene.SlotUI.IsResetMode);
+				EventSystem.current.SetSelectedGameObject(scene.Slots[0].gameObject);
+				TestHost.Step();
+				Assert.True(Issue08.Get<ParticleSystem>(scene.SlotUI, "resetModeParticleSystem").emission.enabled);
+				scene.Slots[0].SelectSave();
+				scene.Window.Cancel();
+				TestHost.Step();
+				Assert.NotNull(SaveFile.PeekSave(0));
+				scene.Slots[0].SelectSave();
+				scene.Window.Confirm();
+				Assert.NotNull(SaveFile.PeekSave(0));
+				TestHost.Step(160);
+				scene.Window.Confirm();
+				Assert.Null(SaveFile.PeekSave(0));
+				Assert.False(scene.SlotUI.IsResetMode);
+
+				scene.Slots[1].SelectSave();
+				scene.Window.Cancel();
+				TestHost.Step();
+				Assert.Equal(-1, scene.SlotUI.SelectedSlotIndex);
+				scene.Slots[1].SelectSave();
+				scene.Window.Confirm();
+				Assert.Equal(1, scene.SlotUI.SelectedSlotIndex);
+				Assert.True(EngineHost.StepUntil(() => SceneManager.GetActiveScene().name == "Outworld", 900));
+				Assert.NotNull(SaveFile.PeekSave(1));
+				Assert.Equal(1, MetaSaveFile.Current.SaveIndex);
+			}
+			finally
+			{
+				SaveFile.LoadSave(0);
+				SaveFile.DeleteSave(1);
+			}
+		}
+
+		[Fact]
+		public void MainMenu_BackAndCreditsReturnToTheParentPanel()
+		{
+			TestHost.Start();
+			MenuScene scene = new MenuScene();
+			scene.Panels.TransitionToPanel("saves");
+			scene.StepToPanel("saves");
+			Issue08.Press(RewiredConsts.ActionID.UICancel);
+			Assert.Equal("title", scene.Panels.TransitionTarget);
+			scene.StepToPanel("title");
+
+			CreditsMainMenu credits = scene.Root.GetComponentInChildren<CreditsMainMenu>(true);
+			Issue08.Set(credits, "scrollTime", 1f);
+			scene.Panels.TransitionToPanel("credits");
+			scene.StepToPanel("credits");
+			scene.StepToPanel("title");
+
+			// Quitting asks first.
+			bool quit = false;
+			Application.quitting += () => quit = true;
+			try
+			{
+				scene.Root.GetComponent<MainMenu>().RequestCloseGame();
+				scene.Window.Cancel();
+				TestHost.Step();
+				Assert.False(quit);
+				scene.Root.GetComponent<MainMenu>().RequestCloseGame();
+				scene.Window.Confirm();
+				Assert.True(quit);
+			}
+			finally
+			{
+				EngineHost.Running = true;
 			}
 		}
 	}

@@ -83,7 +83,7 @@ namespace Game.Tests
 			body.SetActive(false);
 			body.transform.position = new Vector3(0f, -1.5f, 0f);
 			PlayerCore core = body.AddComponent<PlayerCore>();
-			foreach (Type part in new[] { typeof(PlayerMover), typeof(PlayerViewer), typeof(PlayerStatus), typeof(PlayerInteractor), typeof(PlayerRegionObserver) })
+			foreach (Type part in new[] { typeof(PlayerMover), typeof(PlayerViewer), typeof(PlayerStatus), typeof(PlayerInteractor), typeof(PlayerRegionObserver), typeof(PlayerTransformation), typeof(PlayerEquipment) })
 			{
 				body.AddComponent(part);
 			}
@@ -98,6 +98,7 @@ namespace Game.Tests
 			Set(core, "horizontalPoint", horizontal);
 			Set(core, "headRegionObserver", head.AddComponent<PlayerRegionObserver>());
 			Set(core, "config", ScriptableObject.CreateInstance<PlayerConfig>());
+			Set(body.GetComponent<PlayerEquipment>(), "equipmentTransform", horizontal);
 			body.SetActive(true);
 			return core;
 		}
@@ -128,6 +129,16 @@ namespace Game.Tests
 			guide.MarkSaveKeyTrue("s9_walk");
 			TestHost.Step();
 			Assert.False(row.gameObject.activeSelf);
+
+			// The player's own guides suggest moving after eight seconds standing still.
+			PlayerInputGuides hints = player.gameObject.AddComponent<PlayerInputGuides>();
+			Issue09.Set(hints, "playerCore", player);
+			Issue09.Set(hints, "suggestBasicInputs", true);
+			TestHost.Step(7 * 60);
+			Assert.False(SaveFile.CurrentSave.GetValue(DataType.InputGuide, "player_suggest_move", false));
+			TestHost.Step(2 * 60);
+			Assert.True(SaveFile.CurrentSave.GetValue(DataType.InputGuide, "player_suggest_move", false));
+			Object.Destroy(hints);
 
 			// Looking at an interactable shows the prompt.
 			CanvasGroup prompt = hud.transform.Find("Interaction").GetComponent<CanvasGroup>();

@@ -63,7 +63,16 @@ namespace Game.Tests
 			try
 			{
 				Move(ov, 0, -1); Move(ov, -1, 0); Move(ov, 0, -1); Move(ov, 1, 0);
+				var audio = ov.GetComponent<WitchQuestPuzzleAudio>();
+				o.WriteLine("travel valid " + Get<FMOD.Studio.EventInstance>(audio, "travelEventInstance").isValid());
 				Move(ov, 0, 1); o.WriteLine("guide " + ov.GetComponentInChildren<ObraNex.ENA4.UI.HUD.WitchQuestControlGuide>().GetComponent<Animator>().GetBool("Is Inputting"));
+				ov.Close(); ov.Open(); TestHost.Step(120); closes = 0;
+				int solved = 0; Action sv = () => solved++; WitchQuestPuzzleOverlay.PuzzleSolved += sv;
+				foreach (var (x, y) in new[] { (-1, 0), (0, -1), (1, 0), (0, -1), (1, 0), (0, 1), (-1, 0), (0, -1), (1, 0) }) Move(ov, x, y);
+				o.WriteLine($"solved {solved} closes {closes} open {ov.IsOpen} key {SaveFile.CurrentSave.GetValue(DataType.Generic, WitchQuestPuzzleInteractable.WitchQuestPuzzleKey, false)} ach {Achievements.GetIsUnlocked("ACH_USB_CRANE_EXPERT")}");
+				TestHost.Step(30);
+				o.WriteLine($"solved {solved} closes {closes} open {ov.IsOpen} ctx {GameContext.CanControlPlayer}");
+				WitchQuestPuzzleOverlay.PuzzleSolved -= sv;
 				foreach (var e in EngineHost.Exceptions) o.WriteLine("EXC " + e);
 			}
 			finally { SteamManager.StopStandIn(); }

@@ -73,12 +73,14 @@ namespace ObraNex.ENA4.UI
         private void Revive()
         {
             if(hasTakenAction) return;
+            hasTakenAction = true;
             Close();
         }
 
         private void Neglect()
         {
             if(hasTakenAction) return;
+            hasTakenAction = true;
             HUDDialogue.InvokeEvent(neglectNpcEvent);
             Close();
         }

@@ -293,7 +293,7 @@ namespace ObraNex.ENA4.UI
 			void SetVertical(Graphic image, float buffer)
 			{
 				image.color = Color.Lerp(blankColor, fillColor, Mathf.Sqrt(colorStrength));
-				image.rectTransform.anchoredPosition =  new Vector2(0, buffer / 2f);
+				image.rectTransform.anchoredPosition =  new Vector2(buffer / 2f, 0);
 				image.rectTransform.sizeDelta = new Vector2(this.outputSize.x, 0) * verticalStrength + new Vector2(Mathf.Abs(buffer), 0);
 			}
 			

@@ -373,6 +373,7 @@ namespace ObraNex.ENA4.UI
                         {
                             // If the position is the last valid position (player would not move, be an invalid move) play the invalid move
                             yield return TweenAlongAnimationCurve(invalidMoveCurve, userInputDirection);
+                            PlayerMoveStop();
                             break;
                         }
 
