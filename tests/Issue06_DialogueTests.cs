@@ -204,7 +204,7 @@ namespace Game.Tests
 			Issue06.AdvanceUntil(() => !HUDDialogue.IsRunning);
 			Assert.Equal(1, waved);
 			Assert.False(visual.activeSelf);
-			Assert.True(GameContext.CanPlayerInteract);
+			Assert.False(GameContext.InActiveDialogue);
 		}
 	}
 

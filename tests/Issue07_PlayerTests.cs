@@ -570,4 +570,51 @@ namespace Game.Tests
 			Issue07.Done();
 		}
 	}
+
+	public class J24_ToolsTests
+	{
+		[Fact]
+		public void J24_Tools()
+		{
+			TestHost.Start();
+			SaveFile.CurrentSave.Inventory.lastEquipmentIndex = 0;
+			GameObject thrown = Issue07.Prefab("Lantern Throwable", typeof(Rigidbody), typeof(SphereCollider), typeof(LanternInteractable));
+			GameObject lantern = Issue07.Prefab("Lantern", typeof(Animator), typeof(InputGuide), typeof(LanternEquipment));
+			Issue07.Set(lantern.GetComponent<LanternEquipment>(), "lanternThrowable", thrown);
+			Issue07.Set(lantern.GetComponent<LanternEquipment>(), "fanBlades", new GameObject("Fan"));
+			Issue07.Set(lantern.GetComponent<LanternEquipment>(), "fanBladeRenderer", new GameObject("Fan Renderer").AddComponent<MeshRenderer>());
+			GameObject board = Issue07.Prefab("Board", typeof(Animator), typeof(InputGuide), typeof(ObraNex.ENA4.Audio.Components.AnimationAudioTrigger), typeof(BoardEquipment));
+			Issue07.Set(board.GetComponent<BoardEquipment>(), "animationAudioTrigger", board.GetComponent<ObraNex.ENA4.Audio.Components.AnimationAudioTrigger>());
+			Issue07.Set(board.GetComponent<BoardEquipment>(), "itemAnimator", board.GetComponent<Animator>());
+			Issue07.Set(board.GetComponent<BoardEquipment>(), "hoverShakeTarget", new GameObject("Shake").transform);
+			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero, Issue07.Loadout(
+				("equip_lantern", Equipment.ValidateType.Innate, 0, lantern), ("equip_board", Equipment.ValidateType.Innate, 1, board))));
+
+			// Lantern: use toggles its light (kept in the save); secondary charges and throws it, then recalls it.
+			Assert.Equal(ObraNex.ENA4.Rendering.LanternLocationType.Equipment, ObraNex.ENA4.Rendering.LanternProperties.Location);
+			bool lit = LanternEquipment.EquipmentToggled;
+			Issue07.Tap(ActionID.EquipmentUse);
+			Assert.Equal(!lit, LanternEquipment.EquipmentToggled);
+			Assert.Equal(!lit, SaveFile.CurrentSave.GetValue<bool>(DataType.Generic, "lantern_equipment_toggled", lit));
+			Issue07.Input.SetButton(ActionID.EquipmentUseSecondary, true);
+			TestHost.Step(30);
+			Issue07.ResetInput();
+			TestHost.Step(20);
+			LanternInteractable flying = LanternInteractable.Current;
+			Assert.NotNull(flying);
+			Assert.Equal(ObraNex.ENA4.Rendering.LanternLocationType.Interactable, ObraNex.ENA4.Rendering.LanternProperties.Location);
+			TestHost.Step(60);
+			Assert.True(flying.transform.position.z > 4f);
+
+			// It waits 7.5 s at its goal before coming back by itself; the secondary button calls it back sooner.
+			TestHost.Step(60 * 7);
+			Assert.Equal(LanternInteractable.State.Thrown, flying.CurrentState);
+			Issue07.Tap(ActionID.EquipmentUseSecondary);
+			Assert.Equal(LanternInteractable.State.Recalling, flying.CurrentState);
+			TestHost.Step(90);
+			Assert.True(flying == null);
+			Assert.Equal(ObraNex.ENA4.Rendering.LanternLocationType.Equipment, ObraNex.ENA4.Rendering.LanternProperties.Location);
+			Issue07.Done();
+		}
+	}
 }

@@ -114,6 +114,12 @@ namespace Game.Tests
 			PlayerCore player = Issue09.BuildPlayer();
 			TestHost.Step(2);
 
+			// A save plays the save notice.
+			Animator notice = hud.transform.Find("Save Notification").GetComponent<Animator>();
+			SaveFile.WriteSave();
+			TestHost.Step(6);
+			Assert.True(notice.GetBool("Save"));
+
 			// An input guide in the level puts its action on the HUD until its save key is cleared.
 			GameObject guideObject = new GameObject("Guide");
 			guideObject.SetActive(false);
@@ -151,12 +157,6 @@ namespace Game.Tests
 			Assert.Same(box.GetComponent<Interactable>(), player.Interactor.Target);
 			Assert.Equal(1f, prompt.alpha);
 
-			// A save plays the save notice.
-			Animator notice = hud.transform.Find("Save Notification").GetComponent<Animator>();
-			SaveFile.WriteSave();
-			TestHost.Step(6);
-			Assert.True(notice.GetBool("Save"));
-
 			// The quick-time meter shows only during a quick-time event.
 			Canvas meter = hud.transform.Find("Quick Time Event").GetComponent<Canvas>();
 			Assert.False(meter.enabled);
@@ -179,6 +179,7 @@ namespace Game.Tests
 			Assert.Equal("NEW QUEST", bannerText.text);
 			TestHost.Step(60);
 			Assert.Equal("QUEST DONE", bannerText.text);
+			SaveFile.LoadSave(MetaSaveFile.Current.SaveIndex);
 		}
 
 	}
@@ -391,10 +392,11 @@ namespace Game.Tests
 			Assert.Equal(PLAYBACK_STATE.STOPPED, state);
 
 			// The music volume preference sets the music bus.
+			float musicVolume = Preferences.Current.audio.GetPrefValue(AudioPreferences.PrefCategory.Music);
 			Preferences.Current.audio.SetPrefValue(AudioPreferences.PrefCategory.Music, 0.3f);
 			Bus("bus:/Music").getVolume(out float volume);
 			Assert.Equal(0.3f, volume, 4);
-			Preferences.Current.audio.SetPrefValue(AudioPreferences.PrefCategory.Music, 0.8f);
+			Preferences.Current.audio.SetPrefValue(AudioPreferences.PrefCategory.Music, musicVolume);
 
 			// Selecting a control plays its UI sound; a one-shot emitter does not stack its event.
 			EventSystem events = TestHost.Add<EventSystem>();

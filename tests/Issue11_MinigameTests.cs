@@ -1,81 +1,415 @@
 using System;
+using System.Linq;
 using System.Reflection;
+using Cinemachine;
+using FMOD.Studio;
+using FMODUnity;
+using LMirman.Utilities;
 using LMirman.Utilities.UI;
 using ObraNex.ENA4;
+using ObraNex.ENA4.Rendering;
 using ObraNex.ENA4.UI;
+using ObraNex.ENA4.UI.HUD;
 using ObraNex.ENA4.UI.HUD.Dialogue;
 using Rewired;
 using Steamworks;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
+using Direction = ObraNex.ENA4.UI.WitchQuestPuzzleOverlay.Direction;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-	public class Issue11_Explore
+	internal static class Issue11
 	{
-		private readonly ITestOutputHelper o;
-		public Issue11_Explore(ITestOutputHelper o) { this.o = o; }
+		public static void Set(object target, string field, object value) => Field(target.GetType(), field).SetValue(target, value);
 
-		static FieldInfo F(Type t, string n) { for (; t != null; t = t.BaseType) { var f = t.GetField(n, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public); if (f != null) return f; } throw new MissingFieldException(n); }
-		static void Set(object t, string f, object v) => F(t.GetType(), f).SetValue(t, v);
-		static T Get<T>(object t, string f) => (T)F(t.GetType(), f).GetValue(t);
+		public static T Get<T>(object target, string field) => (T)Field(target.GetType(), field).GetValue(target);
 
-		void Move(WitchQuestPuzzleOverlay ov, float x, float y)
+		private static FieldInfo Field(Type type, string name)
 		{
-			Player p = ReInput.players.GetPlayer(0);
-			p.SetAxis(0, x); p.SetAxis(1, y);
-			TestHost.Step();
-			p.SetAxis(0, 0); p.SetAxis(1, 0);
-			EngineHost.StepUntil(() => !Get<bool>(ov, "isBusy"), 600);
-			o.WriteLine($"move {x},{y} -> {Get<Vector2Int>(ov, "currentPosition")} busy {Get<bool>(ov, "isBusy")}");
+			for (; type != null; type = type.BaseType)
+			{
+				FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (field != null)
+				{
+					return field;
+				}
+			}
+			throw new MissingFieldException(name);
 		}
 
-		[Fact]
-		public void J38_Explore()
+		/// <summary>Adds the component to an inactive object, sets its serialized fields as the editor would, then activates it.</summary>
+		public static T Build<T>(string name, Transform parent, params (string field, object value)[] fields) where T : Component
 		{
-			EngineHost.Exceptions.Clear();
+			GameObject gameObject = new GameObject(name);
+			gameObject.SetActive(false);
+			gameObject.transform.SetParent(parent);
+			T component = gameObject.AddComponent<T>();
+			foreach ((string field, object value) in fields)
+			{
+				Set(component, field, value);
+			}
+			gameObject.SetActive(true);
+			return component;
+		}
+
+		public static UnityEvent Counter(Action action)
+		{
+			UnityEvent unityEvent = new UnityEvent();
+			unityEvent.AddListener(() => action());
+			return unityEvent;
+		}
+
+		/// <summary>The game's start spawns the HUD and the overlays into a fresh scene with a camera rig.</summary>
+		public static OverlayManager SpawnContent()
+		{
 			TestHost.Start();
-			var rig = TestHost.Add<ObraNex.ENA4.Rendering.CameraController>();
+			SaveFile.ResetGame();
+			CameraController rig = TestHost.Add<CameraController>();
 			Set(rig, "mainCamera", rig.gameObject.AddComponent<Camera>());
 			Set(rig, "viewModelCamera", new GameObject("View Model").AddComponent<Camera>());
 			Set(rig, "worldInterfaceCamera", new GameObject("World Interface").AddComponent<Camera>());
 			TestHost.Add<ContentSpawner>();
 			TestHost.Step(2);
-			OverlayManager overlays = GameOverlays.Instance;
-			SaveFile.CurrentSave.SetStruct(DataType.Dialogue, "$witchSpoken", true);
-			var go = new GameObject("Crane"); go.SetActive(false);
-			var crane = go.AddComponent<WitchQuestPuzzleInteractable>();
-			foreach (var n in new[] { "OnPuzzleNotSolved", "OnPuzzleSolved", "PuzzleSolveEvent", "onTrigger" }) Set(crane, n, new UnityEvent());
-			go.SetActive(true);
-			int closes = 0, opens = 0;
-			var ce = new UnityEvent(); ce.AddListener(() => closes++); Set(crane, "OverlayCloseEvent", ce);
-			var oe = new UnityEvent(); oe.AddListener(() => opens++); Set(crane, "OverlayOpenEvent", oe);
+			return GameOverlays.Instance;
+		}
+
+		/// <summary>Pushes the move stick one frame, lets go and waits for the puzzle to take input again.</summary>
+		public static Vector2Int Slide(WitchQuestPuzzleOverlay puzzle, Direction direction)
+		{
+			Player player = ReInput.players.GetPlayer(0);
+			Vector2 stick = direction == Direction.Up ? Vector2.up : direction == Direction.Down ? Vector2.down : direction == Direction.Left ? Vector2.left : Vector2.right;
+			player.SetAxis(RewiredConsts.ActionID.MoveH, stick.x);
+			player.SetAxis(RewiredConsts.ActionID.MoveV, stick.y);
 			TestHost.Step();
-			crane.TriggerBehavior();
-			o.WriteLine("running " + HUDDialogue.IsRunning);
-			HUDDialogue.InvokeEvent("UseCrane");
-			var ov = (WitchQuestPuzzleOverlay)overlays.GetInterface("witch_quest_puzzle");
-			o.WriteLine("open " + ov.IsOpen + " active " + overlays.ActiveInterface + " opens " + opens);
-			TestHost.Step(120);
+			player.SetAxis(RewiredConsts.ActionID.MoveH, 0f);
+			player.SetAxis(RewiredConsts.ActionID.MoveV, 0f);
+			Assert.True(EngineHost.StepUntil(() => !Get<bool>(puzzle, "isBusy"), 300));
+			return Get<Vector2Int>(puzzle, "currentPosition");
+		}
+
+		public static void Hold(int action, Func<bool> until)
+		{
+			Player player = ReInput.players.GetPlayer(0);
+			player.SetButton(action, true);
+			Assert.True(EngineHost.StepUntil(until, 120));
+			player.SetButton(action, false);
+			TestHost.Step();
+		}
+	}
+
+	public class J38_Minigames
+	{
+		[Fact]
+		public void J38_Minigames_CraneDialogueOpensThePuzzleAndASolveSavesOnce()
+		{
+			EngineHost.Exceptions.Clear();
+			OverlayManager overlays = Issue11.SpawnContent();
+			SaveFile.CurrentSave.SetStruct(DataType.Dialogue, "$witchSpoken", true);
+			int closes = 0, solves = 0;
+			WitchQuestPuzzleInteractable crane = Issue11.Build<WitchQuestPuzzleInteractable>("Crane", null,
+				("OverlayCloseEvent", Issue11.Counter(() => closes++)), ("PuzzleSolveEvent", Issue11.Counter(() => solves++)),
+				("OverlayOpenEvent", new UnityEvent()), ("OnPuzzleSolved", new UnityEvent()), ("OnPuzzleNotSolved", new UnityEvent()),
+				("onTrigger", new UnityEvent()));
+			TestHost.Step();
 			SteamManager.StartStandIn();
 			try
 			{
-				Move(ov, 0, -1); Move(ov, -1, 0); Move(ov, 0, -1); Move(ov, 1, 0);
-				var audio = ov.GetComponent<WitchQuestPuzzleAudio>();
-				o.WriteLine("travel valid " + Get<FMOD.Studio.EventInstance>(audio, "travelEventInstance").isValid());
-				Move(ov, 0, 1); o.WriteLine("guide " + ov.GetComponentInChildren<ObraNex.ENA4.UI.HUD.WitchQuestControlGuide>().GetComponent<Animator>().GetBool("Is Inputting"));
-				ov.Close(); ov.Open(); TestHost.Step(120); closes = 0;
-				int solved = 0; Action sv = () => solved++; WitchQuestPuzzleOverlay.PuzzleSolved += sv;
-				foreach (var (x, y) in new[] { (-1, 0), (0, -1), (1, 0), (0, -1), (1, 0), (0, 1), (-1, 0), (0, -1), (1, 0) }) Move(ov, x, y);
-				o.WriteLine($"solved {solved} closes {closes} open {ov.IsOpen} key {SaveFile.CurrentSave.GetValue(DataType.Generic, WitchQuestPuzzleInteractable.WitchQuestPuzzleKey, false)} ach {Achievements.GetIsUnlocked("ACH_USB_CRANE_EXPERT")}");
-				TestHost.Step(30);
-				o.WriteLine($"solved {solved} closes {closes} open {ov.IsOpen} ctx {GameContext.CanControlPlayer}");
-				WitchQuestPuzzleOverlay.PuzzleSolved -= sv;
-				foreach (var e in EngineHost.Exceptions) o.WriteLine("EXC " + e);
+				// The crane asks; the ask node's <<invoke UseCrane>> opens the puzzle overlay.
+				crane.TriggerBehavior();
+				Assert.True(HUDDialogue.IsRunning);
+				HUDDialogue.InvokeEvent("UseCrane");
+				WitchQuestPuzzleOverlay puzzle = Assert.IsType<WitchQuestPuzzleOverlay>(overlays.ActiveInterface);
+				Assert.Equal("witch_quest_puzzle", puzzle.Key);
+				TestHost.Step(110);
+
+				Direction[] solution = { Direction.Left, Direction.Down, Direction.Right, Direction.Down, Direction.Right, Direction.Up, Direction.Left, Direction.Down, Direction.Right };
+				Vector2Int position = default;
+				foreach (Direction direction in solution)
+				{
+					position = Issue11.Slide(puzzle, direction);
+				}
+				TestHost.Step(10);
+
+				Assert.Equal(new Vector2Int(4, 5), position);
+				Assert.True(SaveFile.CurrentSave.GetValue(DataType.Generic, WitchQuestPuzzleInteractable.WitchQuestPuzzleKey, false));
+				Assert.True(Achievements.GetIsUnlocked("ACH_USB_CRANE_EXPERT"));
+				Assert.False(puzzle.IsOpen);
+				Assert.Null(overlays.ActiveInterface);
+				Assert.Equal(1, solves);
+				Assert.Equal(1, closes);
+				Assert.Empty(EngineHost.Exceptions);
 			}
-			finally { SteamManager.StopStandIn(); }
+			finally
+			{
+				SteamManager.StopStandIn();
+				SaveFile.ResetGame();
+			}
+		}
+
+		[Fact]
+		public void J38_SlidePuzzle_RefusesBlockedAndSameAxisMovesAndResetsOffTheBoard()
+		{
+			OverlayManager overlays = Issue11.SpawnContent();
+			try
+			{
+				overlays.SetActiveInterface("witch_quest_puzzle");
+				WitchQuestPuzzleOverlay puzzle = (WitchQuestPuzzleOverlay)overlays.ActiveInterface;
+				WitchQuestPuzzleAudio audio = puzzle.GetComponent<WitchQuestPuzzleAudio>();
+				Animator guide = puzzle.GetComponentInChildren<WitchQuestControlGuide>().GetComponent<Animator>();
+				TestHost.Step(110);
+
+				Assert.Equal(new Vector2Int(7, 11), Issue11.Slide(puzzle, Direction.Down));
+				Assert.Equal(new Vector2Int(3, 11), Issue11.Slide(puzzle, Direction.Left));
+				Assert.Equal(new Vector2Int(3, 2), Issue11.Slide(puzzle, Direction.Down));
+				// After a slide down, the same axis is refused.
+				Assert.False(puzzle.GetDirectionValid(Direction.Up));
+				Assert.Equal(new Vector2Int(3, 2), Issue11.Slide(puzzle, Direction.Up));
+
+				// The ship obstacle right of (3, 2) blocks the move: no step, and the move still stops.
+				Assert.Equal(new Vector2Int(3, 2), Issue11.Slide(puzzle, Direction.Right));
+				Assert.False(Issue11.Get<EventInstance>(audio, "travelEventInstance").isValid());
+				Assert.False(guide.GetBool("Is Inputting"));
+				Assert.Equal((int)Direction.None, guide.GetInteger("Direction"));
+
+				// Sliding off the board puts the player back at the start and marks the save as reset.
+				Assert.Equal(new Vector2Int(7, 12), Issue11.Slide(puzzle, Direction.Left));
+				Assert.True(SaveFile.CurrentSave.GetValue(DataType.Generic, "witchQuest_puzzleEverReset", false));
+				Assert.False(SaveFile.CurrentSave.GetValue(DataType.Generic, WitchQuestPuzzleInteractable.WitchQuestPuzzleKey, false));
+			}
+			finally
+			{
+				SaveFile.ResetGame();
+			}
+		}
+
+		/// <summary>A minigame aimed with the crosshair, won by aiming at the right of the screen.</summary>
+		private class AimMinigame : WorldPerspectiveMinigame
+		{
+			public MinigameCrosshair Crosshair => crosshair;
+
+			protected override void OnGameStart()
+			{
+				base.OnGameStart();
+				AddCrosshair();
+			}
+
+			protected override void UpdateGame()
+			{
+				base.UpdateGame();
+				EvaluateCompleteState();
+			}
+
+			public override bool DetermineSuccessState() => crosshair && crosshair.DistanceFromCenter.x > 0.5f;
+		}
+
+		[Fact]
+		public void J38_Minigame_HoldsItsRestrictionFromStartToTerminate()
+		{
+			EngineHost.Exceptions.Clear();
+			TestHost.Start();
+			CinemachineVirtualCamera virtualCamera = TestHost.Add<CinemachineVirtualCamera>("Minigame Camera");
+			WorldMinigameIntroProperties intro = ScriptableObject.CreateInstance<WorldMinigameIntroProperties>();
+			intro.animationType = 2;
+			int wins = 0, ends = 0, terminates = 0;
+			AimMinigame game = Issue11.Build<AimMinigame>("Minigame", null, ("virtualCamera", virtualCamera),
+				("aimMode", 3), ("screenIntroProperties", intro), ("onInitialize", new UnityEvent()), ("onStart", new UnityEvent()),
+				("onWin", Issue11.Counter(() => wins++)), ("onEnd", Issue11.Counter(() => ends++)), ("onTerminate", Issue11.Counter(() => terminates++)));
+			TestHost.Step();
+			Assert.True(GameContext.CanControlPlayer);
+
+			game.Interact();
+			Assert.Same(game, WorldPerspectiveMinigame.CurrentMinigame);
+			Assert.False(GameContext.CanControlPlayer);
+			Assert.False(GameContext.CanUseEquipment);
+			Assert.Equal(100, virtualCamera.Priority);
+			Animator introAnimator = Object.FindObjectOfType<WorldMinigameIntroScreenEffect>().GetComponent<Animator>();
+			Assert.Equal(2, introAnimator.GetInteger("Type"));
+
+			Assert.True(EngineHost.StepUntil(() => game.State == WorldPerspectiveMinigame.GameState.Playing, 200));
+			MinigameCrosshair crosshair = game.Crosshair;
+			Assert.NotNull(crosshair);
+			TestHost.Step(30);
+			Assert.False(GameContext.CanControlPlayer);
+
+			// Aiming right with the stick carries the crosshair past the win line.
+			Player player = ReInput.players.GetPlayer(0);
+			player.SetAxis(RewiredConsts.ActionID.LookH, 1f);
+			try
+			{
+				Assert.True(EngineHost.StepUntil(() => game.State == WorldPerspectiveMinigame.GameState.Inactive, 300));
+			}
+			finally
+			{
+				player.SetAxis(RewiredConsts.ActionID.LookH, 0f);
+			}
+			TestHost.Step();
+
+			Assert.True(game.DidWinGame);
+			Assert.Equal((1, 1, 1), (wins, ends, terminates));
+			Assert.True(crosshair == null);
+			Assert.Null(WorldPerspectiveMinigame.CurrentMinigame);
+			Assert.Equal(-100, virtualCamera.Priority);
+			Assert.True(GameContext.CanControlPlayer);
+			Assert.True(GameContext.CanUseEquipment);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void J38_Vending_HoldingACapsuleBuysItAndSetsItsDialogueFlag()
+		{
+			EngineHost.Exceptions.Clear();
+			TestHost.Start();
+			SaveFile.CurrentSave.RemoveEntry(DataType.DialogueLocal, "$local_US_VM_BuyMayo");
+			Inventory.GrantItem("item_chocolates", 3);
+			try
+			{
+				new GameObject("Event System").AddComponent<EventSystem>();
+				Transform manager = TestHost.Add<OverlayManager>("Location Overlays").transform;
+				GameObject vending = new GameObject("us_bright_vending");
+				vending.SetActive(false);
+				vending.transform.SetParent(manager);
+				USBrightVendingOverlay overlay = vending.AddComponent<USBrightVendingOverlay>();
+				USBrightVendingCapsule Capsule(string name, UnityAction submit)
+				{
+					UnityEvent onSubmit = new UnityEvent();
+					onSubmit.AddListener(submit);
+					return Issue11.Build<USBrightVendingCapsule>(name, vending.transform, ("onSubmit", onSubmit),
+						("submitImage", new GameObject("Fill").AddComponent<Image>()), ("maxAnimationScale", Vector3.one * 1.1f),
+						("previewPanelRectTransform", new GameObject("Panel").AddComponent<RectTransform>()),
+						("capsulePressEventEmitter", new GameObject("Press").AddComponent<StudioEventEmitter>()));
+				}
+				USBrightVendingCapsule mayo = Capsule("Mayo", overlay.PurchaseMayo);
+				USBrightVendingCapsule cursed = Capsule("Cursed", overlay.PurchaseCursedItem);
+				GameObject cancelGuide = new GameObject("Cancel Guide");
+				cancelGuide.transform.SetParent(vending.transform);
+				Issue11.Set(overlay, "animators", new[] { vending.AddComponent<Animator>() });
+				Issue11.Set(overlay, "capsules", new[] { mayo, cursed });
+				Issue11.Set(overlay, "primaryCapsule", mayo);
+				Issue11.Set(overlay, "vendingPointer", Issue11.Build<USBrightVendingPointer>("Pointer", vending.transform));
+				Issue11.Set(overlay, "cancelInputGuide", cancelGuide);
+				GameObject currency = new GameObject("Currency");
+				currency.AddComponent<TextMeshProUGUI>();
+				currency.transform.SetParent(vending.transform);
+				currency.AddComponent<USBrightVendingCurrencyText>();
+
+				manager.GetComponent<OverlayManager>().SetActiveInterface("us_bright_vending");
+				Assert.True(overlay.IsOpen);
+				Assert.False(cancelGuide.activeSelf);
+				Assert.Equal("¢3", currency.GetComponent<TMP_Text>().text);
+				// The pointer's intro spins, then unlocks the capsules and selects the primary one.
+				TestHost.Step();
+				Assert.False(mayo.GetComponent<Selectable>().interactable);
+				Assert.True(EngineHost.StepUntil(() => EventSystem.current.currentSelectedGameObject == mayo.gameObject, 120));
+				Assert.True(cursed.GetComponent<Selectable>().interactable);
+
+				Issue11.Hold(AL.Confirm, () => !overlay.IsOpen);
+				Assert.True(SaveFile.CurrentSave.GetValue(DataType.DialogueLocal, "$local_US_VM_BuyMayo", false));
+				Assert.False(SaveFile.CurrentSave.GetValue(DataType.DialogueLocal, "$local_US_VM_BuyCursedObject", false));
+				Assert.True(cancelGuide.activeSelf);
+				Assert.Empty(EngineHost.Exceptions);
+			}
+			finally
+			{
+				SaveFile.CurrentSave.RemoveEntry(DataType.DialogueLocal, "$local_US_VM_BuyMayo");
+				Inventory.PurgeItem("item_chocolates");
+			}
+		}
+	}
+
+	public class J39_GameTimerAndTextEffects
+	{
+		private static double Elapsed(SaveDataPlayerTimer.Category category) => SaveFile.CurrentSave.Timer.GetTimeElapsed(category);
+
+		[Fact]
+		public void J39_GameTimerAndTextEffects_PlayTimeIsSavedAndTextsAreShown()
+		{
+			EngineHost.Exceptions.Clear();
+			TestHost.Start();
+			// The boot made the timer, and it outlives scene loads.
+			Assert.Single(Object.FindObjectsOfType<GameTimer>());
+			double before = Elapsed(SaveDataPlayerTimer.Category.ИгровоеВремя);
+			TestHost.Step(120);
+			double played = Elapsed(SaveDataPlayerTimer.Category.ИгровоеВремя);
+			Assert.Equal(before + 2, played, 3);
+			Assert.Equal((float)played, GameTimer.GetTotalGameTime(), 3);
+
+			SaveFile.WriteSave();
+			Assert.Equal(played, SaveFile.PeekSave(MetaSaveFile.Current.SaveIndex).Timer.GetTimeElapsed(SaveDataPlayerTimer.Category.ИгровоеВремя), 3);
+			GameObject lastSave = new GameObject("Last Save");
+			lastSave.AddComponent<TextMeshProUGUI>();
+			lastSave.AddComponent<LastSaveTimeText>();
+			Assert.Equal("Последнее сохранение:\nМеньше минуты назад", lastSave.GetComponent<TMP_Text>().text);
+			TestHost.Step(10, 18f);
+			lastSave.SetActive(false);
+			lastSave.SetActive(true);
+			Assert.Equal("Последнее сохранение:\n3 минуты назад", lastSave.GetComponent<TMP_Text>().text);
+
+			// A corrupt capsule fills its texts with garbage and keeps rolling new garbage.
+			TMP_Text Text(string name) => new GameObject(name).AddComponent<TextMeshProUGUI>();
+			TMP_Text itemName = Text("Name"), cost = Text("Cost"), description = Text("Description");
+			Issue11.Build<USBrightVendingCorruptCapsule>("Corrupt Capsule", null, ("itemNameTextMesh", itemName), ("itemCostTextMesh", cost), ("itemDescriptionTextMesh", description));
+			Assert.Matches("^[ɜɞɢɣɥ]{8}$", itemName.text);
+			Assert.Matches("^¢[2-9]{4}$", cost.text);
+			Assert.Matches("^[ɜɞɢɣɥ]{12}\nНЕ ДЛЯ ЕНЫ\n[ɜɞɢɣɥ]{12}$", description.text);
+			string first = itemName.text + cost.text + description.text;
+			TestHost.Step(60);
+			Assert.NotEqual(first, itemName.text + cost.text + description.text);
+			Assert.Empty(EngineHost.Exceptions);
+		}
+
+		[Fact]
+		public void J39_GameTimer_CountsEachCategoryAndNothingInTheMainMenu()
+		{
+			TestHost.Start();
+			double game = Elapsed(SaveDataPlayerTimer.Category.ИгровоеВремя);
+			double real = Elapsed(SaveDataPlayerTimer.Category.РеальноеВремя);
+			double physics = Elapsed(SaveDataPlayerTimer.Category.Симуляция);
+			TimeManager.SetScalar(0.5f);
+			try
+			{
+				TestHost.Step(60);
+			}
+			finally
+			{
+				TimeManager.SetScalar(1f);
+			}
+			Assert.Equal(game + 0.5, Elapsed(SaveDataPlayerTimer.Category.ИгровоеВремя), 3);
+			Assert.Equal(real + 1, Elapsed(SaveDataPlayerTimer.Category.РеальноеВремя), 3);
+			Assert.Equal(physics + 0.5, Elapsed(SaveDataPlayerTimer.Category.Симуляция), 3);
+
+			MainMenu menu = TestHost.Add<MainMenu>();
+			game = Elapsed(SaveDataPlayerTimer.Category.ИгровоеВремя);
+			TestHost.Step(30);
+			Assert.Equal(game, Elapsed(SaveDataPlayerTimer.Category.ИгровоеВремя));
+			Object.DestroyImmediate(menu.gameObject);
+			Assert.False(MainMenu.InMainMenu);
+		}
+
+		[Fact]
+		public void J39_CorruptText_KeepsItsLengthAndNeverRepeatsACharacter()
+		{
+			CorruptTextGenerator text = new CorruptTextGenerator();
+			for (int length = 1; length <= 40; length++)
+			{
+				string series = text.GetRandomSeries(length);
+				Assert.Equal(length, series.Length);
+				Assert.All(series, c => Assert.Contains(c, "ɜɞɢɣɥə"));
+				Assert.DoesNotContain(Enumerable.Range(1, length - 1), i => series[i] == series[i - 1]);
+			}
+			Assert.Equal(string.Empty, text.GetRandomSeries(0));
+
+			// Numbers use each digit once, so a series is as long as asked up to the number of digits.
+			CorruptNumberGenerator numbers = new CorruptNumberGenerator(2, 9);
+			string four = numbers.GetRandomSeries(4);
+			Assert.Equal(4, four.Distinct().Count());
+			Assert.All(four, c => Assert.InRange(c, '2', '9'));
+			Assert.Equal("23456789", string.Concat(numbers.GetRandomSeries(12).OrderBy(c => c)));
 		}
 	}
 }

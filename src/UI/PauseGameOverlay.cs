@@ -44,7 +44,6 @@ namespace ObraNex.ENA4.UI
 		{
 			base.Close();
 
-			TimeManager.Unpause();
 			AudioPlayback.UnpauseAudio();
 			AudioEvent.PlayOneShotIfDefined(overlayCloseEventRef);
 		}
