@@ -24,7 +24,7 @@ namespace ObraNex.ENA4
 
         void TryFireNPC()
         {
-            if(Random.Range(1, chance) == 1)
+            if(Random.Range(0, chance) == 0)
             {
                 npc.SetActive(true);
                 rb.velocity = Vector3.zero;

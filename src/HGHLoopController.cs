@@ -22,10 +22,7 @@ namespace ObraNex.ENA4
             // call after that fires it again until ResetLoops runs.
             if (loops >= loopsNeeded - 1)
             {
-                if (target != null)
-                {
-                    this.onComplete.Invoke();
-                }
+                this.onComplete.Invoke();
             }
             else
             {

@@ -46,7 +46,10 @@ namespace ObraNex.ENA4
 
         private void OnTriggerExit(Collider other)
         {
-            // Any collider leaving resets the wait. After repenting, an exit fires onExitRepented
+            if (!other.CompareTag("Player"))
+                return;
+
+            // The player leaving resets the wait. After repenting, an exit fires onExitRepented
             // and deactivates this zone.
             timeWaited = 0;
             if (repented)

@@ -44,7 +44,7 @@ namespace ObraNex.ENA4
             // collider transform origin.
             var halfSize = b.size * 0.5f;
             var offset = new Vector3(Random.Range(-halfSize.x, halfSize.x),
-                ignoreY ? transform.position.y : Random.Range(-halfSize.y, halfSize.y),
+                ignoreY ? 0f : Random.Range(-halfSize.y, halfSize.y),
                 Random.Range(-halfSize.z, halfSize.z));
             return b.transform.TransformPoint(offset);
         }

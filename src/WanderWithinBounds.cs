@@ -178,9 +178,7 @@ namespace ObraNex.ENA4
                         moveGoal = waypoints.Dequeue();
                     }
 
-                    // Acceleration is added per frame, not scaled by time, so reaching speed
-                    // depends on frame rate.
-                    currentSpeed = Mathf.MoveTowards(currentSpeed, speed, acceleration);
+                    currentSpeed = Mathf.MoveTowards(currentSpeed, speed, acceleration * Time.deltaTime);
                     velocity = MathExtensions.GetVectorDifference(transform.position, moveGoal).normalized *
                                currentSpeed;
 

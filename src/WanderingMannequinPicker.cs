@@ -26,9 +26,8 @@ namespace ObraNex.ENA4
             wander.SetValues(mannequinTypes[index]);
             if (removableMannequinLimbs.Length != 0)
             {
-                // Range's int upper bound is exclusive, so with Length - 1 the final limb is never
-                // chosen, and a single limb always gets index 0.
-                removableMannequinLimbs[UnityEngine.Random.Range(0, removableMannequinLimbs.Length - 1)].enabled =
+                // Range's int upper bound is exclusive.
+                removableMannequinLimbs[UnityEngine.Random.Range(0, removableMannequinLimbs.Length)].enabled =
                     false;
             }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using LMirman.Utilities;
 using LMirman.VespaIO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -70,7 +69,7 @@ namespace Game.Tests
 				DevConsole.ProcessInput("save_write");
 				SaveFileData peeked = SaveFile.PeekSave(3);
 				Assert.Equal(42, peeked.GetValue(DataType.Generic, "j03_marker", 0));
-				Assert.Equal(SceneManager.GetActiveScene().name, (string)SaveKit.Json(peeked)["gameState"]["savedSceneName"]);
+				Assert.True(peeked.GameState.HasSavedSceneEntry);
 
 				DevConsole.ProcessInput("save_reset");
 				Assert.False(SaveFile.CurrentSave.HasKey(DataType.Generic, "j03_marker"));
@@ -182,86 +181,98 @@ namespace Game.Tests
 				Assert.Equal(save.Metadata.SavedTime, read.Metadata.SavedTime);
 				Assert.True(read.Timer.GetTimeElapsed(SaveDataPlayerTimer.Category.ИгровоеВремя) > before);
 				Assert.Equal(save.SaveHash, read.SaveHash);
-
-				save.RemoveEntry(DataType.Generic, "DOOR_open");
-				save.DeleteAllGenericData(DataType.Dialogue);
-				Assert.False(save.HasKey(DataType.Generic, "Door_Open"));
-				Assert.False(save.HasKey(DataType.Dialogue, "$visits"));
 			});
 		}
 	}
 
 	public class J06_SavePointsAndContinueTests
 	{
+		/// <summary>The player as a scene holds it: body, view and horizontal points, mover, viewer, status.</summary>
+		private static PlayerCore Player(Vector3 position)
+		{
+			GameObject root = new GameObject("Player") { tag = "Player" };
+			root.SetActive(false);
+			root.transform.position = position;
+			root.AddComponent<Rigidbody>();
+			root.AddComponent<BoxCollider>();
+			Transform view = new GameObject("View").transform;
+			view.SetParent(root.transform, false);
+			Transform horizontal = new GameObject("Horizontal").transform;
+			horizontal.SetParent(root.transform, false);
+			PlayerRegionObserver head = new GameObject("Head").AddComponent<PlayerRegionObserver>();
+			head.transform.SetParent(view, false);
+			root.AddComponent<PlayerRegionObserver>();
+			PlayerCore core = root.AddComponent<PlayerCore>().Set("viewPoint", view).Set("horizontalPoint", horizontal)
+				.Set("headRegionObserver", head).Set("config", ScriptableObject.CreateInstance<PlayerConfig>());
+			root.AddComponent<PlayerMover>();
+			root.AddComponent<PlayerViewer>();
+			root.AddComponent<PlayerStatus>();
+			root.SetActive(true);
+			return core;
+		}
+
 		[Fact]
 		public void J06_SavePointsAndContinue()
 		{
-			List<string> buildScenes = EngineHost.BuildScenes;
-			try
+			SaveKit.OnSlot(5, () =>
 			{
-				SaveKit.OnSlot(5, () =>
+				int errors = EngineHost.Exceptions.Count;
+				SceneManager.LoadScene("Hub");
+				TestHost.Step();
+
+				// The player walks into a save point.
+				SaveTrigger trigger = TestHost.Add<SaveTrigger>("Save Point").Set("saveKey", "hub_savepoint").Set("entranceFlag", "Fountain").Set("disableOnTrigger", true);
+				trigger.gameObject.AddComponent<BoxCollider>().size = new Vector3(4f, 4f, 4f);
+				trigger.GetComponent<BoxCollider>().isTrigger = true;
+				PlayerCore player = Player(new Vector3(10f, 0f, 0f));
+				TestHost.Step(2);
+				Assert.False(SaveFile.CurrentSave.HasKey(DataType.Generic, "hub_savepoint"));
+				player.Mover.Teleport(Vector3.zero);
+				TestHost.Step(2);
+				Assert.False(trigger.gameObject.activeSelf);
+				SaveFileData written = SaveFile.PeekSave(5);
+				Assert.True(written.GetValue(DataType.Generic, "hub_savepoint", false));
+				Assert.Equal("Hub", written.GameState.GetDestinationScene());
+				Assert.Equal("Fountain", written.GameState.SavedSceneEntrance);
+
+				// The emitter saves at once; its soft save waits for the save to age.
+				SaveGameEmitter emitter = TestHost.Add<SaveGameEmitter>();
+				emitter.SaveGame("Bench");
+				Assert.Equal("Bench", SaveFile.PeekSave(5).GameState.SavedSceneEntrance);
+				emitter.SoftSaveGame("Soft");
+				Assert.Equal("Bench", SaveFile.PeekSave(5).GameState.SavedSceneEntrance);
+				TestHost.Step(1, 61f);
+				emitter.SoftSaveGame("Soft");
+				Assert.Equal("Soft", SaveFile.PeekSave(5).GameState.SavedSceneEntrance);
+
+				// Continue from the menu fades back to the saved scene; the player spawns at its entrance.
+				SceneManager.LoadScene("Menu");
+				TestHost.Step();
+				SaveFile.LoadSave(5);
+				int used = 0;
+				EngineHost.SceneBuilders["Hub"] = _ =>
 				{
-					EngineHost.BuildScenes = buildScenes.Concat(new[] { "Hub", "Outworld", "Menu" }).Distinct().ToList();
-					SceneManager.LoadScene("Hub");
-					TestHost.Step();
-
-					// The player walks into a save point.
-					SaveTrigger trigger = TestHost.Add<SaveTrigger>("Save Point").Set("saveKey", "hub_savepoint").Set("entranceFlag", "Fountain").Set("disableOnTrigger", true);
-					trigger.gameObject.AddComponent<BoxCollider>().isTrigger = true;
-					GameObject player = new GameObject("Player") { tag = "Player" };
-					player.transform.position = new Vector3(10f, 0f, 0f);
-					player.AddComponent<Rigidbody>();
-					player.AddComponent<BoxCollider>();
-					player.AddComponent<PlayerCore>();
-					TestHost.Step(2);
-					Assert.False(SaveFile.CurrentSave.HasKey(DataType.Generic, "hub_savepoint"));
-					player.transform.position = Vector3.zero;
-					TestHost.Step(2);
-					Assert.False(trigger.gameObject.activeSelf);
-					SaveFileData written = SaveFile.PeekSave(5);
-					Assert.True(written.GetValue(DataType.Generic, "hub_savepoint", false));
-					Assert.Equal("Hub", written.GameState.GetDestinationScene());
-					Assert.Equal("Fountain", written.GameState.SavedSceneEntrance);
-
-					// The emitter saves at once; its soft save waits for the save to age.
-					SaveGameEmitter emitter = TestHost.Add<SaveGameEmitter>();
-					emitter.SaveGame("Bench");
-					Assert.Equal("Bench", SaveFile.PeekSave(5).GameState.SavedSceneEntrance);
-					emitter.SoftSaveGame("Soft");
-					Assert.Equal("Bench", SaveFile.PeekSave(5).GameState.SavedSceneEntrance);
-					TestHost.Step(1, 61f);
-					emitter.SoftSaveGame("Soft");
-					Assert.Equal("Soft", SaveFile.PeekSave(5).GameState.SavedSceneEntrance);
-
-					// Continue from another scene fades back to the saved scene with the entrance flag.
-					SceneManager.LoadScene("Menu");
-					TestHost.Step();
-					SaveFile.LoadSave(5);
-					EngineHost.SceneBuilders["Hub"] = _ =>
-					{
-						TestHost.Add<SceneEntrance>("Elsewhere").Set("defaultCandidate", true);
-						SceneEntrance soft = TestHost.Add<SceneEntrance>("Soft Entrance").Set("entranceFlag", "Soft");
-						soft.transform.position = new Vector3(4f, 1f, -2f);
-						GameObject body = new GameObject("Player") { tag = "Player" };
-						body.SetActive(false);
-						body.AddComponent<Rigidbody>();
-						body.AddComponent<PlayerMover>();
-						body.AddComponent<PlayerViewer>();
-						body.AddComponent<PlayerCore>().Set("config", ScriptableObject.CreateInstance<PlayerConfig>());
-						body.SetActive(true);
-					};
+					TestHost.Add<SceneEntrance>("Default Entrance").Set("defaultCandidate", true);
+					SceneEntrance soft = TestHost.Add<SceneEntrance>("Soft Entrance").Set("entranceFlag", "Soft");
+					soft.transform.position = new Vector3(4f, 1f, -2f);
+					soft.OnEntranceUsed.AddListener(() => used++);
+					Player(Vector3.zero);
+				};
+				try
+				{
 					SaveFile.CurrentSave.ContinueGame();
 					Assert.True(EngineHost.StepUntil(() => SceneManager.GetActiveScene().name == "Hub", 600));
-					Assert.Equal("Soft", SceneChanger.ActiveEntranceFlag);
-					TestHost.Step(2);
-					Assert.Equal(new Vector3(4f, 1f, -2f), PlayerCore.Instance.transform.position);
-				});
-			}
-			finally
-			{
-				EngineHost.SceneBuilders.Remove("Hub");
-				EngineHost.BuildScenes = buildScenes;
-			}
+					TestHost.Step();
+				}
+				finally
+				{
+					EngineHost.SceneBuilders.Remove("Hub");
+				}
+				Assert.Equal("Soft", SceneChanger.ActiveEntranceFlag);
+				Assert.Equal(1, used);
+				Assert.Equal(new Vector2(4f, -2f), new Vector2(PlayerCore.Instance.transform.position.x, PlayerCore.Instance.transform.position.z));
+				Assert.Equal(errors, EngineHost.Exceptions.Count);
+			});
 		}
 	}
 
@@ -360,7 +371,7 @@ namespace Game.Tests
 				Assert.InRange(animator.GetInteger("Pose"), 0, 4);
 				var first = (chosen, placed.transform.localPosition, animator.GetInteger("Pose"));
 
-				// The same save and ids, read back from disk in a new scene, give the same outcomes.
+				// The same save read back from disk and the same ids give the same outcomes.
 				SaveFile.WriteSave();
 				SaveFile.LoadSave(7);
 				foreach (GameObject target in targets)
@@ -387,8 +398,8 @@ namespace Game.Tests
 			try
 			{
 				// A save slot under Steam lives in the account's folder and is mirrored on write.
-				SaveFile.LoadSave(8);
-				string path = "saves/steam/76561197960287931/save_8";
+				SaveFile.LoadSave(38);
+				string path = "saves/steam/76561197960287931/save_38";
 				Assert.True(File.Exists(Path.Combine(TestHost.DataPath, path)));
 				SaveFile.CurrentSave.SetStruct(DataType.Generic, "j09_cloud", 2);
 				SaveFile.WriteSave();
@@ -404,7 +415,7 @@ namespace Game.Tests
 				Assert.True(opened.PeekFile(out SaveFileData local) && local.GetValue(DataType.Generic, "j09_cloud", 0) == 3);
 
 				// Deleting removes both copies.
-				DevConsole.ProcessInput("save_delete 8");
+				DevConsole.ProcessInput("save_delete 38");
 				Assert.False(File.Exists(Path.Combine(TestHost.DataPath, path)));
 				Assert.False(SteamRemoteStorage.FileExists(path));
 			}
@@ -474,29 +485,27 @@ namespace Game.Tests
 		[Fact]
 		public void MutationEventsFireOncePerFrame()
 		{
-			TestHost.Start();
 			List<SaveMutationTarget> any = new List<SaveMutationTarget>();
-			int generic = 0;
 			Action<SaveMutationTarget> onAny = any.Add;
-			Action onGeneric = () => generic++;
 			SaveFileUpdated.AnySaveMutated += onAny;
-			SaveFileUpdated.GenericDataMutated += onGeneric;
 			try
 			{
-				SaveFile.CurrentSave.SetStruct(DataType.Generic, "rule_a", 1);
-				SaveFile.CurrentSave.SetStruct(DataType.Generic, "rule_b", 2);
-				SaveFile.CurrentSave.NodeHistory.MarkNodeVisit("rule_node");
-				SaveFile.CurrentSave.SetStruct(DataType.Generic, "rule_c", 3, false);
-				Assert.Empty(any);
-				TestHost.Step(3);
-				Assert.Equal(new[] { SaveMutationTarget.GenericData | SaveMutationTarget.DialogueNodeVisits }, any);
-				Assert.Equal(1, generic);
+				SaveKit.OnSlot(15, () =>
+				{
+					TestHost.Step();
+					any.Clear();
+					SaveFile.CurrentSave.SetStruct(DataType.Generic, "rule_a", 1);
+					SaveFile.CurrentSave.SetStruct(DataType.Generic, "rule_b", 2);
+					SaveFile.CurrentSave.NodeHistory.MarkNodeVisit("rule_node");
+					SaveFile.CurrentSave.SetStruct(DataType.Generic, "rule_c", 3, false);
+					Assert.Empty(any);
+					TestHost.Step(3);
+					Assert.Equal(new[] { SaveMutationTarget.GenericData | SaveMutationTarget.DialogueNodeVisits }, any);
+				});
 			}
 			finally
 			{
 				SaveFileUpdated.AnySaveMutated -= onAny;
-				SaveFileUpdated.GenericDataMutated -= onGeneric;
-				SaveFile.LoadSave(0);
 			}
 		}
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Febucci.UI;
@@ -16,7 +15,6 @@ using UnityEngine.Timeline;
 using UnityEngine.UI;
 using Xunit;
 using Yarn.Unity;
-using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -48,12 +46,14 @@ namespace Game.Tests
 			Set(spawner.AddComponent<ContentSpawner>(), "spawnOverlays", false);
 			spawner.SetActive(true);
 			TestHost.Step();
+			DialogueRunner runner = HUDDialogue.Instance.GetComponent<DialogueRunner>();
+			Assert.True(runner.NodeExists("Start"));
 			YarnProject project = ScriptableObject.CreateInstance<YarnProject>();
 			foreach (string[] node in nodes)
 			{
 				project.nodes.Add(new YarnNodeSource { title = node[0], lines = node.Skip(1).ToList() });
 			}
-			HUDDialogue.Instance.GetComponent<DialogueRunner>().SetProject(project);
+			runner.SetProject(project);
 			return HUDDialogue.Instance;
 		}
 

@@ -175,8 +175,12 @@ namespace Game.Tests
 				prefabs.SetActive(false);
 				UnityEngine.Object.DontDestroyOnLoad(prefabs);
 			}
-			GameObject prefab = new GameObject(name, components);
+			GameObject prefab = new GameObject(name);
 			prefab.transform.SetParent(prefabs.transform, false);
+			foreach (Type component in components)
+			{
+				prefab.AddComponent(component);
+			}
 			return prefab;
 		}
 
@@ -607,13 +611,114 @@ namespace Game.Tests
 			Assert.True(flying.transform.position.z > 4f);
 
 			// It waits 7.5 s at its goal before coming back by itself; the secondary button calls it back sooner.
-			TestHost.Step(60 * 7);
+			TestHost.Step(60 * 6);
 			Assert.Equal(LanternInteractable.State.Thrown, flying.CurrentState);
 			Issue07.Tap(ActionID.EquipmentUseSecondary);
 			Assert.Equal(LanternInteractable.State.Recalling, flying.CurrentState);
 			TestHost.Step(90);
 			Assert.True(flying == null);
 			Assert.Equal(ObraNex.ENA4.Rendering.LanternLocationType.Equipment, ObraNex.ENA4.Rendering.LanternProperties.Location);
+
+			// Board: looking at a hole, a held use plants the board; a held secondary recalls it.
+			GameObject hole = new GameObject("Hole") { layer = 9 };
+			hole.SetActive(false);
+			hole.transform.position = new Vector3(0f, 0f, 2.5f);
+			hole.AddComponent<BoxCollider>().isTrigger = true;
+			BoardTarget target = hole.AddComponent<BoardTarget>();
+			int placed = 0;
+			foreach ((string field, object value) in new (string, object)[]
+			{
+				("interactable", hole.AddComponent<Interactable>()), ("holeVisual", hole.AddComponent<BoardHoleVisual>()),
+				("collider", new GameObject("Platform").AddComponent<BoxCollider>()), ("interactableCollider", hole.GetComponent<BoxCollider>()),
+				("animator", hole.AddComponent<Animator>()), ("renderer", hole.AddComponent<SkinnedMeshRenderer>()), ("armature", new GameObject("Armature").transform),
+				("bloodParticleSystem", new GameObject("Blood").AddComponent<ParticleSystem>()), ("frozenParticleSystem", new GameObject("Frost").AddComponent<ParticleSystem>()),
+				("supportFirstPlantCinematic", false), ("unplacedConfig", new Interactable.InteractableConfig()), ("placedConfig", new Interactable.InteractableConfig())
+			})
+			{
+				Issue07.Set(target, field, value);
+			}
+			Issue07.Get<UnityEvent>(target, "onBoardPlaced").AddListener(() => placed++);
+			Issue07.Set(hole.GetComponent<BoardHoleVisual>(), "dirt", new Renderer[0]);
+			Issue07.Set(hole.GetComponent<BoardHoleVisual>(), "renderHole", false);
+			Issue07.Set(hole.GetComponent<BoardHoleVisual>(), "projectOntoSurface", false);
+			hole.SetActive(true);
+			Issue07.Tap(RInput.Equip2);
+			player.Viewer.ImmediatelySetRotation(30f, 0f);
+			Issue07.Input.SetButton(ActionID.EquipmentUse, true);
+			TestHost.Step(60);
+			Issue07.ResetInput();
+			Assert.Equal(1, placed);
+			Assert.True(BoardTarget.IsPlaced);
+			Issue07.Input.SetButton(ActionID.EquipmentUseSecondary, true);
+			TestHost.Step(100);
+			Assert.False(BoardTarget.IsPlaced);
+			Issue07.Done();
+		}
+	}
+
+	public class Issue07_ToolRules
+	{
+		[Fact]
+		public void MagnetHandsTaxesAndKnifeActOnTheirInput()
+		{
+			TestHost.Start();
+			SaveFile.CurrentSave.Inventory.lastEquipmentIndex = 0;
+			GameObject hands = Issue07.Prefab("Hands", typeof(Animator), typeof(HandsEquipment));
+			Issue07.Set(hands.GetComponent<HandsEquipment>(), "handsAnimator", hands.GetComponent<Animator>());
+			GameObject taxes = Issue07.Prefab("Taxes", typeof(TMPro.TextMeshProUGUI), typeof(TaxesEquipment));
+			GameObject knife = Issue07.Prefab("Knife", typeof(InputGuide), typeof(TMPro.TextMeshProUGUI), typeof(KnifeEquipment));
+			Issue07.Set(knife.GetComponent<KnifeEquipment>(), "infoText", knife.GetComponent<TMPro.TextMeshProUGUI>());
+			Issue07.Set(knife.GetComponent<KnifeEquipment>(), "sceneChanger", new SceneChanger("Outworld"));
+			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero, Issue07.Loadout(("magnet", Equipment.ValidateType.Innate, 0, Issue07.Prefab("Magnet", typeof(MagnetEquipment))),
+				("hands", Equipment.ValidateType.Innate, 1, hands), ("taxes", Equipment.ValidateType.Innate, 2, taxes), ("knife", Equipment.ValidateType.Innate, 3, knife))));
+
+			// Magnet: the secondary button pulls the player toward the target in view.
+			TestHost.Add<MagnetTarget>().transform.position = new Vector3(0f, 1.25f, 10f);
+			Issue07.Input.SetButton(ActionID.EquipmentUseSecondary, true);
+			TestHost.Step(60);
+			Issue07.ResetInput();
+			Assert.True(player.Mover.Velocity.z > 1f);
+			TestHost.Step(60);
+
+			// Hands: the secondary button holds focus mode while down.
+			Issue07.Tap(RInput.Equip2);
+			Issue07.Input.SetButton(ActionID.EquipmentUseSecondary, true);
+			TestHost.Step(2);
+			Assert.True(player.Viewer.FocusMode);
+			Issue07.ResetInput();
+			Assert.False(player.Viewer.FocusMode);
+
+			// Taxes: secondary draws coins from a deposit in front; use spends them.
+			Issue07.Tap(RInput.Equip3);
+			TaxesTarget deposit = Issue07.Box<TaxesTarget>(player.ViewPoint.position + player.ViewPoint.forward * 2f, Vector3.one, false);
+			deposit.gameObject.SetActive(true);
+			int coins = SaveFile.CurrentSave.Inventory.TaxesCurrency;
+			Issue07.Input.SetButton(ActionID.EquipmentUseSecondary, true);
+			TestHost.Step(6);
+			Issue07.ResetInput();
+			Assert.True(SaveFile.CurrentSave.Inventory.TaxesCurrency > coins);
+			Assert.True(deposit.CurrencyPercentage < 1f);
+			Issue07.Input.SetButton(ActionID.EquipmentUse, true);
+			TestHost.Step(30);
+			Issue07.ResetInput();
+			Assert.Equal(0, SaveFile.CurrentSave.Inventory.TaxesCurrency);
+
+			// Knife: a full charge is refused inside a knife lock (the blocked line plays), else it changes scene.
+			Issue07.Tap(RInput.Equip4);
+			PlayerRegionZone lockZone = Issue07.Box<PlayerRegionZone>(Vector3.zero, Vector3.one * 4f);
+			Issue07.Set(lockZone, "regionType", PlayerRegion.RegionType.KnifeLock);
+			lockZone.gameObject.SetActive(true);
+			Issue07.Input.SetButton(ActionID.EquipmentUse, true);
+			TestHost.Step(170);
+			Assert.True(player.BodyRegionObserver.IsKnifeLocked);
+			Assert.Equal("Knife_Blocked", ObraNex.ENA4.UI.HUD.Dialogue.HUDDialogue.Instance.LastNodeStarted);
+			ObraNex.ENA4.UI.HUD.Dialogue.HUDDialogue.KillCurrentDialogue();
+			Issue07.ResetInput();
+			lockZone.gameObject.SetActive(false);
+			Assert.False(player.BodyRegionObserver.IsKnifeLocked);
+			Issue07.Input.SetButton(ActionID.EquipmentUse, true);
+			TestHost.Step(170);
+			Assert.Equal("Outworld", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 			Issue07.Done();
 		}
 	}

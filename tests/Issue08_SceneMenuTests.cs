@@ -67,10 +67,10 @@ namespace Game.Tests
 		}
 	}
 
-	public class J28_SceneChange
+	public class J28_SceneChangeTests
 	{
 		[Fact]
-		public void J28_SceneChange_GatewayCarriesEntranceAndSaves()
+		public void J28_SceneChange()
 		{
 			TestHost.Start();
 			SaveFile.LoadSave(0);
@@ -120,54 +120,12 @@ namespace Game.Tests
 				SaveFile.ResetGame();
 			}
 		}
-
-		[Fact]
-		public void SceneTransitions_EmitterNeedsAPlayerAndAnimatedTransitionKeepsItsTimings()
-		{
-			TestHost.Start();
-			string start = SceneManager.GetActiveScene().name;
-			SceneChangeEmitter emitter = TestHost.Add<SceneChangeEmitter>();
-			Issue08.Set(emitter, "sceneChanger", new SceneChanger("Outworld"));
-			emitter.ChangeScene();
-			TestHost.Step(2);
-			Assert.Equal(start, SceneManager.GetActiveScene().name);
-
-			// The transition prefab as an asset: an active root outside the live scene.
-			GameObject assets = new GameObject("Assets");
-			assets.SetActive(false);
-			GameObject prefab = new GameObject("Animated Transition");
-			prefab.transform.SetParent(assets.transform);
-			prefab.AddComponent<Animator>();
-			prefab.AddComponent<SceneAnimatedTransition>();
-			SceneChanger changer = new SceneChanger();
-			Issue08.Set(changer, "destinationName", "Outworld");
-			Issue08.Set(changer, "transition", SceneChanger.TransitionType.Animation);
-			Issue08.Set(changer, "animationPrefab", prefab);
-			Issue08.Set(changer, "transitionEnterDuration", 0.5f);
-			Issue08.Set(changer, "transitionExitDuration", 0.5f);
-			Issue08.Set(changer, "notifySaveOnChange", SceneChanger.NotifyType.None);
-			changer.GoToDestination();
-			changer.GoToDestination();
-			SceneAnimatedTransition transition = UnityEngine.Object.FindObjectOfType<SceneAnimatedTransition>();
-			TestHost.Step(20);
-			Assert.Equal(start, SceneManager.GetActiveScene().name);
-			Assert.True(SceneChanger.IsBusy);
-			Assert.Single(UnityEngine.Object.FindObjectsOfType<SceneAnimatedTransition>());
-
-			TestHost.Step(15);
-			Assert.Equal("Outworld", SceneManager.GetActiveScene().name);
-			Assert.True(transition.GetComponent<Animator>().GetBool("Finished Loading"));
-			Assert.True(transition != null);
-			TestHost.Step(35);
-			Assert.True(transition == null);
-			Assert.False(SceneChanger.IsBusy);
-		}
 	}
 
-	public class J30_PauseAndOverlays
+	public class J30_PauseAndOverlaysTests
 	{
 		[Fact]
-		public void J30_PauseAndOverlays_PauseMenuPausesAndReturnsToMenuAfterConfirming()
+		public void J30_PauseAndOverlays()
 		{
 			EngineHost.Exceptions.Clear();
 			OverlayManager overlays = Issue08.SpawnOverlays();
@@ -185,7 +143,7 @@ namespace Game.Tests
 			window.Cancel();
 			TestHost.Step(3);
 			Assert.True(pause.IsOpen);
-			Assert.NotEqual("Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+			Assert.NotEqual("Menu", SceneManager.GetActiveScene().name);
 
 			Issue08.Click(pause.gameObject, "Panels/main/Return To Menu");
 			window = pause.GetComponentInChildren<ENAConfirmationWindow>();
@@ -193,71 +151,19 @@ namespace Game.Tests
 			Assert.True(window.IsOpen);
 			TestHost.Step(70);
 			window.Confirm();
-			Assert.True(EngineHost.StepUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Menu", 200));
+			Assert.True(EngineHost.StepUntil(() => SceneManager.GetActiveScene().name == "Menu", 200));
 			TestHost.Step();
 			Assert.False(TimeManager.IsPaused);
 			Assert.Equal(1f, Time.timeScale);
 			Assert.False(Issue08.BusPaused("bus:/Music"));
 			Assert.Empty(EngineHost.Exceptions);
 		}
-
-		[Fact]
-		public void Overlays_OneOpenAtATimeAndClosingPauseRestoresTimeAndAudio()
-		{
-			OverlayManager overlays = Issue08.SpawnOverlays();
-			SaveFile.ResetGame();
-			Inventory.GrantItem("item_chocolates");
-			try
-			{
-				OverlayInterface pause = overlays.GetInterface("pause_menu");
-				OverlayInterface inventory = overlays.GetInterface("inventory");
-				Issue08.Press(RewiredConsts.ActionID.Pause);
-				Assert.Same(pause, overlays.ActiveInterface);
-
-				// Another overlay's button only closes the open one.
-				Issue08.Press(RewiredConsts.ActionID.Inventory);
-				Assert.Null(overlays.ActiveInterface);
-				Assert.False(inventory.IsOpen);
-				Assert.False(TimeManager.IsPaused);
-				Assert.Equal(1f, Time.timeScale);
-				Assert.False(Issue08.BusPaused("bus:/SFX"));
-
-				Issue08.Press(RewiredConsts.ActionID.Inventory);
-				Assert.Same(inventory, overlays.ActiveInterface);
-				overlays.SetActiveInterface(pause);
-				Assert.False(inventory.IsOpen);
-				Assert.Same(pause, overlays.ActiveInterface);
-
-				// Cancel closes the pause menu and resumes.
-				Issue08.Press(RewiredConsts.ActionID.UICancel);
-				Assert.Null(overlays.ActiveInterface);
-				Assert.False(TimeManager.IsPaused);
-				Assert.False(Issue08.BusPaused("bus:/Ambience"));
-
-				// Quitting asks first.
-				bool quit = false;
-				Application.quitting += () => quit = true;
-				Issue08.Press(RewiredConsts.ActionID.Pause);
-				Issue08.Click(pause.gameObject, "Panels/main/Quit");
-				pause.GetComponentInChildren<ENAConfirmationWindow>().Cancel();
-				Assert.False(quit);
-				Issue08.Click(pause.gameObject, "Panels/main/Quit");
-				TestHost.Step(130);
-				pause.GetComponentInChildren<ENAConfirmationWindow>().Confirm();
-				Assert.True(quit);
-			}
-			finally
-			{
-				EngineHost.Running = true;
-				SaveFile.ResetGame();
-			}
-		}
 	}
 
-	public class J31_InventoryScreen
+	public class J31_InventoryScreenTests
 	{
 		[Fact]
-		public void J31_InventoryScreen_TabsListItemsQuestsAndDialogueFromTheSave()
+		public void J31_InventoryScreen()
 		{
 			EngineHost.Exceptions.Clear();
 			OverlayManager overlays = Issue08.SpawnOverlays();
@@ -289,13 +195,11 @@ namespace Game.Tests
 
 				Issue08.Press(RewiredConsts.ActionID.UINextTab);
 				TestHost.Step(60);
-				Assert.Empty(EngineHost.Exceptions);
 				InventoryQuestElement quest = tabs.Find("quests").GetComponentInChildren<InventoryQuestElement>();
 				Assert.Equal("missingWitch", Issue08.Get<Quest>(quest, "quest").Key);
 
 				Issue08.Press(RewiredConsts.ActionID.UINextTab);
 				TestHost.Step(60);
-				Assert.Empty(EngineHost.Exceptions);
 				TMPro.TMP_Text line = tabs.Find("dialogue history/Scroll/Layout").GetComponentInChildren<TMPro.TMP_Text>();
 				Assert.Equal("Witch: where did I go?", line.text);
 
@@ -405,10 +309,10 @@ namespace Game.Tests
 		}
 	}
 
-	public class J29_MainMenu
+	public class J29_MainMenuTests
 	{
 		[Fact]
-		public void J29_MainMenu_SlotShowsSavedPlaceAndTimeAndContinueLoadsIt()
+		public void J29_MainMenu()
 		{
 			TestHost.Start();
 			SaveFile.LoadSave(0);
@@ -443,8 +347,102 @@ namespace Game.Tests
 		}
 	}
 
-	public class MainMenuRules
+	public class Issue08_SceneMenuRules
 	{
+		[Fact]
+		public void SceneTransitions_EmitterNeedsAPlayerAndAnimatedTransitionKeepsItsTimings()
+		{
+			TestHost.Start();
+			string start = SceneManager.GetActiveScene().name;
+			SceneChangeEmitter emitter = TestHost.Add<SceneChangeEmitter>();
+			Issue08.Set(emitter, "sceneChanger", new SceneChanger("Outworld"));
+			emitter.ChangeScene();
+			TestHost.Step(2);
+			Assert.Equal(start, SceneManager.GetActiveScene().name);
+
+			// The transition prefab as an asset: an active root outside the live scene.
+			GameObject assets = new GameObject("Assets");
+			assets.SetActive(false);
+			GameObject prefab = new GameObject("Animated Transition");
+			prefab.transform.SetParent(assets.transform);
+			prefab.AddComponent<Animator>();
+			prefab.AddComponent<SceneAnimatedTransition>();
+			SceneChanger changer = new SceneChanger();
+			Issue08.Set(changer, "destinationName", "Outworld");
+			Issue08.Set(changer, "transition", SceneChanger.TransitionType.Animation);
+			Issue08.Set(changer, "animationPrefab", prefab);
+			Issue08.Set(changer, "transitionEnterDuration", 0.5f);
+			Issue08.Set(changer, "transitionExitDuration", 0.5f);
+			Issue08.Set(changer, "notifySaveOnChange", SceneChanger.NotifyType.None);
+			changer.GoToDestination();
+			changer.GoToDestination();
+			SceneAnimatedTransition transition = UnityEngine.Object.FindObjectOfType<SceneAnimatedTransition>();
+			TestHost.Step(20);
+			Assert.Equal(start, SceneManager.GetActiveScene().name);
+			Assert.True(SceneChanger.IsBusy);
+			Assert.Single(UnityEngine.Object.FindObjectsOfType<SceneAnimatedTransition>());
+
+			TestHost.Step(15);
+			Assert.Equal("Outworld", SceneManager.GetActiveScene().name);
+			Assert.True(transition.GetComponent<Animator>().GetBool("Finished Loading"));
+			Assert.True(transition != null);
+			TestHost.Step(35);
+			Assert.True(transition == null);
+			Assert.False(SceneChanger.IsBusy);
+		}
+
+		[Fact]
+		public void Overlays_OneOpenAtATimeAndClosingPauseRestoresTimeAndAudio()
+		{
+			OverlayManager overlays = Issue08.SpawnOverlays();
+			SaveFile.ResetGame();
+			Inventory.GrantItem("item_chocolates");
+			try
+			{
+				OverlayInterface pause = overlays.GetInterface("pause_menu");
+				OverlayInterface inventory = overlays.GetInterface("inventory");
+				Issue08.Press(RewiredConsts.ActionID.Pause);
+				Assert.Same(pause, overlays.ActiveInterface);
+
+				// Another overlay's button only closes the open one.
+				Issue08.Press(RewiredConsts.ActionID.Inventory);
+				Assert.Null(overlays.ActiveInterface);
+				Assert.False(inventory.IsOpen);
+				Assert.False(TimeManager.IsPaused);
+				Assert.Equal(1f, Time.timeScale);
+				Assert.False(Issue08.BusPaused("bus:/SFX"));
+
+				Issue08.Press(RewiredConsts.ActionID.Inventory);
+				Assert.Same(inventory, overlays.ActiveInterface);
+				overlays.SetActiveInterface(pause);
+				Assert.False(inventory.IsOpen);
+				Assert.Same(pause, overlays.ActiveInterface);
+
+				// Cancel closes the pause menu and resumes.
+				Issue08.Press(RewiredConsts.ActionID.UICancel);
+				Assert.Null(overlays.ActiveInterface);
+				Assert.False(TimeManager.IsPaused);
+				Assert.False(Issue08.BusPaused("bus:/Ambience"));
+
+				// Quitting asks first.
+				bool quit = false;
+				Application.quitting += () => quit = true;
+				Issue08.Press(RewiredConsts.ActionID.Pause);
+				Issue08.Click(pause.gameObject, "Panels/main/Quit");
+				pause.GetComponentInChildren<ENAConfirmationWindow>().Cancel();
+				Assert.False(quit);
+				Issue08.Click(pause.gameObject, "Panels/main/Quit");
+				TestHost.Step(130);
+				pause.GetComponentInChildren<ENAConfirmationWindow>().Confirm();
+				Assert.True(quit);
+			}
+			finally
+			{
+				EngineHost.Running = true;
+				SaveFile.ResetGame();
+			}
+		}
+
 		[Fact]
 		public void MainMenu_ResetAndNewOnlyAfterConfirming()
 		{

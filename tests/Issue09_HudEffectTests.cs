@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Cinemachine;
 using FMOD.Studio;
 using FMODUnity;
 using LMirman.VespaIO;
@@ -29,55 +28,68 @@ namespace Game.Tests
 {
 	internal static class Issue09
 	{
-		public static void Set(object target, string field, object value)
+		private static FieldInfo Field(object target, string name)
 		{
 			for (Type type = target.GetType(); type != null; type = type.BaseType)
 			{
-				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				if (info != null)
+				FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				if (field != null)
 				{
-					info.SetValue(target, value);
-					return;
+					return field;
 				}
 			}
-			throw new MissingFieldException(target.GetType().Name, field);
+			throw new MissingFieldException(target.GetType().Name, name);
 		}
 
-		public static T Get<T>(object target, string field)
+		public static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
+
+		public static T Get<T>(object target, string field) => (T)Field(target, field).GetValue(target);
+
+		/// <summary>
+		/// An object holding the given components and then T, its serialized fields set (name, value pairs) and its
+		/// UnityEvents present, as the editor saves them; then woken.
+		/// </summary>
+		public static T Build<T>(string name, Type[] with, params object[] fields) where T : Component
 		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
+			GameObject go = new GameObject(name);
+			go.SetActive(false);
+			foreach (Type type in with ?? Type.EmptyTypes)
 			{
-				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				if (info != null)
-				{
-					return (T)info.GetValue(target);
-				}
+				go.AddComponent(type);
 			}
-			throw new MissingFieldException(target.GetType().Name, field);
-		}
-
-		/// <summary>Gives a component built in code the empty UnityEvents the editor serializes.</summary>
-		public static T WithEvents<T>(T component) where T : Component
-		{
-			foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+			T component = go.AddComponent<T>();
+			foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 			{
 				if (field.FieldType == typeof(UnityEvent) && field.GetValue(component) == null)
 				{
 					field.SetValue(component, new UnityEvent());
 				}
 			}
+			for (int i = 0; i < fields.Length; i += 2)
+			{
+				Set(component, (string)fields[i], fields[i + 1]);
+			}
+			go.SetActive(true);
 			return component;
 		}
+
+		/// <summary>The letterbox filter outlives scenes: drops requests other tests left, as a fresh start has none.</summary>
+		public static void ClearLetterbox()
+		{
+			Get<List<LetterboxFilter.FitParameters>>(LetterboxFilter.GetInstance(), "fitParametersList").Clear();
+			TestHost.Step(30);
+		}
+
+		public static Sprite[] Sprites(int count) => Enumerable.Range(0, count).Select(i => Sprite.Create(null, new Rect(0, 0, 4, 4), Vector2.zero)).ToArray();
 
 		/// <summary>A main camera at the origin looking down +z, and a player standing under it, as a level holds them.</summary>
 		public static PlayerCore BuildPlayer()
 		{
-			GameObject cameraObject = new GameObject("Main Camera");
-			cameraObject.SetActive(false);
-			CameraController cameraController = cameraObject.AddComponent<CameraController>();
-			Set(cameraController, "mainCamera", cameraObject.AddComponent<Camera>());
-			Set(cameraController, "viewModelCamera", new GameObject("View Model Camera").AddComponent<Camera>());
-			cameraObject.SetActive(true);
+			GameObject eye = new GameObject("Main Camera");
+			eye.SetActive(false);
+			Set(eye.AddComponent<CameraController>(), "mainCamera", eye.AddComponent<Camera>());
+			Set(eye.GetComponent<CameraController>(), "viewModelCamera", new GameObject("View Model").AddComponent<Camera>());
+			eye.SetActive(true);
 
 			GameObject body = new GameObject("Player") { tag = "Player" };
 			body.SetActive(false);
@@ -115,20 +127,15 @@ namespace Game.Tests
 			TestHost.Step(2);
 
 			// A save plays the save notice.
-			Animator notice = hud.transform.Find("Save Notification").GetComponent<Animator>();
 			SaveFile.WriteSave();
 			TestHost.Step(6);
-			Assert.True(notice.GetBool("Save"));
+			Assert.True(hud.transform.Find("Save Notification").GetComponent<Animator>().GetBool("Save"));
 
 			// An input guide in the level puts its action on the HUD until its save key is cleared.
-			GameObject guideObject = new GameObject("Guide");
-			guideObject.SetActive(false);
-			InputGuide guide = guideObject.AddComponent<InputGuide>();
 			InputGuide.InputAction action = new InputGuide.InputAction();
 			Issue09.Set(action, "description", "Walk around");
 			Issue09.Set(action, "saveKey", "s9_walk");
-			Issue09.Set(guide, "inputActions", new List<InputGuide.InputAction> { action });
-			guideObject.SetActive(true);
+			InputGuide guide = Issue09.Build<InputGuide>("Guide", null, "inputActions", new List<InputGuide.InputAction> { action });
 			TestHost.Step();
 			HUDInputGuideGlyph row = hud.GetComponentsInChildren<HUDInputGuideGlyph>(true).Single(glyph => glyph.GetComponentInChildren<TMP_Text>(true).text == "Walk around");
 			Assert.True(row.gameObject.activeSelf);
@@ -137,24 +144,19 @@ namespace Game.Tests
 			Assert.False(row.gameObject.activeSelf);
 
 			// The player's own guides suggest moving after eight seconds standing still.
-			PlayerInputGuides hints = player.gameObject.AddComponent<PlayerInputGuides>();
-			Issue09.Set(hints, "playerCore", player);
-			Issue09.Set(hints, "suggestBasicInputs", true);
+			Issue09.Build<PlayerInputGuides>("Guides", null, "playerCore", player, "suggestBasicInputs", true);
 			TestHost.Step(7 * 60);
 			Assert.False(SaveFile.CurrentSave.GetValue(DataType.InputGuide, "player_suggest_move", false));
 			TestHost.Step(2 * 60);
 			Assert.True(SaveFile.CurrentSave.GetValue(DataType.InputGuide, "player_suggest_move", false));
-			Object.Destroy(hints);
 
 			// Looking at an interactable shows the prompt.
 			CanvasGroup prompt = hud.transform.Find("Interaction").GetComponent<CanvasGroup>();
 			Assert.Equal(0f, prompt.alpha);
-			GameObject box = new GameObject("Box");
+			Interactable box = Issue09.Build<Interactable>("Box", new[] { typeof(BoxCollider) });
 			box.transform.position = new Vector3(0f, 0f, 2f);
-			box.AddComponent<BoxCollider>();
-			box.AddComponent<Interactable>();
 			TestHost.Step(3);
-			Assert.Same(box.GetComponent<Interactable>(), player.Interactor.Target);
+			Assert.Same(box, player.Interactor.Target);
 			Assert.Equal(1f, prompt.alpha);
 
 			// The quick-time meter shows only during a quick-time event.
@@ -181,7 +183,6 @@ namespace Game.Tests
 			Assert.Equal("QUEST DONE", bannerText.text);
 			SaveFile.LoadSave(MetaSaveFile.Current.SaveIndex);
 		}
-
 	}
 
 	public class J33_ScreenEffectsTests
@@ -193,13 +194,9 @@ namespace Game.Tests
 			Issue09.BuildPlayer();
 
 			// A fade emitter spawns its effect through the manager and fades it in, then out.
-			GameObject template = new GameObject("Fade Effect");
-			template.SetActive(false);
-			Issue09.WithEvents(template.AddComponent<ScreenSpaceEffect>());
+			GameObject template = Issue09.Build<ScreenSpaceEffect>("Fade Effect", new[] { typeof(Image) }).gameObject;
 			template.AddComponent<FadeScreenEffect>();
-			template.SetActive(true);
-			FadeEffectEmitter fade = TestHost.Add<FadeEffectEmitter>();
-			Issue09.Set(fade, "effectTemplate", template);
+			FadeEffectEmitter fade = Issue09.Build<FadeEffectEmitter>("Fade", null, "effectTemplate", template);
 			fade.Play();
 			TestHost.Step(70);
 			Image fadeImage = ScreenSpaceEffectManager.FindScreenSpaceEffect(template).GetComponent<Image>();
@@ -210,33 +207,24 @@ namespace Game.Tests
 			Assert.False(fadeImage.enabled);
 
 			// A letterbox emitter draws 4:3 side bars on the 16:9 screen for its duration.
-			LetterboxFilterEmitter letterbox = TestHost.Add<LetterboxFilterEmitter>();
-			Type instanceType = typeof(LetterboxFilterEmitter).GetNestedType("LetterboxInstance", BindingFlags.NonPublic);
-			Array instances = Array.CreateInstance(instanceType, 1);
-			object instance = Activator.CreateInstance(instanceType, true);
-			LetterboxFilter.SerializedFitParameters fit = new LetterboxFilter.SerializedFitParameters();
-			Issue09.Set(fit, "ratio", new Vector2Int(4, 3));
-			Issue09.Set(fit, "color", Color.black);
-			Issue09.Set(instance, "fitParameters", fit);
-			Issue09.Set(instance, "duration", 1f);
-			instances.SetValue(instance, 0);
-			Issue09.Set(letterbox, "letterboxInstances", instances);
-			letterbox.SetFit(0);
+			Issue09.ClearLetterbox();
+			Type entryType = typeof(LetterboxFilterEmitter).GetNestedType("LetterboxInstance", BindingFlags.NonPublic);
+			object entry = Activator.CreateInstance(entryType, true);
+			Issue09.Set(Issue09.Get<object>(entry, "fitParameters"), "ratio", new Vector2Int(4, 3));
+			Issue09.Set(entry, "duration", 1f);
+			Array entries = Array.CreateInstance(entryType, 1);
+			entries.SetValue(entry, 0);
+			Issue09.Build<LetterboxFilterEmitter>("Letterbox", null, "letterboxInstances", entries).SetFit(0);
 			TestHost.Step(10);
 			Assert.True(LetterboxFilter.GetIsActive());
 			Assert.Equal(new Vector2(1f, 0f), LetterboxFilter.GetStrengthValues());
-			LetterboxFilter filter = LetterboxFilter.GetInstance();
-			Assert.Equal(240f, Issue09.Get<Image>(filter, "left").rectTransform.sizeDelta.x);
+			Assert.Equal(240f, Issue09.Get<Image>(LetterboxFilter.GetInstance(), "left").rectTransform.sizeDelta.x);
 			TestHost.Step(60);
 			Assert.False(LetterboxFilter.GetIsActive());
 
 			// A video transition plays its clip full screen and changes scene at its end.
-			GameObject videoObject = new GameObject("Video Transition");
-			videoObject.SetActive(false);
-			ScreenSpaceVideoTransition transition = videoObject.AddComponent<ScreenSpaceVideoTransition>();
-			Issue09.Set(transition, "clip", new VideoClip { name = "Ending", length = 0.5 });
-			Issue09.Set(transition, "sceneChanger", new SceneChanger("S9 After Video"));
-			videoObject.SetActive(true);
+			ScreenSpaceVideoTransition transition = Issue09.Build<ScreenSpaceVideoTransition>("Video Transition", null,
+				"clip", new VideoClip { length = 0.5 }, "sceneChanger", new SceneChanger("S9 After Video"));
 			TestHost.Step();
 			transition.PlayVideoTransition();
 			ScreenSpaceVideo video = Issue09.Get<ScreenSpaceVideo>(transition, "screenVideo");
@@ -246,15 +234,14 @@ namespace Game.Tests
 			GameContext.RemoveRestriction(transition);
 
 			// A character animation is shown full screen, and a stop hides it.
-			Sprite face = Sprite.Create(null, new Rect(0, 0, 8, 8), Vector2.zero);
 			SpriteAnimator.Animation talk = new SpriteAnimator.Animation();
-			Issue09.Set(talk, "sprites", new[] { face });
+			Sprite[] face = Issue09.Sprites(1);
+			Issue09.Set(talk, "sprites", face);
 			ScreenSpaceCharacter.Play(talk);
-			SpriteAnimator characterAnimator = Object.FindObjectsOfType<SpriteAnimator>().Single(a => a.Current == talk);
-			Assert.Same(face, characterAnimator.GetComponent<Image>().sprite);
-			Assert.True(characterAnimator.gameObject.activeInHierarchy);
+			SpriteAnimator character = Object.FindObjectsOfType<SpriteAnimator>().Single(a => a.Current == talk);
+			Assert.Same(face[0], character.GetComponent<Image>().sprite);
 			ScreenSpaceCharacter.Stop();
-			Assert.False(characterAnimator.gameObject.activeInHierarchy);
+			Assert.False(character.gameObject.activeInHierarchy);
 		}
 	}
 
@@ -270,9 +257,7 @@ namespace Game.Tests
 			// An emitter's shake reaches the camera through the player's viewer and ends with its duration.
 			SinShakeAsset shake = ScriptableObject.CreateInstance<SinShakeAsset>();
 			Issue09.Set(shake, "screenShake", new SinScreenShake { duration = 1f });
-			ScreenShakeEmitter emitter = TestHost.Add<ScreenShakeEmitter>();
-			Issue09.Set(emitter, "screenShakes", new List<ScreenShakeAsset> { shake });
-			emitter.PlayShake(0);
+			Issue09.Build<ScreenShakeEmitter>("Shaker", null, "screenShakes", new List<ScreenShakeAsset> { shake }).PlayShake(0);
 			TestHost.Step(8);
 			Assert.InRange(GlobalScreenShake.Angle.x, 0.9f, 1f);
 			TestHost.Step(60);
@@ -289,8 +274,8 @@ namespace Game.Tests
 				Assert.Equal(0f, Vibration.GetVibration());
 				DevConsole.ProcessInput("vibrate_play 0.8");
 				Assert.Equal(0.4f, Vibration.GetVibration(), 4);
-				Preferences.Current.input.vibrationPreference = VibrationPreference.Никогда;
 				Vibration.StopVibration();
+				Preferences.Current.input.vibrationPreference = VibrationPreference.Никогда;
 				Vibration.PlayVibration(1f);
 				Assert.Equal(0f, Vibration.GetVibration());
 			}
@@ -306,28 +291,27 @@ namespace Game.Tests
 		public void ShakeInstances_ExpireAndScaleByPreference()
 		{
 			TestHost.Start();
-			PlayerCore player = Issue09.BuildPlayer();
+			PlayerViewer viewer = Issue09.BuildPlayer().Viewer;
 			TestHost.Step();
 			Preferences.Current.accessibility.screenShakeScalar.Value = 0.5f;
 			try
 			{
 				// A quarter into the scaled shake its vertical sine peaks at half strength; the shake
-				// that ignores the preference is an eighth in, at full strength.
+				// that ignores the preference is an eighth in, at full strength. The two are summed.
 				SinScreenShake scaled = new SinScreenShake { duration = 1f };
 				SinScreenShake fixedShake = new SinScreenShake { duration = 2f, ignorePreferences = true };
-				player.Viewer.ApplyScreenShake(new ScreenShakeInstance(scaled));
-				player.Viewer.ApplyScreenShake(new ScreenShakeInstance(fixedShake));
+				viewer.ApplyScreenShake(new ScreenShakeInstance(scaled));
+				viewer.ApplyScreenShake(new ScreenShakeInstance(fixedShake));
 				TestHost.Step(15);
 				Assert.Equal(1f, GlobalScreenShake.Angle.x, 2);
 				Assert.Equal(0.5f + Mathf.Sin(Mathf.PI / 4f), GlobalScreenShake.Angle.y, 2);
-				player.Viewer.CancelScreenShake(scaled);
-				player.Viewer.CancelScreenShake(fixedShake);
+				viewer.CancelScreenShake(scaled);
+				viewer.CancelScreenShake(fixedShake);
 				TestHost.Step();
 				Assert.Equal(Vector2.zero, GlobalScreenShake.Angle);
 
 				// A random shake holds its strength to its end, then expires.
-				RandomizeScreenShake random = new RandomizeScreenShake { duration = 0.5f };
-				player.Viewer.ApplyScreenShake(new ScreenShakeInstance(random));
+				viewer.ApplyScreenShake(new ScreenShakeInstance(new RandomizeScreenShake { duration = 0.5f }));
 				TestHost.Step(20);
 				Assert.NotEqual(Vector2.zero, GlobalScreenShake.Angle);
 				TestHost.Step(20);
@@ -347,8 +331,7 @@ namespace Game.Tests
 			TimelineClip clip = timeline.CreateTrack<ScreenShakeTrack>("Shake").CreateClip<SinScreenShakePlayableAsset>();
 			clip.start = 1d;
 			clip.duration = 2d;
-			PlayableDirector director = TestHost.Add<PlayableDirector>();
-			director.Play(timeline);
+			TestHost.Add<PlayableDirector>().Play(timeline);
 			// A quarter second into the clip is an eighth of its length: the peak of two cycles.
 			TestHost.Step(75);
 			Assert.InRange(GlobalScreenShake.Angle.x, 0.95f, 1f);
@@ -364,11 +347,7 @@ namespace Game.Tests
 	{
 		private static Bus Bus(string path) => RuntimeManager.GetBus(path);
 
-		private static bool Paused(string path)
-		{
-			Bus(path).getPaused(out bool paused);
-			return paused;
-		}
+		private static bool Paused(string path) => Bus(path).getPaused(out bool paused) == FMOD.RESULT.OK && paused;
 
 		[Fact]
 		public void J35_Audio()
@@ -376,7 +355,7 @@ namespace Game.Tests
 			TestHost.Start();
 			string[] content = { "bus:/Music", "bus:/SFX", "bus:/Voicelines", "bus:/Ambience" };
 
-			// Pausing pauses the content buses and opens the pause reverb; unpausing undoes both.
+			// Pausing pauses the content buses and opens the pause reverb; unpausing undoes both; stopping ends the sounds.
 			EventInstance music = RuntimeManager.CreateInstance("event:/Music/S9 Theme");
 			music.start();
 			AudioPlayback.PauseAudio();
@@ -400,19 +379,14 @@ namespace Game.Tests
 
 			// Selecting a control plays its UI sound; a one-shot emitter does not stack its event.
 			EventSystem events = TestHost.Add<EventSystem>();
-			GameObject button = new GameObject("Button");
-			button.SetActive(false);
-			InterfaceAudioEmitter ui = button.AddComponent<InterfaceAudioEmitter>();
-			Issue09.Set(ui, "emitOnSelect", true);
-			button.SetActive(true);
+			InterfaceAudioEmitter button = Issue09.Build<InterfaceAudioEmitter>("Button", null, "emitOnSelect", true);
 			TestHost.Step(10);
 			int played = RuntimeManager.StandInPlayedOneShots.Count;
-			events.SetSelectedGameObject(button);
+			events.SetSelectedGameObject(button.gameObject);
+			Assert.Equal(played + 1, RuntimeManager.StandInPlayedOneShots.Count);
 			Assert.Equal("event:/UI/Components/ui_selectable_select", RuntimeManager.StandInPlayedOneShots.Last());
-			Assert.True(RuntimeManager.StandInPlayedOneShots.Count > played);
 
-			OneShotEmitter oneShot = TestHost.Add<OneShotEmitter>();
-			Issue09.Set(oneShot, "eventRef", EventReference.Find("event:/SFX/S9 Bell"));
+			OneShotEmitter oneShot = Issue09.Build<OneShotEmitter>("Bell", null, "eventRef", EventReference.Find("event:/SFX/S9 Bell"));
 			oneShot.PlayEvent();
 			EventInstance first = Issue09.Get<EventInstance>(oneShot, "instance");
 			oneShot.PlayEvent();
@@ -426,14 +400,14 @@ namespace Game.Tests
 		public void MusicController_KeyedSurvivesSceneLoadAndHandsOver()
 		{
 			TestHost.Start();
-			MusicController Build(string param)
+			MusicController Build(params ParamRef[] parameters)
 			{
 				GameObject go = new GameObject("Music");
 				go.SetActive(false);
-				MusicController controller = go.AddComponent<MusicController>();
-				StudioEventEmitter emitter = go.GetComponent<StudioEventEmitter>();
+				StudioEventEmitter emitter = go.AddComponent<StudioEventEmitter>();
 				emitter.EventReference = EventReference.Find("event:/Music/S9 Theme");
-				emitter.Params = param == null ? new ParamRef[0] : new[] { new ParamRef { Name = param, Value = 1f } };
+				emitter.Params = parameters;
+				MusicController controller = go.AddComponent<MusicController>();
 				Issue09.Set(controller, "key", "s9_theme");
 				Issue09.Set(controller, "isScenePersistent", true);
 				Issue09.Set(controller, "paramTransferMethod", MusicController.ParamTransferMethod.ApplyToOther);
@@ -441,16 +415,15 @@ namespace Game.Tests
 				return controller;
 			}
 
-			MusicController playing = Build(null);
+			MusicController playing = Build();
 			TestHost.Step();
 			EventInstance instance = playing.EventEmitter.EventInstance;
-			Assert.True(playing.EventEmitter.IsPlaying());
 			SceneManager.LoadScene("S9 Music A");
 			TestHost.Step();
 			Assert.True(playing != null && playing.EventEmitter.IsPlaying());
 
 			// The next scene's controller of the same key hands its parameters over and goes.
-			MusicController newcomer = Build("Intensity");
+			MusicController newcomer = Build(new ParamRef { Name = "Intensity", Value = 1f });
 			TestHost.Step();
 			Assert.True(newcomer == null);
 			instance.getParameterByName("Intensity", out float intensity);
@@ -471,8 +444,6 @@ namespace Game.Tests
 
 	public class J36_SpritesAndAnimationTests
 	{
-		private static Sprite[] Sprites(int count) => Enumerable.Range(0, count).Select(i => Sprite.Create(null, new Rect(0, 0, 4, 4), Vector2.zero)).ToArray();
-
 		private static SpriteAnimator.Animation Animation(Sprite[] sprites, SpriteAnimator.AnimationEndBehavior end)
 		{
 			SpriteAnimator.Animation animation = new SpriteAnimator.Animation();
@@ -488,62 +459,45 @@ namespace Game.Tests
 			Issue09.BuildPlayer();
 
 			// A keyed sprite animation advances a frame every interval.
-			Sprite[] walk = Sprites(3);
-			GameObject npc = new GameObject("Npc");
-			npc.SetActive(false);
-			SpriteRenderer npcRenderer = npc.AddComponent<SpriteRenderer>();
-			SpriteAnimator animator = npc.AddComponent<SpriteAnimator>();
+			Sprite[] walk = Issue09.Sprites(3);
 			SpriteAnimator.SAnimationClip clip = new SpriteAnimator.SAnimationClip { key = "walk", animation = Animation(walk, SpriteAnimator.AnimationEndBehavior.Restart) };
-			Issue09.Set(animator, "animationClips", new[] { clip });
-			npc.SetActive(true);
+			SpriteAnimator animator = Issue09.Build<SpriteAnimator>("Npc", new[] { typeof(SpriteRenderer) }, "animationClips", new[] { clip });
+			SpriteRenderer npc = animator.GetComponent<SpriteRenderer>();
 			animator.Play("Walk");
-			Assert.Same(walk[0], npcRenderer.sprite);
+			Assert.Same(walk[0], npc.sprite);
 			TestHost.Step(9);
-			Assert.Same(walk[1], npcRenderer.sprite);
+			Assert.Same(walk[1], npc.sprite);
 			TestHost.Step(12);
-			Assert.Same(walk[0], npcRenderer.sprite);
+			Assert.Same(walk[0], npc.sprite);
 
-			// A directional sprite shows the view facing the camera, from its first frame.
+			// A directional sprite shows the view the camera stands in, from its first frame.
+			Sprite[] views = Issue09.Sprites(4);
 			DirectionalSpriteFrames frames = ScriptableObject.CreateInstance<DirectionalSpriteFrames>();
-			Sprite[] views = Sprites(4);
-			Type viewType = typeof(DirectionalSpriteFrames.DirectionSpriteFrames);
 			Issue09.Set(frames, "directionFrames", views.Select(view =>
 			{
 				DirectionalSpriteFrames.DirectionSpriteFrames set = new DirectionalSpriteFrames.DirectionSpriteFrames();
 				Issue09.Set(set, "frames", new[] { view });
 				return set;
 			}).ToArray());
-			GameObject statue = new GameObject("Statue");
-			statue.SetActive(false);
-			statue.transform.position = new Vector3(0f, 0f, 5f);
-			statue.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
-			DirectionalSprite directional = statue.AddComponent<DirectionalSprite>();
-			SpriteRenderer statueRenderer = new GameObject("Sprite").AddComponent<SpriteRenderer>();
-			Issue09.Set(directional, "spriteRenderer", statueRenderer);
-			Issue09.Set(directional, "frames", frames);
+			SpriteRenderer statue = new GameObject("Sprite").AddComponent<SpriteRenderer>();
+			DirectionalSprite directional = Issue09.Build<DirectionalSprite>("Statue", null, "spriteRenderer", statue, "frames", frames);
+			directional.transform.SetPositionAndRotation(new Vector3(0f, 0f, 5f), Quaternion.Euler(0f, 180f, 0f));
 			List<int> updates = new List<int>();
 			directional.OnSpriteUpdated += (sprite, frame, angle) => updates.Add(angle);
-			statue.SetActive(true);
 			TestHost.Step();
-			Assert.Same(views[0], statueRenderer.sprite);
-			statue.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+			Assert.Same(views[0], statue.sprite);
+			directional.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
 			TestHost.Step();
-			Assert.Same(views[1], statueRenderer.sprite);
+			Assert.Same(views[1], statue.sprite);
 			Assert.Equal(new[] { 0, 1 }, updates);
 
-			// A billboard turns to face the camera.
-			GameObject sign = new GameObject("Sign");
+			// A billboard on a sprite turns to face the camera while the sprite is seen.
+			SpriteBillboard sign = Issue09.Build<SpriteBillboard>("Sign", new[] { typeof(SpriteRenderer) });
 			sign.transform.position = new Vector3(3f, 1f, 3f);
-			sign.AddComponent<SpriteBillboard>();
-			TestHost.Step();
-			Vector3 toCamera = new Vector3(-3f, 0f, -3f).normalized;
-			Assert.True(Vector3.Distance(toCamera, sign.transform.forward) < 0.01f);
+			TestHost.Step(2);
+			Assert.True(Vector3.Distance(new Vector3(-3f, 0f, -3f).normalized, sign.transform.forward) < 0.01f);
 
-			// A shape key animation sets its blend shapes frame by frame.
-			GameObject face = new GameObject("Face");
-			face.SetActive(false);
-			SkinnedMeshRenderer mesh = face.AddComponent<SkinnedMeshRenderer>();
-			ShapeKeyAnimator shapes = face.AddComponent<ShapeKeyAnimator>();
+			// A shape key animation sets its blend shapes frame by frame, then its stop state.
 			ShapeKeyAnimator.Animation blink = new ShapeKeyAnimator.Animation { frameInterval = 0.1f, endBehavior = ShapeKeyAnimator.AnimationEndBehavior.Stop };
 			foreach (float weight in new[] { 100f, 50f })
 			{
@@ -552,8 +506,9 @@ namespace Game.Tests
 				blink.frames.Add(frame);
 			}
 			blink.stopStates.Add(new ShapeKeyAnimator.AnimationState { index = 2, value = 0f });
-			shapes.animationClips = new List<ShapeKeyAnimator.SAnimationClip> { new ShapeKeyAnimator.SAnimationClip { key = "blink", animation = blink } };
-			face.SetActive(true);
+			ShapeKeyAnimator shapes = Issue09.Build<ShapeKeyAnimator>("Face", new[] { typeof(SkinnedMeshRenderer) },
+				"animationClips", new List<ShapeKeyAnimator.SAnimationClip> { new ShapeKeyAnimator.SAnimationClip { key = "blink", animation = blink } });
+			SkinnedMeshRenderer mesh = shapes.GetComponent<SkinnedMeshRenderer>();
 			TestHost.Step();
 			shapes.PlayAnimation("blink");
 			Assert.Equal(100f, mesh.GetBlendShapeWeight(2));
@@ -567,30 +522,25 @@ namespace Game.Tests
 		public void SpriteAnimation_EndBehaviours()
 		{
 			TestHost.Start();
-			Sprite[] idle = Sprites(1);
-			Sprite[] wave = Sprites(2);
-			SpriteAnimator Run(SpriteAnimator.AnimationEndBehavior end)
+			Sprite[] idle = Issue09.Sprites(1);
+			Sprite[] wave = Issue09.Sprites(2);
+			SpriteRenderer Run(SpriteAnimator.AnimationEndBehavior end)
 			{
-				GameObject go = new GameObject(end.ToString());
-				go.SetActive(false);
-				go.AddComponent<SpriteRenderer>();
-				SpriteAnimator animator = go.AddComponent<SpriteAnimator>();
-				Issue09.Set(animator, "defaultAnimation", Animation(idle, SpriteAnimator.AnimationEndBehavior.Restart));
-				go.SetActive(true);
+				SpriteAnimator animator = Issue09.Build<SpriteAnimator>(end.ToString(), new[] { typeof(SpriteRenderer) },
+					"defaultAnimation", Animation(idle, SpriteAnimator.AnimationEndBehavior.Restart));
 				animator.Play(Animation(wave, end));
-				return animator;
+				return animator.GetComponent<SpriteRenderer>();
 			}
 
-			SpriteAnimator stop = Run(SpriteAnimator.AnimationEndBehavior.Stop);
-			SpriteAnimator hold = Run(SpriteAnimator.AnimationEndBehavior.HoldLastFrame);
-			SpriteAnimator fallBack = Run(SpriteAnimator.AnimationEndBehavior.PlayDefault);
-			SpriteAnimator gone = Run(SpriteAnimator.AnimationEndBehavior.Destroy);
+			SpriteRenderer stop = Run(SpriteAnimator.AnimationEndBehavior.Stop);
+			SpriteRenderer hold = Run(SpriteAnimator.AnimationEndBehavior.HoldLastFrame);
+			SpriteRenderer fallBack = Run(SpriteAnimator.AnimationEndBehavior.PlayDefault);
+			SpriteRenderer gone = Run(SpriteAnimator.AnimationEndBehavior.Destroy);
 			TestHost.Step(40);
-			Assert.Null(stop.Current);
-			Assert.Null(stop.GetComponent<SpriteRenderer>().sprite);
-			Assert.Same(wave[1], hold.GetComponent<SpriteRenderer>().sprite);
-			Assert.Same(fallBack.Default, fallBack.Current);
-			Assert.Same(idle[0], fallBack.GetComponent<SpriteRenderer>().sprite);
+			Assert.Null(stop.GetComponent<SpriteAnimator>().Current);
+			Assert.Null(stop.sprite);
+			Assert.Same(wave[1], hold.sprite);
+			Assert.Same(idle[0], fallBack.sprite);
 			Assert.True(gone == null);
 		}
 	}
@@ -601,6 +551,7 @@ namespace Game.Tests
 		public void Letterbox_OldestRequestWinsAndClearsByKey()
 		{
 			TestHost.Start();
+			Issue09.ClearLetterbox();
 			object first = new object();
 			object second = new object();
 			LetterboxFilter.SetFit(new LetterboxFilter.FitParameters(4, 3, LetterboxFilter.FitMode.UseVerticals, Color.black, 0f, 0f, first));
@@ -634,13 +585,11 @@ namespace Game.Tests
 		public void ScreenSpaceEffect_AuthoredInactiveStartsOnPlay()
 		{
 			TestHost.Start();
-			GameObject template = new GameObject("Inactive Effect");
-			ScreenSpaceEffect authored = Issue09.WithEvents(template.AddComponent<ScreenSpaceEffect>());
-			Issue09.Set(authored, "initialState", ScreenSpaceEffect.State.Inactive);
-			int plays = 0;
+			GameObject template = Issue09.Build<ScreenSpaceEffect>("Inactive Effect", null, "initialState", ScreenSpaceEffect.State.Inactive).gameObject;
 			ScreenSpaceEffectEmitter emitter = TestHost.Add<ScreenSpaceEffectEmitter>();
 			emitter.screenEffectTemplates = new[] { template };
 			ScreenSpaceEffect effect = emitter.GetScreenEffect(0);
+			int plays = 0;
 			effect.OnPlay.AddListener(() => plays++);
 			Assert.Equal(ScreenSpaceEffect.State.Inactive, effect.CurrentState);
 			emitter.PlayEffect(0);

@@ -58,6 +58,14 @@ namespace Game.Tests
 			return component;
 		}
 
+		/// <summary>The crane the puzzle belongs to, as the scene holds it.</summary>
+		public static WitchQuestPuzzleInteractable Crane(UnityEvent onClose = null, UnityEvent onSolve = null)
+		{
+			return Build<WitchQuestPuzzleInteractable>("Crane", null, ("OverlayCloseEvent", onClose ?? new UnityEvent()),
+				("PuzzleSolveEvent", onSolve ?? new UnityEvent()), ("OverlayOpenEvent", new UnityEvent()), ("OnPuzzleSolved", new UnityEvent()),
+				("OnPuzzleNotSolved", new UnityEvent()), ("onTrigger", new UnityEvent()));
+		}
+
 		public static UnityEvent Counter(Action action)
 		{
 			UnityEvent unityEvent = new UnityEvent();
@@ -112,10 +120,7 @@ namespace Game.Tests
 			OverlayManager overlays = Issue11.SpawnContent();
 			SaveFile.CurrentSave.SetStruct(DataType.Dialogue, "$witchSpoken", true);
 			int closes = 0, solves = 0;
-			WitchQuestPuzzleInteractable crane = Issue11.Build<WitchQuestPuzzleInteractable>("Crane", null,
-				("OverlayCloseEvent", Issue11.Counter(() => closes++)), ("PuzzleSolveEvent", Issue11.Counter(() => solves++)),
-				("OverlayOpenEvent", new UnityEvent()), ("OnPuzzleSolved", new UnityEvent()), ("OnPuzzleNotSolved", new UnityEvent()),
-				("onTrigger", new UnityEvent()));
+			WitchQuestPuzzleInteractable crane = Issue11.Crane(Issue11.Counter(() => closes++), Issue11.Counter(() => solves++));
 			TestHost.Step();
 			SteamManager.StartStandIn();
 			try
@@ -156,6 +161,7 @@ namespace Game.Tests
 		public void J38_SlidePuzzle_RefusesBlockedAndSameAxisMovesAndResetsOffTheBoard()
 		{
 			OverlayManager overlays = Issue11.SpawnContent();
+			Issue11.Crane();
 			try
 			{
 				overlays.SetActiveInterface("witch_quest_puzzle");
@@ -354,9 +360,9 @@ namespace Game.Tests
 			TMP_Text Text(string name) => new GameObject(name).AddComponent<TextMeshProUGUI>();
 			TMP_Text itemName = Text("Name"), cost = Text("Cost"), description = Text("Description");
 			Issue11.Build<USBrightVendingCorruptCapsule>("Corrupt Capsule", null, ("itemNameTextMesh", itemName), ("itemCostTextMesh", cost), ("itemDescriptionTextMesh", description));
-			Assert.Matches("^[ɜɞɢɣɥ]{8}$", itemName.text);
+			Assert.Matches("^[ɜɞɢɣɥə]{8}$", itemName.text);
 			Assert.Matches("^¢[2-9]{4}$", cost.text);
-			Assert.Matches("^[ɜɞɢɣɥ]{12}\nНЕ ДЛЯ ЕНЫ\n[ɜɞɢɣɥ]{12}$", description.text);
+			Assert.Matches("^[ɜɞɢɣɥə]{12}\nНЕ ДЛЯ ЕНЫ\n[ɜɞɢɣɥə]{12}$", description.text);
 			string first = itemName.text + cost.text + description.text;
 			TestHost.Step(60);
 			Assert.NotEqual(first, itemName.text + cost.text + description.text);

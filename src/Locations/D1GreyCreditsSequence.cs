@@ -140,7 +140,7 @@ namespace ObraNex.ENA4.Locations
 			LetterboxFilter.ClearFit(this);
 			videoPlayer.CanvasComponent.enabled = false;
 
-			blackOut.color.SetA(fadeToBlackCurve.Evaluate(0));
+			blackOut.color = blackOut.color.SetA(fadeToBlackCurve.Evaluate(0));
 			blackOut.gameObject.SetActive(false);
 
 			videoPlayer.Player.Stop();

@@ -54,9 +54,7 @@ namespace ObraNex.ENA4.Locations
 			// runs.
 			yield return null;
 
-			// If the director stops or pauses before reaching its duration, the restriction is
-			// never removed.
-			yield return new WaitUntil(() => playableDirector.state == PlayState.Playing && playableDirector.time >= playableDirector.duration);
+			yield return new WaitUntil(() => playableDirector.state != PlayState.Playing || playableDirector.time >= playableDirector.duration);
 			
 			GameContext.RemoveRestriction(this);
 		}

@@ -44,11 +44,9 @@ namespace ObraNex.ENA4.Locations
 			{
 				var shuffled = targets.ToList();
 
-				// The swap index ranges over the whole list rather than i to Count, so the orders
-				// are not equally likely.
 				for (int i = 0; i < shuffled.Count; i++)
 				{
-					var randomIndex = random.Next(0, shuffled.Count); 
+					var randomIndex = random.Next(i, shuffled.Count); 
 					(shuffled[i], shuffled[randomIndex]) = (shuffled[randomIndex], shuffled[i]);
 				}
 				

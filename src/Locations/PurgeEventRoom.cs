@@ -133,6 +133,13 @@ namespace ObraNex.ENA4.Locations
 
         public void ClearHints()
         {
+            // Every gate goes back to the calm eye speed with a still curtain, so none stands out.
+            foreach (Gate gate in gates.Lookup.Values)
+            {
+                gate.EyeAnimator.SetFloat(Speed, wrongGateEyeSpeed);
+                gate.CurtainAnimator.SetBool("Bounce", false);
+                gate.CurtainAnimator.SetLayerWeight(1, 0f);
+            }
         }
 
         private void SetGateOpen(PurgeDirection direction, bool isOpen)

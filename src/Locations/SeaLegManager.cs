@@ -11,10 +11,7 @@ namespace ObraNex.ENA4.Locations
 		/// </summary>
 		private static readonly int NoAnim = Animator.StringToHash("Nothing");
 		private static readonly int AnimBreach1 = Animator.StringToHash("Breach1");
-		/// <summary>
-		/// This hash uses the same state name as AnimBreach1.
-		/// </summary>
-		private static readonly int AnimBreach2 = Animator.StringToHash("Breach1");
+		private static readonly int AnimBreach2 = Animator.StringToHash("Breach2");
 		private static readonly int AnimFloat = Animator.StringToHash("Float");
 
 		private float timeTillFrolick;

@@ -36,14 +36,12 @@ namespace ObraNex.ENA4.Locations
 		/// </summary>
 		public void ActivateSome(int numberToActivate)
 		{
-			numberToActivate = Mathf.Clamp(numberToActivate, 0, tetrahedras.Count);
+			numberToActivate = Mathf.Clamp(numberToActivate, 0, targets.Count);
 			
 			ActivateScreenShake();
 
 			List<ViewmodelTetrahedralTarget> nTargets = new List<ViewmodelTetrahedralTarget>();
 			
-			// Clamped only to the tetrahedron count, so asking for more targets than remain would
-			// index an empty list.
 			for(;numberToActivate > 0; numberToActivate--)
 			{
 				ViewmodelTetrahedralTarget target = targets[Random.Range(0, targets.Count)];

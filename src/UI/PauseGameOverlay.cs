@@ -44,6 +44,7 @@ namespace ObraNex.ENA4.UI
 		{
 			base.Close();
 
+			TimeManager.Unpause();
 			AudioPlayback.UnpauseAudio();
 			AudioEvent.PlayOneShotIfDefined(overlayCloseEventRef);
 		}

@@ -353,6 +353,7 @@ namespace UnityEngine
 				}
 			}
 
+			Renderer.HostUpdateVisibility();
 			TickCoroutines(Phase.EndOfFrame);
 			ProcessDestroys();
 			SceneManager.ProcessPendingLoads();

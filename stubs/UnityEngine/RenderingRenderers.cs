@@ -13,6 +13,32 @@ namespace UnityEngine
 		public bool enabled = true;
 		public uint renderingLayerMask = 1;
 
+		// Every enabled renderer on an active object counts as seen by the camera.
+		private static readonly List<Renderer> s_All = new List<Renderer>();
+		[NonSerialized] private bool visible;
+
+		public bool isVisible => visible;
+
+		public Renderer()
+		{
+			s_All.Add(this);
+		}
+
+		// Sends OnBecameVisible/OnBecameInvisible to the object's scripts when that changes; run by the host after LateUpdate.
+		internal static void HostUpdateVisibility()
+		{
+			s_All.RemoveAll(renderer => renderer.m_Destroyed);
+			foreach (Renderer renderer in s_All.ToArray())
+			{
+				bool now = renderer.enabled && renderer.gameObject != null && renderer.gameObject.activeInHierarchy;
+				if (now != renderer.visible)
+				{
+					renderer.visible = now;
+					EngineHost.SendMessageTo(renderer.gameObject, now ? "OnBecameVisible" : "OnBecameInvisible", null);
+				}
+			}
+		}
+
 		public Material sharedMaterial
 		{
 			get => m_Materials.Length > 0 ? m_Materials[0] : null;
