@@ -169,7 +169,7 @@ namespace ObraNex.ENA4
         /// </summary>
         private void SetTarget(Interactable interactable)
         {
-            if (Target != null && Target != interactable)
+            if (interactable == null && Target != null)
             {
                 Target.ResetTarget();
             }

@@ -271,6 +271,7 @@ namespace Game.Tests
 				Assert.Equal("Soft", SceneChanger.ActiveEntranceFlag);
 				Assert.Equal(1, used);
 				Assert.Equal(new Vector2(4f, -2f), new Vector2(PlayerCore.Instance.transform.position.x, PlayerCore.Instance.transform.position.z));
+				Assert.True(EngineHost.StepUntil(() => !SceneChanger.ValidateTransitionActive(), 600));
 				Assert.Equal(errors, EngineHost.Exceptions.Count);
 			});
 		}
@@ -515,13 +516,16 @@ namespace Game.Tests
 			SaveKit.OnSlot(13, () =>
 			{
 				string[] ids = Enumerable.Range(0, 24).Select(i => "rule_event_" + i).ToArray();
-				bool[] Run() => ids.Select(id =>
+				bool[] Run()
 				{
-					SaveRandomizerEventRunner runner = TestHost.Add<SaveRandomizerEventRunner>();
-					runner.randomizedEvent = new SaveRandomizerEvent { hashType = SaveRandomizerHashes.HashType.SaveFile, probability = 0.5f, eventID = id, positiveBehavior = SaveRandomizerEvent.Behavior.SetActive };
+					SaveRandomizerEventRunner[] runners = ids.Select(id => TestHost.Add<SaveRandomizerEventRunner>()).ToArray();
+					for (int i = 0; i < ids.Length; i++)
+					{
+						runners[i].randomizedEvent = new SaveRandomizerEvent { probability = 0.5f, eventID = ids[i], positiveBehavior = SaveRandomizerEvent.Behavior.SetActive, hashType = SaveRandomizerHashes.HashType.SaveFile };
+					}
 					TestHost.Step();
-					return runner.gameObject.activeSelf;
-				}).ToArray();
+					return runners.Select(runner => runner.gameObject.activeSelf).ToArray();
+				}
 
 				bool[] first = Run();
 				Assert.Contains(true, first);

@@ -80,6 +80,10 @@ namespace Game.Tests
 			cameraObject.SetActive(true);
 
 			Ground(new Vector3(0f, -0.5f, 0f), new Vector3(60f, 1f, 60f));
+			GameObject spawner = new GameObject("Content Spawner");
+			spawner.SetActive(false);
+			Set(spawner.AddComponent<ContentSpawner>(), "spawnOverlays", false);
+			spawner.SetActive(true);
 
 			GameObject root = new GameObject("Player") { tag = "Player", layer = 8 };
 			root.SetActive(false);
@@ -476,7 +480,7 @@ namespace Game.Tests
 			Interactable left = Issue07.Interactable(new Vector3(-1.5f, 1.25f, 1.5f), held);
 			Interactable right = Issue07.Interactable(new Vector3(1.5f, 1.25f, 1.5f), held);
 			player.Viewer.ImmediatelySetRotation(0f, -45f);
-			TestHost.Step(2);
+			TestHost.Step(4);
 			Assert.Same(left, player.Interactor.Target);
 			Issue07.Input.SetButton(ActionID.Interact, true);
 			TestHost.Step(30);
@@ -485,7 +489,7 @@ namespace Game.Tests
 
 			// Turning straight onto the other one drops the press and the progress on the first.
 			player.Viewer.ImmediatelySetRotation(0f, 45f);
-			TestHost.Step(2);
+			TestHost.Step(4);
 			Assert.Same(right, player.Interactor.Target);
 			Assert.False(left.InputDown);
 			Assert.Equal(0f, left.GetHeldProgress());
@@ -666,6 +670,9 @@ namespace Game.Tests
 			GameObject hands = Issue07.Prefab("Hands", typeof(Animator), typeof(HandsEquipment));
 			Issue07.Set(hands.GetComponent<HandsEquipment>(), "handsAnimator", hands.GetComponent<Animator>());
 			GameObject taxes = Issue07.Prefab("Taxes", typeof(TMPro.TextMeshProUGUI), typeof(TaxesEquipment));
+			ParticleSystem coinEffect = new GameObject("Coins").AddComponent<ParticleSystem>();
+			coinEffect.transform.SetParent(taxes.transform);
+			Issue07.Set(taxes.GetComponent<TaxesEquipment>(), "particleSystem", coinEffect);
 			GameObject knife = Issue07.Prefab("Knife", typeof(InputGuide), typeof(TMPro.TextMeshProUGUI), typeof(KnifeEquipment));
 			Issue07.Set(knife.GetComponent<KnifeEquipment>(), "infoText", knife.GetComponent<TMPro.TextMeshProUGUI>());
 			Issue07.Set(knife.GetComponent<KnifeEquipment>(), "sceneChanger", new SceneChanger("Outworld"));
@@ -673,12 +680,12 @@ namespace Game.Tests
 				("hands", Equipment.ValidateType.Innate, 1, hands), ("taxes", Equipment.ValidateType.Innate, 2, taxes), ("knife", Equipment.ValidateType.Innate, 3, knife))));
 
 			// Magnet: the secondary button pulls the player toward the target in view.
-			TestHost.Add<MagnetTarget>().transform.position = new Vector3(0f, 1.25f, 10f);
+			TestHost.Add<MagnetTarget>().transform.position = new Vector3(0f, 5f, 10f);
 			Issue07.Input.SetButton(ActionID.EquipmentUseSecondary, true);
-			TestHost.Step(60);
+			TestHost.Step(90);
 			Issue07.ResetInput();
-			Assert.True(player.Mover.Velocity.z > 1f);
-			TestHost.Step(60);
+			Assert.True(player.Mover.Velocity.z > 5f);
+			TestHost.Step(120);
 
 			// Hands: the secondary button holds focus mode while down.
 			Issue07.Tap(RInput.Equip2);
@@ -705,7 +712,7 @@ namespace Game.Tests
 
 			// Knife: a full charge is refused inside a knife lock (the blocked line plays), else it changes scene.
 			Issue07.Tap(RInput.Equip4);
-			PlayerRegionZone lockZone = Issue07.Box<PlayerRegionZone>(Vector3.zero, Vector3.one * 4f);
+			PlayerRegionZone lockZone = Issue07.Box<PlayerRegionZone>(player.Mover.Position, Vector3.one * 4f);
 			Issue07.Set(lockZone, "regionType", PlayerRegion.RegionType.KnifeLock);
 			lockZone.gameObject.SetActive(true);
 			Issue07.Input.SetButton(ActionID.EquipmentUse, true);

@@ -172,6 +172,7 @@ namespace Game.Tests
 			{
 				Inventory.GrantItem("item_chocolates", 3);
 				Inventory.GrantItem("equip_lantern");
+				TestHost.Step(60, 0.25f); // the item popups play first
 				Quests.ActivateQuest("missingWitch");
 				SaveDataDialogueLog.Entry entry = new SaveDataDialogueLog.Entry("Witch", SaveDataDialogueLog.Priority.Standard);
 				entry.RecordLine("Witch: where did I go?");
@@ -397,6 +398,7 @@ namespace Game.Tests
 			OverlayManager overlays = Issue08.SpawnOverlays();
 			SaveFile.ResetGame();
 			Inventory.GrantItem("item_chocolates");
+			TestHost.Step(30, 0.25f); // the item popup plays first
 			try
 			{
 				OverlayInterface pause = overlays.GetInterface("pause_menu");

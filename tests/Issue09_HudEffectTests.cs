@@ -497,6 +497,19 @@ namespace Game.Tests
 			TestHost.Step(2);
 			Assert.True(Vector3.Distance(new Vector3(-3f, 0f, -3f).normalized, sign.transform.forward) < 0.01f);
 
+			// A barrier the player touches fades out over its fade time.
+			BarrierFade barrier = Issue09.Build<BarrierFade>("Barrier", new[] { typeof(BoxCollider) });
+			barrier.GetComponent<BoxCollider>().isTrigger = true;
+			barrier.transform.position = new Vector3(20f, 0f, 0f);
+			GameObject walker = new GameObject("Walker") { tag = "Player" };
+			walker.AddComponent<Rigidbody>().isKinematic = true;
+			walker.AddComponent<BoxCollider>();
+			walker.transform.position = barrier.transform.position;
+			TestHost.Step(90);
+			MaterialPropertyBlock block = new MaterialPropertyBlock();
+			barrier.GetComponent<MeshRenderer>().GetPropertyBlock(block);
+			Assert.InRange(block.GetVector(Shader.PropertyToID("_Color")).w, 0.45f, 0.55f);
+
 			// A shape key animation sets its blend shapes frame by frame, then its stop state.
 			ShapeKeyAnimator.Animation blink = new ShapeKeyAnimator.Animation { frameInterval = 0.1f, endBehavior = ShapeKeyAnimator.AnimationEndBehavior.Stop };
 			foreach (float weight in new[] { 100f, 50f })

@@ -190,6 +190,8 @@ namespace Game.Tests
 			}
 			finally
 			{
+				// Closing gives back the letterbox the puzzle asked for.
+				overlays.SetActiveInterface((OverlayInterface)null);
 				SaveFile.ResetGame();
 			}
 		}

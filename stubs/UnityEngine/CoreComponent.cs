@@ -256,6 +256,7 @@ namespace UnityEngine
 		internal static ScriptableObject CreateUninitialized(Type type)
 		{
 			ScriptableObject instance = (ScriptableObject)Activator.CreateInstance(type, true);
+			SerializedFields.FillDefaults(instance);
 			instance.name = string.Empty;
 			return instance;
 		}

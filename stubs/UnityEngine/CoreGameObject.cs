@@ -138,6 +138,7 @@ namespace UnityEngine
 		internal Component AddComponentInternal(Type componentType)
 		{
 			Component component = (Component)Activator.CreateInstance(componentType, true);
+			SerializedFields.FillDefaults(component);
 			component.m_GameObject = this;
 			m_Components.Add(component);
 			return component;

@@ -134,6 +134,41 @@ namespace UnityEngine
 			return result;
 		}
 
+		/// <summary>
+		/// As Unity's serializer does, a new component or asset of a game type has no null serialized
+		/// field: strings are empty, arrays and lists empty, serializable classes (UnityEvent too) new.
+		/// </summary>
+		internal static void FillDefaults(object target, int depth = 0)
+		{
+			if (target == null || depth > 7)
+			{
+				return;
+			}
+			foreach (FieldInfo field in Of(target.GetType()))
+			{
+				Type type = field.FieldType;
+				if (IsStubType(field.DeclaringType) || field.GetValue(target) != null || type.IsValueType || typeof(Object).IsAssignableFrom(type))
+				{
+					continue;
+				}
+				object value;
+				if (type == typeof(string))
+				{
+					value = string.Empty;
+				}
+				else if (type.IsArray)
+				{
+					value = Array.CreateInstance(type.GetElementType(), 0);
+				}
+				else
+				{
+					value = CreateObject(type);
+					FillDefaults(value, depth + 1);
+				}
+				field.SetValue(target, value);
+			}
+		}
+
 		internal static object CreateObject(Type type)
 		{
 			if (type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)

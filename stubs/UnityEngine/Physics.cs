@@ -434,7 +434,8 @@ namespace UnityEngine
 				m_Collider = other,
 				m_Contacts = new[] { contact },
 				m_RelativeVelocity = otherVelocity - selfVelocity,
-				m_Impulse = Vector3.zero
+				// What stops the approach along the normal, pushed into the other body (up for a body landing on this one).
+				m_Impulse = -contact.m_Normal * (Mathf.Max(0f, Vector3.Dot(otherVelocity - selfVelocity, contact.m_Normal)) * (otherBody != null ? otherBody.mass : selfBody != null ? selfBody.mass : 1f))
 			};
 		}
 
