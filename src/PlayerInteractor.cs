@@ -169,7 +169,7 @@ namespace ObraNex.ENA4
         /// </summary>
         private void SetTarget(Interactable interactable)
         {
-            if (interactable == null && Target != null)
+            if (Target != null && Target != interactable)
             {
                 Target.ResetTarget();
             }

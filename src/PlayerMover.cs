@@ -677,23 +677,22 @@ namespace ObraNex.ENA4
 		}
 
 		/// <summary>
-		/// Puts the player at rest at the last safe location that still has ground, or at the
-		/// fallback when there is none.
+		/// Puts the player at the last safe location that still has ground, or at the fallback when
+		/// there is none. As with any teleport the velocity is kept; callers reset it as they need.
 		/// </summary>
 		public void ResetToLastSafePosition(Transform fallback)
 		{
 			if (TryGetLastSafePosition(out SafeLocation location, true))
 			{
-				Teleport(location.position, true, false);
+				Teleport(location.position);
 			}
 			else if (fallback != null)
 			{
-				Teleport(fallback.position, true, false);
+				Teleport(fallback.position);
 			}
 			else
 			{
 				Debug.LogWarning("The player has no safe position and no fallback to return to.");
-				ResetVelocity();
 			}
 		}
 	}

@@ -185,6 +185,7 @@ namespace ObraNex.ENA4
             // used at its new pose.
             var exitTransform = Entrance;
             ImmediateRelocate(player, exitTransform, destination, relocateType);
+            if (!visualProperties.maintainVelocity) player.Mover.ResetVelocity();
 
             try
             {
@@ -222,8 +223,6 @@ namespace ObraNex.ENA4
         [PublicAPI]
         public static void ImmediateRelocate(PlayerCore player, Transform entrance, Transform destination, RelocateType relocateType)
         {
-            // Every branch ends with ResetVelocity below, so the maintainVelocity setting has no
-            // effect on this path.
             switch (relocateType)
             {
                 case RelocateType.LastSafePosition:
@@ -256,7 +255,6 @@ namespace ObraNex.ENA4
                     break;
             }
 
-            player.Mover.ResetVelocity();
             // An active lantern is returned immediately so that it is not left behind at the old
             // position.
             if (LanternInteractable.Current != null) LanternInteractable.Current.ReturnImmediate();

@@ -170,6 +170,17 @@ namespace Game.Tests
 			return interactable;
 		}
 
+		public static PlayerRelocator Relocator<T>(Vector3 center, Vector3 size, PlayerRelocator.RelocateType type, Transform destination = null, float delay = 0f, bool maintainVelocity = true) where T : PlayerRelocator
+		{
+			T relocator = Box<T>(center, size);
+			Set(relocator, "relocateType", type);
+			Set(relocator, "relocateDestination", destination);
+			Set(relocator, "visualProperties", new PlayerRelocator.VisualProperties { relocateDelay = delay, maintainVelocity = maintainVelocity });
+			Set(relocator, "onStartRelocate", new UnityEvent());
+			Set(relocator, "onRelocate", new UnityEvent());
+			return relocator;
+		}
+
 		/// <summary>A prefab: an object kept under an inactive root, so only its copies run.</summary>
 		public static GameObject Prefab(string name, params Type[] components)
 		{
@@ -726,6 +737,58 @@ namespace Game.Tests
 			Issue07.Input.SetButton(ActionID.EquipmentUse, true);
 			TestHost.Step(170);
 			Assert.Equal("Outworld", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+			Issue07.Done();
+		}
+	}
+
+	public class J25_RelocationAndBoundsTests
+	{
+		[Fact]
+		public void J25_RelocationAndBounds()
+		{
+			TestHost.Start();
+			PlayerCore player = Issue07.Activate(Issue07.Player(new Vector3(0f, 0f, 26f)));
+			// Out of bounds: a pit volume past the floor's edge hands the player back to the last safe ground.
+			PlayerRelocator pit = Issue07.Relocator<PlayerRelocator>(new Vector3(0f, -6f, 40f), new Vector3(20f, 10f, 20f), PlayerRelocator.RelocateType.LastSafePosition, null, 0.2f, false);
+			Issue07.Set(pit.gameObject.AddComponent<OOBController>(), "timeTillRelocate", 1f);
+			OOBTrigger trigger = pit.gameObject.AddComponent<OOBTrigger>();
+			Issue07.Set(trigger, "controller", pit.GetComponent<OOBController>());
+			pit.gameObject.SetActive(true);
+			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
+			TestHost.Step(60);
+			Issue07.ResetInput();
+			TestHost.Step(40);
+			Assert.True(player.Mover.Position.y < -1.5f);
+			Assert.True(pit.GetComponent<OOBController>().IsOutOfBounds);
+			Assert.True(player.Mover.TryGetLastSafePosition(out PlayerMover.SafeLocation safe, true));
+			Assert.InRange(safe.position.z, 27f, 30f);
+			TestHost.Step(90);
+			Assert.Equal(safe.position.ToString(), player.Mover.Position.ToString());
+			Assert.Equal(Vector3.zero, player.Mover.Velocity);
+			Assert.False(pit.GetComponent<OOBController>().IsOutOfBounds);
+
+			// A relocator trigger sends the player to its destination, facing its forward.
+			Transform destination = new GameObject("Destination").transform;
+			destination.SetPositionAndRotation(new Vector3(-10f, 0f, 0f), Quaternion.Euler(0f, 180f, 0f));
+			Issue07.Relocator<RelocatorTrigger>(safe.position + Vector3.up, Vector3.one * 2f, PlayerRelocator.RelocateType.Destination, destination).gameObject.SetActive(true);
+			TestHost.Step(3);
+			Assert.Equal(destination.position.ToString(), player.Mover.Position.ToString());
+			Assert.Equal(180f, player.Viewer.PlayerRotation, 1);
+
+			// A launch hazard throws the player back to the last safe ground in an arc.
+			TestHost.Step(40);
+			LaunchRelocator hazard = Issue07.Box<LaunchRelocator>(new Vector3(-10f, 1f, -4f), Vector3.one * 2f);
+			hazard.gameObject.SetActive(true);
+			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
+			TestHost.Step(40);
+			Issue07.ResetInput();
+			Assert.True(player.Mover.HasLerpTarget);
+			Assert.False(GameContext.CanControlPlayer);
+			TestHost.Step(180);
+			Assert.True(GameContext.CanControlPlayer);
+			Assert.True(player.Mover.TryGetLastSafePosition(out PlayerMover.SafeLocation landing, true));
+			Assert.Equal(landing.position.ToString(), player.Mover.Position.ToString());
+			Assert.InRange(landing.position.z, -3f, -1f);
 			Issue07.Done();
 		}
 	}

@@ -14,7 +14,6 @@ using ObraNex.ENA4.UI.HUD;
 using Rewired;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
@@ -45,10 +44,7 @@ namespace Game.Tests
 
 		public static T Get<T>(object target, string field) => (T)Field(target, field).GetValue(target);
 
-		/// <summary>
-		/// An object holding the given components and then T, its serialized fields set (name, value pairs) and its
-		/// UnityEvents present, as the editor saves them; then woken.
-		/// </summary>
+		/// <summary>An object holding the given components and then T, its serialized fields set (name, value pairs) as the editor saves them; then woken.</summary>
 		public static T Build<T>(string name, Type[] with, params object[] fields) where T : Component
 		{
 			GameObject go = new GameObject(name);
@@ -58,13 +54,6 @@ namespace Game.Tests
 				go.AddComponent(type);
 			}
 			T component = go.AddComponent<T>();
-			foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-			{
-				if (field.FieldType == typeof(UnityEvent) && field.GetValue(component) == null)
-				{
-					field.SetValue(component, new UnityEvent());
-				}
-			}
 			for (int i = 0; i < fields.Length; i += 2)
 			{
 				Set(component, (string)fields[i], fields[i + 1]);
@@ -233,13 +222,18 @@ namespace Game.Tests
 			Assert.Equal("S9 After Video", SceneManager.GetActiveScene().name);
 			GameContext.RemoveRestriction(transition);
 
-			// A character animation is shown full screen, and a stop hides it.
+			// A character animation is shown full screen, between the bars of a 21:9 letterbox, and a stop hides it.
+			LetterboxFilter.SetFit(new LetterboxFilter.FitParameters(21, 9, LetterboxFilter.FitMode.UseHorizontals, Color.black, 0f, 0f, this));
 			SpriteAnimator.Animation talk = new SpriteAnimator.Animation();
 			Sprite[] face = Issue09.Sprites(1);
 			Issue09.Set(talk, "sprites", face);
+			ScreenSpaceCharacter.SetScalingMode(PivotedLayoutElement.ScalingMode.Letterbox);
 			ScreenSpaceCharacter.Play(talk);
+			TestHost.Step(2);
 			SpriteAnimator character = Object.FindObjectsOfType<SpriteAnimator>().Single(a => a.Current == talk);
 			Assert.Same(face[0], character.GetComponent<Image>().sprite);
+			Assert.Equal(1080f - 2f * 129f, ((RectTransform)character.transform).sizeDelta.y, 1);
+			LetterboxFilter.ClearFit(this);
 			ScreenSpaceCharacter.Stop();
 			Assert.False(character.gameObject.activeInHierarchy);
 		}

@@ -77,7 +77,7 @@ namespace Game.Tests
 		public static OverlayManager SpawnContent()
 		{
 			TestHost.Start();
-			SaveFile.ResetGame();
+			ForgetPuzzle();
 			CameraController rig = TestHost.Add<CameraController>();
 			Set(rig, "mainCamera", rig.gameObject.AddComponent<Camera>());
 			Set(rig, "viewModelCamera", new GameObject("View Model").AddComponent<Camera>());
@@ -85,6 +85,14 @@ namespace Game.Tests
 			TestHost.Add<ContentSpawner>();
 			TestHost.Step(2);
 			return GameOverlays.Instance;
+		}
+
+		/// <summary>Removes what the crane and its puzzle keep in the save.</summary>
+		public static void ForgetPuzzle()
+		{
+			SaveFile.CurrentSave.RemoveEntry(DataType.Generic, WitchQuestPuzzleInteractable.WitchQuestPuzzleKey);
+			SaveFile.CurrentSave.RemoveEntry(DataType.Generic, "witchQuest_puzzleEverReset");
+			SaveFile.CurrentSave.RemoveEntry(DataType.Dialogue, "$witchSpoken");
 		}
 
 		/// <summary>Pushes the move stick one frame, lets go and waits for the puzzle to take input again.</summary>
@@ -153,7 +161,7 @@ namespace Game.Tests
 			finally
 			{
 				SteamManager.StopStandIn();
-				SaveFile.ResetGame();
+				Issue11.ForgetPuzzle();
 			}
 		}
 
@@ -192,7 +200,7 @@ namespace Game.Tests
 			{
 				// Closing gives back the letterbox the puzzle asked for.
 				overlays.SetActiveInterface((OverlayInterface)null);
-				SaveFile.ResetGame();
+				Issue11.ForgetPuzzle();
 			}
 		}
 

@@ -146,9 +146,10 @@ public class PivotedLayoutElement : MonoBehaviour
 				break;
 			case ScalingMode.Screen:
 			case ScalingMode.Letterbox:
-				// Fills the root canvas's height, or the height inside the letterbox bars.
+				// Fills the root canvas's height, less the letterbox's top and bottom bars in Letterbox mode.
 				Rect screenRect = rectTransform.root.GetComponent<RectTransform>().rect;
-				SetSpriteByHeight(scalingMode == ScalingMode.Screen ? screenRect.height : LetterboxFilter.GetOutputSize(screenRect, screenRect.size, false).y);
+				float bars = scalingMode == ScalingMode.Letterbox ? 2f * LetterboxFilter.GetOutputSize(screenRect, Vector2.zero, false).y * LetterboxFilter.GetStrengthValues().y : 0f;
+				SetSpriteByHeight(screenRect.height - bars);
 				break;
 			case ScalingMode.None:
 				tracker.Add(this, rectTransform, DrivenTransformProperties.Pivot | DrivenTransformProperties.SizeDelta);
