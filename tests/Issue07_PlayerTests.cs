@@ -751,6 +751,7 @@ namespace Game.Tests
 			// Out of bounds: a pit volume past the floor's edge hands the player back to the last safe ground.
 			PlayerRelocator pit = Issue07.Relocator<PlayerRelocator>(new Vector3(0f, -6f, 40f), new Vector3(20f, 10f, 20f), PlayerRelocator.RelocateType.LastSafePosition, null, 0.2f, false);
 			Issue07.Set(pit.gameObject.AddComponent<OOBController>(), "timeTillRelocate", 1f);
+			Issue07.Set(pit.GetComponent<OOBController>(), "oobSFXEventRef", FMODUnity.EventReference.Find("event:/SFX/Out of Bounds"));
 			OOBTrigger trigger = pit.gameObject.AddComponent<OOBTrigger>();
 			Issue07.Set(trigger, "controller", pit.GetComponent<OOBController>());
 			pit.gameObject.SetActive(true);
@@ -789,6 +790,34 @@ namespace Game.Tests
 			Assert.True(player.Mover.TryGetLastSafePosition(out PlayerMover.SafeLocation landing, true));
 			Assert.Equal(landing.position.ToString(), player.Mover.Position.ToString());
 			Assert.InRange(landing.position.z, -3f, -1f);
+			Issue07.Done();
+		}
+	}
+
+	public class Issue07_RelocationRules
+	{
+		[Fact]
+		public void LastSafeGroundRelocationKeepsOrZeroesVelocityAsSet()
+		{
+			TestHost.Start();
+			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
+			PlayerRelocator keep = Issue07.Relocator<PlayerRelocator>(Vector3.down * 20f, Vector3.one, PlayerRelocator.RelocateType.LastSafePosition);
+			PlayerRelocator stop = Issue07.Relocator<PlayerRelocator>(Vector3.down * 20f, Vector3.one, PlayerRelocator.RelocateType.LastSafePosition, null, 0f, false);
+			keep.gameObject.SetActive(true);
+			stop.gameObject.SetActive(true);
+			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
+			TestHost.Step(90);
+			Assert.True(player.Mover.TryGetLastSafePosition(out PlayerMover.SafeLocation safe, true));
+			Assert.True(player.Mover.Position.z - safe.position.z > 0.1f);
+
+			keep.RelocatePlayer();
+			Assert.Equal(safe.position.ToString(), player.Mover.Position.ToString());
+			Assert.Equal(player.Config.WalkSpeed, player.Mover.Velocity.z, 1);
+			TestHost.Step(20);
+			Assert.True(player.Mover.TryGetLastSafePosition(out safe, true));
+			stop.RelocatePlayer();
+			Assert.Equal(safe.position.ToString(), player.Mover.Position.ToString());
+			Assert.Equal(Vector3.zero, player.Mover.Velocity);
 			Issue07.Done();
 		}
 	}
