@@ -209,6 +209,22 @@ namespace Game.Tests
 			return config;
 		}
 
+		/// <summary>Gives a built component's empty event fields their event, as the editor's serializer does.</summary>
+		public static T Events<T>(T target)
+		{
+			for (Type type = target.GetType(); type != null; type = type.BaseType)
+			{
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (typeof(UnityEventBase).IsAssignableFrom(field.FieldType) && field.GetValue(target) == null)
+					{
+						field.SetValue(target, Activator.CreateInstance(field.FieldType));
+					}
+				}
+			}
+			return target;
+		}
+
 		public static T New<T>(params (string field, object value)[] fields) where T : new()
 		{
 			T value = new T();
@@ -818,6 +834,83 @@ namespace Game.Tests
 			stop.RelocatePlayer();
 			Assert.Equal(safe.position.ToString(), player.Mover.Position.ToString());
 			Assert.Equal(Vector3.zero, player.Mover.Velocity);
+			Issue07.Done();
+		}
+	}
+
+	public class J26_StatusAndTransformationTests
+	{
+		[Fact]
+		public void J26_StatusAndTransformation()
+		{
+			TestHost.Start();
+			PlayerCore core = Issue07.Player(Vector3.zero);
+			Issue07.Set(core.Config, "swimSustainTime", 1f);
+			SphereCollider headCollider = core.HeadRegionObserver.gameObject.AddComponent<SphereCollider>();
+			headCollider.radius = 0.2f;
+			GameObject poisonEffect = Issue07.Prefab("Poison Effect", typeof(ObraNex.ENA4.UI.ScreenSpaceEffect));
+			Issue07.Events(poisonEffect.GetComponent<ObraNex.ENA4.UI.ScreenSpaceEffect>());
+			Issue07.Set(poisonEffect.GetComponent<ObraNex.ENA4.UI.ScreenSpaceEffect>(), "initialState", ObraNex.ENA4.UI.ScreenSpaceEffect.State.Inactive);
+			Issue07.Set(core.gameObject.AddComponent<PlayerStatusEffects>(), "poisonEffectTemplate", poisonEffect);
+			PlayerCore player = Issue07.Activate(core);
+
+			// Quick-time event: the player is held until interact presses fill the meter.
+			player.Status.StartQuickTimeAction(1f, 0.2f);
+			Assert.False(player.MovementAllowed);
+			for (int i = 0; i < 40 && player.Status.InQuickTimeEvent; i++)
+			{
+				Issue07.Tap(PlayerControls.Player.Interact, 3);
+			}
+			Assert.False(player.Status.InQuickTimeEvent);
+			Assert.True(player.MovementAllowed);
+
+			// Breath: a head under water runs out of air and the water's suffocation action resets the player.
+			PlayerRegionZone water = Issue07.Box<PlayerRegionZone>(new Vector3(0f, 1f, 0f), new Vector3(4f, 3f, 4f));
+			Transform shore = new GameObject("Shore").transform;
+			shore.position = new Vector3(8f, 0f, 0f);
+			Issue07.Set(water.gameObject.AddComponent<SuffocationResetPosition>(), "resetLocation", shore);
+			water.gameObject.SetActive(true);
+			TestHost.Step(30);
+			Assert.True(player.HeadRegionObserver.InWaterZone);
+			Assert.True(player.Status.SustainPercentage < 0.6f);
+			TestHost.Step(40);
+			Assert.Equal(shore.position.ToString(), player.Mover.Position.ToString());
+
+			// Poison: the body in a poison zone plays the poison screen effect until it leaves.
+			PlayerRegionZone poison = Issue07.Box<PlayerRegionZone>(shore.position, Vector3.one * 3f);
+			Issue07.Set(poison, "regionType", PlayerRegion.RegionType.Poison);
+			poison.gameObject.SetActive(true);
+			TestHost.Step(3);
+			ObraNex.ENA4.UI.ScreenSpaceEffect effect = ObraNex.ENA4.UI.ScreenSpaceEffectManager.FindScreenSpaceEffect(poisonEffect);
+			Assert.Equal(ObraNex.ENA4.UI.ScreenSpaceEffect.State.Active, effect.CurrentState);
+			poison.gameObject.SetActive(false);
+			TestHost.Step(2);
+			Assert.Equal(ObraNex.ENA4.UI.ScreenSpaceEffect.State.Inactive, effect.CurrentState);
+
+			// Transformation: the emitter puts the form's config and appearance on the player, and takes them off again.
+			Transformation form = ScriptableObject.CreateInstance<Transformation>();
+			PlayerConfig slow = ScriptableObject.CreateInstance<PlayerConfig>();
+			Issue07.Set(slow, "walkSpeed", 2f);
+			Issue07.Set(form, "key", "frog");
+			Issue07.Set(form, "canCommunicate", false);
+			Issue07.Set(form, "playerConfig", slow);
+			Issue07.Set(form, "transformationAppearance", Issue07.Prefab("Frog"));
+			TransformationEmitter emitter = TestHost.Add<TransformationEmitter>();
+			Issue07.Set(emitter, "transformationConfig", form);
+			emitter.ApplyTransformation();
+			Assert.Equal("frog", player.Transformation.TransformationKey);
+			Assert.False(player.Transformation.CanCommunicate);
+			Assert.Same(slow, player.Config);
+			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
+			TestHost.Step(30);
+			Assert.Equal(2f, player.Mover.Velocity.z, 1);
+			Transform model = Issue07.Get<Transform>(player.Transformation, "thirdPersonModel");
+			Assert.Equal("Frog(Clone)", model.GetChild(0).name);
+			emitter.ApplyTransformation();
+			TestHost.Step(30);
+			Assert.False(player.Transformation.Active);
+			Assert.Equal(6f, player.Mover.Velocity.z, 1);
+			Assert.Equal(0, model.childCount);
 			Issue07.Done();
 		}
 	}
