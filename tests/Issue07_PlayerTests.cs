@@ -914,4 +914,42 @@ namespace Game.Tests
 			Issue07.Done();
 		}
 	}
+
+	public class Issue07_TransformationRules
+	{
+		[Fact]
+		public void ATimedFormOverridesConfigAndAppearanceUntilItRunsOut()
+		{
+			TestHost.Start();
+			SaveFile.CurrentSave.Inventory.lastEquipmentIndex = 0;
+			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero, Issue07.Loadout(("empty", Equipment.ValidateType.Innate, 0, null))));
+			PlayerConfig own = player.Config;
+			Transformation[] forms = new Transformation[2];
+			for (int i = 0; i < 2; i++)
+			{
+				forms[i] = ScriptableObject.CreateInstance<Transformation>();
+				Issue07.Set(forms[i], "key", "form" + i);
+				Issue07.Set(forms[i], "playerConfig", ScriptableObject.CreateInstance<PlayerConfig>());
+				Issue07.Set(forms[i], "transformationAppearance", Issue07.Prefab("Form" + i));
+			}
+			Transform model = Issue07.Get<Transform>(player.Transformation, "thirdPersonModel");
+
+			// A second form replaces the first: its config and only its appearance; tools are put away meanwhile.
+			player.Transformation.SetTransformation(forms[0]);
+			player.Transformation.SetTransformation(forms[1], 1f);
+			TestHost.Step(2);
+			Assert.Same(forms[1].PlayerConfig, player.Config);
+			Assert.Equal(1, model.childCount);
+			Assert.Equal("Form1(Clone)", model.GetChild(0).name);
+			Assert.True(player.Equipment.Disarmed);
+
+			// Its time runs out: the player's own config, no appearance, tools back in hand.
+			TestHost.Step(60);
+			Assert.False(player.Transformation.Active);
+			Assert.Same(own, player.Config);
+			Assert.Equal(0, model.childCount);
+			Assert.Equal("empty", player.Equipment.GetCurrentEquipment().Key);
+			Issue07.Done();
+		}
+	}
 }

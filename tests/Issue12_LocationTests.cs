@@ -726,19 +726,22 @@ namespace Game.Tests
 			key.gameObject.AddComponent<BoxCollider>();
 			Issue12.Set(key, "key", Issue12.Child(key.gameObject, "Cap").transform);
 			Issue12.Set(key, "pressDistance", 0.2f);
-			Issue12.Set(key, "secretParticles", new GameObject("Secret").AddComponent<ParticleSystem>());
+			ParticleSystem secret = new GameObject("Secret").AddComponent<ParticleSystem>();
+			Issue12.Set(secret, "playOnAwake", false);
+			Issue12.Set(key, "secretParticles", secret);
 			Func<int> stomped = Issue12.Count(key, "OnStomped");
 			key.gameObject.SetActive(true);
 			player.transform.position = new Vector3(0f, 30f, 0f);
 			for (int i = 0; i < 10; i++)
 			{
+				Assert.False(secret.isPlaying);
 				player.transform.position = new Vector3(0f, 1.5f, 0f);
 				player.GetComponent<Rigidbody>().velocity = new Vector3(0f, -6f, 0f);
 				TestHost.Step(30);
 			}
 			Assert.Equal(1, stomped());
 			Assert.Equal(-0.2f, Issue12.Get<Transform>(key, "key").localPosition.y, 3);
-			Assert.True(Issue12.Get<ParticleSystem>(key, "secretParticles").isPlaying);
+			Assert.True(secret.isPlaying);
 
 			// Sea legs breach with either breach, or float.
 			RuntimeAnimatorController idle = new RuntimeAnimatorController();
