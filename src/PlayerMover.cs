@@ -511,8 +511,16 @@ namespace ObraNex.ENA4
 			lerpGrounded = groundingChecks;
 		}
 
+		/// <summary>
+		/// A player carried through the air is let go at rest where the target left them; one walked
+		/// along the ground keeps their step and slows down as usual.
+		/// </summary>
 		public void ClearMoveTarget()
 		{
+			if (HasLerpTarget && !lerpGrounded)
+			{
+				body.velocity = Vector3.zero;
+			}
 			lerpTarget = null;
 		}
 
@@ -523,7 +531,7 @@ namespace ObraNex.ENA4
 		{
 			if (only != null && lerpTarget == only)
 			{
-				lerpTarget = null;
+				ClearMoveTarget();
 			}
 		}
 

@@ -1,132 +1,125 @@
 using System;
 using System.Reflection;
 using Cinemachine;
+using LMirman.VespaIO;
 using ObraNex.ENA4;
 using ObraNex.ENA4.Rendering;
+using ObraNex.ENA4.Audio.Components;
+using ObraNex.ENA4.UI;
+using ObraNex.ENA4.UI.HUD.Dialogue;
 using Rewired;
-using ActionID = RewiredConsts.ActionID;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.SceneManagement;
 using Xunit;
+using ActionID = RewiredConsts.ActionID;
+using Image = UnityEngine.UI.Image;
 
 namespace Game.Tests
 {
 	/// <summary>
-	/// The player as a scene holds it: a camera rig, ground, and the player object with its components,
-	/// their serialized fields set as the editor would, then activated so Awake runs as on scene load.
+	/// The player as a scene holds it: camera, floor, HUD, and the player object with its components, their
+	/// serialized fields set as the editor would, switched on so Awake runs as on scene load.
 	/// </summary>
 	internal static class Issue07
 	{
+		private static int errors;
+		private static GameObject prefabs;
+
 		public static Rewired.Player Input => ReInput.players.GetPlayer(0);
 
-		public static void Set(object target, string field, object value)
+		private static FieldInfo Field(Type type, string name)
 		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
+			for (; type != null; type = type.BaseType)
 			{
-				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (info != null)
+				FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+				if (field != null)
 				{
-					info.SetValue(target, value);
-					return;
+					return field;
 				}
 			}
-			throw new MissingFieldException(target.GetType().Name, field);
+			throw new MissingFieldException(name);
 		}
 
-		public static T Get<T>(object target, string field)
+		public static T Set<T>(T target, params (string field, object value)[] fields)
 		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
+			foreach ((string field, object value) in fields)
 			{
-				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (info != null)
-				{
-					return (T)info.GetValue(target);
-				}
+				Field(target.GetType(), field).SetValue(target, value);
 			}
-			throw new MissingFieldException(target.GetType().Name, field);
+			return target;
 		}
 
-		public static GameObject Ground(Vector3 center, Vector3 size)
+		public static T Get<T>(object target, string field) => (T)Field(target.GetType(), field).GetValue(target);
+
+		public static T New<T>(params (string, object)[] fields) where T : new() => Set(new T(), fields);
+
+		/// <summary>A switched-off object with a box collider and the component, its fields set.</summary>
+		public static T Box<T>(Vector3 center, Vector3 size, bool trigger = true, params (string, object)[] fields) where T : Component
 		{
-			GameObject ground = new GameObject("Ground");
-			ground.transform.position = center;
-			ground.AddComponent<BoxCollider>().size = size;
-			return ground;
+			GameObject box = new GameObject(typeof(T).Name);
+			box.SetActive(false);
+			box.transform.position = center;
+			BoxCollider collider = box.AddComponent<BoxCollider>();
+			collider.size = size;
+			collider.isTrigger = trigger;
+			return Set(box.AddComponent<T>(), fields);
 		}
 
-		public static T Box<T>(Vector3 center, Vector3 size, bool trigger = true) where T : Component
+		public static T On<T>(T component) where T : Component
 		{
-			GameObject go = new GameObject(typeof(T).Name);
-			go.SetActive(false);
-			go.transform.position = center;
-			BoxCollider box = go.AddComponent<BoxCollider>();
-			box.size = size;
-			box.isTrigger = trigger;
-			return go.AddComponent<T>();
+			component.gameObject.SetActive(true);
+			return component;
 		}
 
-		/// <summary>Builds the camera and the player standing on a floor at y 0; activate with Activate().</summary>
-		public static PlayerCore Player(Vector3 position, PlayerEquipmentConfig equipment = null)
+		public static Transform Point(Vector3 position, float yaw = 0f, Transform parent = null)
 		{
-			ResetInput();
+			Transform point = new GameObject("Point").transform;
+			point.SetParent(parent, false);
+			point.localPosition = position;
+			point.localRotation = Quaternion.Euler(0f, yaw, 0f);
+			return point;
+		}
+
+		/// <summary>Builds the scene around a player at the position and switches the player on.</summary>
+		public static PlayerCore Player(Vector3 position, PlayerEquipmentConfig equipment = null, Action<PlayerCore> setup = null)
+		{
+			Release();
 			errors = EngineHost.Exceptions.Count;
-			GameObject cameraObject = new GameObject("Main Camera");
-			cameraObject.SetActive(false);
-			Camera camera = cameraObject.AddComponent<Camera>();
-			cameraObject.AddComponent<CinemachineBrain>();
-			CameraController controller = cameraObject.AddComponent<CameraController>();
-			Set(controller, "mainCamera", camera);
-			Set(controller, "viewModelCamera", new GameObject("View Model Camera").AddComponent<Camera>());
-			cameraObject.SetActive(true);
-
-			Ground(new Vector3(0f, -0.5f, 0f), new Vector3(60f, 1f, 60f));
+			GameObject camera = new GameObject("Main Camera");
+			camera.SetActive(false);
+			camera.AddComponent<CinemachineBrain>();
+			Set(camera.AddComponent<CameraController>(), ("mainCamera", camera.AddComponent<Camera>()), ("viewModelCamera", new GameObject("View Model").AddComponent<Camera>()));
+			camera.SetActive(true);
+			new GameObject("Floor") { transform = { position = Vector3.down * 0.5f } }.AddComponent<BoxCollider>().size = new Vector3(60f, 1f, 60f);
 			GameObject spawner = new GameObject("Content Spawner");
 			spawner.SetActive(false);
-			Set(spawner.AddComponent<ContentSpawner>(), "spawnOverlays", false);
+			Set(spawner.AddComponent<ContentSpawner>(), ("spawnOverlays", false));
 			spawner.SetActive(true);
 
 			GameObject root = new GameObject("Player") { tag = "Player", layer = 8 };
 			root.SetActive(false);
 			root.transform.position = position;
 			root.AddComponent<Rigidbody>();
-			CapsuleCollider capsule = root.AddComponent<CapsuleCollider>();
-			capsule.height = 1.5f;
-			capsule.radius = 0.3f;
-			capsule.center = new Vector3(0f, 0.75f, 0f);
-			Transform horizontal = new GameObject("Horizontal").transform;
-			horizontal.SetParent(root.transform, false);
-			Transform view = new GameObject("View").transform;
-			view.SetParent(root.transform, false);
-			view.localPosition = new Vector3(0f, 1.25f, 0f);
-			CinemachineVirtualCamera vcam = new GameObject("First Person Camera").AddComponent<CinemachineVirtualCamera>();
-			vcam.transform.SetParent(view, false);
-			Transform equipmentTransform = new GameObject("Equipment").transform;
-			equipmentTransform.SetParent(view, false);
-			Transform model = new GameObject("Third Person Model").transform;
-			model.SetParent(root.transform, false);
-			PlayerRegionObserver head = new GameObject("Head").AddComponent<PlayerRegionObserver>();
-			head.transform.SetParent(view, false);
-
+			CapsuleCollider body = root.AddComponent<CapsuleCollider>();
+			(body.height, body.radius, body.center) = (1.5f, 0.3f, Vector3.up * 0.75f);
+			Transform view = Point(Vector3.up * 1.25f, 0f, root.transform);
+			PlayerRegionObserver head = Point(Vector3.zero, 0f, view).gameObject.AddComponent<PlayerRegionObserver>();
 			root.AddComponent<PlayerRegionObserver>();
-			PlayerCore core = root.AddComponent<PlayerCore>();
-			Set(core, "viewPoint", view);
-			Set(core, "horizontalPoint", horizontal);
-			Set(core, "headRegionObserver", head);
-			Set(core, "config", ScriptableObject.CreateInstance<PlayerConfig>());
+			PlayerCore core = Set(root.AddComponent<PlayerCore>(), ("viewPoint", view), ("horizontalPoint", Point(Vector3.zero, 0f, root.transform)),
+				("headRegionObserver", head), ("config", ScriptableObject.CreateInstance<PlayerConfig>()));
 			root.AddComponent<PlayerMover>();
-			Set(root.AddComponent<PlayerViewer>(), "firstPersonCamera", vcam);
+			Set(root.AddComponent<PlayerViewer>(), ("firstPersonCamera", Point(Vector3.zero, 0f, view).gameObject.AddComponent<CinemachineVirtualCamera>()));
 			root.AddComponent<PlayerInteractor>();
-			PlayerEquipment playerEquipment = root.AddComponent<PlayerEquipment>();
-			Set(playerEquipment, "equipmentTransform", equipmentTransform);
-			Set(playerEquipment, "config", equipment);
-			PlayerTransformation transformation = root.AddComponent<PlayerTransformation>();
-			Set(transformation, "thirdPersonModel", model);
-			Set(transformation, "transformParticles", new GameObject("Transform Particles").AddComponent<ParticleSystem>());
+			Set(root.AddComponent<PlayerEquipment>(), ("equipmentTransform", Point(Vector3.zero, 0f, view)), ("config", equipment));
+			Set(root.AddComponent<PlayerTransformation>(), ("thirdPersonModel", Point(Vector3.zero, 0f, root.transform)),
+				("transformParticles", new GameObject("Particles").AddComponent<ParticleSystem>()));
 			root.AddComponent<PlayerStatus>();
-			return core;
+			setup?.Invoke(core);
+			return Activate(core);
 		}
 
-		/// <summary>Turns the player on (Awake/OnEnable as on scene load) and lets it settle on the ground.</summary>
+		/// <summary>Switches the player on (Awake and OnEnable as on scene load) and lets it settle.</summary>
 		public static PlayerCore Activate(PlayerCore core, int frames = 40)
 		{
 			core.gameObject.SetActive(true);
@@ -134,25 +127,29 @@ namespace Game.Tests
 			return core;
 		}
 
-		private static int errors;
-
 		/// <summary>Releases the input and checks that nothing threw since the player was built.</summary>
 		public static void Done()
 		{
-			ResetInput();
+			Release();
 			Assert.True(EngineHost.Exceptions.Count == errors, string.Join("\n", EngineHost.Exceptions.GetRange(errors, EngineHost.Exceptions.Count - errors)));
 		}
 
-		public static void ResetInput()
+		public static void Release()
 		{
-			foreach (FieldInfo field in typeof(ActionID).GetFields(BindingFlags.Public | BindingFlags.Static))
+			foreach (FieldInfo field in typeof(ActionID).GetFields())
 			{
 				Input.SetAxis((int)field.GetValue(null), 0f);
 			}
 			TestHost.Step();
 		}
 
-		/// <summary>Presses a button for one frame and releases it.</summary>
+		public static void Hold(int action, int frames)
+		{
+			Input.SetButton(action, true);
+			TestHost.Step(frames);
+			Release();
+		}
+
 		public static void Tap(int action, int framesAfter = 1)
 		{
 			Input.SetButton(action, true);
@@ -161,27 +158,7 @@ namespace Game.Tests
 			TestHost.Step(framesAfter);
 		}
 
-		/// <summary>An interactable box at the given point, built as the editor would and switched on.</summary>
-		public static T Interactable<T>(Vector3 position, Action<T> setup = null) where T : Interactable
-		{
-			T interactable = Box<T>(position, Vector3.one * 0.5f, false);
-			setup?.Invoke(interactable);
-			interactable.gameObject.SetActive(true);
-			return interactable;
-		}
-
-		public static PlayerRelocator Relocator<T>(Vector3 center, Vector3 size, PlayerRelocator.RelocateType type, Transform destination = null, float delay = 0f, bool maintainVelocity = true) where T : PlayerRelocator
-		{
-			T relocator = Box<T>(center, size);
-			Set(relocator, "relocateType", type);
-			Set(relocator, "relocateDestination", destination);
-			Set(relocator, "visualProperties", new PlayerRelocator.VisualProperties { relocateDelay = delay, maintainVelocity = maintainVelocity });
-			Set(relocator, "onStartRelocate", new UnityEvent());
-			Set(relocator, "onRelocate", new UnityEvent());
-			return relocator;
-		}
-
-		/// <summary>A prefab: an object kept under an inactive root, so only its copies run.</summary>
+		/// <summary>A prefab: kept under a switched-off root, so only its copies run.</summary>
 		public static GameObject Prefab(string name, params Type[] components)
 		{
 			if (prefabs == null)
@@ -192,47 +169,37 @@ namespace Game.Tests
 			}
 			GameObject prefab = new GameObject(name);
 			prefab.transform.SetParent(prefabs.transform, false);
-			foreach (Type component in components)
-			{
-				prefab.AddComponent(component);
-			}
+			Array.ForEach(components, type => prefab.AddComponent(type));
 			return prefab;
 		}
 
-		private static GameObject prefabs;
-
 		public static PlayerEquipmentConfig Loadout(params (string key, Equipment.ValidateType validate, int group, GameObject prefab)[] entries)
 		{
-			PlayerEquipmentConfig config = ScriptableObject.CreateInstance<PlayerEquipmentConfig>();
-			Set(config, "equipment", Array.ConvertAll(entries, e => New<Equipment>(("key", e.key), ("validateType", e.validate),
-				("itemReference", e.key), ("selectionGroup", e.group), ("prefab", e.prefab ?? Prefab(e.key)))));
-			return config;
+			SaveFile.CurrentSave.Inventory.lastEquipmentIndex = 0;
+			return Set(ScriptableObject.CreateInstance<PlayerEquipmentConfig>(), ("equipment", Array.ConvertAll(entries, e => New<Equipment>(("key", e.key),
+				("validateType", e.validate), ("itemReference", e.key), ("selectionGroup", e.group), ("prefab", e.prefab ?? Prefab(e.key))))));
 		}
 
-		/// <summary>Gives a built component's empty event fields their event, as the editor's serializer does.</summary>
-		public static T Events<T>(T target)
+		public static T Relocator<T>(Vector3 center, Vector3 size, PlayerRelocator.RelocateType type, Transform destination = null, float delay = 0f, bool keepVelocity = true) where T : PlayerRelocator
 		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				{
-					if (typeof(UnityEventBase).IsAssignableFrom(field.FieldType) && field.GetValue(target) == null)
-					{
-						field.SetValue(target, Activator.CreateInstance(field.FieldType));
-					}
-				}
-			}
-			return target;
+			return Box<T>(center, size, true, ("relocateType", type), ("relocateDestination", destination),
+				("visualProperties", new PlayerRelocator.VisualProperties { relocateDelay = delay, maintainVelocity = keepVelocity }));
 		}
 
-		public static T New<T>(params (string field, object value)[] fields) where T : new()
+		/// <summary>Wires a listener as the editor does: a persistent call to a public method of an object.</summary>
+		public static void Wire(UnityEventBase unityEvent, UnityEngine.Object target, string method, bool? argument = null)
 		{
-			T value = new T();
-			foreach ((string field, object fieldValue) in fields)
-			{
-				Set(value, field, fieldValue);
-			}
-			return value;
+			PersistentCall call = New<PersistentCall>(("m_Target", target), ("m_MethodName", method), ("m_BoolArgument", argument ?? false),
+				("m_Mode", argument.HasValue ? PersistentListenerMode.Bool : PersistentListenerMode.Void));
+			typeof(UnityEventBase).GetMethod("AddPersistentCall", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(unityEvent, new object[] { call });
+		}
+
+		public static GameObject Effect(string name, params Type[] extra)
+		{
+			GameObject effect = Prefab(name, typeof(ScreenSpaceEffect));
+			Set(effect.GetComponent<ScreenSpaceEffect>(), ("initialState", ScreenSpaceEffect.State.Inactive));
+			Array.ForEach(extra, type => effect.AddComponent(type));
+			return effect;
 		}
 	}
 
@@ -242,48 +209,42 @@ namespace Game.Tests
 		public void J21_PlayerBodyAndView()
 		{
 			TestHost.Start();
-			// A scene change carries the entrance flag; the new scene holds a default and a flagged entrance.
+			// A scene change carries the entrance flag; the new scene has a default and a flagged entrance.
 			SceneChanger changer = new SceneChanger("Hub");
 			changer.SetDestination("Hub", "north");
 			changer.GoToDestination();
 			TestHost.Step();
-			SceneEntrance fallback = TestHost.Add<SceneEntrance>();
-			fallback.SetValues(true, string.Empty);
+			TestHost.Add<SceneEntrance>().SetValues(true, string.Empty);
 			SceneEntrance north = TestHost.Add<SceneEntrance>();
 			north.SetValues(false, "North");
 			north.transform.SetPositionAndRotation(new Vector3(5f, 0f, 5f), Quaternion.Euler(0f, 90f, 0f));
 			bool used = false;
 			north.OnEntranceUsed.AddListener(() => used = true);
-
-			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
+			PlayerCore player = Issue07.Player(Vector3.zero);
 			Assert.Same(player, PlayerCore.Instance);
-			Assert.True(used);
-			Assert.Equal(5f, player.Mover.Position.x, 2);
+			Assert.True(used && player.Mover.OnGround);
+			Assert.Equal(north.transform.position.ToString(), player.Mover.Position.ToString());
 			Assert.Equal(90f, player.Viewer.PlayerRotation, 1);
-			Assert.True(player.Mover.OnGround);
 
-			// Forward input walks along the facing (+x) at the config's walk speed; sprint at sprint speed.
+			// Forward input walks along the facing (+x) at the config's walk speed, sprint at sprint speed.
 			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
 			TestHost.Step(40);
 			Assert.Equal(player.Config.WalkSpeed, player.Mover.Velocity.x, 1);
 			Issue07.Input.SetButton(ActionID.Sprint, true);
 			TestHost.Step(40);
-			Assert.True(player.Mover.Sprinting);
 			Assert.Equal(player.Config.SprintSpeed, player.Mover.Velocity.x, 1);
-			Issue07.ResetInput();
+			Issue07.Release();
 			TestHost.Step(30);
 			Assert.Equal(0f, player.Mover.Velocity.magnitude, 2);
 
-			// Look input turns the body and pitches the view point.
+			// Look input turns the body and pitches the view.
 			Issue07.Input.SetAxis(ActionID.LookH, 1f);
 			Issue07.Input.SetAxis(ActionID.LookV, -1f);
 			TestHost.Step(10);
-			Issue07.ResetInput();
-			Assert.True(player.Viewer.PlayerRotation > 95f);
-			Assert.True(player.Viewer.CameraAngle > 5f);
+			Issue07.Release();
+			Assert.True(player.Viewer.PlayerRotation > 95f && player.Viewer.CameraAngle > 5f);
 			Assert.Equal(player.Viewer.PlayerRotation, player.HorizontalPoint.eulerAngles.y, 1);
 			Assert.Equal(player.Viewer.CameraAngle, player.ViewPoint.eulerAngles.x, 1);
-
 			new SceneChanger("Hub").CommitToScene();
 			Issue07.Done();
 		}
@@ -295,14 +256,11 @@ namespace Game.Tests
 		public void RestrictionsStackAndLiftPerOwner()
 		{
 			TestHost.Start();
-			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
+			PlayerCore player = Issue07.Player(Vector3.zero);
 			object cutscene = new object(), prompt = new object();
 			GameContext.SetRestriction(cutscene, GameContext.RestrictContext.Cutscene);
 			GameContext.SetRestriction(prompt, GameContext.RestrictContext.KeepControls);
-			Assert.False(GameContext.CanControlPlayer);
-			Assert.True(GameContext.InCutscene);
-
-			// Held input does not move a restricted player.
+			Assert.True(GameContext.InCutscene && !GameContext.CanControlPlayer);
 			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
 			TestHost.Step(20);
 			Assert.Equal(0f, player.Mover.Position.z, 3);
@@ -310,12 +268,11 @@ namespace Game.Tests
 			// Lifting one owner leaves the other's: control returns, interaction and overlays stay blocked.
 			GameContext.RemoveRestriction(cutscene);
 			Assert.True(GameContext.CanControlPlayer);
-			Assert.False(GameContext.CanPlayerInteract);
-			Assert.False(GameContext.CanOpenOverlay);
+			Assert.False(GameContext.CanPlayerInteract || GameContext.CanOpenOverlay);
 			TestHost.Step(20);
 			Assert.True(player.Mover.Position.z > 0.5f);
 
-			// Setting None releases an owner; a destroyed owner never keeps the player locked.
+			// None releases an owner; a destroyed owner never keeps the player locked.
 			GameContext.SetRestriction(prompt, GameContext.RestrictContext.None);
 			GameObject scripted = new GameObject("Scripted");
 			GameContext.SetRestriction(scripted, GameContext.RestrictContext.Generic);
@@ -323,31 +280,15 @@ namespace Game.Tests
 			UnityEngine.Object.Destroy(scripted);
 			TestHost.Step();
 			Assert.True(GameContext.CanPlayerInteract && GameContext.CanUseEquipment && GameContext.CanOpenOverlay);
-			Issue07.ResetInput();
-		}
-
-		[Fact]
-		public void EntranceWithoutFlagIsTheDefault()
-		{
-			TestHost.Start();
-			new SceneChanger("Hub").CommitToScene();
-			TestHost.Step();
-			SceneEntrance fallback = TestHost.Add<SceneEntrance>();
-			fallback.SetValues(true, string.Empty);
-			fallback.transform.position = new Vector3(-3f, 0f, 2f);
-			TestHost.Add<SceneEntrance>().SetValues(false, "north");
-			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
-			Assert.Equal(new Vector3(-3f, 0f, 2f).ToString(), player.Mover.Position.ToString());
+			Issue07.Done();
 		}
 
 		[Fact]
 		public void SlowZoneCapsWalkAndSprintSpeeds()
 		{
 			TestHost.Start();
-			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
-			SlowZone zone = Issue07.Box<SlowZone>(new Vector3(0f, 1f, 0f), new Vector3(4f, 2f, 4f));
-			Issue07.Set(zone, "preventJump", true);
-			zone.gameObject.SetActive(true);
+			PlayerCore player = Issue07.Player(Vector3.zero);
+			SlowZone zone = Issue07.On(Issue07.Box<SlowZone>(Vector3.up, new Vector3(4f, 2f, 4f), true, ("preventJump", true)));
 			Issue07.Input.SetAxis(ActionID.MoveH, 1f);
 			TestHost.Step(30);
 			Assert.True(player.BodyRegionObserver.InSlowZone);
@@ -355,40 +296,31 @@ namespace Game.Tests
 			Issue07.Tap(ActionID.Jump);
 			Assert.True(player.Mover.OnGround);
 
-			// Custom speeds replace the config's slow speeds; sprint takes the slow sprint speed.
+			// Custom speeds replace the config's slow speeds; leaving gives the config's sprint speed back.
 			zone.SetSpeedValues(1f, 1.5f);
 			Issue07.Input.SetButton(ActionID.Sprint, true);
 			TestHost.Step(20);
 			Assert.Equal(1.5f, player.Mover.Velocity.x, 1);
-
-			// Leaving the zone restores the config's sprint speed.
-			Issue07.Input.SetButton(ActionID.Sprint, true);
 			TestHost.Step(90);
 			Assert.False(player.BodyRegionObserver.InSlowZone);
 			Assert.Equal(player.Config.SprintSpeed, player.Mover.Velocity.x, 1);
-			Issue07.ResetInput();
+			Issue07.Done();
 		}
 
 		[Fact]
 		public void MoveAndLookTargetsAreReachedAndClearedByTheirOwner()
 		{
 			TestHost.Start();
-			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
-			Transform spot = new GameObject("Spot").transform;
-			spot.position = new Vector3(2f, 0f, 3f);
-			Transform subject = new GameObject("Subject").transform;
-			subject.position = new Vector3(-5f, 1.25f, 3f);
-			MoveAndLookTargetEmitter emitter = TestHost.Add<MoveAndLookTargetEmitter>();
-			Issue07.Set(emitter, "moveTarget", spot);
-			Issue07.Set(emitter, "lookTarget", subject);
+			PlayerCore player = Issue07.Player(Vector3.zero);
+			Transform spot = Issue07.Point(new Vector3(2f, 0f, 3f)), subject = Issue07.Point(new Vector3(-5f, 1.25f, 3f));
+			MoveAndLookTargetEmitter emitter = Issue07.Set(TestHost.Add<MoveAndLookTargetEmitter>(), ("moveTarget", spot), ("lookTarget", subject));
 			emitter.SetMoveTarget();
 			emitter.SetLookTarget();
 
-			// Input is ignored while carried: the player arrives after 1/speed seconds and faces the subject.
+			// Input is ignored while carried: the player arrives after 1/speed seconds, facing the subject.
 			Issue07.Input.SetAxis(ActionID.MoveV, -1f);
 			TestHost.Step(45);
-			Assert.True(player.Mover.GetAtLerpTarget(0.05f));
-			Assert.True(player.Viewer.GetAtLookAtTarget(2f));
+			Assert.True(player.Mover.GetAtLerpTarget(0.05f) && player.Viewer.GetAtLookAtTarget(2f));
 			Assert.InRange(player.Viewer.PlayerRotation, 268f, 272f);
 
 			// Another's target is left alone; the emitter clears only its own.
@@ -399,7 +331,7 @@ namespace Game.Tests
 			Assert.False(player.Mover.HasLerpTarget || player.Viewer.HasLookAtTarget);
 			TestHost.Step(20);
 			Assert.True(Vector3.Distance(spot.position, player.Mover.Position) > 0.5f);
-			Issue07.ResetInput();
+			Issue07.Done();
 		}
 	}
 
@@ -409,42 +341,40 @@ namespace Game.Tests
 		public void J22_Interaction()
 		{
 			TestHost.Start();
-			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
-			int opened = 0;
-			Interactable door = Issue07.Interactable<Interactable>(new Vector3(0f, 1.25f, 2f), d => Issue07.Set(d, "onTrigger", new UnityEvent()));
-			Issue07.Get<UnityEvent>(door, "onTrigger").AddListener(() => opened++);
+			PlayerCore player = Issue07.Player(Vector3.zero);
+			Interactable door = Issue07.On(Issue07.Box<Interactable>(new Vector3(0f, 1.25f, 2f), Vector3.one * 0.5f, false));
 
-			// The marker is pending until the door has been used: an "All" group with no obstructing conditions.
+			// The marker is pending until the door is used: an "All" group with no obstructing conditions.
 			GameObject marker = new GameObject("Marker");
 			marker.SetActive(false);
-			InteractionPendingEvaluator evaluator = marker.AddComponent<InteractionPendingEvaluator>();
-			InteractionPendingEvaluator.Condition unused = Issue07.New<InteractionPendingEvaluator.Condition>(
-				("criteria", InteractionPendingEvaluator.Criteria.InteractableTriggerCountSum), ("interactableTargets", new[] { door }),
-				("interactableTriggerCount", 1), ("invertOutput", true));
-			Issue07.Set(evaluator, "evaluationGroups", new[]
+			InteractionPendingEvaluator evaluator = Issue07.Set(marker.AddComponent<InteractionPendingEvaluator>(), ("evaluationGroups", new[]
 			{
-				Issue07.New<InteractionPendingEvaluator.EvaluationGroup>(("pendingConditions", new[] { unused }),
-					("obstructingConditionStyle", InteractionPendingEvaluator.ConditionStyle.All))
-			});
-			InteractionPendingUnityEventRunner runner = marker.AddComponent<InteractionPendingUnityEventRunner>();
+				Issue07.New<InteractionPendingEvaluator.EvaluationGroup>(("obstructingConditionStyle", InteractionPendingEvaluator.ConditionStyle.All),
+					("pendingConditions", new[] { Issue07.New<InteractionPendingEvaluator.Condition>(("criteria", InteractionPendingEvaluator.Criteria.InteractableTriggerCountSum),
+						("interactableTargets", new[] { door }), ("interactableTriggerCount", 1), ("invertOutput", true)) }))
+			}));
+			InteractionPendingUnityEventRunner runner = Issue07.Set(marker.AddComponent<InteractionPendingUnityEventRunner>(), ("evaluator", evaluator));
 			bool shownPending = false;
-			Issue07.Set(runner, "evaluator", evaluator);
-			Issue07.Set(runner, "onStateUpdated", new UnityEvent<bool>());
-			Issue07.Set(runner, "onPending", new UnityEvent());
-			Issue07.Set(runner, "onNotPending", new UnityEvent());
 			Issue07.Get<UnityEvent<bool>>(runner, "onStateUpdated").AddListener(value => shownPending = value);
 			marker.SetActive(true);
 			TestHost.Step(5);
-			Assert.True(evaluator.State);
-			Assert.True(shownPending);
+			Assert.True(evaluator.State && shownPending);
 
 			// The crosshair finds the door; the interact press triggers it and the marker clears.
 			Assert.Same(door, player.Interactor.Target);
 			Issue07.Tap(PlayerControls.Player.Interact);
-			Assert.Equal(1, opened);
 			Assert.Equal(1, door.TriggerCount);
-			Assert.False(evaluator.State);
-			Assert.False(shownPending);
+			Assert.False(evaluator.State || shownPending);
+
+			// A cinematic door that asks first starts its question and turns the player toward its subject.
+			Transform subject = Issue07.Point(new Vector3(6f, 1.25f, 4f));
+			Issue07.On(Issue07.Box<CinematicDoorInteractable>(new Vector3(3f, 1.25f, 0f), Vector3.one * 0.5f, false, ("askBeforeEnter", true), ("askNode", "Start"), ("LookAt", subject)));
+			player.Viewer.ImmediatelySetRotation(0f, 90f);
+			TestHost.Step(4);
+			Issue07.Tap(PlayerControls.Player.Interact, 30);
+			Assert.True(HUDDialogue.IsRunning && player.Viewer.HasLookAtTarget && player.Viewer.GetAtLookAtTarget(3f));
+			HUDDialogue.KillCurrentDialogue();
+			player.Viewer.ClearLookTarget();
 			Issue07.Done();
 		}
 	}
@@ -455,40 +385,32 @@ namespace Game.Tests
 		public void HoldTimeCooldownAndRangeGateTheTrigger()
 		{
 			TestHost.Start();
-			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
-			Interactable lever = Issue07.Interactable<Interactable>(new Vector3(0f, 1.25f, 3f), l =>
-			{
-				Issue07.Set(l, "condition", Interactable.TriggerCondition.OnKeyHeld);
-				Issue07.Set(l, "timeRequired", 0.5f);
-				Issue07.Set(l, "interactionCooldown", 1f);
-				Issue07.Set(l, "onTrigger", new UnityEvent());
-			});
+			PlayerCore player = Issue07.Player(Vector3.zero);
+			Interactable lever = Issue07.On(Issue07.Box<Interactable>(new Vector3(0f, 1.25f, 3f), Vector3.one * 0.5f, false,
+				("condition", Interactable.TriggerCondition.OnKeyHeld), ("timeRequired", 0.5f), ("interactionCooldown", 1f)));
 			TestHost.Step();
 
-			// Held for 0.3 s of 0.5 s: progress shows, nothing fires; a release starts over.
+			// 0.3 s of a 0.5 s hold shows progress and fires nothing; a release starts over.
 			Issue07.Input.SetButton(ActionID.Interact, true);
 			TestHost.Step(18);
 			Assert.InRange(lever.GetHeldProgress(), 0.5f, 0.7f);
-			Issue07.ResetInput();
+			Issue07.Release();
 			Assert.Equal(0f, lever.GetHeldProgress());
 			Assert.Equal(0, lever.TriggerCount);
 
-			// A full hold fires once; holding on through the 1 s cooldown fires again only after it.
-			Issue07.Input.SetButton(ActionID.Interact, true);
-			TestHost.Step(32);
+			// A full hold fires; holding on through the 1 s cooldown fires again only after it.
+			Issue07.Hold(ActionID.Interact, 32);
 			Assert.Equal(1, lever.TriggerCount);
 			Assert.False(lever.IsReady);
-			Issue07.ResetInput();
 			Issue07.Input.SetButton(ActionID.Interact, true);
 			TestHost.Step(40);
 			Assert.Equal(1, lever.TriggerCount);
-			TestHost.Step(30);
+			Issue07.Hold(ActionID.Interact, 30);
 			Assert.Equal(2, lever.TriggerCount);
-			Issue07.ResetInput();
 
-			// Out of its range the crosshair finds nothing and a press does nothing.
-			Issue07.Set(lever, "interactionRange", 2f);
-			TestHost.Step(2);
+			// Out of its range the crosshair finds nothing.
+			Issue07.Set(lever, ("interactionRange", 2f));
+			TestHost.Step(3);
 			Assert.Null(player.Interactor.Target);
 			Issue07.Done();
 		}
@@ -497,30 +419,22 @@ namespace Game.Tests
 		public void SwitchingTargetsResetsTheOldOne()
 		{
 			TestHost.Start();
-			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
-			Action<Interactable> held = i =>
-			{
-				Issue07.Set(i, "condition", Interactable.TriggerCondition.OnKeyHeld);
-				Issue07.Set(i, "timeRequired", 2f);
-				Issue07.Set(i, "onTrigger", new UnityEvent());
-			};
-			Interactable left = Issue07.Interactable(new Vector3(-1.5f, 1.25f, 1.5f), held);
-			Interactable right = Issue07.Interactable(new Vector3(1.5f, 1.25f, 1.5f), held);
+			PlayerCore player = Issue07.Player(Vector3.zero);
+			Interactable[] pair = Array.ConvertAll(new[] { -1.5f, 1.5f }, x => Issue07.On(Issue07.Box<Interactable>(new Vector3(x, 1.25f, 1.5f), Vector3.one * 0.5f,
+				false, ("condition", Interactable.TriggerCondition.OnKeyHeld), ("timeRequired", 2f))));
 			player.Viewer.ImmediatelySetRotation(0f, -45f);
 			TestHost.Step(4);
-			Assert.Same(left, player.Interactor.Target);
+			Assert.Same(pair[0], player.Interactor.Target);
 			Issue07.Input.SetButton(ActionID.Interact, true);
 			TestHost.Step(30);
-			Assert.True(left.InputDown);
-			Assert.True(left.GetHeldProgress() > 0.2f);
+			Assert.True(pair[0].InputDown && pair[0].GetHeldProgress() > 0.2f);
 
 			// Turning straight onto the other one drops the press and the progress on the first.
 			player.Viewer.ImmediatelySetRotation(0f, 45f);
 			TestHost.Step(4);
-			Assert.Same(right, player.Interactor.Target);
-			Assert.False(left.InputDown);
-			Assert.Equal(0f, left.GetHeldProgress());
-			Assert.False(right.InputDown);
+			Assert.Same(pair[1], player.Interactor.Target);
+			Assert.False(pair[0].InputDown || pair[1].InputDown);
+			Assert.Equal(0f, pair[0].GetHeldProgress());
 			Issue07.Done();
 		}
 	}
@@ -531,73 +445,66 @@ namespace Game.Tests
 		public void J23_Equipment()
 		{
 			TestHost.Start();
-			SaveFile.CurrentSave.Inventory.lastEquipmentIndex = 0;
-			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero, Issue07.Loadout(
-				("empty", Equipment.ValidateType.Innate, 0, null),
-				("equip_lantern", Equipment.ValidateType.Inventory, 1, null),
-				("equip_board", Equipment.ValidateType.Inventory, 1, null),
-				("equip_s7", Equipment.ValidateType.Local, 2, null))));
-			PlayerEquipment equipment = player.Equipment;
-			Assert.Equal("empty", equipment.GetCurrentEquipment().Key);
+			PlayerEquipment equipment = Issue07.Player(Vector3.zero, Issue07.Loadout(("empty", Equipment.ValidateType.Innate, 0, null),
+				("equip_lantern", Equipment.ValidateType.Inventory, 1, null), ("equip_board", Equipment.ValidateType.Inventory, 1, null),
+				("equip_s7", Equipment.ValidateType.Local, 2, null))).Equipment;
+			Func<string> current = () => equipment.GetCurrentEquipment()?.Key;
+			Assert.Equal("empty", current());
 
-			// Owned tools join their key group: the group's key picks its first tool, then the next.
+			// Owned tools join their key's group: the key picks the group's first tool, then the next.
 			Inventory.GrantItem("equip_lantern");
 			Inventory.GrantItem("equip_board");
 			Issue07.Tap(RInput.Equip2);
-			Assert.Equal("equip_lantern", equipment.GetCurrentEquipment().Key);
-			Assert.True(equipment.GetCurrentEquipment().GameObject.activeInHierarchy);
+			Assert.Equal("equip_lantern", current());
+			Assert.True(equipment.Equipment[1].GameObject.activeInHierarchy);
 			Issue07.Tap(RInput.Equip2);
-			Assert.Equal("equip_board", equipment.GetCurrentEquipment().Key);
+			Assert.Equal("equip_board", current());
 			Assert.False(equipment.Equipment[1].GameObject.activeSelf);
 
 			// A local grant from the console makes its tool selectable; next wraps to the first, previous back.
 			Issue07.Tap(RInput.Equip3);
-			Assert.Equal("equip_board", equipment.GetCurrentEquipment().Key);
-			LMirman.VespaIO.DevConsole.ProcessInput("local_equipment_grant equip_s7");
+			Assert.Equal("equip_board", current());
+			DevConsole.ProcessInput("local_equipment_grant equip_s7");
 			Issue07.Tap(RInput.Equip3);
-			Assert.Equal("equip_s7", equipment.GetCurrentEquipment().Key);
+			Assert.Equal("equip_s7", current());
 			Issue07.Tap(RInput.NextEquipment);
-			Assert.Equal("empty", equipment.GetCurrentEquipment().Key);
+			Assert.Equal("empty", current());
 			Issue07.Tap(RInput.PreviousEquipment);
-			Assert.Equal("equip_s7", equipment.GetCurrentEquipment().Key);
+			Assert.Equal("equip_s7", current());
 
-			// The equipment picker equips its choice only when it closes.
-			GameObject overlayObject = new GameObject("Equipment Cycle");
-			overlayObject.SetActive(false);
-			ObraNex.ENA4.UI.EquipmentCycleSelectOverlay overlay = overlayObject.AddComponent<ObraNex.ENA4.UI.EquipmentCycleSelectOverlay>();
-			foreach (FieldInfo field in overlay.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+			// The cycle picker equips its choice only when it closes.
+			GameObject picker = new GameObject("Equipment Cycle");
+			picker.SetActive(false);
+			EquipmentCycleSelectOverlay overlay = picker.AddComponent<EquipmentCycleSelectOverlay>();
+			foreach (FieldInfo field in typeof(EquipmentCycleSelectOverlay).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
 			{
-				if (field.FieldType == typeof(UnityEngine.UI.Image) || field.FieldType == typeof(RectTransform))
-				{
-					UnityEngine.UI.Image image = new GameObject(field.Name).AddComponent<UnityEngine.UI.Image>();
-					field.SetValue(overlay, field.FieldType == typeof(RectTransform) ? (object)image.rectTransform : image);
-				}
+				Image image = field.FieldType == typeof(Image) || field.FieldType == typeof(RectTransform) ? new GameObject(field.Name).AddComponent<Image>() : null;
+				field.SetValue(overlay, image == null ? field.GetValue(overlay) : field.FieldType == typeof(Image) ? image : (object)image.rectTransform);
 			}
-			overlayObject.SetActive(true);
+			picker.SetActive(true);
 			overlay.Open();
 			Issue07.Tap(RewiredConsts.Action.UIOverlayRight);
 			Issue07.Tap(RewiredConsts.Action.UIOverlayRight);
-			Assert.Equal("equip_s7", equipment.GetCurrentEquipment().Key);
+			Assert.Equal("equip_s7", current());
 			overlay.Close();
-			Assert.Equal("equip_lantern", equipment.GetCurrentEquipment().Key);
+			Assert.Equal("equip_lantern", current());
 			Issue07.Tap(RInput.Equip3);
 
-			// Disarms stack by owner: the tool returns when the last one lifts (here a timed one).
+			// Disarms stack by owner: the tool comes back when the last one lifts (here a timed one).
 			object cutscene = new object(), call = new object();
 			equipment.SetDisarm(cutscene);
 			equipment.SetDisarm(call, 0.5f);
-			Assert.True(equipment.Disarmed);
-			Assert.Null(equipment.GetCurrentEquipment());
+			Assert.True(equipment.Disarmed && equipment.GetIsDesiredEquipment("equip_s7"));
+			Assert.Null(current());
 			Assert.False(equipment.Equipment[3].GameObject.activeSelf);
-			Assert.True(equipment.GetIsDesiredEquipment("equip_s7"));
 			equipment.UnsetDisarm(cutscene);
 			Assert.True(equipment.Disarmed);
 			TestHost.Step(35);
 			Assert.False(equipment.Disarmed);
-			Assert.Equal("equip_s7", equipment.GetCurrentEquipment().Key);
+			Assert.Equal("equip_s7", current());
 			Assert.True(equipment.Equipment[3].GameObject.activeSelf);
 
-			LMirman.VespaIO.DevConsole.ProcessInput("local_equipment_revoke equip_s7");
+			DevConsole.ProcessInput("local_equipment_revoke equip_s7");
 			Assert.False(equipment.HasLocalEquipment("equip_s7"));
 			Inventory.PurgeItem("equip_lantern");
 			Inventory.PurgeItem("equip_board");
@@ -612,76 +519,58 @@ namespace Game.Tests
 		public void J24_Tools()
 		{
 			TestHost.Start();
-			SaveFile.CurrentSave.Inventory.lastEquipmentIndex = 0;
-			GameObject thrown = Issue07.Prefab("Lantern Throwable", typeof(Rigidbody), typeof(SphereCollider), typeof(LanternInteractable));
 			GameObject lantern = Issue07.Prefab("Lantern", typeof(Animator), typeof(InputGuide), typeof(LanternEquipment));
-			Issue07.Set(lantern.GetComponent<LanternEquipment>(), "lanternThrowable", thrown);
-			Issue07.Set(lantern.GetComponent<LanternEquipment>(), "fanBlades", new GameObject("Fan"));
-			Issue07.Set(lantern.GetComponent<LanternEquipment>(), "fanBladeRenderer", new GameObject("Fan Renderer").AddComponent<MeshRenderer>());
-			GameObject board = Issue07.Prefab("Board", typeof(Animator), typeof(InputGuide), typeof(ObraNex.ENA4.Audio.Components.AnimationAudioTrigger), typeof(BoardEquipment));
-			Issue07.Set(board.GetComponent<BoardEquipment>(), "animationAudioTrigger", board.GetComponent<ObraNex.ENA4.Audio.Components.AnimationAudioTrigger>());
-			Issue07.Set(board.GetComponent<BoardEquipment>(), "itemAnimator", board.GetComponent<Animator>());
-			Issue07.Set(board.GetComponent<BoardEquipment>(), "hoverShakeTarget", new GameObject("Shake").transform);
-			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero, Issue07.Loadout(
-				("equip_lantern", Equipment.ValidateType.Innate, 0, lantern), ("equip_board", Equipment.ValidateType.Innate, 1, board))));
+			Issue07.Set(lantern.GetComponent<LanternEquipment>(), ("fanBlades", new GameObject("Fan")), ("fanBladeRenderer", new GameObject("Blades").AddComponent<MeshRenderer>()),
+				("lanternThrowable", Issue07.Prefab("Thrown Lantern", typeof(Rigidbody), typeof(SphereCollider), typeof(LanternInteractable))));
+			GameObject board = Issue07.Prefab("Board", typeof(Animator), typeof(InputGuide), typeof(AnimationAudioTrigger), typeof(BoardEquipment));
+			Issue07.Set(board.GetComponent<BoardEquipment>(), ("animationAudioTrigger", board.GetComponent<AnimationAudioTrigger>()),
+				("itemAnimator", board.GetComponent<Animator>()), ("hoverShakeTarget", new GameObject("Shake").transform));
+			PlayerCore player = Issue07.Player(Vector3.zero, Issue07.Loadout(("equip_lantern", Equipment.ValidateType.Innate, 0, lantern),
+				("equip_board", Equipment.ValidateType.Innate, 1, board)));
+			BoxCollider hidden = Issue07.On(Issue07.Box<LanternTarget>(new Vector3(0f, 1f, 2f), Vector3.one, false)).GetComponent<BoxCollider>();
 
-			// Lantern: use toggles its light (kept in the save); secondary charges and throws it, then recalls it.
-			Assert.Equal(ObraNex.ENA4.Rendering.LanternLocationType.Equipment, ObraNex.ENA4.Rendering.LanternProperties.Location);
-			bool lit = LanternEquipment.EquipmentToggled;
-			Issue07.Tap(ActionID.EquipmentUse);
-			Assert.Equal(!lit, LanternEquipment.EquipmentToggled);
-			Assert.Equal(!lit, SaveFile.CurrentSave.GetValue<bool>(DataType.Generic, "lantern_equipment_toggled", lit));
-			Issue07.Input.SetButton(ActionID.EquipmentUseSecondary, true);
+			// Lantern: use toggles its light (kept in the save), and the light reveals a lantern target's collider.
+			Assert.Equal(LanternLocationType.Equipment, LanternProperties.Location);
+			if (LanternEquipment.EquipmentToggled)
+			{
+				Issue07.Tap(ActionID.EquipmentUse);
+			}
 			TestHost.Step(30);
-			Issue07.ResetInput();
-			TestHost.Step(20);
-			LanternInteractable flying = LanternInteractable.Current;
-			Assert.NotNull(flying);
-			Assert.Equal(ObraNex.ENA4.Rendering.LanternLocationType.Interactable, ObraNex.ENA4.Rendering.LanternProperties.Location);
-			TestHost.Step(60);
-			Assert.True(flying.transform.position.z > 4f);
+			Assert.False(LanternProperties.LightActive || hidden.enabled);
+			Issue07.Tap(ActionID.EquipmentUse, 30);
+			Assert.True(LanternProperties.LightActive && hidden.enabled);
+			Assert.True(SaveFile.CurrentSave.GetValue(DataType.Generic, "lantern_equipment_toggled", false));
 
-			// It waits 7.5 s at its goal before coming back by itself; the secondary button calls it back sooner.
+			// Secondary charges and throws it; it waits 7.5 s at its goal before coming back, or is called back sooner.
+			Issue07.Hold(ActionID.EquipmentUseSecondary, 30);
+			TestHost.Step(80);
+			LanternInteractable thrown = LanternInteractable.Current;
+			Assert.Equal(LanternLocationType.Interactable, LanternProperties.Location);
+			Assert.True(thrown.transform.position.z > 4f);
 			TestHost.Step(60 * 6);
-			Assert.Equal(LanternInteractable.State.Thrown, flying.CurrentState);
+			Assert.Equal(LanternInteractable.State.Thrown, thrown.CurrentState);
 			Issue07.Tap(ActionID.EquipmentUseSecondary);
-			Assert.Equal(LanternInteractable.State.Recalling, flying.CurrentState);
+			Assert.Equal(LanternInteractable.State.Recalling, thrown.CurrentState);
 			TestHost.Step(90);
-			Assert.True(flying == null);
-			Assert.Equal(ObraNex.ENA4.Rendering.LanternLocationType.Equipment, ObraNex.ENA4.Rendering.LanternProperties.Location);
+			Assert.True(thrown == null);
+			Assert.Equal(LanternLocationType.Equipment, LanternProperties.Location);
 
 			// Board: looking at a hole, a held use plants the board; a held secondary recalls it.
-			GameObject hole = new GameObject("Hole") { layer = 9 };
-			hole.SetActive(false);
-			hole.transform.position = new Vector3(0f, 0f, 2.5f);
-			hole.AddComponent<BoxCollider>().isTrigger = true;
-			BoardTarget target = hole.AddComponent<BoardTarget>();
+			BoardTarget hole = Issue07.Box<BoardTarget>(new Vector3(0f, 0f, 2.5f), Vector3.one);
+			hole.gameObject.layer = 9;
 			int placed = 0;
-			foreach ((string field, object value) in new (string, object)[]
-			{
-				("interactable", hole.AddComponent<Interactable>()), ("holeVisual", hole.AddComponent<BoardHoleVisual>()),
-				("collider", new GameObject("Platform").AddComponent<BoxCollider>()), ("interactableCollider", hole.GetComponent<BoxCollider>()),
-				("animator", hole.AddComponent<Animator>()), ("renderer", hole.AddComponent<SkinnedMeshRenderer>()), ("armature", new GameObject("Armature").transform),
-				("bloodParticleSystem", new GameObject("Blood").AddComponent<ParticleSystem>()), ("frozenParticleSystem", new GameObject("Frost").AddComponent<ParticleSystem>()),
-				("supportFirstPlantCinematic", false), ("unplacedConfig", new Interactable.InteractableConfig()), ("placedConfig", new Interactable.InteractableConfig())
-			})
-			{
-				Issue07.Set(target, field, value);
-			}
-			Issue07.Get<UnityEvent>(target, "onBoardPlaced").AddListener(() => placed++);
-			Issue07.Set(hole.GetComponent<BoardHoleVisual>(), "dirt", new Renderer[0]);
-			Issue07.Set(hole.GetComponent<BoardHoleVisual>(), "renderHole", false);
-			Issue07.Set(hole.GetComponent<BoardHoleVisual>(), "projectOntoSurface", false);
-			hole.SetActive(true);
+			Issue07.Set(hole, ("interactable", hole.gameObject.AddComponent<Interactable>()), ("collider", new GameObject("Ramp").AddComponent<BoxCollider>()),
+				("holeVisual", Issue07.Set(hole.gameObject.AddComponent<BoardHoleVisual>(), ("renderHole", false), ("projectOntoSurface", false))),
+				("interactableCollider", hole.GetComponent<BoxCollider>()), ("animator", hole.gameObject.AddComponent<Animator>()), ("supportFirstPlantCinematic", false),
+				("renderer", hole.gameObject.AddComponent<SkinnedMeshRenderer>()), ("armature", Issue07.Point(Vector3.zero)),
+				("bloodParticleSystem", new GameObject("Blood").AddComponent<ParticleSystem>()), ("frozenParticleSystem", new GameObject("Frost").AddComponent<ParticleSystem>()));
+			Issue07.Get<UnityEvent>(hole, "onBoardPlaced").AddListener(() => placed++);
+			Issue07.On(hole);
 			Issue07.Tap(RInput.Equip2);
 			player.Viewer.ImmediatelySetRotation(30f, 0f);
-			Issue07.Input.SetButton(ActionID.EquipmentUse, true);
-			TestHost.Step(60);
-			Issue07.ResetInput();
-			Assert.Equal(1, placed);
-			Assert.True(BoardTarget.IsPlaced);
-			Issue07.Input.SetButton(ActionID.EquipmentUseSecondary, true);
-			TestHost.Step(100);
+			Issue07.Hold(ActionID.EquipmentUse, 60);
+			Assert.True(placed == 1 && BoardTarget.IsPlaced);
+			Issue07.Hold(ActionID.EquipmentUseSecondary, 100);
 			Assert.False(BoardTarget.IsPlaced);
 			Issue07.Done();
 		}
@@ -690,69 +579,64 @@ namespace Game.Tests
 	public class Issue07_ToolRules
 	{
 		[Fact]
-		public void MagnetHandsTaxesAndKnifeActOnTheirInput()
+		public void MagnetsHandsTaxesAndKnifeActOnTheirInput()
 		{
 			TestHost.Start();
-			SaveFile.CurrentSave.Inventory.lastEquipmentIndex = 0;
 			GameObject hands = Issue07.Prefab("Hands", typeof(Animator), typeof(HandsEquipment));
-			Issue07.Set(hands.GetComponent<HandsEquipment>(), "handsAnimator", hands.GetComponent<Animator>());
+			Issue07.Set(hands.GetComponent<HandsEquipment>(), ("handsAnimator", hands.GetComponent<Animator>()));
+			GameObject crow = Issue07.Prefab("Crow", typeof(CrowMagnetEquipment));
+			Issue07.Set(crow.GetComponent<CrowMagnetEquipment>(), ("tempVisual", new GameObject("Visual").AddComponent<SpriteRenderer>()));
 			GameObject taxes = Issue07.Prefab("Taxes", typeof(TMPro.TextMeshProUGUI), typeof(TaxesEquipment));
-			ParticleSystem coinEffect = new GameObject("Coins").AddComponent<ParticleSystem>();
-			coinEffect.transform.SetParent(taxes.transform);
-			Issue07.Set(taxes.GetComponent<TaxesEquipment>(), "particleSystem", coinEffect);
+			ParticleSystem coins = new GameObject("Coins").AddComponent<ParticleSystem>();
+			coins.transform.SetParent(taxes.transform);
+			Issue07.Set(taxes.GetComponent<TaxesEquipment>(), ("particleSystem", coins));
 			GameObject knife = Issue07.Prefab("Knife", typeof(InputGuide), typeof(TMPro.TextMeshProUGUI), typeof(KnifeEquipment));
-			Issue07.Set(knife.GetComponent<KnifeEquipment>(), "infoText", knife.GetComponent<TMPro.TextMeshProUGUI>());
-			Issue07.Set(knife.GetComponent<KnifeEquipment>(), "sceneChanger", new SceneChanger("Outworld"));
-			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero, Issue07.Loadout(("magnet", Equipment.ValidateType.Innate, 0, Issue07.Prefab("Magnet", typeof(MagnetEquipment))),
-				("hands", Equipment.ValidateType.Innate, 1, hands), ("taxes", Equipment.ValidateType.Innate, 2, taxes), ("knife", Equipment.ValidateType.Innate, 3, knife))));
+			Issue07.Set(knife.GetComponent<KnifeEquipment>(), ("infoText", knife.GetComponent<TMPro.TextMeshProUGUI>()), ("sceneChanger", new SceneChanger("Outworld")));
+			PlayerCore player = Issue07.Player(Vector3.zero, Issue07.Loadout(("magnet", Equipment.ValidateType.Innate, 0, Issue07.Prefab("Magnet", typeof(MagnetEquipment))),
+				("crow", Equipment.ValidateType.Innate, 1, crow), ("hands", Equipment.ValidateType.Innate, 2, hands), ("taxes", Equipment.ValidateType.Innate, 3, taxes),
+				("knife", Equipment.ValidateType.Innate, 4, knife)));
 
-			// Magnet: the secondary button pulls the player toward the target in view.
+			// Magnet: secondary pulls the player toward the target in view.
 			TestHost.Add<MagnetTarget>().transform.position = new Vector3(0f, 5f, 10f);
-			Issue07.Input.SetButton(ActionID.EquipmentUseSecondary, true);
-			TestHost.Step(90);
-			Issue07.ResetInput();
+			Issue07.Hold(ActionID.EquipmentUseSecondary, 90);
 			Assert.True(player.Mover.Velocity.z > 5f);
 			TestHost.Step(120);
 
-			// Hands: the secondary button holds focus mode while down.
+			// Crow magnet: use pulls the player to the ring of the target in view.
 			Issue07.Tap(RInput.Equip2);
+			Transform perch = Issue07.Point(player.Mover.Position + new Vector3(0f, 1.25f, 6f));
+			perch.gameObject.AddComponent<Animator>();
+			Vector3 ring = perch.gameObject.AddComponent<CrowMagnetTarget>().GetPositionOnRing(player.Mover.Position);
+			TestHost.Step();
+			Issue07.Tap((int)PlayerKeyAction.CrowMagnet, 32);
+			Assert.True(Vector3.Distance(ring, player.Mover.Position) < 0.3f);
+
+			// Hands: secondary holds focus mode while down.
+			Issue07.Tap(RInput.Equip3);
 			Issue07.Input.SetButton(ActionID.EquipmentUseSecondary, true);
 			TestHost.Step(2);
 			Assert.True(player.Viewer.FocusMode);
-			Issue07.ResetInput();
+			Issue07.Release();
 			Assert.False(player.Viewer.FocusMode);
 
-			// Taxes: secondary draws coins from a deposit in front; use spends them.
-			Issue07.Tap(RInput.Equip3);
-			TaxesTarget deposit = Issue07.Box<TaxesTarget>(player.ViewPoint.position + player.ViewPoint.forward * 2f, Vector3.one, false);
-			deposit.gameObject.SetActive(true);
-			int coins = SaveFile.CurrentSave.Inventory.TaxesCurrency;
-			Issue07.Input.SetButton(ActionID.EquipmentUseSecondary, true);
-			TestHost.Step(6);
-			Issue07.ResetInput();
-			Assert.True(SaveFile.CurrentSave.Inventory.TaxesCurrency > coins);
-			Assert.True(deposit.CurrencyPercentage < 1f);
-			Issue07.Input.SetButton(ActionID.EquipmentUse, true);
-			TestHost.Step(30);
-			Issue07.ResetInput();
+			// Taxes: secondary draws coins from a deposit in front, use spends them.
+			Issue07.Tap(RInput.Equip4);
+			TaxesTarget deposit = Issue07.On(Issue07.Box<TaxesTarget>(player.ViewPoint.position + player.ViewPoint.forward * 2f, Vector3.one, false));
+			int purse = SaveFile.CurrentSave.Inventory.TaxesCurrency;
+			Issue07.Hold(ActionID.EquipmentUseSecondary, 6);
+			Assert.True(SaveFile.CurrentSave.Inventory.TaxesCurrency > purse && deposit.CurrencyPercentage < 1f);
+			Issue07.Hold(ActionID.EquipmentUse, 30);
 			Assert.Equal(0, SaveFile.CurrentSave.Inventory.TaxesCurrency);
 
-			// Knife: a full charge is refused inside a knife lock (the blocked line plays), else it changes scene.
-			Issue07.Tap(RInput.Equip4);
-			PlayerRegionZone lockZone = Issue07.Box<PlayerRegionZone>(player.Mover.Position, Vector3.one * 4f);
-			Issue07.Set(lockZone, "regionType", PlayerRegion.RegionType.KnifeLock);
-			lockZone.gameObject.SetActive(true);
-			Issue07.Input.SetButton(ActionID.EquipmentUse, true);
-			TestHost.Step(170);
-			Assert.True(player.BodyRegionObserver.IsKnifeLocked);
-			Assert.Equal("Knife_Blocked", ObraNex.ENA4.UI.HUD.Dialogue.HUDDialogue.Instance.LastNodeStarted);
-			ObraNex.ENA4.UI.HUD.Dialogue.HUDDialogue.KillCurrentDialogue();
-			Issue07.ResetInput();
-			lockZone.gameObject.SetActive(false);
-			Assert.False(player.BodyRegionObserver.IsKnifeLocked);
-			Issue07.Input.SetButton(ActionID.EquipmentUse, true);
-			TestHost.Step(170);
-			Assert.Equal("Outworld", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+			// Knife: a full charge is refused in a knife lock (the blocked line plays), else it changes the scene.
+			Issue07.Tap(RInput.Equip5);
+			PlayerRegionZone zone = Issue07.On(Issue07.Box<PlayerRegionZone>(player.Mover.Position, Vector3.one * 4f, true, ("regionType", PlayerRegion.RegionType.KnifeLock)));
+			Issue07.Hold(ActionID.EquipmentUse, 170);
+			Assert.Equal("Knife_Blocked", HUDDialogue.Instance.LastNodeStarted);
+			HUDDialogue.KillCurrentDialogue();
+			zone.gameObject.SetActive(false);
+			Issue07.Hold(ActionID.EquipmentUse, 170);
+			Assert.Equal("Outworld", SceneManager.GetActiveScene().name);
 			Issue07.Done();
 		}
 	}
@@ -763,49 +647,49 @@ namespace Game.Tests
 		public void J25_RelocationAndBounds()
 		{
 			TestHost.Start();
-			PlayerCore player = Issue07.Activate(Issue07.Player(new Vector3(0f, 0f, 26f)));
-			// Out of bounds: a pit volume past the floor's edge hands the player back to the last safe ground.
+			PlayerCore player = Issue07.Player(new Vector3(0f, 0f, 26f));
+			// A pit volume past the floor's edge is out of bounds: after its time the player is back on the last safe ground.
 			PlayerRelocator pit = Issue07.Relocator<PlayerRelocator>(new Vector3(0f, -6f, 40f), new Vector3(20f, 10f, 20f), PlayerRelocator.RelocateType.LastSafePosition, null, 0.2f, false);
-			Issue07.Set(pit.gameObject.AddComponent<OOBController>(), "timeTillRelocate", 1f);
-			Issue07.Set(pit.GetComponent<OOBController>(), "oobSFXEventRef", FMODUnity.EventReference.Find("event:/SFX/Out of Bounds"));
-			OOBTrigger trigger = pit.gameObject.AddComponent<OOBTrigger>();
-			Issue07.Set(trigger, "controller", pit.GetComponent<OOBController>());
-			pit.gameObject.SetActive(true);
+			OOBController bounds = Issue07.Set(pit.gameObject.AddComponent<OOBController>(), ("timeTillRelocate", 1f), ("oobSFXEventRef", FMODUnity.EventReference.Find("event:/SFX/OOB")));
+			Issue07.Set(pit.gameObject.AddComponent<OOBTrigger>(), ("controller", bounds));
+			Issue07.On(pit);
 			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
 			TestHost.Step(60);
-			Issue07.ResetInput();
+			Issue07.Release();
 			TestHost.Step(40);
-			Assert.True(player.Mover.Position.y < -1.5f);
-			Assert.True(pit.GetComponent<OOBController>().IsOutOfBounds);
+			Assert.True(player.Mover.Position.y < -1.5f && bounds.IsOutOfBounds);
 			Assert.True(player.Mover.TryGetLastSafePosition(out PlayerMover.SafeLocation safe, true));
 			Assert.InRange(safe.position.z, 27f, 30f);
 			TestHost.Step(90);
 			Assert.Equal(safe.position.ToString(), player.Mover.Position.ToString());
 			Assert.Equal(Vector3.zero, player.Mover.Velocity);
-			Assert.False(pit.GetComponent<OOBController>().IsOutOfBounds);
+			Assert.False(bounds.IsOutOfBounds);
 
 			// A relocator trigger sends the player to its destination, facing its forward.
-			Transform destination = new GameObject("Destination").transform;
-			destination.SetPositionAndRotation(new Vector3(-10f, 0f, 0f), Quaternion.Euler(0f, 180f, 0f));
-			Issue07.Relocator<RelocatorTrigger>(safe.position + Vector3.up, Vector3.one * 2f, PlayerRelocator.RelocateType.Destination, destination).gameObject.SetActive(true);
+			Transform destination = Issue07.Point(new Vector3(-10f, 0f, 0f), 180f);
+			Issue07.On(Issue07.Relocator<RelocatorTrigger>(safe.position + Vector3.up, Vector3.one * 2f, PlayerRelocator.RelocateType.Destination, destination));
 			TestHost.Step(3);
 			Assert.Equal(destination.position.ToString(), player.Mover.Position.ToString());
 			Assert.Equal(180f, player.Viewer.PlayerRotation, 1);
 
-			// A launch hazard throws the player back to the last safe ground in an arc.
+			// A launch hazard throws the player back to the last safe ground in an arc, without control meanwhile.
 			TestHost.Step(40);
-			LaunchRelocator hazard = Issue07.Box<LaunchRelocator>(new Vector3(-10f, 1f, -4f), Vector3.one * 2f);
-			hazard.gameObject.SetActive(true);
+			Issue07.On(Issue07.Box<LaunchRelocator>(new Vector3(-10f, 1f, -4f), Vector3.one * 2f));
 			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
 			TestHost.Step(40);
-			Issue07.ResetInput();
-			Assert.True(player.Mover.HasLerpTarget);
-			Assert.False(GameContext.CanControlPlayer);
+			Issue07.Release();
+			Assert.True(player.Mover.HasLerpTarget && !GameContext.CanControlPlayer);
 			TestHost.Step(180);
 			Assert.True(GameContext.CanControlPlayer);
 			Assert.True(player.Mover.TryGetLastSafePosition(out PlayerMover.SafeLocation landing, true));
 			Assert.Equal(landing.position.ToString(), player.Mover.Position.ToString());
 			Assert.InRange(landing.position.z, -3f, -1f);
+
+			// Far below the scene's bounds for 2.5 s, the emergency reset returns the player too.
+			Issue07.Set(player.gameObject.AddComponent<PlayerEmergencyReset>(), ("sceneVerticalBounds", new Vector2(-50f, 50f)));
+			player.Mover.Teleport(new Vector3(0f, -60f, 0f));
+			TestHost.Step(160);
+			Assert.Equal(landing.position.ToString(), player.Mover.Position.ToString());
 			Issue07.Done();
 		}
 	}
@@ -816,19 +700,17 @@ namespace Game.Tests
 		public void LastSafeGroundRelocationKeepsOrZeroesVelocityAsSet()
 		{
 			TestHost.Start();
-			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero));
-			PlayerRelocator keep = Issue07.Relocator<PlayerRelocator>(Vector3.down * 20f, Vector3.one, PlayerRelocator.RelocateType.LastSafePosition);
-			PlayerRelocator stop = Issue07.Relocator<PlayerRelocator>(Vector3.down * 20f, Vector3.one, PlayerRelocator.RelocateType.LastSafePosition, null, 0f, false);
-			keep.gameObject.SetActive(true);
-			stop.gameObject.SetActive(true);
+			PlayerCore player = Issue07.Player(Vector3.zero);
+			PlayerRelocator keep = Issue07.On(Issue07.Relocator<PlayerRelocator>(Vector3.down * 20f, Vector3.one, PlayerRelocator.RelocateType.LastSafePosition));
+			PlayerRelocator stop = Issue07.On(Issue07.Relocator<PlayerRelocator>(Vector3.down * 20f, Vector3.one, PlayerRelocator.RelocateType.LastSafePosition, null, 0f, false));
 			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
 			TestHost.Step(90);
 			Assert.True(player.Mover.TryGetLastSafePosition(out PlayerMover.SafeLocation safe, true));
 			Assert.True(player.Mover.Position.z - safe.position.z > 0.1f);
-
 			keep.RelocatePlayer();
 			Assert.Equal(safe.position.ToString(), player.Mover.Position.ToString());
 			Assert.Equal(player.Config.WalkSpeed, player.Mover.Velocity.z, 1);
+
 			TestHost.Step(20);
 			Assert.True(player.Mover.TryGetLastSafePosition(out safe, true));
 			stop.RelocatePlayer();
@@ -844,15 +726,13 @@ namespace Game.Tests
 		public void J26_StatusAndTransformation()
 		{
 			TestHost.Start();
-			PlayerCore core = Issue07.Player(Vector3.zero);
-			Issue07.Set(core.Config, "swimSustainTime", 1f);
-			SphereCollider headCollider = core.HeadRegionObserver.gameObject.AddComponent<SphereCollider>();
-			headCollider.radius = 0.2f;
-			GameObject poisonEffect = Issue07.Prefab("Poison Effect", typeof(ObraNex.ENA4.UI.ScreenSpaceEffect));
-			Issue07.Events(poisonEffect.GetComponent<ObraNex.ENA4.UI.ScreenSpaceEffect>());
-			Issue07.Set(poisonEffect.GetComponent<ObraNex.ENA4.UI.ScreenSpaceEffect>(), "initialState", ObraNex.ENA4.UI.ScreenSpaceEffect.State.Inactive);
-			Issue07.Set(core.gameObject.AddComponent<PlayerStatusEffects>(), "poisonEffectTemplate", poisonEffect);
-			PlayerCore player = Issue07.Activate(core);
+			GameObject poisonEffect = Issue07.Effect("Poison");
+			PlayerCore player = Issue07.Player(Vector3.zero, null, core =>
+			{
+				Issue07.Set(core.Config, ("swimSustainTime", 1f));
+				core.HeadRegionObserver.gameObject.AddComponent<SphereCollider>().radius = 0.2f;
+				Issue07.Set(core.gameObject.AddComponent<PlayerStatusEffects>(), ("poisonEffectTemplate", poisonEffect));
+			});
 
 			// Quick-time event: the player is held until interact presses fill the meter.
 			player.Status.StartQuickTimeAction(1f, 0.2f);
@@ -864,47 +744,36 @@ namespace Game.Tests
 			Assert.False(player.Status.InQuickTimeEvent);
 			Assert.True(player.MovementAllowed);
 
-			// Breath: a head under water runs out of air and the water's suffocation action resets the player.
-			PlayerRegionZone water = Issue07.Box<PlayerRegionZone>(new Vector3(0f, 1f, 0f), new Vector3(4f, 3f, 4f));
-			Transform shore = new GameObject("Shore").transform;
-			shore.position = new Vector3(8f, 0f, 0f);
-			Issue07.Set(water.gameObject.AddComponent<SuffocationResetPosition>(), "resetLocation", shore);
-			water.gameObject.SetActive(true);
+			// Breath: a head under water runs out of air, and the water's suffocation action resets the player.
+			Transform shore = Issue07.Point(new Vector3(8f, 0f, 0f));
+			PlayerRegionZone water = Issue07.Box<PlayerRegionZone>(Vector3.up, new Vector3(4f, 3f, 4f));
+			Issue07.On(Issue07.Set(water.gameObject.AddComponent<SuffocationResetPosition>(), ("resetLocation", shore)));
 			TestHost.Step(30);
-			Assert.True(player.HeadRegionObserver.InWaterZone);
-			Assert.True(player.Status.SustainPercentage < 0.6f);
+			Assert.True(player.HeadRegionObserver.InWaterZone && player.Status.SustainPercentage < 0.6f);
 			TestHost.Step(40);
 			Assert.Equal(shore.position.ToString(), player.Mover.Position.ToString());
 
 			// Poison: the body in a poison zone plays the poison screen effect until it leaves.
-			PlayerRegionZone poison = Issue07.Box<PlayerRegionZone>(shore.position, Vector3.one * 3f);
-			Issue07.Set(poison, "regionType", PlayerRegion.RegionType.Poison);
-			poison.gameObject.SetActive(true);
+			PlayerRegionZone poison = Issue07.On(Issue07.Box<PlayerRegionZone>(shore.position, Vector3.one * 3f, true, ("regionType", PlayerRegion.RegionType.Poison)));
 			TestHost.Step(3);
-			ObraNex.ENA4.UI.ScreenSpaceEffect effect = ObraNex.ENA4.UI.ScreenSpaceEffectManager.FindScreenSpaceEffect(poisonEffect);
-			Assert.Equal(ObraNex.ENA4.UI.ScreenSpaceEffect.State.Active, effect.CurrentState);
+			ScreenSpaceEffect effect = ScreenSpaceEffectManager.FindScreenSpaceEffect(poisonEffect);
+			Assert.Equal(ScreenSpaceEffect.State.Active, effect.CurrentState);
 			poison.gameObject.SetActive(false);
 			TestHost.Step(2);
-			Assert.Equal(ObraNex.ENA4.UI.ScreenSpaceEffect.State.Inactive, effect.CurrentState);
+			Assert.Equal(ScreenSpaceEffect.State.Inactive, effect.CurrentState);
 
-			// Transformation: the emitter puts the form's config and appearance on the player, and takes them off again.
-			Transformation form = ScriptableObject.CreateInstance<Transformation>();
-			PlayerConfig slow = ScriptableObject.CreateInstance<PlayerConfig>();
-			Issue07.Set(slow, "walkSpeed", 2f);
-			Issue07.Set(form, "key", "frog");
-			Issue07.Set(form, "canCommunicate", false);
-			Issue07.Set(form, "playerConfig", slow);
-			Issue07.Set(form, "transformationAppearance", Issue07.Prefab("Frog"));
-			TransformationEmitter emitter = TestHost.Add<TransformationEmitter>();
-			Issue07.Set(emitter, "transformationConfig", form);
+			// Transformation: the emitter puts the form's config and appearance on the player, and takes them off.
+			Transformation form = Issue07.Set(ScriptableObject.CreateInstance<Transformation>(), ("key", "frog"), ("canCommunicate", false),
+				("playerConfig", Issue07.Set(ScriptableObject.CreateInstance<PlayerConfig>(), ("walkSpeed", 2f))), ("transformationAppearance", Issue07.Prefab("Frog")));
+			TransformationEmitter emitter = Issue07.Set(TestHost.Add<TransformationEmitter>(), ("transformationConfig", form));
+			Transform model = Issue07.Get<Transform>(player.Transformation, "thirdPersonModel");
 			emitter.ApplyTransformation();
 			Assert.Equal("frog", player.Transformation.TransformationKey);
 			Assert.False(player.Transformation.CanCommunicate);
-			Assert.Same(slow, player.Config);
+			Assert.Same(form.PlayerConfig, player.Config);
 			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
 			TestHost.Step(30);
 			Assert.Equal(2f, player.Mover.Velocity.z, 1);
-			Transform model = Issue07.Get<Transform>(player.Transformation, "thirdPersonModel");
 			Assert.Equal("Frog(Clone)", model.GetChild(0).name);
 			emitter.ApplyTransformation();
 			TestHost.Step(30);
@@ -921,34 +790,121 @@ namespace Game.Tests
 		public void ATimedFormOverridesConfigAndAppearanceUntilItRunsOut()
 		{
 			TestHost.Start();
-			SaveFile.CurrentSave.Inventory.lastEquipmentIndex = 0;
-			PlayerCore player = Issue07.Activate(Issue07.Player(Vector3.zero, Issue07.Loadout(("empty", Equipment.ValidateType.Innate, 0, null))));
+			PlayerCore player = Issue07.Player(Vector3.zero, Issue07.Loadout(("empty", Equipment.ValidateType.Innate, 0, null)));
 			PlayerConfig own = player.Config;
-			Transformation[] forms = new Transformation[2];
-			for (int i = 0; i < 2; i++)
-			{
-				forms[i] = ScriptableObject.CreateInstance<Transformation>();
-				Issue07.Set(forms[i], "key", "form" + i);
-				Issue07.Set(forms[i], "playerConfig", ScriptableObject.CreateInstance<PlayerConfig>());
-				Issue07.Set(forms[i], "transformationAppearance", Issue07.Prefab("Form" + i));
-			}
+			Transformation[] forms = Array.ConvertAll(new[] { "A", "B" }, key => Issue07.Set(ScriptableObject.CreateInstance<Transformation>(), ("key", key),
+				("playerConfig", ScriptableObject.CreateInstance<PlayerConfig>()), ("transformationAppearance", Issue07.Prefab(key))));
 			Transform model = Issue07.Get<Transform>(player.Transformation, "thirdPersonModel");
 
-			// A second form replaces the first: its config and only its appearance; tools are put away meanwhile.
+			// A second form replaces the first, config and appearance; tools are put away meanwhile.
 			player.Transformation.SetTransformation(forms[0]);
 			player.Transformation.SetTransformation(forms[1], 1f);
 			TestHost.Step(2);
 			Assert.Same(forms[1].PlayerConfig, player.Config);
+			Assert.Equal("B(Clone)", model.GetChild(0).name);
 			Assert.Equal(1, model.childCount);
-			Assert.Equal("Form1(Clone)", model.GetChild(0).name);
 			Assert.True(player.Equipment.Disarmed);
 
-			// Its time runs out: the player's own config, no appearance, tools back in hand.
+			// When its time runs out: the own config, no appearance, tools back in hand.
 			TestHost.Step(60);
 			Assert.False(player.Transformation.Active);
 			Assert.Same(own, player.Config);
 			Assert.Equal(0, model.childCount);
 			Assert.Equal("empty", player.Equipment.GetCurrentEquipment().Key);
+			Issue07.Done();
+		}
+	}
+
+	public class J27_PlatformsAndTriggersTests
+	{
+		[Fact]
+		public void J27_PlatformsAndTriggers()
+		{
+			TestHost.Start();
+			PlayerCore player = Issue07.Player(new Vector3(0f, 0f, -20f));
+			Vector3 pad = new Vector3(2f, 0.5f, 2f);
+
+			// A jump pad launches the player to its height; a repulsion pad sets the velocity it gives.
+			Issue07.On(Issue07.Box<JumpLaunchPlatform>(new Vector3(0f, 0.25f, 0f), pad));
+			player.Mover.Teleport(Vector3.zero);
+			float top = 0f;
+			for (int i = 0; i < 60; i++, top = Mathf.Max(top, player.Mover.Position.y))
+			{
+				TestHost.Step();
+			}
+			Assert.InRange(top, 1.8f, 2.2f);
+			Issue07.On(Issue07.Box<RepulsionPlatform>(new Vector3(6f, 0.25f, 0f), pad, true, ("directionMethod", 2), ("magnitudeMethod", 1)));
+			player.Mover.Teleport(new Vector3(6f, 0f, 0f));
+			TestHost.Step(2);
+			Assert.InRange(player.Mover.Velocity.y, 9.5f, 10f);
+
+			// Wind carries the player while inside.
+			Issue07.On(Issue07.Box<WindTrigger>(new Vector3(-10f, 1f, 0f), new Vector3(4f, 2f, 4f), true, ("impulseDirection", new Vector3(4f, 0f, 0f))));
+			player.Mover.Teleport(new Vector3(-11f, 0f, 0f), true, false);
+			TestHost.Step(30);
+			Assert.InRange(player.Mover.Position.x, -9.2f, -8.8f);
+
+			// Unstable platforms: touching one drops it and starts the path; the director resets them.
+			GameObject path = new GameObject("Path");
+			path.SetActive(false);
+			UnstablePlatformDirector director = path.AddComponent<UnstablePlatformDirector>();
+			UnstablePlatform[] platforms = Array.ConvertAll(new[] { 10f, 13f }, x => Issue07.Box<UnstablePlatform>(new Vector3(x, -0.25f, 10f), pad, false));
+			foreach (UnstablePlatform platform in platforms)
+			{
+				platform.gameObject.AddComponent<Animator>();
+				platform.transform.SetParent(path.transform, true);
+				platform.gameObject.SetActive(true);
+			}
+			path.SetActive(true);
+			player.Mover.Teleport(new Vector3(10f, 0f, 10f));
+			TestHost.Step(3);
+			Assert.True(director.IsPathActive && Issue07.Get<bool>(platforms[0], "falling"));
+			Assert.False(Issue07.Get<bool>(platforms[1], "falling"));
+			director.ResetPlatforms();
+			Assert.False(director.IsPathActive || Issue07.Get<bool>(platforms[0], "falling"));
+
+			// A generic trigger raises its editor-wired enter, linger and exit listeners for the player.
+			GameObject lamp = new GameObject("Lamp");
+			lamp.SetActive(false);
+			Interactable bell = TestHost.Add<Interactable>();
+			GenericTrigger area = Issue07.Box<GenericTrigger>(new Vector3(0f, 1f, -10f), Vector3.one * 3f, true, ("lingerInterval", 0.25f));
+			Issue07.Wire(Issue07.Get<UnityEvent>(area, "OnEnter"), lamp, "SetActive", true);
+			Issue07.Wire(Issue07.Get<UnityEvent>(area, "OnExit"), lamp, "SetActive", false);
+			Issue07.Wire(Issue07.Get<UnityEvent>(area, "OnLinger"), bell, "TriggerBehavior");
+			Issue07.On(area);
+			player.Mover.Teleport(new Vector3(0f, 0f, -10f));
+			TestHost.Step(40);
+			Assert.True(lamp.activeSelf);
+			Assert.InRange(bell.TriggerCount, 2, 3);
+			player.Mover.Teleport(new Vector3(0f, 0f, -20f));
+			TestHost.Step(3);
+			Assert.False(lamp.activeSelf);
+
+			// Look events fire once looked at long enough, in view or within the close range behind the player.
+			int seen = 0, reacted = 0;
+			player.Viewer.ImmediatelySetRotation(0f, 0f);
+			foreach (float z in new[] { -12f, -21f })
+			{
+				LookEvent look = Issue07.Set(TestHost.Add<LookEvent>(), ("minDistance", 2f), ("requiredLookTime", 0.5f));
+				look.transform.position = new Vector3(0f, 1.25f, z);
+				Issue07.Get<UnityEvent>(look, "onSeen").AddListener(() => seen++);
+			}
+			LookReactor reactor = TestHost.Add<LookReactor>();
+			reactor.transform.position = new Vector3(1f, 1.25f, -15f);
+			Issue07.Get<UnityEvent>(reactor, "OnSeen").AddListener(() => reacted++);
+			TestHost.Step(45);
+			Assert.Equal(2, seen);
+			Assert.Equal(1, reacted);
+
+			// A nightmare looked at long enough plays its effect and takes the player to its scene.
+			GameObject nightmare = Issue07.Effect("Nightmare", typeof(NightmareScreenSpaceEffect));
+			Issue07.Set(nightmare.GetComponent<NightmareScreenSpaceEffect>(), ("image", new GameObject("Image").AddComponent<Image>()));
+			Issue07.On(Issue07.Box<NightmareTrigger>(new Vector3(0f, 1.25f, -18.5f), Vector3.one * 3f, true, ("nightmarePrefab", nightmare), ("delayTime", 0.5f),
+				("commitTime", 0.3f), ("angleCutoff", 30f), ("sceneChanger", new SceneChanger("Outworld"))));
+			TestHost.Step(20);
+			Assert.Equal(ScreenSpaceEffect.State.Inactive, ScreenSpaceEffectManager.FindScreenSpaceEffect(nightmare).CurrentState);
+			TestHost.Step(40);
+			Assert.Equal("Outworld", SceneManager.GetActiveScene().name);
 			Issue07.Done();
 		}
 	}

@@ -8,11 +8,8 @@ namespace Cinemachine
 	{
 		string Name { get; }
 		int Priority { get; set; }
-		Transform Follow { get; set; }
 		Transform LookAt { get; set; }
 		CameraState State { get; }
-		GameObject VirtualCameraGameObject { get; }
-		bool IsValid { get; }
 	}
 
 	[System.Serializable]
@@ -22,7 +19,6 @@ namespace Cinemachine
 		public float OrthographicSize;
 		public float NearClipPlane;
 		public float FarClipPlane;
-		public float Dutch;
 
 		public static LensSettings Default => new LensSettings { FieldOfView = 40f, OrthographicSize = 10f, NearClipPlane = 0.1f, FarClipPlane = 5000f };
 	}
@@ -62,8 +58,6 @@ namespace Cinemachine
 
 		internal static readonly List<CinemachineVirtualCameraBase> ActiveCameras = new List<CinemachineVirtualCameraBase>();
 
-		public static int VirtualCameraCount => ActiveCameras.Count;
-
 		// The highest priority wins; among equals, the one made live last.
 		public static CinemachineVirtualCameraBase GetTopCamera()
 		{
@@ -90,24 +84,15 @@ namespace Cinemachine
 	public abstract class CinemachineVirtualCameraBase : MonoBehaviour, ICinemachineCamera
 	{
 		[SerializeField] private int m_Priority = 10;
-		public Transform m_Follow;
 		public Transform m_LookAt;
 		private readonly List<CinemachineExtension> extensions = new List<CinemachineExtension>();
 
 		public string Name => name;
-		public GameObject VirtualCameraGameObject => gameObject;
-		public bool IsValid => this != null;
 
 		public int Priority
 		{
 			get => m_Priority;
 			set => m_Priority = value;
-		}
-
-		public virtual Transform Follow
-		{
-			get => m_Follow;
-			set => m_Follow = value;
 		}
 
 		public virtual Transform LookAt
@@ -181,28 +166,10 @@ namespace Cinemachine
 		{
 			return GetComponentInChildren<T>(true);
 		}
-
-		public T AddCinemachineComponent<T>() where T : CinemachineComponentBase
-		{
-			T existing = GetCinemachineComponent<T>();
-			return existing != null ? existing : gameObject.AddComponent<T>();
-		}
-
-		public void DestroyCinemachineComponent<T>() where T : CinemachineComponentBase
-		{
-			T existing = GetCinemachineComponent<T>();
-			if (existing != null)
-			{
-				Destroy(existing);
-			}
-		}
 	}
 
 	public abstract class CinemachineComponentBase : MonoBehaviour
 	{
-		public CinemachineVirtualCameraBase VirtualCamera => GetComponentInParent<CinemachineVirtualCameraBase>();
-		public Transform FollowTarget => VirtualCamera != null ? VirtualCamera.Follow : null;
-		public Transform LookAtTarget => VirtualCamera != null ? VirtualCamera.LookAt : null;
 	}
 
 	public class CinemachineComposer : CinemachineComponentBase

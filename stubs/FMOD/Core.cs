@@ -10,18 +10,14 @@ namespace FMOD
 		ERR_FILE_NOTFOUND,
 		ERR_INVALID_HANDLE,
 		ERR_INVALID_PARAM,
-		ERR_EVENT_NOTFOUND,
-		ERR_UNSUPPORTED
+		ERR_EVENT_NOTFOUND
 	}
 
 	[Flags]
 	public enum MODE : uint
 	{
 		DEFAULT = 0x00000000,
-		LOOP_OFF = 0x00000001,
 		LOOP_NORMAL = 0x00000002,
-		CREATESTREAM = 0x00000080,
-		CREATESAMPLE = 0x00000100,
 		CREATECOMPRESSEDSAMPLE = 0x00000200,
 		NONBLOCKING = 0x00010000
 	}
@@ -51,10 +47,6 @@ namespace FMOD
 
 		public override int GetHashCode() => HashCode.Combine(Data1, Data2, Data3, Data4);
 
-		public static bool operator ==(GUID a, GUID b) => a.Equals(b);
-
-		public static bool operator !=(GUID a, GUID b) => !a.Equals(b);
-
 		public override string ToString()
 		{
 			byte[] bytes = new byte[16];
@@ -76,7 +68,6 @@ namespace FMOD
 	public struct ATTRIBUTES_3D
 	{
 		public VECTOR position;
-		public VECTOR velocity;
 		public VECTOR forward;
 		public VECTOR up;
 	}
@@ -101,21 +92,14 @@ namespace FMOD
 
 	public struct CREATESOUNDEXINFO
 	{
-		public int cbsize;
-		public uint length;
-		public uint fileoffset;
-		public int numchannels;
-		public int defaultfrequency;
 	}
 
 	public struct DSP_METERING_INFO
 	{
-		public int numsamples;
 		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
 		public float[] peaklevel;
 		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
 		public float[] rmslevel;
-		public short numchannels;
 	}
 
 	/// <summary>A DSP unit of an event's channel group: metering reads silence.</summary>
@@ -127,8 +111,6 @@ namespace FMOD
 		{
 			handle = ptr;
 		}
-
-		public bool hasHandle() => handle != IntPtr.Zero;
 
 		public RESULT setMeteringEnabled(bool inputEnabled, bool outputEnabled)
 		{
@@ -152,14 +134,6 @@ namespace FMOD
 			handle = ptr;
 		}
 
-		public bool hasHandle() => handle != IntPtr.Zero;
-
-		public RESULT getNumDSPs(out int numdsps)
-		{
-			numdsps = handle == IntPtr.Zero ? 0 : 1;
-			return handle == IntPtr.Zero ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-		}
-
 		public RESULT getDSP(int index, out DSP dsp)
 		{
 			dsp = handle == IntPtr.Zero || index != 0 ? new DSP(IntPtr.Zero) : new DSP(handle);
@@ -176,8 +150,6 @@ namespace FMOD
 			handle = ptr;
 		}
 
-		public bool hasHandle() => handle != IntPtr.Zero;
-
 		public RESULT release()
 		{
 			handle = IntPtr.Zero;
@@ -191,12 +163,6 @@ namespace FMOD
 		public IntPtr handle;
 
 		public RESULT createSound(string name, MODE mode, out Sound sound)
-		{
-			sound = new Sound(IntPtr.Zero);
-			return RESULT.ERR_FILE_NOTFOUND;
-		}
-
-		public RESULT createSound(string name, MODE mode, ref CREATESOUNDEXINFO exinfo, out Sound sound)
 		{
 			sound = new Sound(IntPtr.Zero);
 			return RESULT.ERR_FILE_NOTFOUND;

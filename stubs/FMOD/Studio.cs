@@ -16,8 +16,7 @@ namespace FMOD.Studio
 		PLAYING,
 		SUSTAINING,
 		STOPPED,
-		STARTING,
-		STOPPING
+		STARTING
 	}
 
 	public enum LOADING_STATE
@@ -32,25 +31,11 @@ namespace FMOD.Studio
 	[Flags]
 	public enum EVENT_CALLBACK_TYPE : uint
 	{
-		CREATED = 0x00000001,
 		DESTROYED = 0x00000002,
-		STARTING = 0x00000004,
-		STARTED = 0x00000008,
-		RESTARTED = 0x00000010,
-		STOPPED = 0x00000020,
-		START_FAILED = 0x00000040,
 		CREATE_PROGRAMMER_SOUND = 0x00000080,
 		DESTROY_PROGRAMMER_SOUND = 0x00000100,
-		PLUGIN_CREATED = 0x00000200,
-		PLUGIN_DESTROYED = 0x00000400,
 		TIMELINE_MARKER = 0x00000800,
 		TIMELINE_BEAT = 0x00001000,
-		SOUND_PLAYED = 0x00002000,
-		SOUND_STOPPED = 0x00004000,
-		REAL_TO_VIRTUAL = 0x00008000,
-		VIRTUAL_TO_REAL = 0x00010000,
-		START_EVENT_COMMAND = 0x00020000,
-		NESTED_TIMELINE_BEAT = 0x00040000,
 		ALL = 0xFFFFFFFF
 	}
 
@@ -72,7 +57,6 @@ namespace FMOD.Studio
 	{
 		public StringWrapper name;
 		public PARAMETER_ID id;
-		public float minimum;
 		public float maximum;
 		public float defaultvalue;
 	}
@@ -95,14 +79,12 @@ namespace FMOD.Studio
 	public struct TIMELINE_MARKER_PROPERTIES
 	{
 		public StringWrapper name;
-		public int position;
 	}
 
 	public struct TIMELINE_BEAT_PROPERTIES
 	{
 		public int bar;
 		public int beat;
-		public int position;
 		public float tempo;
 		public int timesignatureupper;
 		public int timesignaturelower;
@@ -175,17 +157,6 @@ namespace FMOD.Studio
 
 		internal static readonly Dictionary<PARAMETER_ID, string> LocalParameterNames = new Dictionary<PARAMETER_ID, string>();
 
-		internal static PARAMETER_ID GetLocalParameterId(string name)
-		{
-			foreach (KeyValuePair<PARAMETER_ID, string> pair in LocalParameterNames)
-			{
-				if (string.Equals(pair.Value, name, StringComparison.OrdinalIgnoreCase)) return pair.Key;
-			}
-			PARAMETER_ID id = new PARAMETER_ID { data1 = (uint)LocalParameterNames.Count + 1, data2 = 1 };
-			LocalParameterNames.Add(id, name);
-			return id;
-		}
-
 		/// <summary>A released instance that is not playing is destroyed, raising its DESTROYED callback.</summary>
 		internal static void DestroyIfDone(IntPtr handle)
 		{
@@ -214,8 +185,6 @@ namespace FMOD.Studio
 		private StudioState.Instance State => StudioState.Instances.TryGetValue(handle, out StudioState.Instance instance) ? instance : null;
 
 		public bool isValid() => State != null;
-
-		public bool hasHandle() => handle != IntPtr.Zero;
 
 		public void clearHandle() => handle = IntPtr.Zero;
 
@@ -283,26 +252,12 @@ namespace FMOD.Studio
 			return RESULT.OK;
 		}
 
-		public RESULT getVolume(out float volume)
-		{
-			StudioState.Instance state = State;
-			volume = state?.volume ?? 0f;
-			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-		}
-
 		public RESULT setPitch(float pitch)
 		{
 			StudioState.Instance state = State;
 			if (state == null) return RESULT.ERR_INVALID_HANDLE;
 			state.pitch = pitch;
 			return RESULT.OK;
-		}
-
-		public RESULT getPitch(out float pitch)
-		{
-			StudioState.Instance state = State;
-			pitch = state?.pitch ?? 0f;
-			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
 		}
 
 		public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
@@ -336,13 +291,6 @@ namespace FMOD.Studio
 			if (state == null) return RESULT.ERR_INVALID_HANDLE;
 			state.attributes = attributes;
 			return RESULT.OK;
-		}
-
-		public RESULT get3DAttributes(out ATTRIBUTES_3D attributes)
-		{
-			StudioState.Instance state = State;
-			attributes = state?.attributes ?? default;
-			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
 		}
 
 		public RESULT setTimelinePosition(int position)
@@ -440,20 +388,10 @@ namespace FMOD.Studio
 
 		public bool isValid() => StudioState.DescriptionPaths.ContainsKey(handle);
 
-		public bool hasHandle() => handle != IntPtr.Zero;
-
 		public RESULT getPath(out string path)
 		{
 			bool valid = StudioState.DescriptionPaths.TryGetValue(handle, out path);
 			return valid ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-		}
-
-		public RESULT getID(out GUID id)
-		{
-			id = default;
-			if (!getPath(out string path).Equals(RESULT.OK)) return RESULT.ERR_INVALID_HANDLE;
-			id = FMODUnity.RuntimeManager.PathToGUID(path);
-			return RESULT.OK;
 		}
 
 		public RESULT createInstance(out EventInstance instance)
@@ -470,13 +408,6 @@ namespace FMOD.Studio
 		{
 			if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
 			StudioState.SampleStates[handle] = LOADING_STATE.LOADED;
-			return RESULT.OK;
-		}
-
-		public RESULT unloadSampleData()
-		{
-			if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
-			StudioState.SampleStates[handle] = LOADING_STATE.UNLOADED;
 			return RESULT.OK;
 		}
 
@@ -497,12 +428,6 @@ namespace FMOD.Studio
 			parameter = default;
 			return isValid() ? RESULT.ERR_INVALID_PARAM : RESULT.ERR_INVALID_HANDLE;
 		}
-
-		public RESULT getParameterDescriptionByName(string name, out PARAMETER_DESCRIPTION parameter)
-		{
-			parameter = new PARAMETER_DESCRIPTION { id = StudioState.GetLocalParameterId(name), maximum = 1f };
-			return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-		}
 	}
 
 	/// <summary>A mixer bus, kept per path. The stand-in routes every event through every bus.</summary>
@@ -516,16 +441,6 @@ namespace FMOD.Studio
 		}
 
 		private StudioState.BusState State => StudioState.Buses.TryGetValue(handle, out StudioState.BusState bus) ? bus : null;
-
-		public bool isValid() => State != null;
-
-		public bool hasHandle() => handle != IntPtr.Zero;
-
-		public RESULT getPath(out string path)
-		{
-			path = State?.path;
-			return path == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-		}
 
 		public RESULT setPaused(bool paused)
 		{
@@ -596,11 +511,7 @@ namespace FMOD.Studio
 			handle = ptr;
 		}
 
-		public bool isValid() => handle != IntPtr.Zero;
-
 		public RESULT update() => RESULT.OK;
-
-		public RESULT flushCommands() => RESULT.OK;
 
 		public RESULT getEvent(string path, out EventDescription description)
 		{
@@ -632,21 +543,9 @@ namespace FMOD.Studio
 			return RESULT.OK;
 		}
 
-		public RESULT getParameterByName(string name, out float value)
-		{
-			StudioState.GlobalParameters.TryGetValue(StudioState.GetGlobalParameterId(name), out value);
-			return RESULT.OK;
-		}
-
 		public RESULT setParameterByID(PARAMETER_ID id, float value, bool ignoreseekspeed = false)
 		{
 			StudioState.GlobalParameters[id] = value;
-			return RESULT.OK;
-		}
-
-		public RESULT getParameterByID(PARAMETER_ID id, out float value)
-		{
-			StudioState.GlobalParameters.TryGetValue(id, out value);
 			return RESULT.OK;
 		}
 

@@ -21,20 +21,14 @@ namespace TMPro
 	{
 		Left = 1,
 		Center = 2,
-		Right = 4,
-		Justified = 8,
-		Flush = 16,
-		Geometry = 32
+		Right = 4
 	}
 
 	public enum VerticalAlignmentOptions
 	{
 		Top = 256,
 		Middle = 512,
-		Bottom = 1024,
-		Baseline = 2048,
-		Geometry = 4096,
-		Capline = 8192
+		Bottom = 1024
 	}
 
 	public abstract class TMP_Text : MaskableGraphic
@@ -51,7 +45,6 @@ namespace TMPro
 		[SerializeField] protected Vector4 m_margin;
 		[SerializeField] protected HorizontalAlignmentOptions m_HorizontalAlignment = HorizontalAlignmentOptions.Left;
 		[SerializeField] protected VerticalAlignmentOptions m_VerticalAlignment = VerticalAlignmentOptions.Top;
-		[SerializeField] protected int m_maxVisibleCharacters = 99999;
 
 		public virtual string text
 		{
@@ -115,19 +108,6 @@ namespace TMPro
 			set => m_VerticalAlignment = value;
 		}
 
-		public int maxVisibleCharacters
-		{
-			get => m_maxVisibleCharacters;
-			set => m_maxVisibleCharacters = value;
-		}
-
-		/// <summary>The text without rich-text tags.</summary>
-		public string GetParsedText() => Tags.Replace(m_text ?? string.Empty, string.Empty);
-
-		public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
-		{
-		}
-
 		public float preferredWidth => GetPreferredValues(m_text, float.PositiveInfinity, float.PositiveInfinity).x;
 
 		public float preferredHeight => GetPreferredValues(m_text, RectWidth(), float.PositiveInfinity).y;
@@ -168,10 +148,6 @@ namespace TMPro
 	{
 	}
 
-	public class TextMeshPro : TMP_Text
-	{
-	}
-
 	public class TMP_InputField : Selectable
 	{
 		[Serializable]
@@ -187,32 +163,13 @@ namespace TMPro
 		[SerializeField] protected TMP_Text m_TextComponent;
 		[SerializeField] protected string m_Text = string.Empty;
 		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-		[SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
 		[SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
-
-		public TMP_Text textComponent
-		{
-			get => m_TextComponent;
-			set => m_TextComponent = value;
-		}
 
 		/// <summary>A change shows in the text component and raises onValueChanged.</summary>
 		public string text
 		{
 			get => m_Text;
 			set => SetText(value, true);
-		}
-
-		public OnChangeEvent onValueChanged
-		{
-			get => m_OnValueChanged;
-			set => m_OnValueChanged = value;
-		}
-
-		public SubmitEvent onEndEdit
-		{
-			get => m_OnEndEdit;
-			set => m_OnEndEdit = value;
 		}
 
 		public SubmitEvent onSubmit
@@ -259,17 +216,6 @@ namespace TMPro
 				m_Text = text;
 			}
 
-			public OptionData(Sprite image)
-			{
-				m_Image = image;
-			}
-
-			public OptionData(string text, Sprite image)
-			{
-				m_Text = text;
-				m_Image = image;
-			}
-
 			public string text
 			{
 				get => m_Text;
@@ -301,12 +247,6 @@ namespace TMPro
 			set => m_CaptionText = value;
 		}
 
-		public Image captionImage
-		{
-			get => m_CaptionImage;
-			set => m_CaptionImage = value;
-		}
-
 		public List<OptionData> options
 		{
 			get => m_Options;
@@ -330,8 +270,6 @@ namespace TMPro
 			set => m_OnValueChanged = value;
 		}
 
-		public bool IsExpanded => m_Blocker != null;
-
 		public void SetValueWithoutNotify(int input) => SetValue(input, false);
 
 		private void SetValue(int input, bool sendCallback)
@@ -346,21 +284,6 @@ namespace TMPro
 			{
 				m_OnValueChanged.Invoke(m_Value);
 			}
-		}
-
-		public void AddOptions(List<OptionData> newOptions)
-		{
-			m_Options.AddRange(newOptions);
-			RefreshShownValue();
-		}
-
-		public void AddOptions(List<string> newOptions)
-		{
-			foreach (string option in newOptions)
-			{
-				m_Options.Add(new OptionData(option));
-			}
-			RefreshShownValue();
 		}
 
 		public void ClearOptions()
@@ -436,7 +359,5 @@ namespace TMPro
 		public virtual void OnPointerClick(PointerEventData eventData) => Show();
 
 		public virtual void OnSubmit(BaseEventData eventData) => Show();
-
-		public virtual void OnCancel(BaseEventData eventData) => Hide();
 	}
 }

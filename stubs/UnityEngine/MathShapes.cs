@@ -21,12 +21,6 @@ namespace UnityEngine
 			m_Height = height;
 		}
 
-		public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y)
-		{
-		}
-
-		public static Rect zero => new Rect(0f, 0f, 0f, 0f);
-
 		public float x
 		{
 			get => m_XMin;
@@ -51,16 +45,6 @@ namespace UnityEngine
 			set => m_Height = value;
 		}
 
-		public Vector2 position
-		{
-			get => new Vector2(m_XMin, m_YMin);
-			set
-			{
-				m_XMin = value.x;
-				m_YMin = value.y;
-			}
-		}
-
 		public Vector2 size
 		{
 			get => new Vector2(m_Width, m_Height);
@@ -82,19 +66,12 @@ namespace UnityEngine
 		}
 
 		public Vector2 min => new Vector2(xMin, yMin);
-		public Vector2 max => new Vector2(xMax, yMax);
 		public float xMin => Math.Min(m_XMin, m_XMin + m_Width);
 		public float xMax => Math.Max(m_XMin, m_XMin + m_Width);
 		public float yMin => Math.Min(m_YMin, m_YMin + m_Height);
 		public float yMax => Math.Max(m_YMin, m_YMin + m_Height);
 
 		public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		public bool Contains(Vector3 point) => Contains((Vector2)point);
-
-		public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-
-		public static bool operator ==(Rect lhs, Rect rhs) => lhs.Equals(rhs);
-		public static bool operator !=(Rect lhs, Rect rhs) => !lhs.Equals(rhs);
 
 		public bool Equals(Rect other) => m_XMin.Equals(other.m_XMin) && m_YMin.Equals(other.m_YMin) && m_Width.Equals(other.m_Width) && m_Height.Equals(other.m_Height);
 		public override bool Equals(object other) => other is Rect r && Equals(r);
@@ -167,11 +144,6 @@ namespace UnityEngine
 			m_Extents += new Vector3(amount, amount, amount) * 0.5f;
 		}
 
-		public void Expand(Vector3 amount)
-		{
-			m_Extents += amount * 0.5f;
-		}
-
 		public bool Contains(Vector3 point)
 		{
 			Vector3 lo = min;
@@ -197,58 +169,6 @@ namespace UnityEngine
 		{
 			return (ClosestPoint(point) - point).sqrMagnitude;
 		}
-
-		public bool IntersectRay(Ray ray)
-		{
-			return IntersectRay(ray, out float _);
-		}
-
-		public bool IntersectRay(Ray ray, out float distance)
-		{
-			Vector3 lo = min;
-			Vector3 hi = max;
-			float tMin = float.NegativeInfinity;
-			float tMax = float.PositiveInfinity;
-			for (int i = 0; i < 3; i++)
-			{
-				float o = ray.origin[i];
-				float d = ray.direction[i];
-				if (Math.Abs(d) < 1e-12f)
-				{
-					if (o < lo[i] || o > hi[i])
-					{
-						distance = 0f;
-						return false;
-					}
-					continue;
-				}
-				float t1 = (lo[i] - o) / d;
-				float t2 = (hi[i] - o) / d;
-				if (t1 > t2)
-				{
-					float swap = t1;
-					t1 = t2;
-					t2 = swap;
-				}
-				tMin = Math.Max(tMin, t1);
-				tMax = Math.Min(tMax, t2);
-				if (tMin > tMax)
-				{
-					distance = 0f;
-					return false;
-				}
-			}
-			if (tMax < 0f)
-			{
-				distance = 0f;
-				return false;
-			}
-			distance = Math.Max(tMin, 0f);
-			return true;
-		}
-
-		public static bool operator ==(Bounds lhs, Bounds rhs) => lhs.center == rhs.center && lhs.extents == rhs.extents;
-		public static bool operator !=(Bounds lhs, Bounds rhs) => !(lhs == rhs);
 
 		public bool Equals(Bounds other) => m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents);
 		public override bool Equals(object other) => other is Bounds b && Equals(b);
@@ -351,8 +271,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Matrix4x4 zero => new Matrix4x4();
-
 		public static Matrix4x4 identity
 		{
 			get
@@ -387,77 +305,7 @@ namespace UnityEngine
 			return m;
 		}
 
-		public static Matrix4x4 Translate(Vector3 vector) => TRS(vector, Quaternion.identity, Vector3.one);
-		public static Matrix4x4 Rotate(Quaternion q) => TRS(Vector3.zero, q, Vector3.one);
 		public static Matrix4x4 Scale(Vector3 vector) => TRS(Vector3.zero, Quaternion.identity, vector);
-
-		public Vector3 MultiplyPoint(Vector3 point)
-		{
-			Vector3 res = MultiplyPoint3x4(point);
-			float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-			return w != 0f && w != 1f ? res / w : res;
-		}
-
-		public Vector3 MultiplyPoint3x4(Vector3 point)
-		{
-			return new Vector3(
-				m00 * point.x + m01 * point.y + m02 * point.z + m03,
-				m10 * point.x + m11 * point.y + m12 * point.z + m13,
-				m20 * point.x + m21 * point.y + m22 * point.z + m23);
-		}
-
-		public Vector3 MultiplyVector(Vector3 vector)
-		{
-			return new Vector3(
-				m00 * vector.x + m01 * vector.y + m02 * vector.z,
-				m10 * vector.x + m11 * vector.y + m12 * vector.z,
-				m20 * vector.x + m21 * vector.y + m22 * vector.z);
-		}
-
-		public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-		public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-
-		public Vector3 GetPosition() => new Vector3(m03, m13, m23);
-
-		public Matrix4x4 inverse
-		{
-			get
-			{
-				float[] a = new float[16];
-				for (int i = 0; i < 16; i++)
-				{
-					a[i] = this[i % 4, i / 4];
-				}
-				float[] inv = new float[16];
-				inv[0] = a[5] * a[10] * a[15] - a[5] * a[11] * a[14] - a[9] * a[6] * a[15] + a[9] * a[7] * a[14] + a[13] * a[6] * a[11] - a[13] * a[7] * a[10];
-				inv[4] = -a[4] * a[10] * a[15] + a[4] * a[11] * a[14] + a[8] * a[6] * a[15] - a[8] * a[7] * a[14] - a[12] * a[6] * a[11] + a[12] * a[7] * a[10];
-				inv[8] = a[4] * a[9] * a[15] - a[4] * a[11] * a[13] - a[8] * a[5] * a[15] + a[8] * a[7] * a[13] + a[12] * a[5] * a[11] - a[12] * a[7] * a[9];
-				inv[12] = -a[4] * a[9] * a[14] + a[4] * a[10] * a[13] + a[8] * a[5] * a[14] - a[8] * a[6] * a[13] - a[12] * a[5] * a[10] + a[12] * a[6] * a[9];
-				inv[1] = -a[1] * a[10] * a[15] + a[1] * a[11] * a[14] + a[9] * a[2] * a[15] - a[9] * a[3] * a[14] - a[13] * a[2] * a[11] + a[13] * a[3] * a[10];
-				inv[5] = a[0] * a[10] * a[15] - a[0] * a[11] * a[14] - a[8] * a[2] * a[15] + a[8] * a[3] * a[14] + a[12] * a[2] * a[11] - a[12] * a[3] * a[10];
-				inv[9] = -a[0] * a[9] * a[15] + a[0] * a[11] * a[13] + a[8] * a[1] * a[15] - a[8] * a[3] * a[13] - a[12] * a[1] * a[11] + a[12] * a[3] * a[9];
-				inv[13] = a[0] * a[9] * a[14] - a[0] * a[10] * a[13] - a[8] * a[1] * a[14] + a[8] * a[2] * a[13] + a[12] * a[1] * a[10] - a[12] * a[2] * a[9];
-				inv[2] = a[1] * a[6] * a[15] - a[1] * a[7] * a[14] - a[5] * a[2] * a[15] + a[5] * a[3] * a[14] + a[13] * a[2] * a[7] - a[13] * a[3] * a[6];
-				inv[6] = -a[0] * a[6] * a[15] + a[0] * a[7] * a[14] + a[4] * a[2] * a[15] - a[4] * a[3] * a[14] - a[12] * a[2] * a[7] + a[12] * a[3] * a[6];
-				inv[10] = a[0] * a[5] * a[15] - a[0] * a[7] * a[13] - a[4] * a[1] * a[15] + a[4] * a[3] * a[13] + a[12] * a[1] * a[7] - a[12] * a[3] * a[5];
-				inv[14] = -a[0] * a[5] * a[14] + a[0] * a[6] * a[13] + a[4] * a[1] * a[14] - a[4] * a[2] * a[13] - a[12] * a[1] * a[6] + a[12] * a[2] * a[5];
-				inv[3] = -a[1] * a[6] * a[11] + a[1] * a[7] * a[10] + a[5] * a[2] * a[11] - a[5] * a[3] * a[10] - a[9] * a[2] * a[7] + a[9] * a[3] * a[6];
-				inv[7] = a[0] * a[6] * a[11] - a[0] * a[7] * a[10] - a[4] * a[2] * a[11] + a[4] * a[3] * a[10] + a[8] * a[2] * a[7] - a[8] * a[3] * a[6];
-				inv[11] = -a[0] * a[5] * a[11] + a[0] * a[7] * a[9] + a[4] * a[1] * a[11] - a[4] * a[3] * a[9] - a[8] * a[1] * a[7] + a[8] * a[3] * a[5];
-				inv[15] = a[0] * a[5] * a[10] - a[0] * a[6] * a[9] - a[4] * a[1] * a[10] + a[4] * a[2] * a[9] + a[8] * a[1] * a[6] - a[8] * a[2] * a[5];
-				float det = a[0] * inv[0] + a[1] * inv[4] + a[2] * inv[8] + a[3] * inv[12];
-				if (Math.Abs(det) < 1e-30f)
-				{
-					return zero;
-				}
-				Matrix4x4 result = new Matrix4x4();
-				for (int i = 0; i < 16; i++)
-				{
-					result[i % 4, i / 4] = inv[i] / det;
-				}
-				return result;
-			}
-		}
 
 		public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
 		{
@@ -470,15 +318,6 @@ namespace UnityEngine
 				}
 			}
 			return res;
-		}
-
-		public static Vector4 operator *(Matrix4x4 lhs, Vector4 v)
-		{
-			return new Vector4(
-				lhs.m00 * v.x + lhs.m01 * v.y + lhs.m02 * v.z + lhs.m03 * v.w,
-				lhs.m10 * v.x + lhs.m11 * v.y + lhs.m12 * v.z + lhs.m13 * v.w,
-				lhs.m20 * v.x + lhs.m21 * v.y + lhs.m22 * v.z + lhs.m23 * v.w,
-				lhs.m30 * v.x + lhs.m31 * v.y + lhs.m32 * v.z + lhs.m33 * v.w);
 		}
 	}
 }

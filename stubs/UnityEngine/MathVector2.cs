@@ -60,12 +60,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void Set(float newX, float newY)
-		{
-			x = newX;
-			y = newY;
-		}
-
 		public void Normalize()
 		{
 			float mag = magnitude;
@@ -75,11 +69,9 @@ namespace UnityEngine
 		public static float Dot(Vector2 lhs, Vector2 rhs) => lhs.x * rhs.x + lhs.y * rhs.y;
 		public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
 		public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-		public static Vector2 Min(Vector2 a, Vector2 b) => new Vector2(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
 		public static Vector2 Max(Vector2 a, Vector2 b) => new Vector2(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
 		public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 		public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-		public static Vector2 Perpendicular(Vector2 inDirection) => new Vector2(-inDirection.y, inDirection.x);
 
 		public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
 		{
@@ -138,10 +130,7 @@ namespace UnityEngine
 		public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
 		public static Vector2 operator /(Vector2 a, Vector2 b) => new Vector2(a.x / b.x, a.y / b.y);
 		public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-		public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
 		public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-		public static bool operator ==(Vector2 lhs, Vector2 rhs) => (lhs - rhs).sqrMagnitude < 9.99999944E-11f;
-		public static bool operator !=(Vector2 lhs, Vector2 rhs) => !(lhs == rhs);
 
 		public bool Equals(Vector2 other) => x.Equals(other.x) && y.Equals(other.y);
 		public override bool Equals(object other) => other is Vector2 v && Equals(v);
@@ -163,33 +152,16 @@ namespace UnityEngine
 		}
 
 		public static Vector2Int zero => new Vector2Int(0, 0);
-		public static Vector2Int one => new Vector2Int(1, 1);
 		public static Vector2Int up => new Vector2Int(0, 1);
 		public static Vector2Int down => new Vector2Int(0, -1);
 		public static Vector2Int left => new Vector2Int(-1, 0);
 		public static Vector2Int right => new Vector2Int(1, 0);
 
-		public float magnitude => (float)Math.Sqrt(x * x + y * y);
-		public int sqrMagnitude => x * x + y * y;
-
-		public void Set(int newX, int newY)
-		{
-			x = newX;
-			y = newY;
-		}
-
-		public static float Distance(Vector2Int a, Vector2Int b) => (a - b).magnitude;
-		public static Vector2Int Min(Vector2Int a, Vector2Int b) => new Vector2Int(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
-		public static Vector2Int Max(Vector2Int a, Vector2Int b) => new Vector2Int(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
 		public static Vector2Int RoundToInt(Vector2 v) => new Vector2Int(Mathf.RoundToInt(v.x), Mathf.RoundToInt(v.y));
-		public static Vector2Int FloorToInt(Vector2 v) => new Vector2Int(Mathf.FloorToInt(v.x), Mathf.FloorToInt(v.y));
-		public static Vector2Int CeilToInt(Vector2 v) => new Vector2Int(Mathf.CeilToInt(v.x), Mathf.CeilToInt(v.y));
 
 		public static Vector2Int operator +(Vector2Int a, Vector2Int b) => new Vector2Int(a.x + b.x, a.y + b.y);
 		public static Vector2Int operator -(Vector2Int a, Vector2Int b) => new Vector2Int(a.x - b.x, a.y - b.y);
-		public static Vector2Int operator -(Vector2Int a) => new Vector2Int(-a.x, -a.y);
 		public static Vector2Int operator *(Vector2Int a, int d) => new Vector2Int(a.x * d, a.y * d);
-		public static Vector2Int operator *(int d, Vector2Int a) => new Vector2Int(a.x * d, a.y * d);
 		public static bool operator ==(Vector2Int lhs, Vector2Int rhs) => lhs.x == rhs.x && lhs.y == rhs.y;
 		public static bool operator !=(Vector2Int lhs, Vector2Int rhs) => !(lhs == rhs);
 		public static implicit operator Vector2(Vector2Int v) => new Vector2(v.x, v.y);

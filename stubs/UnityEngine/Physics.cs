@@ -12,30 +12,9 @@ namespace UnityEngine
 
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 		public static bool queriesHitTriggers { get; set; } = true;
-		public static bool autoSyncTransforms { get; set; }
 
 		private static readonly HashSet<(Collider, Collider)> Ignored = new HashSet<(Collider, Collider)>();
 		private static readonly Dictionary<(Collider, Collider), bool> Touching = new Dictionary<(Collider, Collider), bool>();
-
-		public static void SyncTransforms()
-		{
-		}
-
-		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
-		{
-			if (ignore)
-			{
-				Ignored.Add((collider1, collider2));
-				Ignored.Add((collider2, collider1));
-			}
-			else
-			{
-				Ignored.Remove((collider1, collider2));
-				Ignored.Remove((collider2, collider1));
-			}
-		}
-
-		public static bool GetIgnoreCollision(Collider collider1, Collider collider2) => Ignored.Contains((collider1, collider2));
 
 		private static List<Collider> LiveColliders(int layerMask, QueryTriggerInteraction query)
 		{
@@ -54,11 +33,6 @@ namespace UnityEngine
 				list.Add(collider);
 			}
 			return list;
-		}
-
-		internal static bool RayBounds(Collider collider, Ray ray, float maxDistance, out RaycastHit hit)
-		{
-			return RayBox(collider, collider.WorldBounds(), ray, maxDistance, out hit);
 		}
 
 		private static bool RayBox(Collider collider, Bounds box, Ray ray, float maxDistance, out RaycastHit hit)
@@ -171,59 +145,14 @@ namespace UnityEngine
 			return CastFirst(new Ray(origin, direction), 0f, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
 		}
 
-		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return CastFirst(ray, 0f, maxDistance, layerMask, queryTriggerInteraction, out RaycastHit _);
-		}
-
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
 			return CastFirst(ray, 0f, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
 		}
 
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return CastAll(ray, 0f, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-		}
-
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return CastAll(new Ray(origin, direction), 0f, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-		}
-
 		public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
 			return Fill(CastAll(ray, 0f, maxDistance, layerMask, queryTriggerInteraction), results);
-		}
-
-		public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return Fill(CastAll(new Ray(origin, direction), 0f, maxDistance, layerMask, queryTriggerInteraction), results);
-		}
-
-		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return CastFirst(new Ray(origin, direction), radius, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
-		}
-
-		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return CastFirst(ray, radius, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
-		}
-
-		public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return CastAll(ray, radius, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-		}
-
-		public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return Fill(CastAll(new Ray(origin, direction), radius, maxDistance, layerMask, queryTriggerInteraction), results);
-		}
-
-		public static int SphereCastNonAlloc(Ray ray, float radius, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return Fill(CastAll(ray, radius, maxDistance, layerMask, queryTriggerInteraction), results);
 		}
 
 		private static List<Collider> SphereOverlap(Vector3 position, float radius, int layerMask, QueryTriggerInteraction query)
@@ -260,29 +189,9 @@ namespace UnityEngine
 			return found;
 		}
 
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return SphereOverlap(position, radius, layerMask, queryTriggerInteraction).ToArray();
-		}
-
 		public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
 			return Fill(SphereOverlap(position, radius, layerMask, queryTriggerInteraction), results);
-		}
-
-		public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return SphereOverlap(position, radius, layerMask, queryTriggerInteraction).Count > 0;
-		}
-
-		public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return BoxOverlap(center, halfExtents, Normalized(orientation), layerMask, queryTriggerInteraction).ToArray();
-		}
-
-		public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-		{
-			return Fill(BoxOverlap(center, halfExtents, Normalized(orientation), layerMask, queryTriggerInteraction), results);
 		}
 
 		public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)

@@ -17,15 +17,6 @@ namespace UnityEngine
 		internal override bool HostEnabled => m_Enabled;
 
 		public bool isTrigger { get; set; }
-		public bool providesContacts { get; set; }
-		public float contactOffset { get; set; } = 0.01f;
-		public PhysicMaterial sharedMaterial { get; set; }
-
-		public PhysicMaterial material
-		{
-			get => sharedMaterial;
-			set => sharedMaterial = value;
-		}
 
 		internal bool IsLive => !m_Destroyed && m_Enabled && (object)gameObject != null && !gameObject.m_Destroyed && gameObject.activeInHierarchy;
 
@@ -71,17 +62,6 @@ namespace UnityEngine
 		public virtual Vector3 ClosestPoint(Vector3 position)
 		{
 			return bounds.ClosestPoint(position);
-		}
-
-		public Vector3 ClosestPointOnBounds(Vector3 position)
-		{
-			return bounds.ClosestPoint(position);
-		}
-
-		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-		{
-			hitInfo = default;
-			return IsLive && Physics.RayBounds(this, ray, maxDistance, out hitInfo);
 		}
 	}
 
@@ -142,7 +122,6 @@ namespace UnityEngine
 	public class MeshCollider : Collider
 	{
 		public Mesh sharedMesh { get; set; }
-		public bool convex { get; set; }
 
 		internal override Bounds WorldBounds()
 		{
@@ -156,26 +135,15 @@ namespace UnityEngine
 		}
 	}
 
-	public class PhysicMaterial : Object
-	{
-		public float dynamicFriction { get; set; } = 0.6f;
-		public float staticFriction { get; set; } = 0.6f;
-		public float bounciness { get; set; }
-	}
-
 	public struct ContactPoint
 	{
 		internal Vector3 m_Point;
 		internal Vector3 m_Normal;
 		internal Collider m_ThisCollider;
 		internal Collider m_OtherCollider;
-		internal float m_Separation;
 
 		public Vector3 point => m_Point;
 		public Vector3 normal => m_Normal;
-		public Collider thisCollider => m_ThisCollider;
-		public Collider otherCollider => m_OtherCollider;
-		public float separation => m_Separation;
 	}
 
 	public class Collision
@@ -187,29 +155,11 @@ namespace UnityEngine
 
 		public Collider collider => m_Collider;
 		public Rigidbody rigidbody => m_Collider == null ? null : m_Collider.attachedRigidbody;
-		public Rigidbody body => rigidbody;
 		public GameObject gameObject => m_Collider == null ? null : m_Collider.gameObject;
-		public Transform transform => m_Collider == null ? null : m_Collider.transform;
 		public ContactPoint[] contacts => (ContactPoint[])m_Contacts.Clone();
-		public int contactCount => m_Contacts.Length;
-		public Vector3 relativeVelocity => m_RelativeVelocity;
 		public Vector3 impulse => m_Impulse;
 
 		public ContactPoint GetContact(int index) => m_Contacts[index];
-
-		public int GetContacts(ContactPoint[] contacts)
-		{
-			int count = Math.Min(contacts.Length, m_Contacts.Length);
-			Array.Copy(m_Contacts, contacts, count);
-			return count;
-		}
-
-		public int GetContacts(List<ContactPoint> contacts)
-		{
-			contacts.Clear();
-			contacts.AddRange(m_Contacts);
-			return m_Contacts.Length;
-		}
 	}
 
 	public struct RaycastHit
@@ -237,6 +187,5 @@ namespace UnityEngine
 		}
 		public Transform transform => m_Collider == null ? null : m_Collider.transform;
 		public Rigidbody rigidbody => m_Collider == null ? null : m_Collider.attachedRigidbody;
-		public int colliderInstanceID => m_Collider == null ? 0 : m_Collider.GetInstanceID();
 	}
 }

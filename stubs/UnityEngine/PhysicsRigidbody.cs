@@ -7,8 +7,7 @@ namespace UnityEngine
 	{
 		Force = 0,
 		Acceleration = 5,
-		Impulse = 1,
-		VelocityChange = 2
+		Impulse = 1
 	}
 
 	public enum QueryTriggerInteraction
@@ -18,13 +17,6 @@ namespace UnityEngine
 		Collide = 2
 	}
 
-	public enum RigidbodyInterpolation
-	{
-		None = 0,
-		Interpolate = 1,
-		Extrapolate = 2
-	}
-
 	[Flags]
 	public enum RigidbodyConstraints
 	{
@@ -32,20 +24,7 @@ namespace UnityEngine
 		FreezePositionX = 2,
 		FreezePositionY = 4,
 		FreezePositionZ = 8,
-		FreezeRotationX = 16,
-		FreezeRotationY = 32,
-		FreezeRotationZ = 64,
-		FreezePosition = 14,
-		FreezeRotation = 112,
-		FreezeAll = 126
-	}
-
-	public enum CollisionDetectionMode
-	{
-		Discrete = 0,
-		Continuous = 1,
-		ContinuousDynamic = 2,
-		ContinuousSpeculative = 3
+		FreezeRotation = 112
 	}
 
 	public class Rigidbody : Component
@@ -59,12 +38,8 @@ namespace UnityEngine
 		public float angularDrag { get; set; } = 0.05f;
 		public bool useGravity { get; set; } = true;
 		public bool isKinematic { get; set; }
-		public bool detectCollisions { get; set; } = true;
 		public bool freezeRotation { get; set; }
-		public float maxAngularVelocity { get; set; } = 7f;
-		public RigidbodyInterpolation interpolation { get; set; }
 		public RigidbodyConstraints constraints { get; set; }
-		public CollisionDetectionMode collisionDetectionMode { get; set; }
 		public Vector3 centerOfMass { get; set; }
 
 		public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
@@ -116,39 +91,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force)
-		{
-			AddForce(new Vector3(x, y, z), mode);
-		}
-
-		public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force)
-		{
-			AddForce(transform.TransformDirection(force), mode);
-		}
-
-		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
-		{
-			if (isKinematic)
-			{
-				return;
-			}
-			switch (mode)
-			{
-				case ForceMode.Force:
-					angularVelocity += torque / mass * Time.fixedDeltaTime;
-					break;
-				case ForceMode.Acceleration:
-					angularVelocity += torque * Time.fixedDeltaTime;
-					break;
-				case ForceMode.Impulse:
-					angularVelocity += torque / mass;
-					break;
-				default:
-					angularVelocity += torque;
-					break;
-			}
-		}
-
 		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force)
 		{
 			Vector3 center = worldCenterOfMass;
@@ -192,11 +134,6 @@ namespace UnityEngine
 			return total.ClosestPoint(position);
 		}
 
-		public Vector3 GetPointVelocity(Vector3 worldPoint)
-		{
-			return velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
-		}
-
 		public bool IsSleeping()
 		{
 			return isKinematic || (velocity.sqrMagnitude < SleepVelocity * SleepVelocity && angularVelocity.sqrMagnitude < SleepVelocity * SleepVelocity);
@@ -206,10 +143,6 @@ namespace UnityEngine
 		{
 			velocity = Vector3.zero;
 			angularVelocity = Vector3.zero;
-		}
-
-		public void WakeUp()
-		{
 		}
 
 		internal void FixedStep(float dt)

@@ -34,7 +34,6 @@ namespace UnityEngine.EventSystems
 		private static readonly List<EventSystem> systems = new List<EventSystem>();
 
 		[SerializeField] private GameObject m_FirstSelected;
-		[SerializeField] private bool m_sendNavigationEvents = true;
 		[NonSerialized] private GameObject m_CurrentSelected;
 
 		/// <summary>The first enabled event system (the one enabled earliest), or null.</summary>
@@ -48,18 +47,6 @@ namespace UnityEngine.EventSystems
 					systems.Insert(0, value);
 				}
 			}
-		}
-
-		public GameObject firstSelectedGameObject
-		{
-			get => m_FirstSelected;
-			set => m_FirstSelected = value;
-		}
-
-		public bool sendNavigationEvents
-		{
-			get => m_sendNavigationEvents;
-			set => m_sendNavigationEvents = value;
 		}
 
 		public GameObject currentSelectedGameObject => m_CurrentSelected;
@@ -112,20 +99,11 @@ namespace UnityEngine.EventSystems
 				alreadySelecting = false;
 			}
 		}
-
-		/// <summary>There is no pointer here: never over an object.</summary>
-		public bool IsPointerOverGameObject() => false;
-
-		public bool IsPointerOverGameObject(int pointerId) => false;
 	}
 
 	public abstract class AbstractEventData
 	{
 		protected bool m_Used;
-
-		public virtual bool used => m_Used;
-
-		public virtual void Use() => m_Used = true;
 
 		public virtual void Reset() => m_Used = false;
 	}
@@ -151,8 +129,7 @@ namespace UnityEngine.EventSystems
 		public enum InputButton
 		{
 			Left = 0,
-			Right = 1,
-			Middle = 2
+			Right = 1
 		}
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem)
@@ -160,14 +137,6 @@ namespace UnityEngine.EventSystems
 		}
 
 		public InputButton button { get; set; }
-		public int pointerId { get; set; }
-		public Vector2 position { get; set; }
-		public Vector2 delta { get; set; }
-		public Vector2 pressPosition { get; set; }
-		public Vector2 scrollDelta { get; set; }
-		public int clickCount { get; set; }
-		public GameObject pointerEnter { get; set; }
-		public GameObject pointerPress { get; set; }
 	}
 
 	public enum MoveDirection
@@ -186,7 +155,6 @@ namespace UnityEngine.EventSystems
 			moveDir = MoveDirection.None;
 		}
 
-		public Vector2 moveVector { get; set; }
 		public MoveDirection moveDir { get; set; }
 	}
 
@@ -246,33 +214,14 @@ namespace UnityEngine.EventSystems
 
 	public interface ICancelHandler : IEventSystemHandler
 	{
-		void OnCancel(BaseEventData eventData);
 	}
 
 	public static class ExecuteEvents
 	{
 		public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 
-		public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, d) => h.OnScroll(ValidateEventData<PointerEventData>(d));
 		public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
 		public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
-		public static EventFunction<IMoveHandler> moveHandler { get; } = (h, d) => h.OnMove(ValidateEventData<AxisEventData>(d));
-		public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
-		public static EventFunction<ICancelHandler> cancelHandler { get; } = (h, d) => h.OnCancel(d);
-
-		public static T ValidateEventData<T>(BaseEventData data) where T : class
-		{
-			if (!(data is T result))
-			{
-				throw new ArgumentException($"Invalid type: {data?.GetType()} passed to event expecting {typeof(T)}");
-			}
-			return result;
-		}
 
 		/// <summary>Calls the handler on every active, enabled component of the target that implements T. True when one did.</summary>
 		public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler

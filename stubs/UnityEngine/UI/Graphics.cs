@@ -35,43 +35,12 @@ namespace UnityEngine.UI
 
 		public virtual Material materialForRendering => material;
 
-		public virtual Texture mainTexture => null;
-
 		public RectTransform rectTransform => transform as RectTransform;
 
 		public Canvas canvas => GetComponentInParent<Canvas>();
 
-		public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
-
-		public virtual void SetAllDirty()
-		{
-		}
-
-		public virtual void SetLayoutDirty()
-		{
-		}
-
-		public virtual void SetVerticesDirty()
-		{
-		}
-
 		public virtual void SetMaterialDirty()
 		{
-		}
-
-		public virtual void SetNativeSize()
-		{
-		}
-
-		/// <summary>No frames to fade over: the alpha is set at once.</summary>
-		public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
-		{
-			canvasRenderer?.SetAlpha(alpha);
-		}
-
-		public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
-		{
-			canvasRenderer?.SetColor(targetColor);
 		}
 	}
 
@@ -90,41 +59,18 @@ namespace UnityEngine.UI
 	{
 		public enum Type
 		{
-			Simple,
-			Sliced,
-			Tiled,
-			Filled
-		}
-
-		public enum FillMethod
-		{
-			Horizontal,
-			Vertical,
-			Radial90,
-			Radial180,
-			Radial360
+			Simple
 		}
 
 		[SerializeField] private Sprite m_Sprite;
 		[SerializeField] private Type m_Type;
-		[SerializeField] private FillMethod m_FillMethod = FillMethod.Radial360;
-		[SerializeField] private int m_FillOrigin;
-		[SerializeField] private bool m_FillClockwise = true;
 		[SerializeField] private float m_FillAmount = 1;
-		[SerializeField] private bool m_PreserveAspect;
 		[SerializeField] private float m_PixelsPerUnitMultiplier = 1;
-		[System.NonSerialized] private Sprite m_OverrideSprite;
 
 		public Sprite sprite
 		{
 			get => m_Sprite;
 			set => m_Sprite = value;
-		}
-
-		public Sprite overrideSprite
-		{
-			get => m_OverrideSprite != null ? m_OverrideSprite : m_Sprite;
-			set => m_OverrideSprite = value;
 		}
 
 		public Type type
@@ -133,34 +79,10 @@ namespace UnityEngine.UI
 			set => m_Type = value;
 		}
 
-		public FillMethod fillMethod
-		{
-			get => m_FillMethod;
-			set => m_FillMethod = value;
-		}
-
-		public int fillOrigin
-		{
-			get => m_FillOrigin;
-			set => m_FillOrigin = value;
-		}
-
-		public bool fillClockwise
-		{
-			get => m_FillClockwise;
-			set => m_FillClockwise = value;
-		}
-
 		public float fillAmount
 		{
 			get => m_FillAmount;
 			set => m_FillAmount = Mathf.Clamp01(value);
-		}
-
-		public bool preserveAspect
-		{
-			get => m_PreserveAspect;
-			set => m_PreserveAspect = value;
 		}
 
 		public float pixelsPerUnitMultiplier
@@ -173,21 +95,12 @@ namespace UnityEngine.UI
 	public class RawImage : MaskableGraphic
 	{
 		[SerializeField] private Texture m_Texture;
-		[SerializeField] private Rect m_UVRect = new Rect(0, 0, 1, 1);
 
 		public Texture texture
 		{
 			get => m_Texture;
 			set => m_Texture = value;
 		}
-
-		public Rect uvRect
-		{
-			get => m_UVRect;
-			set => m_UVRect = value;
-		}
-
-		public override Texture mainTexture => m_Texture;
 	}
 
 	public class RectMask2D : UIBehaviour

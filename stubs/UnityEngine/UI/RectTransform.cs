@@ -7,28 +7,18 @@ namespace UnityEngine
 	public enum DrivenTransformProperties
 	{
 		None = 0,
-		All = -1,
 		AnchoredPositionX = 2,
 		AnchoredPositionY = 4,
-		AnchoredPositionZ = 8,
 		Rotation = 16,
 		ScaleX = 32,
 		ScaleY = 64,
 		ScaleZ = 128,
-		AnchorMinX = 256,
-		AnchorMinY = 512,
-		AnchorMaxX = 1024,
-		AnchorMaxY = 2048,
 		SizeDeltaX = 4096,
 		SizeDeltaY = 8192,
 		PivotX = 16384,
 		PivotY = 32768,
 		AnchoredPosition = AnchoredPositionX | AnchoredPositionY,
-		AnchoredPosition3D = AnchoredPosition | AnchoredPositionZ,
 		Scale = ScaleX | ScaleY | ScaleZ,
-		AnchorMin = AnchorMinX | AnchorMinY,
-		AnchorMax = AnchorMaxX | AnchorMaxY,
-		Anchors = AnchorMin | AnchorMax,
 		SizeDelta = SizeDeltaX | SizeDeltaY,
 		Pivot = PivotX | PivotY
 	}
@@ -51,20 +41,6 @@ namespace UnityEngine
 	/// </summary>
 	public class RectTransform : Transform
 	{
-		public enum Axis
-		{
-			Horizontal,
-			Vertical
-		}
-
-		public enum Edge
-		{
-			Left,
-			Right,
-			Top,
-			Bottom
-		}
-
 		[SerializeField] private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
 		[SerializeField] private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
 		[SerializeField] private Vector2 m_SizeDelta = new Vector2(100, 100);
@@ -109,42 +85,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector3 anchoredPosition3D
-		{
-			get
-			{
-				Vector2 position = anchoredPosition;
-				return new Vector3(position.x, position.y, localPosition.z);
-			}
-			set
-			{
-				Vector2 reference = AnchorReference();
-				localPosition = new Vector3(reference.x + value.x, reference.y + value.y, value.z);
-			}
-		}
-
-		public Vector2 offsetMin
-		{
-			get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
-			set
-			{
-				Vector2 offset = value - (anchoredPosition - Vector2.Scale(sizeDelta, pivot));
-				sizeDelta -= offset;
-				anchoredPosition += Vector2.Scale(offset, Vector2.one - pivot);
-			}
-		}
-
-		public Vector2 offsetMax
-		{
-			get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
-			set
-			{
-				Vector2 offset = value - (anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot));
-				sizeDelta += offset;
-				anchoredPosition += Vector2.Scale(offset, pivot);
-			}
-		}
-
 		/// <summary>The rect in local space: the size from the parent rect and the anchors plus sizeDelta, placed by the pivot. A root screen-space canvas is the screen.</summary>
 		public Rect rect
 		{
@@ -158,53 +98,6 @@ namespace UnityEngine
 				}
 				return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
 			}
-		}
-
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			Vector2 parentSize = ParentRect().size;
-			Vector2 delta = m_SizeDelta;
-			int i = (int)axis;
-			delta[i] = size - parentSize[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
-			sizeDelta = delta;
-		}
-
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-			bool end = edge == Edge.Top || edge == Edge.Right;
-			float anchor = end ? 1 : 0;
-			Vector2 min = anchorMin, max = anchorMax, delta = sizeDelta, position = anchoredPosition;
-			min[axis] = anchor;
-			max[axis] = anchor;
-			anchorMin = min;
-			anchorMax = max;
-			delta[axis] = size;
-			sizeDelta = delta;
-			position[axis] = end ? -inset - size * (1 - pivot[axis]) : inset + size * pivot[axis];
-			anchoredPosition = position;
-		}
-
-		public void GetLocalCorners(Vector3[] fourCornersArray)
-		{
-			Rect r = rect;
-			fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0);
-			fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0);
-			fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0);
-			fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0);
-		}
-
-		public void GetWorldCorners(Vector3[] fourCornersArray)
-		{
-			GetLocalCorners(fourCornersArray);
-			for (int i = 0; i < 4; i++)
-			{
-				fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-			}
-		}
-
-		public void ForceUpdateRectTransforms()
-		{
 		}
 
 		private Rect ParentRect() => parent is RectTransform parentRect ? parentRect.rect : default;
@@ -298,7 +191,6 @@ namespace UnityEngine
 		[SerializeField] private int m_SortingOrder;
 		[SerializeField] private bool m_OverrideSorting;
 		[SerializeField] private bool m_PixelPerfect;
-		[SerializeField] private float m_PlaneDistance = 100;
 		[SerializeField] private float m_ScaleFactor = 1;
 
 		public RenderMode renderMode
@@ -331,19 +223,11 @@ namespace UnityEngine
 			set => m_PixelPerfect = value;
 		}
 
-		public float planeDistance
-		{
-			get => m_PlaneDistance;
-			set => m_PlaneDistance = value;
-		}
-
 		public float scaleFactor
 		{
 			get => m_ScaleFactor;
 			set => m_ScaleFactor = value;
 		}
-
-		public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
 
 		public Canvas rootCanvas
 		{
@@ -356,10 +240,6 @@ namespace UnityEngine
 				}
 				return root;
 			}
-		}
-
-		public static void ForceUpdateCanvases()
-		{
 		}
 	}
 
@@ -397,17 +277,5 @@ namespace UnityEngine
 
 	public sealed class CanvasRenderer : Component
 	{
-		private float alpha = 1;
-		private Color color = Color.white;
-
-		public bool cull { get; set; }
-
-		public void SetAlpha(float value) => alpha = value;
-
-		public float GetAlpha() => alpha;
-
-		public void SetColor(Color value) => color = value;
-
-		public Color GetColor() => color;
 	}
 }

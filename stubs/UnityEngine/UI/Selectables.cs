@@ -43,7 +43,6 @@ namespace UnityEngine.UI
 		}
 
 		public Mode mode;
-		public bool wrapAround;
 		public Selectable selectOnUp;
 		public Selectable selectOnDown;
 		public Selectable selectOnLeft;
@@ -91,12 +90,6 @@ namespace UnityEngine.UI
 		{
 			get => m_Colors;
 			set => m_Colors = value;
-		}
-
-		public Graphic targetGraphic
-		{
-			get => m_TargetGraphic;
-			set => m_TargetGraphic = value;
 		}
 
 		public Image image
@@ -319,24 +312,12 @@ namespace UnityEngine.UI
 
 		[SerializeField] private ToggleGroup m_Group;
 		[SerializeField] private bool m_IsOn;
-		public Graphic graphic;
 		public ToggleEvent onValueChanged = new ToggleEvent();
 
 		public bool isOn
 		{
 			get => m_IsOn;
 			set => Set(value, true);
-		}
-
-		public ToggleGroup group
-		{
-			get => m_Group;
-			set
-			{
-				SetGroup(null);
-				m_Group = value;
-				SetGroup(IsActive() ? value : null);
-			}
 		}
 
 		public void SetIsOnWithoutNotify(bool value) => Set(value, false);
@@ -448,24 +429,6 @@ namespace UnityEngine.UI
 		}
 
 		public bool AnyTogglesOn() => toggles.Exists(t => t.isOn);
-
-		public void SetAllTogglesOff(bool sendCallback = true)
-		{
-			bool oldAllowSwitchOff = m_AllowSwitchOff;
-			m_AllowSwitchOff = true;
-			foreach (Toggle toggle in toggles.ToArray())
-			{
-				if (sendCallback)
-				{
-					toggle.isOn = false;
-				}
-				else
-				{
-					toggle.SetIsOnWithoutNotify(false);
-				}
-			}
-			m_AllowSwitchOff = oldAllowSwitchOff;
-		}
 	}
 
 	public class Slider : Selectable
@@ -483,26 +446,12 @@ namespace UnityEngine.UI
 		{
 		}
 
-		[SerializeField] private RectTransform m_FillRect;
-		[SerializeField] private RectTransform m_HandleRect;
 		[SerializeField] private Direction m_Direction;
 		[SerializeField] private float m_MinValue;
 		[SerializeField] private float m_MaxValue = 1;
 		[SerializeField] private bool m_WholeNumbers;
 		[SerializeField] protected float m_Value;
 		[SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
-
-		public RectTransform fillRect
-		{
-			get => m_FillRect;
-			set => m_FillRect = value;
-		}
-
-		public RectTransform handleRect
-		{
-			get => m_HandleRect;
-			set => m_HandleRect = value;
-		}
 
 		public Direction direction
 		{
@@ -544,12 +493,6 @@ namespace UnityEngine.UI
 		{
 			get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value;
 			set => Set(value);
-		}
-
-		public float normalizedValue
-		{
-			get => Mathf.Approximately(minValue, maxValue) ? 0 : Mathf.InverseLerp(minValue, maxValue, value);
-			set => this.value = Mathf.Lerp(minValue, maxValue, value);
 		}
 
 		public SliderEvent onValueChanged
@@ -599,18 +542,11 @@ namespace UnityEngine.UI
 		{
 		}
 
-		[SerializeField] private RectTransform m_HandleRect;
 		[SerializeField] private Direction m_Direction;
 		[SerializeField] private float m_Value;
 		[SerializeField] private float m_Size = 0.2f;
 		[SerializeField] private int m_NumberOfSteps;
 		[SerializeField] private ScrollEvent m_OnValueChanged = new ScrollEvent();
-
-		public RectTransform handleRect
-		{
-			get => m_HandleRect;
-			set => m_HandleRect = value;
-		}
 
 		public Direction direction
 		{
@@ -637,12 +573,6 @@ namespace UnityEngine.UI
 			set => m_NumberOfSteps = value;
 		}
 
-		public ScrollEvent onValueChanged
-		{
-			get => m_OnValueChanged;
-			set => m_OnValueChanged = value;
-		}
-
 		public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
 		private void Set(float input, bool sendCallback)
@@ -660,10 +590,7 @@ namespace UnityEngine.UI
 	{
 		Prelayout = 0,
 		Layout = 1,
-		PostLayout = 2,
-		PreRender = 3,
-		LatePreRender = 4,
-		MaxUpdateValue = 5
+		PostLayout = 2
 	}
 
 	[RequireComponent(typeof(RectTransform))]
@@ -676,9 +603,6 @@ namespace UnityEngine.UI
 
 		[SerializeField] private RectTransform m_Content;
 		[SerializeField] private RectTransform m_Viewport;
-		[SerializeField] private bool m_Horizontal = true;
-		[SerializeField] private bool m_Vertical = true;
-		[SerializeField] private float m_ScrollSensitivity = 1;
 		[SerializeField] private Scrollbar m_HorizontalScrollbar;
 		[SerializeField] private Scrollbar m_VerticalScrollbar;
 		[SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
@@ -695,43 +619,11 @@ namespace UnityEngine.UI
 			set => m_Viewport = value;
 		}
 
-		public bool horizontal
-		{
-			get => m_Horizontal;
-			set => m_Horizontal = value;
-		}
-
-		public bool vertical
-		{
-			get => m_Vertical;
-			set => m_Vertical = value;
-		}
-
-		public float scrollSensitivity
-		{
-			get => m_ScrollSensitivity;
-			set => m_ScrollSensitivity = value;
-		}
-
-		public Scrollbar horizontalScrollbar
-		{
-			get => m_HorizontalScrollbar;
-			set => m_HorizontalScrollbar = value;
-		}
-
 		public Scrollbar verticalScrollbar
 		{
 			get => m_VerticalScrollbar;
 			set => m_VerticalScrollbar = value;
 		}
-
-		public ScrollRectEvent onValueChanged
-		{
-			get => m_OnValueChanged;
-			set => m_OnValueChanged = value;
-		}
-
-		public Vector2 velocity { get; set; }
 
 		public Vector2 normalizedPosition
 		{
@@ -754,8 +646,6 @@ namespace UnityEngine.UI
 			get => GetNormalized(1);
 			set => SetNormalized(1, value);
 		}
-
-		public void StopMovement() => velocity = Vector2.zero;
 
 		public virtual void Rebuild(CanvasUpdate executing)
 		{

@@ -12,45 +12,33 @@ namespace UnityEngine.Video
 	public enum VideoRenderMode
 	{
 		CameraFarPlane = 0,
-		CameraNearPlane = 1,
 		RenderTexture = 2,
-		MaterialOverride = 3,
-		APIOnly = 4
+		MaterialOverride = 3
 	}
 
 	public enum VideoAspectRatio
 	{
 		NoScaling = 0,
-		FitVertically = 1,
-		FitHorizontally = 2,
-		FitInside = 3,
-		FitOutside = 4,
-		Stretch = 5
+		FitHorizontally = 2
 	}
 
 	public enum VideoAudioOutputMode
 	{
 		None = 0,
-		AudioSource = 1,
-		Direct = 2,
-		APIOnly = 3
+		AudioSource = 1
 	}
 
 	public enum VideoTimeReference
 	{
 		Freerun = 0,
-		InternalTime = 1,
 		ExternalTime = 2
 	}
 
 	public class VideoClip : Object
 	{
 		public double length;
-		public double frameRate = 30d;
 		public uint width = 1920;
 		public uint height = 1080;
-
-		public ulong frameCount => (ulong)Math.Round(length * frameRate);
 	}
 
 	public class VideoPlayer : Behaviour
@@ -78,7 +66,6 @@ namespace UnityEngine.Video
 		[NonSerialized] private bool prepared;
 		[NonSerialized] private bool preparePending;
 		[NonSerialized] private bool seekPending;
-		private float[] volumes = new float[8] { 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f };
 
 		public event EventHandler prepareCompleted;
 		public event EventHandler loopPointReached;
@@ -98,22 +85,11 @@ namespace UnityEngine.Video
 			}
 		}
 
-		public string url
-		{
-			get => m_Url;
-			set
-			{
-				m_Url = value ?? string.Empty;
-				ResetSource();
-			}
-		}
-
 		public bool isPlaying => playing;
 		public bool isPaused => pausedState;
 		public bool isPrepared => prepared;
 		public double length => HasSource && m_Clip != null ? m_Clip.length : 0d;
 		public double clockTime => m_Time;
-		private double frameRate => m_Clip != null ? m_Clip.frameRate : 0d;
 
 		public double time
 		{
@@ -123,12 +99,6 @@ namespace UnityEngine.Video
 				m_Time = Math.Max(0d, value);
 				seekPending = true;
 			}
-		}
-
-		public long frame
-		{
-			get => (long)Math.Floor(m_Time * frameRate);
-			set => time = frameRate > 0d ? value / frameRate : 0d;
 		}
 
 		private bool HasSource => source == VideoSource.Url ? !string.IsNullOrEmpty(m_Url) : m_Clip != null;
@@ -191,9 +161,6 @@ namespace UnityEngine.Video
 			preparePending = false;
 			m_Time = 0d;
 		}
-
-		public void SetDirectAudioVolume(ushort trackIndex, float volume) => volumes[trackIndex % 8] = volume;
-		public float GetDirectAudioVolume(ushort trackIndex) => volumes[trackIndex % 8];
 
 		private void ResetSource()
 		{
