@@ -44,8 +44,6 @@ namespace UnityEngine
 			}
 			return nameID == PropertyToID("_CameraColorTexture") ? new RenderTexture(Screen.width, Screen.height, 0) : null;
 		}
-
-		public static void SetGlobalTexture(int nameID, Texture value) => Globals[nameID] = value;
 	}
 
 	public class MaterialPropertyBlock
@@ -55,7 +53,6 @@ namespace UnityEngine
 		public void Clear() => values.Clear();
 		public void SetFloat(int nameID, float value) => values[nameID] = value;
 		public void SetVector(int nameID, Vector4 value) => values[nameID] = value;
-		public float GetFloat(int nameID) => values.TryGetValue(nameID, out object v) && v is float f ? f : 0f;
 		public Vector4 GetVector(int nameID) => values.TryGetValue(nameID, out object v) && v is Vector4 f ? f : Vector4.zero;
 	}
 
@@ -96,9 +93,7 @@ namespace UnityEngine
 		}
 
 		public void SetFloat(int nameID, float value) => values[nameID] = value;
-		public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
 		public float GetFloat(int nameID) => values.TryGetValue(nameID, out object v) && v is float f ? f : 0f;
-		public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
 
 		public void SetColor(int nameID, Color value) => values[nameID] = value;
 		public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
@@ -106,20 +101,12 @@ namespace UnityEngine
 		public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
 
 		public void SetVector(int nameID, Vector4 value) => values[nameID] = value;
-		public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
-		public Vector4 GetVector(int nameID) => values.TryGetValue(nameID, out object v) && v is Vector4 c ? c : Vector4.zero;
-		public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
 
 		public void SetTexture(int nameID, Texture value) => values[nameID] = value;
-		public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
-		public Texture GetTexture(int nameID) => values.TryGetValue(nameID, out object v) ? v as Texture : null;
 
 		public void SetTextureOffset(int nameID, Vector2 value) => values[-nameID] = value;
 		public void SetTextureOffset(string name, Vector2 value) => SetTextureOffset(Shader.PropertyToID(name), value);
-		public Vector2 GetTextureOffset(int nameID) => values.TryGetValue(-nameID, out object v) && v is Vector2 c ? c : Vector2.zero;
-		public Vector2 GetTextureOffset(string name) => GetTextureOffset(Shader.PropertyToID(name));
 
-		public void EnableKeyword(string keyword) => keywords.Add(keyword);
 		public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 	}
 
@@ -220,9 +207,7 @@ namespace UnityEngine
 	public enum RenderTextureFormat
 	{
 		ARGB32 = 0,
-		Depth = 1,
-		Default = 7,
-		DefaultHDR = 9
+		Default = 7
 	}
 
 	public class RenderTexture : Texture

@@ -20,9 +20,6 @@ namespace UnityEngine.UI
 
 	public interface ILayoutController
 	{
-		void SetLayoutHorizontal();
-
-		void SetLayoutVertical();
 	}
 
 	public interface ILayoutGroup : ILayoutController
@@ -35,40 +32,18 @@ namespace UnityEngine.UI
 		public static void MarkLayoutForRebuild(RectTransform rect)
 		{
 		}
-
-		public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
-		{
-		}
 	}
 
 	[RequireComponent(typeof(RectTransform))]
 	public abstract class LayoutGroup : UIBehaviour, ILayoutGroup
 	{
-		public virtual void SetLayoutHorizontal()
-		{
-		}
-
-		public virtual void SetLayoutVertical()
-		{
-		}
 	}
 
 	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
 	{
-		[SerializeField] protected float m_Spacing;
-
-		public float spacing
-		{
-			get => m_Spacing;
-			set => m_Spacing = value;
-		}
 	}
 
 	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
-	{
-	}
-
-	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
 	{
 	}
 
@@ -106,8 +81,7 @@ namespace UnityEngine.UI
 		public enum ScaleMode
 		{
 			ConstantPixelSize,
-			ScaleWithScreenSize,
-			ConstantPhysicalSize
+			ScaleWithScreenSize
 		}
 
 		public enum ScreenMatchMode
@@ -128,12 +102,6 @@ namespace UnityEngine.UI
 		{
 			get => m_UiScaleMode;
 			set => m_UiScaleMode = value;
-		}
-
-		public float scaleFactor
-		{
-			get => m_ScaleFactor;
-			set => m_ScaleFactor = Mathf.Max(0.01f, value);
 		}
 
 		public Vector2 referenceResolution
@@ -193,10 +161,5 @@ namespace UnityEngine.UI
 				canvas.scaleFactor = factor;
 			}
 		}
-	}
-
-	[RequireComponent(typeof(Canvas))]
-	public class GraphicRaycaster : UIBehaviour
-	{
 	}
 }
