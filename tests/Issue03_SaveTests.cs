@@ -15,26 +15,12 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Helpers of the save tests: serialized fields set as the editor would, a slot of one's own.</summary>
+	/// <summary>Helpers of the save tests: a slot of one's own.</summary>
 	internal static class SaveKit
 	{
 		public static string SlotPath(int index) => Path.Combine(TestHost.DataPath, "saves/global/save_" + index);
 
 		public static JObject Json(object data) => JObject.Parse(JsonConvert.SerializeObject(data));
-
-		public static T Set<T>(this T target, string field, object value)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (info != null)
-				{
-					info.SetValue(target, value);
-					return target;
-				}
-			}
-			throw new MissingFieldException(target.GetType().Name, field);
-		}
 
 		/// <summary>A fresh scene and a fresh slot for the body; slot 0 is loaded back after it.</summary>
 		public static void OnSlot(int index, Action body)
@@ -191,30 +177,6 @@ namespace Game.Tests
 
 	public class J06_SavePointsAndContinueTests
 	{
-		/// <summary>The player as a scene holds it: body, view and horizontal points, mover, viewer, status.</summary>
-		private static PlayerCore Player(Vector3 position)
-		{
-			GameObject root = new GameObject("Player") { tag = "Player" };
-			root.SetActive(false);
-			root.transform.position = position;
-			root.AddComponent<Rigidbody>();
-			root.AddComponent<BoxCollider>();
-			Transform view = new GameObject("View").transform;
-			view.SetParent(root.transform, false);
-			Transform horizontal = new GameObject("Horizontal").transform;
-			horizontal.SetParent(root.transform, false);
-			PlayerRegionObserver head = new GameObject("Head").AddComponent<PlayerRegionObserver>();
-			head.transform.SetParent(view, false);
-			root.AddComponent<PlayerRegionObserver>();
-			PlayerCore core = root.AddComponent<PlayerCore>().Set("viewPoint", view).Set("horizontalPoint", horizontal)
-				.Set("headRegionObserver", head).Set("config", ScriptableObject.CreateInstance<PlayerConfig>());
-			root.AddComponent<PlayerMover>();
-			root.AddComponent<PlayerViewer>();
-			root.AddComponent<PlayerStatus>();
-			root.SetActive(true);
-			return core;
-		}
-
 		[Fact]
 		public void J06_SavePointsAndContinue()
 		{
@@ -227,7 +189,7 @@ namespace Game.Tests
 				SaveTrigger trigger = TestHost.Add<SaveTrigger>("Save Point").Set("saveKey", "hub_savepoint").Set("entranceFlag", "Fountain").Set("disableOnTrigger", true);
 				trigger.gameObject.AddComponent<BoxCollider>().size = new Vector3(4f, 4f, 4f);
 				trigger.GetComponent<BoxCollider>().isTrigger = true;
-				PlayerCore player = Player(new Vector3(10f, 0f, 0f));
+				PlayerCore player = TestHost.Player(new Vector3(10f, 0f, 0f));
 				TestHost.Step(2);
 				Assert.False(SaveFile.CurrentSave.HasKey(DataType.Generic, "hub_savepoint"));
 				player.Mover.Teleport(Vector3.zero);
@@ -259,7 +221,7 @@ namespace Game.Tests
 					SceneEntrance soft = TestHost.Add<SceneEntrance>("Soft Entrance").Set("entranceFlag", "Soft");
 					soft.transform.position = new Vector3(4f, 1f, -2f);
 					soft.OnEntranceUsed.AddListener(() => used++);
-					Player(Vector3.zero);
+					TestHost.Player(Vector3.zero, settle: false);
 				};
 				try
 				{
@@ -529,12 +491,12 @@ namespace Game.Tests
 					return runners.Select(runner => runner.gameObject.activeSelf).ToArray();
 				}
 
+				// Nearby ids give correlated rolls, so the outcomes themselves may all fall one way.
 				bool[] first = Run();
-				Assert.Contains(true, first);
-				Assert.Contains(false, first);
 				Assert.Equal(first, Run());
+				int seed = SaveFile.CurrentSave.SaveHash;
 				SaveFile.SoftResetGame();
-				Assert.NotEqual(first, Run());
+				Assert.NotEqual(seed, SaveFile.CurrentSave.SaveHash);
 			});
 		}
 

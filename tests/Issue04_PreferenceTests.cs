@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using LMirman.Utilities;
 using LMirman.Utilities.UI;
 using Newtonsoft.Json.Linq;
@@ -24,31 +23,6 @@ namespace Game.Tests
 	{
 		public static string PreferencesPath => Path.Combine(TestHost.DataPath, "preferences");
 
-		public static void Set(object target, string name, object value)
-		{
-			FieldInfo field = Field(target.GetType(), name);
-			field.SetValue(target, value is string text && field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text) : value);
-		}
-
-		public static T Get<T>(object target, string name) => (T)Field(target.GetType(), name).GetValue(target);
-
-		private static FieldInfo Field(Type type, string name)
-		{
-			for (; type != null; type = type.BaseType)
-			{
-				FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				if (field != null) return field;
-			}
-			throw new MissingFieldException(name);
-		}
-
-		public static T Child<T>(Component parent, string name) where T : Component
-		{
-			GameObject child = new GameObject(name);
-			child.transform.SetParent(parent.transform);
-			return child.AddComponent<T>();
-		}
-
 		/// <summary>A fresh scene and default preferences, and an inactive options menu (emitter, preview, tabs, reset tab) to activate once its widgets are in.</summary>
 		public static OptionsMenu Menu()
 		{
@@ -59,13 +33,13 @@ namespace Game.Tests
 			root.SetActive(false);
 			root.AddComponent<Canvas>();
 			OptionsMenu menu = root.AddComponent<OptionsMenu>();
-			Set(menu, "uiActionEmitter", root.AddComponent<ActionEmitter>());
-			Set(menu, "previewSettingTextMesh", Child<TextMeshProUGUI>(menu, "Preview"));
+			TestHost.Set(menu, "uiActionEmitter", root.AddComponent<ActionEmitter>());
+			TestHost.Set(menu, "previewSettingTextMesh", TestHost.Child<TextMeshProUGUI>(menu, "Preview"));
 			OptionsTabGroup tabs = root.AddComponent<OptionsTabGroup>();
-			Set(tabs, "optionsMenu", menu);
-			Child<Tab>(menu, "Gameplay");
-			Child<Tab>(menu, "Audio");
-			Child<OptionsResetTab>(menu, "Reset");
+			TestHost.Set(tabs, "optionsMenu", menu);
+			TestHost.Child<Tab>(menu, "Gameplay");
+			TestHost.Child<Tab>(menu, "Audio");
+			TestHost.Child<OptionsResetTab>(menu, "Reset");
 			return menu;
 		}
 
@@ -75,16 +49,16 @@ namespace Game.Tests
 			widget.transform.SetParent(menu.transform);
 			if (typeof(T) == typeof(SliderSetting))
 			{
-				Set(widget.AddComponent<CustomSlider>(), "inputField", Child<TMP_InputField>(menu, target + " Field"));
+				TestHost.Set(widget.AddComponent<CustomSlider>(), "inputField", TestHost.Child<TMP_InputField>(menu, target + " Field"));
 			}
 			T setting = widget.AddComponent<T>();
-			Set(setting, "target", target);
+			TestHost.Set(setting, "target", target);
 			return setting;
 		}
 
 		public static ENAConfirmationWindow Window() => Object.FindObjectOfType<ENAConfirmationWindow>();
 
-		public static void Press(Component window, string button) => Get<Button>(window, button).onClick.Invoke();
+		public static void Press(Component window, string button) => TestHost.Get<Button>(window, button).onClick.Invoke();
 
 		public static float Bus(string path)
 		{
@@ -107,17 +81,17 @@ namespace Game.Tests
 			menu.gameObject.SetActive(true);
 			GameObject templates = new GameObject("Templates");
 			templates.SetActive(false);
-			OptionsSettingData row = Child<OptionsSettingData>(templates.transform, "Row");
-			Set(row, "labelTextMesh", Child<TextMeshProUGUI>(row, "Label"));
+			OptionsSettingData row = TestHost.Child<OptionsSettingData>(templates.transform, "Row");
+			TestHost.Set(row, "labelTextMesh", TestHost.Child<TextMeshProUGUI>(row, "Label"));
 			ControlMapperButton button = row.gameObject.AddComponent<ControlMapperButton>();
 			foreach (string device in new[] { "gamepad", "mouse", "keyboard" })
 			{
-				Set(button, device + "Button", Child<Button>(row, device));
-				Set(button, device + "Output", Child<Image>(row, device + " Glyph"));
+				TestHost.Set(button, device + "Button", TestHost.Child<Button>(row, device));
+				TestHost.Set(button, device + "Output", TestHost.Child<Image>(row, device + " Glyph"));
 			}
-			Set(button, "removeOverrideButton", Child<Button>(row, "Remove"));
-			OptionsSettingData header = Child<OptionsSettingData>(templates.transform, "Header");
-			Set(header, "labelTextMesh", Child<TextMeshProUGUI>(header, "Label"));
+			TestHost.Set(button, "removeOverrideButton", TestHost.Child<Button>(row, "Remove"));
+			OptionsSettingData header = TestHost.Child<OptionsSettingData>(templates.transform, "Header");
+			TestHost.Set(header, "labelTextMesh", TestHost.Child<TextMeshProUGUI>(header, "Label"));
 
 			GameObject root = new GameObject("Control Mapper");
 			root.SetActive(false);
@@ -125,15 +99,15 @@ namespace Game.Tests
 			ControlMapper mapper = root.AddComponent<ControlMapper>();
 			ControlMapperActionMetadata metadata = ScriptableObject.CreateInstance<ControlMapperActionMetadata>();
 			metadata.Data.Add(new ControlMapperActionMetadata.ActionData(ActionID.Jump, "Jump"));
-			Set(mapper, "optionsMenu", menu);
-			Set(mapper, "actionMetadata", metadata);
-			Set(mapper, "remapButtonsParent", Child<RectTransform>(mapper, "Rows"));
-			Set(mapper, "remapButtonTemplate", row.gameObject);
-			Set(mapper, "remapLabelTemplate", header.gameObject);
-			Set(mapper, "overlayObject", new GameObject("Overlay"));
-			Set(mapper, "headerText", Child<TextMeshProUGUI>(mapper, "Header"));
-			Set(mapper, "actionNameText", Child<TextMeshProUGUI>(mapper, "Action"));
-			Set(mapper, "timerFillImage", Child<Image>(mapper, "Timer"));
+			TestHost.Set(mapper, "optionsMenu", menu);
+			TestHost.Set(mapper, "actionMetadata", metadata);
+			TestHost.Set(mapper, "remapButtonsParent", TestHost.Child<RectTransform>(mapper, "Rows"));
+			TestHost.Set(mapper, "remapButtonTemplate", row.gameObject);
+			TestHost.Set(mapper, "remapLabelTemplate", header.gameObject);
+			TestHost.Set(mapper, "overlayObject", new GameObject("Overlay"));
+			TestHost.Set(mapper, "headerText", TestHost.Child<TextMeshProUGUI>(mapper, "Header"));
+			TestHost.Set(mapper, "actionNameText", TestHost.Child<TextMeshProUGUI>(mapper, "Action"));
+			TestHost.Set(mapper, "timerFillImage", TestHost.Child<Image>(mapper, "Timer"));
 			root.SetActive(true);
 			return mapper;
 		}
@@ -141,7 +115,7 @@ namespace Game.Tests
 		public static ControlMapperButton Row(ControlMapper mapper, int actionId, Target target)
 		{
 			return mapper.GetComponentsInChildren<ControlMapperButton>()
-				.Single(row => Get<InputAction>(row, "inputAction").id == actionId && Get<Target>(row, "targetType") == target);
+				.Single(row => TestHost.Get<InputAction>(row, "inputAction").id == actionId && TestHost.Get<Target>(row, "targetType") == target);
 		}
 
 		/// <summary>The player presses a key while a mapper listens.</summary>
@@ -227,22 +201,22 @@ namespace Game.Tests
 		{
 			OptionsMenu menu = OptionsScreen.Menu();
 			SliderSetting music = OptionsScreen.Widget<SliderSetting>(menu, "MusicVolume");
-			OptionsSettingData musicData = OptionsScreen.Child<OptionsSettingData>(menu, "Music Row");
-			OptionsScreen.Set(musicData, "optionsMenu", menu);
-			OptionsScreen.Set(musicData, "settingName", "Music");
-			OptionsScreen.Set(music.gameObject.AddComponent<OptionsDataSelectForwarder>(), "settingData", musicData);
+			OptionsSettingData musicData = TestHost.Child<OptionsSettingData>(menu, "Music Row");
+			TestHost.Set(musicData, "optionsMenu", menu);
+			TestHost.Set(musicData, "settingName", "Music");
+			TestHost.Set(music.gameObject.AddComponent<OptionsDataSelectForwarder>(), "settingData", musicData);
 			ToggleSetting crosshair = OptionsScreen.Widget<ToggleSetting>(menu, "Crosshair");
 			DropdownSetting quality = OptionsScreen.Widget<DropdownSetting>(menu, "QualityLevel");
-			TMP_Dropdown resolution = OptionsScreen.Child<ResolutionDropdown>(menu, "Resolution").GetComponent<TMP_Dropdown>();
+			TMP_Dropdown resolution = TestHost.Child<ResolutionDropdown>(menu, "Resolution").GetComponent<TMP_Dropdown>();
 			menu.gameObject.SetActive(true);
 			TestHost.Step();
-			ActionEmitter emitter = OptionsScreen.Get<ActionEmitter>(menu, "uiActionEmitter");
+			ActionEmitter emitter = TestHost.Get<ActionEmitter>(menu, "uiActionEmitter");
 			Assert.False(menu.HasPendingChanges);
 
 			// Each widget writes its preference and marks the menu pending.
 			music.GetComponent<CustomSlider>().value = 0.25f;
 			Assert.Equal(0.25f, OptionsScreen.Music);
-			Assert.Contains("25", OptionsScreen.Get<TMP_InputField>(music.GetComponent<CustomSlider>(), "inputField").text);
+			Assert.Contains("25", TestHost.Get<TMP_InputField>(music.GetComponent<CustomSlider>(), "inputField").text);
 			Assert.True(menu.HasPendingChanges);
 			Assert.NotNull(emitter.GetAction(0));
 			crosshair.GetComponent<Toggle>().isOn = true;
@@ -255,7 +229,7 @@ namespace Game.Tests
 			Assert.Equal(1280, Screen.width);
 
 			// The preview follows focus through the forwarder, and clears when focus leaves.
-			TMP_Text preview = OptionsScreen.Get<TMP_Text>(menu, "previewSettingTextMesh");
+			TMP_Text preview = TestHost.Get<TMP_Text>(menu, "previewSettingTextMesh");
 			EventSystem.current.SetSelectedGameObject(music.gameObject);
 			Assert.Contains("Music", preview.text);
 			EventSystem.current.SetSelectedGameObject(crosshair.gameObject);
@@ -277,7 +251,7 @@ namespace Game.Tests
 		{
 			OptionsMenu menu = OptionsScreen.Menu();
 			CustomSlider frameRate = OptionsScreen.Widget<SliderSetting>(menu, "FrameRateLimit").GetComponent<CustomSlider>();
-			OptionsScreen.Set(frameRate, "inputFieldType", "RoundToInt");
+			TestHost.Set(frameRate, "inputFieldType", "RoundToInt");
 			menu.gameObject.SetActive(true);
 
 			// Typed past the top, the slider and preference stop at 360; a gamepad step is 5 fps.
@@ -310,7 +284,7 @@ namespace Game.Tests
 
 			music.value = 0.5f;
 			crosshair.isOn = true;
-			OptionsScreen.Get<ActionEmitter>(menu, "uiActionEmitter").InvokeAction(1);
+			TestHost.Get<ActionEmitter>(menu, "uiActionEmitter").InvokeAction(1);
 			Assert.False(menu.HasPendingChanges);
 			Assert.Equal(0.8f, OptionsScreen.Music);
 			Assert.Equal(0.8f, music.value);
@@ -407,15 +381,15 @@ namespace Game.Tests
 		{
 			ControlMapper mapper = OptionsScreen.Mapper(out OptionsMenu menu);
 			ControlMapperButton jump = OptionsScreen.Row(mapper, ActionID.Jump, Target.Button);
-			GameObject overlay = OptionsScreen.Get<GameObject>(mapper, "overlayObject");
+			GameObject overlay = TestHost.Get<GameObject>(mapper, "overlayObject");
 			Player player = ReInput.players.GetPlayer(0);
-			Assert.False(OptionsScreen.Get<Button>(jump, "removeOverrideButton").interactable);
+			Assert.False(TestHost.Get<Button>(jump, "removeOverrideButton").interactable);
 
 			// Listening: the overlay shows and the UI maps are off; Escape is refused.
 			TestHost.Step(15);
 			jump.StartKeyboardOverride();
 			Assert.True(overlay.activeSelf);
-			Assert.Contains("Клавиатуры", OptionsScreen.Get<TMP_Text>(mapper, "headerText").text);
+			Assert.Contains("Клавиатуры", TestHost.Get<TMP_Text>(mapper, "headerText").text);
 			Assert.False(player.controllers.maps.GetMap(player.controllers.Keyboard, Category.UI, 0).enabled);
 			Assert.False(OptionsScreen.Key(KeyCode.Escape));
 
@@ -425,7 +399,7 @@ namespace Game.Tests
 			Assert.True(player.controllers.maps.GetMap(player.controllers.Keyboard, Category.UI, 0).enabled);
 			Assert.True(OptionsScreen.KeyboardSet.HasOverride(ReInput.mapping.GetAction(ActionID.Jump), Target.Button));
 			Assert.Equal(KeyCode.J, Assert.Single(OptionsScreen.KeyboardBindings(ActionID.Jump)).keyCode);
-			Assert.True(OptionsScreen.Get<Button>(jump, "removeOverrideButton").interactable);
+			Assert.True(TestHost.Get<Button>(jump, "removeOverrideButton").interactable);
 			Assert.True(menu.HasPendingChanges);
 			Preferences.ResetToDefaults();
 			Assert.Empty(OptionsScreen.KeyboardBindings(ActionID.Jump));
@@ -477,7 +451,7 @@ namespace Game.Tests
 			// Removing one half's override leaves the other; removing both gives the default maps.
 			left.RemoveOverride();
 			Assert.False(OptionsScreen.KeyboardSet.HasOverride(moveH, Target.NegativeSplit));
-			Assert.False(OptionsScreen.Get<Button>(left, "removeOverrideButton").interactable);
+			Assert.False(TestHost.Get<Button>(left, "removeOverrideButton").interactable);
 			Assert.Equal("D:Positive", Bindings());
 			right.RemoveOverride();
 			Assert.Equal(defaults, Bindings());

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using LMirman.Utilities.UI;
 using LMirman.VespaIO;
 using ObraNex.ENA4;
@@ -20,48 +19,16 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-	/// <summary>Scene building for the issue 5 tests: serialized fields set as the editor would.</summary>
+	/// <summary>The issue 5 tests' own values and readings.</summary>
 	internal static class Issue05Scene
 	{
 		public const uint SupporterEditionAppId = 3416090;
-
-		public static void Set(object target, string field, object value)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				if (info != null)
-				{
-					info.SetValue(target, value);
-					return;
-				}
-			}
-			throw new MissingFieldException(target.GetType().Name, field);
-		}
-
-		public static T Get<T>(object target, string field) => (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-
-		/// <summary>Adds a component to an inactive object, sets its fields, then activates it (Awake sees the fields).</summary>
-		public static T Build<T>(string name, params (string field, object value)[] fields) where T : Component
-		{
-			GameObject go = new GameObject(name, typeof(RectTransform));
-			go.SetActive(false);
-			T component = go.AddComponent<T>();
-			foreach ((string field, object value) in fields)
-			{
-				Set(component, field, value);
-			}
-			go.SetActive(true);
-			return component;
-		}
-
-		public static T Part<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
 
 		/// <summary>The texts of the quest banners the HUD's slot machine has queued.</summary>
 		public static List<string> Banners(GameObject hud)
 		{
 			HUDSlotMachineMain slotMachine = hud.GetComponentInChildren<HUDSlotMachineMain>(true);
-			return Get<IEnumerable>(slotMachine, "notifications").Cast<object>().Select(n => (string)n.GetType().GetField("text").GetValue(n)).ToList();
+			return TestHost.Get<IEnumerable>(slotMachine, "notifications").Cast<object>().Select(n => (string)n.GetType().GetField("text").GetValue(n)).ToList();
 		}
 	}
 
@@ -77,25 +44,22 @@ namespace Game.Tests
 			GameContext.SetRestriction(cutscene, GameContext.RestrictContext.Cutscene);
 			try
 			{
-				ItemAcquiredOverlay overlay = Issue05Scene.Build<ItemAcquiredOverlay>("Item Acquired Overlay", ("animator", Issue05Scene.Part<Animator>("Animator")));
+				ItemAcquiredOverlay overlay = TestHost.Build<ItemAcquiredOverlay>("Item Acquired Overlay", ("animator", TestHost.Add<Animator>("Animator")));
 
-				ItemPickupEmitter pickup = Issue05Scene.Build<ItemPickupEmitter>("Chocolates", ("itemID", "item_chocolates"), ("quantity", 3));
+				ItemPickupEmitter pickup = TestHost.Build<ItemPickupEmitter>("Chocolates", ("itemID", "item_chocolates"), ("quantity", 3));
 				ItemInteractable interactable = pickup.gameObject.AddComponent<ItemInteractable>();
-				Issue05Scene.Set(interactable, "onTrigger", new UnityEvent());
+				TestHost.Set(interactable, "onTrigger", new UnityEvent());
 				TestHost.Step();
 
 				interactable.TriggerBehavior();
 				Assert.Equal(3, Inventory.GetItemCount("item_chocolates"));
 				TestHost.Step(2);
 				Assert.True(pickup == null);
-				Assert.Equal(new[] { "item_chocolates" }, Issue05Scene.Get<Queue<Item>>(overlay, "notifications").Select(item => item.Key));
+				Assert.Equal(new[] { "item_chocolates" }, TestHost.Get<Queue<Item>>(overlay, "notifications").Select(item => item.Key));
 
 				int successes = 0, failures = 0;
-				UnityEvent success = new UnityEvent(), fail = new UnityEvent();
-				success.AddListener(() => successes++);
-				fail.AddListener(() => failures++);
-				ItemChecker checker = Issue05Scene.Build<ItemChecker>("Checker", ("checkForItem", Items.Lookup["item_chocolates"]), ("numberOfItems", 3),
-					("evaluateOnStart", true), ("onEvaluateSuccess", success), ("onEvaluateFail", fail));
+				ItemChecker checker = TestHost.Build<ItemChecker>("Checker", ("checkForItem", Items.Lookup["item_chocolates"]), ("numberOfItems", 3),
+					("evaluateOnStart", true), ("onEvaluateSuccess", TestHost.Event(() => successes++)), ("onEvaluateFail", TestHost.Event(() => failures++)));
 				TestHost.Step();
 				Assert.Equal((1, 0), (successes, failures));
 
@@ -107,7 +71,7 @@ namespace Game.Tests
 				DevConsole.ProcessInput("item_grant item_chocolates 2");
 				Assert.Equal(4, Inventory.GetItemCount("item_chocolates"));
 				// Only the first grant of an item raises the large popup.
-				Assert.Single(Issue05Scene.Get<Queue<Item>>(overlay, "notifications"));
+				Assert.Single(TestHost.Get<Queue<Item>>(overlay, "notifications"));
 
 				DevConsole.ProcessInput("item_purge item_chocolates");
 				Assert.False(Inventory.HasItem("item_chocolates"));
@@ -135,7 +99,7 @@ namespace Game.Tests
 
 			// A pickup at the limit fails and its prop stays to be tried again.
 			HUDDialogue.GrantItem("equip_board");
-			ItemPickupEmitter pickup = Issue05Scene.Build<ItemPickupEmitter>("Board", ("itemID", "equip_board"));
+			ItemPickupEmitter pickup = TestHost.Build<ItemPickupEmitter>("Board", ("itemID", "equip_board"));
 			Assert.False(pickup.TryPickup());
 			TestHost.Step(2);
 			Assert.True(pickup != null);
@@ -180,7 +144,7 @@ namespace Game.Tests
 			GameObject hud = Object.Instantiate(Resources.Load<GameObject>("HUD"));
 			TestHost.Step();
 
-			QuestEmitter emitter = Issue05Scene.Build<QuestEmitter>("Quest Emitter");
+			QuestEmitter emitter = TestHost.Build<QuestEmitter>("Quest Emitter");
 			JsonUtility.FromJsonOverwrite("{\"objectiveActions\":[{\"questKey\":\"missingWitch\",\"objectiveKey\":\"witchQuest_puzzleSolved\",\"value\":1}]}", emitter);
 			emitter.StartQuest(Quest);
 			Assert.Equal(SaveDataPlayerQuestData.Stage.InProgress, Quests.GetQuestStage(Quest));
@@ -192,7 +156,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { "ЗАКАЗ ПРИНЯТ", "ЗАКАЗ ВЫПОЛНЕН" }, Issue05Scene.Banners(hud));
 
 			QuestAsset asset = Resources.Load<QuestAsset>("Collections/Quests/missingWitch");
-			QuestFailSuccessEmitter failSuccess = Issue05Scene.Build<QuestFailSuccessEmitter>("Fail Success", ("quests", new[] { asset }));
+			QuestFailSuccessEmitter failSuccess = TestHost.Build<QuestFailSuccessEmitter>("Fail Success", ("quests", new[] { asset }));
 			failSuccess.FailQuests();
 			Assert.True(Quests.IsQuestCompleted(Quest));
 
@@ -200,7 +164,7 @@ namespace Game.Tests
 			Assert.True(Quests.IsQuestInactive(Quest));
 			failSuccess.FailQuests();
 			Assert.True(Quests.IsQuestInactive(Quest));
-			Issue05Scene.Set(failSuccess, "appliesToInactiveQuests", true);
+			TestHost.Set(failSuccess, "appliesToInactiveQuests", true);
 			failSuccess.FailQuests();
 
 			// The stage is kept in the save file.
@@ -334,7 +298,7 @@ namespace Game.Tests
 		{
 			GameObject dog = new GameObject("Dog");
 			dog.AddComponent<Animator>();
-			return Issue05Scene.Build<HourglassDogPickup>("Hourglass Dog", ("saveKey", Key), ("dog", dog), ("lookAt", dog.transform), ("onTrigger", new UnityEvent()));
+			return TestHost.Build<HourglassDogPickup>("Hourglass Dog", ("saveKey", Key), ("dog", dog), ("lookAt", dog.transform), ("onTrigger", new UnityEvent()));
 		}
 
 		[Fact]
@@ -381,20 +345,20 @@ namespace Game.Tests
 		private static Menu BuildMenu()
 		{
 			Menu m = new Menu { locked = new Material((Shader)null) };
-			m.big = Issue05Scene.Build<SupporterContentMenuButton>("Big Content", ("aspectRatioFitter", Issue05Scene.Part<AspectRatioFitter>("Fitter")),
-				("aspectRatioCalculator", Issue05Scene.Part<AspectRatioCalculator>("Aspect")), ("button", Issue05Scene.Part<Button>("Button")),
-				("videoIconImage", Issue05Scene.Part<Image>("Video Icon")), ("thumbnailImage", Issue05Scene.Part<Image>("Thumbnail")), ("lockedMaterial", m.locked));
-			m.collection = Issue05Scene.Build<SupporterCollectionMenuButton>("Collection Button", ("lockedMaterial", m.locked),
-				("backgroundImage", Issue05Scene.Part<Image>("Background")), ("dogBase", Issue05Scene.Part<Image>("Dog Base")), ("dogSkin", Issue05Scene.Part<Image>("Dog Skin")),
-				("unseenBadge", Issue05Scene.Part<Image>("Badge")), ("borderImage", Issue05Scene.Part<Image>("Border")));
+			m.big = TestHost.Build<SupporterContentMenuButton>("Big Content", ("aspectRatioFitter", TestHost.Add<AspectRatioFitter>("Fitter")),
+				("aspectRatioCalculator", TestHost.Add<AspectRatioCalculator>("Aspect")), ("button", TestHost.Add<Button>("Button")),
+				("videoIconImage", TestHost.Add<Image>("Video Icon")), ("thumbnailImage", TestHost.Add<Image>("Thumbnail")), ("lockedMaterial", m.locked));
+			m.collection = TestHost.Build<SupporterCollectionMenuButton>("Collection Button", ("lockedMaterial", m.locked),
+				("backgroundImage", TestHost.Add<Image>("Background")), ("dogBase", TestHost.Add<Image>("Dog Base")), ("dogSkin", TestHost.Add<Image>("Dog Skin")),
+				("unseenBadge", TestHost.Add<Image>("Badge")), ("borderImage", TestHost.Add<Image>("Border")));
 
-			m.title = Issue05Scene.Part<TextMeshProUGUI>("Title");
-			m.missing = Issue05Scene.Part<TextMeshProUGUI>("Missing Collectable");
-			m.progress = Issue05Scene.Part<TextMeshProUGUI>("Progress");
-			m.menu = Issue05Scene.Build<SupporterContentMenu>("Supporter Content Menu",
-				("collectionButtonParent", Issue05Scene.Part<RectTransform>("Collections")), ("collectionButtonPrefab", m.collection.gameObject),
-				("menuButtons", new List<SupporterCollectionMenuButton> { m.collection }), ("canvasGroup", Issue05Scene.Part<CanvasGroup>("Group")),
-				("actionEmitter", Issue05Scene.Part<ActionEmitter>("Actions")), ("titleTextMesh", m.title), ("missingCollectableTextMesh", m.missing),
+			m.title = TestHost.Add<TextMeshProUGUI>("Title");
+			m.missing = TestHost.Add<TextMeshProUGUI>("Missing Collectable");
+			m.progress = TestHost.Add<TextMeshProUGUI>("Progress");
+			m.menu = TestHost.Build<SupporterContentMenu>("Supporter Content Menu",
+				("collectionButtonParent", TestHost.Add<RectTransform>("Collections")), ("collectionButtonPrefab", m.collection.gameObject),
+				("menuButtons", new List<SupporterCollectionMenuButton> { m.collection }), ("canvasGroup", TestHost.Add<CanvasGroup>("Group")),
+				("actionEmitter", TestHost.Add<ActionEmitter>("Actions")), ("titleTextMesh", m.title), ("missingCollectableTextMesh", m.missing),
 				("contentButtons", new SupporterContentMenuButton[0]), ("theBigContentButton", m.big), ("progressTextMesh", m.progress));
 			return m;
 		}
@@ -402,15 +366,13 @@ namespace Game.Tests
 		private static (DLCContentInitializer, List<string>) BuildInitializer()
 		{
 			List<string> raised = new List<string>();
-			UnityEvent owned = new UnityEvent(), notOwned = new UnityEvent();
-			owned.AddListener(() => raised.Add("owned"));
-			notOwned.AddListener(() => raised.Add("not owned"));
-			return (Issue05Scene.Build<DLCContentInitializer>("DLC", ("contentOwnedEvent", owned), ("contentNotOwnedEvent", notOwned)), raised);
+			return (TestHost.Build<DLCContentInitializer>("DLC", ("contentOwnedEvent", TestHost.Event(() => raised.Add("owned"))),
+				("contentNotOwnedEvent", TestHost.Event(() => raised.Add("not owned")))), raised);
 		}
 
 		private static ENAConfirmationWindow Popup(MainMenuPanelGroup panels)
 		{
-			MainMenuSupporterPopup popup = Issue05Scene.Build<MainMenuSupporterPopup>("Supporter Popup", ("mainMenuPanelGroup", panels));
+			MainMenuSupporterPopup popup = TestHost.Build<MainMenuSupporterPopup>("Supporter Popup", ("mainMenuPanelGroup", panels));
 			popup.AttemptToDisplayPopup();
 			return Object.FindObjectOfType<ENAConfirmationWindow>();
 		}
@@ -436,14 +398,14 @@ namespace Game.Tests
 				m.menu.gameObject.SetActive(true);
 				Assert.Equal("Dog ??", m.title.text);
 				Assert.True(m.missing.enabled);
-				Assert.False(Issue05Scene.Get<Button>(m.big, "button").interactable);
+				Assert.False(TestHost.Get<Button>(m.big, "button").interactable);
 				Assert.StartsWith("0/1", m.progress.text);
-				Image dog = Issue05Scene.Get<Image>(m.collection, "dogBase");
+				Image dog = TestHost.Get<Image>(m.collection, "dogBase");
 				Assert.True(dog.enabled);
 				Assert.Same(m.locked, dog.material);
 
 				// The popup offers the store; either answer goes back to the extras.
-				MainMenuPanelGroup panels = Issue05Scene.Build<MainMenuPanelGroup>("Panels");
+				MainMenuPanelGroup panels = TestHost.Build<MainMenuPanelGroup>("Panels");
 				ENAConfirmationWindow window = Popup(panels);
 				Assert.Equal("<size=33>Показать магазин", window.CurrentRequest.ConfirmText);
 				window.Confirm();
@@ -460,7 +422,7 @@ namespace Game.Tests
 				m.menu.gameObject.SetActive(true);
 				Assert.Equal("Title", m.title.text);
 				Assert.False(m.missing.enabled);
-				Assert.True(Issue05Scene.Get<Button>(m.big, "button").interactable);
+				Assert.True(TestHost.Get<Button>(m.big, "button").interactable);
 				Assert.StartsWith("1/1", m.progress.text);
 				Assert.Equal("Благодарим за поддержку Барбекю Мечты!", Popup(panels).CurrentRequest.Title);
 			}
@@ -490,7 +452,7 @@ namespace Game.Tests
 				Menu m = BuildMenu();
 				m.menu.ForceAccessToCollection();
 				Assert.True(m.missing.enabled);
-				Assert.False(Issue05Scene.Get<Button>(m.big, "button").interactable);
+				Assert.False(TestHost.Get<Button>(m.big, "button").interactable);
 			}
 			finally
 			{

@@ -21,31 +21,26 @@ namespace Game.Tests
 	/// <summary>The scene side of dialogue: the HUD from the ContentSpawner, nodes of a test project, a player.</summary>
 	internal static class Issue06
 	{
-		public static Rewired.Player Input => ReInput.players.GetPlayer(0);
-
-		public static void Set(object target, string field, object value)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (info != null)
-				{
-					info.SetValue(target, value);
-					return;
-				}
-			}
-			throw new MissingFieldException(target.GetType().Name, field);
-		}
-
 		/// <summary>A scene's ContentSpawner spawns the HUD; the dialogue runs the given nodes (a node is its title then its lines).</summary>
 		public static HUDDialogue Hud(params string[][] nodes)
 		{
 			TestHost.Start();
-			GameObject spawner = new GameObject("Content Spawner");
-			spawner.SetActive(false);
-			Set(spawner.AddComponent<ContentSpawner>(), "spawnOverlays", false);
-			spawner.SetActive(true);
+			TestHost.SpawnContent(false);
 			TestHost.Step();
+			return Nodes(nodes);
+		}
+
+		/// <summary>As Hud, with the player (set up by the caller before it wakes) in the scene.</summary>
+		public static PlayerCore Player(Action<PlayerCore> setup, params string[][] nodes)
+		{
+			TestHost.Start();
+			PlayerCore player = TestHost.Player(Vector3.zero, null, setup);
+			Nodes(nodes);
+			return player;
+		}
+
+		private static HUDDialogue Nodes(string[][] nodes)
+		{
 			DialogueRunner runner = HUDDialogue.Instance.GetComponent<DialogueRunner>();
 			Assert.True(runner.NodeExists("Start"));
 			YarnProject project = ScriptableObject.CreateInstance<YarnProject>();
@@ -57,63 +52,20 @@ namespace Game.Tests
 			return HUDDialogue.Instance;
 		}
 
-		public static T Inactive<T>(string name) where T : Component
-		{
-			GameObject gameObject = new GameObject(name);
-			gameObject.SetActive(false);
-			return gameObject.AddComponent<T>();
-		}
-
 		/// <summary>Presses and releases the advance button until the condition holds.</summary>
 		public static void AdvanceUntil(Func<bool> condition, int maxFrames = 600)
 		{
 			for (int i = 0; i < maxFrames && !condition(); i++)
 			{
-				Input.SetButton(2, i % 2 == 0);
+				TestHost.Input.SetButton(2, i % 2 == 0);
 				TestHost.Step();
 			}
-			Input.SetButton(2, false);
+			TestHost.Input.SetButton(2, false);
 			TestHost.Step();
 			Assert.True(condition());
 		}
 
 		public static string Text => HUDDialogue.Instance.GetComponentInChildren<TextMeshProUGUI>(true).text;
-
-		public static UnityEvent Counter(Action action)
-		{
-			UnityEvent unityEvent = new UnityEvent();
-			unityEvent.AddListener(() => action());
-			return unityEvent;
-		}
-
-		/// <summary>A player body with the parts dialogue and calls reach, standing at the origin.</summary>
-		public static PlayerCore Player()
-		{
-			GameObject cameraObject = new GameObject("Main Camera");
-			cameraObject.SetActive(false);
-			CameraController cameraController = cameraObject.AddComponent<CameraController>();
-			Set(cameraController, "mainCamera", cameraObject.AddComponent<Camera>());
-			Set(cameraController, "viewModelCamera", new GameObject("View Model Camera").AddComponent<Camera>());
-			cameraObject.AddComponent<Cinemachine.CinemachineBrain>();
-			cameraObject.SetActive(true);
-			GameObject body = new GameObject("Player") { tag = "Player" };
-			body.SetActive(false);
-			PlayerCore core = body.AddComponent<PlayerCore>();
-			foreach (Type part in new[] { typeof(Rigidbody), typeof(PlayerMover), typeof(PlayerViewer), typeof(PlayerInteractor), typeof(PlayerEquipment), typeof(PlayerTransformation), typeof(PlayerStatus), typeof(PlayerRegionObserver) })
-			{
-				body.AddComponent(part);
-			}
-			Transform view = new GameObject("View").transform;
-			view.SetParent(body.transform, false);
-			view.localPosition = new Vector3(0f, 1.5f, 0f);
-			Set(core, "viewPoint", view);
-			Set(core, "horizontalPoint", body.transform);
-			Set(core, "headRegionObserver", view.gameObject.AddComponent<PlayerRegionObserver>());
-			Set(core, "config", ScriptableObject.CreateInstance<PlayerConfig>());
-			Set(body.GetComponent<PlayerViewer>(), "firstPersonCamera", new GameObject("Camera").AddComponent<Cinemachine.CinemachineVirtualCamera>());
-			Set(body.GetComponent<PlayerEquipment>(), "equipmentTransform", view);
-			return core;
-		}
 	}
 
 	public class J18_DialogueTests
@@ -123,9 +75,9 @@ namespace Game.Tests
 		{
 			HUDDialogue hud = Issue06.Hud(new[] { "S6Flavor", "Ena: Hello there.", "-> Yes", "    Ena: You said yes.", "-> No", "    Ena: You said no." });
 			int visits = SaveFile.CurrentSave.NodeHistory.GetNodeVisitCount("S6Flavor");
-			FlavorTextInteractable flavor = Issue06.Inactive<FlavorTextInteractable>("Sign");
-			Issue06.Set(flavor, "startNode", "S6Flavor");
-			Issue06.Set(flavor, "onTrigger", new UnityEvent());
+			FlavorTextInteractable flavor = TestHost.Off<FlavorTextInteractable>("Sign");
+			TestHost.Set(flavor, "startNode", "S6Flavor");
+			TestHost.Set(flavor, "onTrigger", new UnityEvent());
 			flavor.gameObject.SetActive(true);
 			TestHost.Step();
 
@@ -161,18 +113,16 @@ namespace Game.Tests
 		[Fact]
 		public void J18_NpcDialogueWaitsForPlayerAndRefusesSecondStart()
 		{
-			Issue06.Hud(new[] { "S6Npc", "<<npc_set_visible false>>", "Npc: I am here.", "<<invoke waved>>" }, new[] { "S6Other", "Npc: Another." });
-			PlayerCore player = Issue06.Player();
+			PlayerCore player = Issue06.Player(null, new[] { "S6Npc", "<<npc_set_visible false>>", "Npc: I am here.", "<<invoke waved>>" }, new[] { "S6Other", "Npc: Another." });
 			int waved = 0;
-			NPCInteractable npc = Issue06.Inactive<NPCInteractable>("Npc");
+			NPCInteractable npc = TestHost.Off<NPCInteractable>("Npc");
 			npc.transform.position = new Vector3(2f, 1.5f, 3f);
 			GameObject visual = new GameObject("Visual");
 			visual.transform.SetParent(npc.transform);
-			Issue06.Set(npc, "startNode", "S6Npc");
-			Issue06.Set(npc, "onTrigger", new UnityEvent());
-			Issue06.Set(npc, "characterVisual", visual);
-			Issue06.Set(npc, "npcEvents", new[] { new DialogueEventRunner.DialogueEvent("waved", Issue06.Counter(() => waved++)) });
-			player.gameObject.SetActive(true);
+			TestHost.Set(npc, "startNode", "S6Npc");
+			TestHost.Set(npc, "onTrigger", new UnityEvent());
+			TestHost.Set(npc, "characterVisual", visual);
+			TestHost.Set(npc, "npcEvents", new[] { new DialogueEventRunner.DialogueEvent("waved", TestHost.Event(() => waved++)) });
 			npc.gameObject.SetActive(true);
 			TestHost.Step();
 
@@ -293,7 +243,7 @@ namespace Game.Tests
 			setUp?.Invoke(track);
 			track.CreateClip<DialoguePlayableAsset>().duration = 1d;
 			track.CreateClip<DialoguePlayableAsset>().duration = 1d;
-			TimelineCinematic cinematic = Issue06.Inactive<TimelineCinematic>(name);
+			TimelineCinematic cinematic = TestHost.Off<TimelineCinematic>(name);
 			cinematic.gameObject.tag = "Dialogue Target";
 			PlayableDirector director = cinematic.GetComponent<PlayableDirector>();
 			director.playOnAwake = false;
@@ -310,10 +260,10 @@ namespace Game.Tests
 		{
 			Issue06.Hud(new[] { "S6PassiveA", "<<invoke ping>>", "Ena: First message." }, new[] { "S6PassiveB", "Ena: Second message." });
 			int pings = 0;
-			PassiveDialogueEmitter emitter = Issue06.Inactive<PassiveDialogueEmitter>("Radio");
+			PassiveDialogueEmitter emitter = TestHost.Off<PassiveDialogueEmitter>("Radio");
 			DialogueEventRunner runner = emitter.gameObject.AddComponent<DialogueEventRunner>();
-			Issue06.Set(runner, "events", new[] { new DialogueEventRunner.DialogueEvent("ping", Issue06.Counter(() => pings++)) });
-			Issue06.Set(emitter, "requests", new[] { new PassiveDialogueEmitter.DialogueRequest("S6PassiveA"), new PassiveDialogueEmitter.DialogueRequest("S6PassiveB") });
+			TestHost.Set(runner, "events", new[] { new DialogueEventRunner.DialogueEvent("ping", TestHost.Event(() => pings++)) });
+			TestHost.Set(emitter, "requests", new[] { new PassiveDialogueEmitter.DialogueRequest("S6PassiveA"), new PassiveDialogueEmitter.DialogueRequest("S6PassiveB") });
 			emitter.gameObject.SetActive(true);
 
 			// Both messages are queued; the first runs passively and reaches the emitter's events.
@@ -334,38 +284,35 @@ namespace Game.Tests
 		[Fact]
 		public void Phone_DialedNumberRaisesOnlyItsEntry_CallAnsweredOnce()
 		{
-			Issue06.Hud(new[] { "S6Call", "Froggy: Hello?" });
-			PlayerCore player = Issue06.Player();
 			Phonebook phonebook = ScriptableObject.CreateInstance<Phonebook>();
 			Phonebook.Number call = new Phonebook.Number();
-			Issue06.Set(call, "onDialEventIdentifier", "s6_call");
-			Issue06.Set(call, "numberValue", 5550123ul);
+			TestHost.Set(call, "onDialEventIdentifier", "s6_call");
+			TestHost.Set(call, "numberValue", 5550123ul);
 			Phonebook.Number other = new Phonebook.Number();
-			Issue06.Set(other, "onDialEventIdentifier", "s6_other");
-			Issue06.Set(other, "numberValue", 5550199ul);
-			Issue06.Set(phonebook, "numbers", new[] { call, other });
-			Issue06.Set(player.gameObject.AddComponent<PlayerPhoneDial>(), "phonebook", phonebook);
+			TestHost.Set(other, "onDialEventIdentifier", "s6_other");
+			TestHost.Set(other, "numberValue", 5550199ul);
+			TestHost.Set(phonebook, "numbers", new[] { call, other });
+			PlayerCore player = Issue06.Player(core => core.gameObject.AddComponent<PlayerPhoneDial>().Set("phonebook", phonebook), new[] { "S6Call", "Froggy: Hello?" });
 
 			// The scene's call: a listener for each number, the call emitter moving the player to its spot.
-			PhoneCallEmitter emitter = Issue06.Inactive<PhoneCallEmitter>("Phone");
+			PhoneCallEmitter emitter = TestHost.Off<PhoneCallEmitter>("Phone");
 			Transform spot = new GameObject("Spot").transform;
 			spot.position = new Vector3(0f, 0f, 3f);
-			Issue06.Set(emitter, "startNode", "S6Call");
-			Issue06.Set(emitter, "onExecute", new UnityEvent());
-			Issue06.Set(emitter, "moveToOverride", spot);
+			TestHost.Set(emitter, "startNode", "S6Call");
+			TestHost.Set(emitter, "onExecute", new UnityEvent());
+			TestHost.Set(emitter, "moveToOverride", spot);
 			int others = 0;
 			PhoneDialListener listener = emitter.gameObject.AddComponent<PhoneDialListener>();
 			Type dialEvent = typeof(PhoneDialListener).GetNestedType("DialEvent", BindingFlags.NonPublic);
 			Array dialEvents = Array.CreateInstance(dialEvent, 2);
-			foreach ((int index, string id, UnityEvent unityEvent) in new[] { (0, "s6_call", Issue06.Counter(emitter.EnqueueDialogue)), (1, "s6_other", Issue06.Counter(() => others++)) })
+			foreach ((int index, string id, UnityEvent unityEvent) in new[] { (0, "s6_call", TestHost.Event(emitter.EnqueueDialogue)), (1, "s6_other", TestHost.Event(() => others++)) })
 			{
 				object entry = Activator.CreateInstance(dialEvent, true);
-				Issue06.Set(entry, "onDialEventIdentifier", id);
-				Issue06.Set(entry, "onDialEvent", unityEvent);
+				TestHost.Set(entry, "onDialEventIdentifier", id);
+				TestHost.Set(entry, "onDialEvent", unityEvent);
 				dialEvents.SetValue(entry, index);
 			}
-			Issue06.Set(listener, "dialEvents", dialEvents);
-			player.gameObject.SetActive(true);
+			TestHost.Set(listener, "dialEvents", dialEvents);
 			emitter.gameObject.SetActive(true);
 			TestHost.Step();
 
@@ -380,9 +327,7 @@ namespace Game.Tests
 			Assert.False(GameContext.CanPlayerInteract);
 
 			// Interact answers: the call's dialogue runs and the player is let go of the spot.
-			Issue06.Input.SetButton(5, true);
-			TestHost.Step();
-			Issue06.Input.SetButton(5, false);
+			TestHost.Press(5, 0);
 			Assert.False(ScreenInteractionQueue.HasPendingInteraction);
 			Assert.Equal("S6Call", HUDDialogue.Instance.LastNodeStarted);
 			Assert.False(player.Mover.HasLerpTarget);

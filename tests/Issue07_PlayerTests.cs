@@ -1,13 +1,11 @@
 using System;
 using System.Reflection;
-using Cinemachine;
 using LMirman.VespaIO;
 using ObraNex.ENA4;
 using ObraNex.ENA4.Rendering;
 using ObraNex.ENA4.Audio.Components;
 using ObraNex.ENA4.UI;
 using ObraNex.ENA4.UI.HUD.Dialogue;
-using Rewired;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -17,145 +15,44 @@ using Image = UnityEngine.UI.Image;
 
 namespace Game.Tests
 {
-	/// <summary>
-	/// The player as a scene holds it: camera, floor, HUD, and the player object with its components, their
-	/// serialized fields set as the editor would, switched on so Awake runs as on scene load.
-	/// </summary>
+	/// <summary>The player tests' scene parts: boxes, prefabs, loadouts and relocators, their serialized fields set as the editor would.</summary>
 	internal static class Issue07
 	{
 		private static int errors;
 		private static GameObject prefabs;
 
-		public static Rewired.Player Input => ReInput.players.GetPlayer(0);
-
-		private static FieldInfo Field(Type type, string name)
+		/// <summary>A fresh scene; Done checks that nothing threw from here on.</summary>
+		public static void Start()
 		{
-			for (; type != null; type = type.BaseType)
-			{
-				FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (field != null)
-				{
-					return field;
-				}
-			}
-			throw new MissingFieldException(name);
+			TestHost.Start();
+			errors = EngineHost.Exceptions.Count;
 		}
 
-		public static T Set<T>(T target, params (string field, object value)[] fields)
-		{
-			foreach ((string field, object value) in fields)
-			{
-				Field(target.GetType(), field).SetValue(target, value);
-			}
-			return target;
-		}
-
-		public static T Get<T>(object target, string field) => (T)Field(target.GetType(), field).GetValue(target);
-
-		public static T New<T>(params (string, object)[] fields) where T : new() => Set(new T(), fields);
+		public static T New<T>(params (string, object)[] fields) where T : new() => new T().Set(fields);
 
 		/// <summary>A switched-off object with a box collider and the component, its fields set.</summary>
 		public static T Box<T>(Vector3 center, Vector3 size, bool trigger = true, params (string, object)[] fields) where T : Component
 		{
-			GameObject box = new GameObject(typeof(T).Name);
-			box.SetActive(false);
-			box.transform.position = center;
-			BoxCollider collider = box.AddComponent<BoxCollider>();
+			T component = TestHost.Off<T>(null, null, typeof(BoxCollider)).Set(fields);
+			component.transform.position = center;
+			BoxCollider collider = component.GetComponent<BoxCollider>();
 			collider.size = size;
 			collider.isTrigger = trigger;
-			return Set(box.AddComponent<T>(), fields);
-		}
-
-		public static T On<T>(T component) where T : Component
-		{
-			component.gameObject.SetActive(true);
 			return component;
 		}
 
-		public static Transform Point(Vector3 position, float yaw = 0f, Transform parent = null)
-		{
-			Transform point = new GameObject("Point").transform;
-			point.SetParent(parent, false);
-			point.localPosition = position;
-			point.localRotation = Quaternion.Euler(0f, yaw, 0f);
-			return point;
-		}
-
-		/// <summary>Builds the scene around a player at the position and switches the player on.</summary>
-		public static PlayerCore Player(Vector3 position, PlayerEquipmentConfig equipment = null, Action<PlayerCore> setup = null)
-		{
-			Release();
-			errors = EngineHost.Exceptions.Count;
-			GameObject camera = new GameObject("Main Camera");
-			camera.SetActive(false);
-			camera.AddComponent<CinemachineBrain>();
-			Set(camera.AddComponent<CameraController>(), ("mainCamera", camera.AddComponent<Camera>()), ("viewModelCamera", new GameObject("View Model").AddComponent<Camera>()));
-			camera.SetActive(true);
-			new GameObject("Floor") { transform = { position = Vector3.down * 0.5f } }.AddComponent<BoxCollider>().size = new Vector3(60f, 1f, 60f);
-			GameObject spawner = new GameObject("Content Spawner");
-			spawner.SetActive(false);
-			Set(spawner.AddComponent<ContentSpawner>(), ("spawnOverlays", false));
-			spawner.SetActive(true);
-
-			GameObject root = new GameObject("Player") { tag = "Player", layer = 8 };
-			root.SetActive(false);
-			root.transform.position = position;
-			root.AddComponent<Rigidbody>();
-			CapsuleCollider body = root.AddComponent<CapsuleCollider>();
-			(body.height, body.radius, body.center) = (1.5f, 0.3f, Vector3.up * 0.75f);
-			Transform view = Point(Vector3.up * 1.25f, 0f, root.transform);
-			PlayerRegionObserver head = Point(Vector3.zero, 0f, view).gameObject.AddComponent<PlayerRegionObserver>();
-			root.AddComponent<PlayerRegionObserver>();
-			PlayerCore core = Set(root.AddComponent<PlayerCore>(), ("viewPoint", view), ("horizontalPoint", Point(Vector3.zero, 0f, root.transform)),
-				("headRegionObserver", head), ("config", ScriptableObject.CreateInstance<PlayerConfig>()));
-			root.AddComponent<PlayerMover>();
-			Set(root.AddComponent<PlayerViewer>(), ("firstPersonCamera", Point(Vector3.zero, 0f, view).gameObject.AddComponent<CinemachineVirtualCamera>()));
-			root.AddComponent<PlayerInteractor>();
-			Set(root.AddComponent<PlayerEquipment>(), ("equipmentTransform", Point(Vector3.zero, 0f, view)), ("config", equipment));
-			Set(root.AddComponent<PlayerTransformation>(), ("thirdPersonModel", Point(Vector3.zero, 0f, root.transform)),
-				("transformParticles", new GameObject("Particles").AddComponent<ParticleSystem>()));
-			root.AddComponent<PlayerStatus>();
-			setup?.Invoke(core);
-			return Activate(core);
-		}
-
-		/// <summary>Switches the player on (Awake and OnEnable as on scene load) and lets it settle.</summary>
-		public static PlayerCore Activate(PlayerCore core, int frames = 40)
-		{
-			core.gameObject.SetActive(true);
-			TestHost.Step(frames);
-			return core;
-		}
-
-		/// <summary>Releases the input and checks that nothing threw since the player was built.</summary>
+		/// <summary>Releases the input and checks that nothing threw since Start.</summary>
 		public static void Done()
 		{
-			Release();
+			TestHost.Release();
 			Assert.True(EngineHost.Exceptions.Count == errors, string.Join("\n", EngineHost.Exceptions.GetRange(errors, EngineHost.Exceptions.Count - errors)));
-		}
-
-		public static void Release()
-		{
-			foreach (FieldInfo field in typeof(ActionID).GetFields())
-			{
-				Input.SetAxis((int)field.GetValue(null), 0f);
-			}
-			TestHost.Step();
 		}
 
 		public static void Hold(int action, int frames)
 		{
-			Input.SetButton(action, true);
+			TestHost.Input.SetButton(action, true);
 			TestHost.Step(frames);
-			Release();
-		}
-
-		public static void Tap(int action, int framesAfter = 1)
-		{
-			Input.SetButton(action, true);
-			TestHost.Step();
-			Input.SetButton(action, false);
-			TestHost.Step(framesAfter);
+			TestHost.Release();
 		}
 
 		/// <summary>A prefab: kept under a switched-off root, so only its copies run.</summary>
@@ -176,7 +73,7 @@ namespace Game.Tests
 		public static PlayerEquipmentConfig Loadout(params (string key, Equipment.ValidateType validate, int group, GameObject prefab)[] entries)
 		{
 			SaveFile.CurrentSave.Inventory.lastEquipmentIndex = 0;
-			return Set(ScriptableObject.CreateInstance<PlayerEquipmentConfig>(), ("equipment", Array.ConvertAll(entries, e => New<Equipment>(("key", e.key),
+			return TestHost.Set(ScriptableObject.CreateInstance<PlayerEquipmentConfig>(), ("equipment", Array.ConvertAll(entries, e => New<Equipment>(("key", e.key),
 				("validateType", e.validate), ("itemReference", e.key), ("selectionGroup", e.group), ("prefab", e.prefab ?? Prefab(e.key))))));
 		}
 
@@ -197,7 +94,7 @@ namespace Game.Tests
 		public static GameObject Effect(string name, params Type[] extra)
 		{
 			GameObject effect = Prefab(name, typeof(ScreenSpaceEffect));
-			Set(effect.GetComponent<ScreenSpaceEffect>(), ("initialState", ScreenSpaceEffect.State.Inactive));
+			TestHost.Set(effect.GetComponent<ScreenSpaceEffect>(), ("initialState", ScreenSpaceEffect.State.Inactive));
 			Array.ForEach(extra, type => effect.AddComponent(type));
 			return effect;
 		}
@@ -208,7 +105,7 @@ namespace Game.Tests
 		[Fact]
 		public void J21_PlayerBodyAndView()
 		{
-			TestHost.Start();
+			Issue07.Start();
 			// A scene change carries the entrance flag; the new scene has a default and a flagged entrance.
 			SceneChanger changer = new SceneChanger("Hub");
 			changer.SetDestination("Hub", "north");
@@ -220,28 +117,28 @@ namespace Game.Tests
 			north.transform.SetPositionAndRotation(new Vector3(5f, 0f, 5f), Quaternion.Euler(0f, 90f, 0f));
 			bool used = false;
 			north.OnEntranceUsed.AddListener(() => used = true);
-			PlayerCore player = Issue07.Player(Vector3.zero);
+			PlayerCore player = TestHost.Player(Vector3.zero);
 			Assert.Same(player, PlayerCore.Instance);
 			Assert.True(used && player.Mover.OnGround);
 			Assert.Equal(north.transform.position.ToString(), player.Mover.Position.ToString());
 			Assert.Equal(90f, player.Viewer.PlayerRotation, 1);
 
 			// Forward input walks along the facing (+x) at the config's walk speed, sprint at sprint speed.
-			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
+			TestHost.Input.SetAxis(ActionID.MoveV, 1f);
 			TestHost.Step(40);
 			Assert.Equal(player.Config.WalkSpeed, player.Mover.Velocity.x, 1);
-			Issue07.Input.SetButton(ActionID.Sprint, true);
+			TestHost.Input.SetButton(ActionID.Sprint, true);
 			TestHost.Step(40);
 			Assert.Equal(player.Config.SprintSpeed, player.Mover.Velocity.x, 1);
-			Issue07.Release();
+			TestHost.Release();
 			TestHost.Step(30);
 			Assert.Equal(0f, player.Mover.Velocity.magnitude, 2);
 
 			// Look input turns the body and pitches the view.
-			Issue07.Input.SetAxis(ActionID.LookH, 1f);
-			Issue07.Input.SetAxis(ActionID.LookV, -1f);
+			TestHost.Input.SetAxis(ActionID.LookH, 1f);
+			TestHost.Input.SetAxis(ActionID.LookV, -1f);
 			TestHost.Step(10);
-			Issue07.Release();
+			TestHost.Release();
 			Assert.True(player.Viewer.PlayerRotation > 95f && player.Viewer.CameraAngle > 5f);
 			Assert.Equal(player.Viewer.PlayerRotation, player.HorizontalPoint.eulerAngles.y, 1);
 			Assert.Equal(player.Viewer.CameraAngle, player.ViewPoint.eulerAngles.x, 1);
@@ -255,13 +152,13 @@ namespace Game.Tests
 		[Fact]
 		public void RestrictionsStackAndLiftPerOwner()
 		{
-			TestHost.Start();
-			PlayerCore player = Issue07.Player(Vector3.zero);
+			Issue07.Start();
+			PlayerCore player = TestHost.Player(Vector3.zero);
 			object cutscene = new object(), prompt = new object();
 			GameContext.SetRestriction(cutscene, GameContext.RestrictContext.Cutscene);
 			GameContext.SetRestriction(prompt, GameContext.RestrictContext.KeepControls);
 			Assert.True(GameContext.InCutscene && !GameContext.CanControlPlayer);
-			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
+			TestHost.Input.SetAxis(ActionID.MoveV, 1f);
 			TestHost.Step(20);
 			Assert.Equal(0f, player.Mover.Position.z, 3);
 
@@ -286,19 +183,19 @@ namespace Game.Tests
 		[Fact]
 		public void SlowZoneCapsWalkAndSprintSpeeds()
 		{
-			TestHost.Start();
-			PlayerCore player = Issue07.Player(Vector3.zero);
-			SlowZone zone = Issue07.On(Issue07.Box<SlowZone>(Vector3.up, new Vector3(4f, 2f, 4f), true, ("preventJump", true)));
-			Issue07.Input.SetAxis(ActionID.MoveH, 1f);
+			Issue07.Start();
+			PlayerCore player = TestHost.Player(Vector3.zero);
+			SlowZone zone = TestHost.On(Issue07.Box<SlowZone>(Vector3.up, new Vector3(4f, 2f, 4f), true, ("preventJump", true)));
+			TestHost.Input.SetAxis(ActionID.MoveH, 1f);
 			TestHost.Step(30);
 			Assert.True(player.BodyRegionObserver.InSlowZone);
 			Assert.Equal(player.Config.SlowSpeed, player.Mover.Velocity.x, 1);
-			Issue07.Tap(ActionID.Jump);
+			TestHost.Press(ActionID.Jump);
 			Assert.True(player.Mover.OnGround);
 
 			// Custom speeds replace the config's slow speeds; leaving gives the config's sprint speed back.
 			zone.SetSpeedValues(1f, 1.5f);
-			Issue07.Input.SetButton(ActionID.Sprint, true);
+			TestHost.Input.SetButton(ActionID.Sprint, true);
 			TestHost.Step(20);
 			Assert.Equal(1.5f, player.Mover.Velocity.x, 1);
 			TestHost.Step(90);
@@ -310,15 +207,15 @@ namespace Game.Tests
 		[Fact]
 		public void MoveAndLookTargetsAreReachedAndClearedByTheirOwner()
 		{
-			TestHost.Start();
-			PlayerCore player = Issue07.Player(Vector3.zero);
-			Transform spot = Issue07.Point(new Vector3(2f, 0f, 3f)), subject = Issue07.Point(new Vector3(-5f, 1.25f, 3f));
-			MoveAndLookTargetEmitter emitter = Issue07.Set(TestHost.Add<MoveAndLookTargetEmitter>(), ("moveTarget", spot), ("lookTarget", subject));
+			Issue07.Start();
+			PlayerCore player = TestHost.Player(Vector3.zero);
+			Transform spot = TestHost.Point(new Vector3(2f, 0f, 3f)), subject = TestHost.Point(new Vector3(-5f, 1.25f, 3f));
+			MoveAndLookTargetEmitter emitter = TestHost.Set(TestHost.Add<MoveAndLookTargetEmitter>(), ("moveTarget", spot), ("lookTarget", subject));
 			emitter.SetMoveTarget();
 			emitter.SetLookTarget();
 
 			// Input is ignored while carried: the player arrives after 1/speed seconds, facing the subject.
-			Issue07.Input.SetAxis(ActionID.MoveV, -1f);
+			TestHost.Input.SetAxis(ActionID.MoveV, -1f);
 			TestHost.Step(45);
 			Assert.True(player.Mover.GetAtLerpTarget(0.05f) && player.Viewer.GetAtLookAtTarget(2f));
 			Assert.InRange(player.Viewer.PlayerRotation, 268f, 272f);
@@ -340,38 +237,38 @@ namespace Game.Tests
 		[Fact]
 		public void J22_Interaction()
 		{
-			TestHost.Start();
-			PlayerCore player = Issue07.Player(Vector3.zero);
-			Interactable door = Issue07.On(Issue07.Box<Interactable>(new Vector3(0f, 1.25f, 2f), Vector3.one * 0.5f, false));
+			Issue07.Start();
+			PlayerCore player = TestHost.Player(Vector3.zero);
+			Interactable door = TestHost.On(Issue07.Box<Interactable>(new Vector3(0f, 1.25f, 2f), Vector3.one * 0.5f, false));
 
 			// The marker is pending until the door is used: an "All" group with no obstructing conditions.
 			GameObject marker = new GameObject("Marker");
 			marker.SetActive(false);
-			InteractionPendingEvaluator evaluator = Issue07.Set(marker.AddComponent<InteractionPendingEvaluator>(), ("evaluationGroups", new[]
+			InteractionPendingEvaluator evaluator = TestHost.Set(marker.AddComponent<InteractionPendingEvaluator>(), ("evaluationGroups", new[]
 			{
 				Issue07.New<InteractionPendingEvaluator.EvaluationGroup>(("obstructingConditionStyle", InteractionPendingEvaluator.ConditionStyle.All),
 					("pendingConditions", new[] { Issue07.New<InteractionPendingEvaluator.Condition>(("criteria", InteractionPendingEvaluator.Criteria.InteractableTriggerCountSum),
 						("interactableTargets", new[] { door }), ("interactableTriggerCount", 1), ("invertOutput", true)) }))
 			}));
-			InteractionPendingUnityEventRunner runner = Issue07.Set(marker.AddComponent<InteractionPendingUnityEventRunner>(), ("evaluator", evaluator));
+			InteractionPendingUnityEventRunner runner = TestHost.Set(marker.AddComponent<InteractionPendingUnityEventRunner>(), ("evaluator", evaluator));
 			bool shownPending = false;
-			Issue07.Get<UnityEvent<bool>>(runner, "onStateUpdated").AddListener(value => shownPending = value);
+			TestHost.Get<UnityEvent<bool>>(runner, "onStateUpdated").AddListener(value => shownPending = value);
 			marker.SetActive(true);
 			TestHost.Step(5);
 			Assert.True(evaluator.State && shownPending);
 
 			// The crosshair finds the door; the interact press triggers it and the marker clears.
 			Assert.Same(door, player.Interactor.Target);
-			Issue07.Tap(PlayerControls.Player.Interact);
+			TestHost.Press(PlayerControls.Player.Interact);
 			Assert.Equal(1, door.TriggerCount);
 			Assert.False(evaluator.State || shownPending);
 
 			// A cinematic door that asks first starts its question and turns the player toward its subject.
-			Transform subject = Issue07.Point(new Vector3(6f, 1.25f, 4f));
-			Issue07.On(Issue07.Box<CinematicDoorInteractable>(new Vector3(3f, 1.25f, 0f), Vector3.one * 0.5f, false, ("askBeforeEnter", true), ("askNode", "Start"), ("LookAt", subject)));
+			Transform subject = TestHost.Point(new Vector3(6f, 1.25f, 4f));
+			TestHost.On(Issue07.Box<CinematicDoorInteractable>(new Vector3(3f, 1.25f, 0f), Vector3.one * 0.5f, false, ("askBeforeEnter", true), ("askNode", "Start"), ("LookAt", subject)));
 			player.Viewer.ImmediatelySetRotation(0f, 90f);
 			TestHost.Step(4);
-			Issue07.Tap(PlayerControls.Player.Interact, 30);
+			TestHost.Press(PlayerControls.Player.Interact, 30);
 			Assert.True(HUDDialogue.IsRunning && player.Viewer.HasLookAtTarget && player.Viewer.GetAtLookAtTarget(3f));
 			HUDDialogue.KillCurrentDialogue();
 			player.Viewer.ClearLookTarget();
@@ -384,17 +281,17 @@ namespace Game.Tests
 		[Fact]
 		public void HoldTimeCooldownAndRangeGateTheTrigger()
 		{
-			TestHost.Start();
-			PlayerCore player = Issue07.Player(Vector3.zero);
-			Interactable lever = Issue07.On(Issue07.Box<Interactable>(new Vector3(0f, 1.25f, 3f), Vector3.one * 0.5f, false,
+			Issue07.Start();
+			PlayerCore player = TestHost.Player(Vector3.zero);
+			Interactable lever = TestHost.On(Issue07.Box<Interactable>(new Vector3(0f, 1.25f, 3f), Vector3.one * 0.5f, false,
 				("condition", Interactable.TriggerCondition.OnKeyHeld), ("timeRequired", 0.5f), ("interactionCooldown", 1f)));
 			TestHost.Step();
 
 			// 0.3 s of a 0.5 s hold shows progress and fires nothing; a release starts over.
-			Issue07.Input.SetButton(ActionID.Interact, true);
+			TestHost.Input.SetButton(ActionID.Interact, true);
 			TestHost.Step(18);
 			Assert.InRange(lever.GetHeldProgress(), 0.5f, 0.7f);
-			Issue07.Release();
+			TestHost.Release();
 			Assert.Equal(0f, lever.GetHeldProgress());
 			Assert.Equal(0, lever.TriggerCount);
 
@@ -402,14 +299,14 @@ namespace Game.Tests
 			Issue07.Hold(ActionID.Interact, 32);
 			Assert.Equal(1, lever.TriggerCount);
 			Assert.False(lever.IsReady);
-			Issue07.Input.SetButton(ActionID.Interact, true);
+			TestHost.Input.SetButton(ActionID.Interact, true);
 			TestHost.Step(40);
 			Assert.Equal(1, lever.TriggerCount);
 			Issue07.Hold(ActionID.Interact, 30);
 			Assert.Equal(2, lever.TriggerCount);
 
 			// Out of its range the crosshair finds nothing.
-			Issue07.Set(lever, ("interactionRange", 2f));
+			TestHost.Set(lever, ("interactionRange", 2f));
 			TestHost.Step(3);
 			Assert.Null(player.Interactor.Target);
 			Issue07.Done();
@@ -418,14 +315,14 @@ namespace Game.Tests
 		[Fact]
 		public void SwitchingTargetsResetsTheOldOne()
 		{
-			TestHost.Start();
-			PlayerCore player = Issue07.Player(Vector3.zero);
-			Interactable[] pair = Array.ConvertAll(new[] { -1.5f, 1.5f }, x => Issue07.On(Issue07.Box<Interactable>(new Vector3(x, 1.25f, 1.5f), Vector3.one * 0.5f,
+			Issue07.Start();
+			PlayerCore player = TestHost.Player(Vector3.zero);
+			Interactable[] pair = Array.ConvertAll(new[] { -1.5f, 1.5f }, x => TestHost.On(Issue07.Box<Interactable>(new Vector3(x, 1.25f, 1.5f), Vector3.one * 0.5f,
 				false, ("condition", Interactable.TriggerCondition.OnKeyHeld), ("timeRequired", 2f))));
 			player.Viewer.ImmediatelySetRotation(0f, -45f);
 			TestHost.Step(4);
 			Assert.Same(pair[0], player.Interactor.Target);
-			Issue07.Input.SetButton(ActionID.Interact, true);
+			TestHost.Input.SetButton(ActionID.Interact, true);
 			TestHost.Step(30);
 			Assert.True(pair[0].InputDown && pair[0].GetHeldProgress() > 0.2f);
 
@@ -444,8 +341,8 @@ namespace Game.Tests
 		[Fact]
 		public void J23_Equipment()
 		{
-			TestHost.Start();
-			PlayerEquipment equipment = Issue07.Player(Vector3.zero, Issue07.Loadout(("empty", Equipment.ValidateType.Innate, 0, null),
+			Issue07.Start();
+			PlayerEquipment equipment = TestHost.Player(Vector3.zero, Issue07.Loadout(("empty", Equipment.ValidateType.Innate, 0, null),
 				("equip_lantern", Equipment.ValidateType.Inventory, 1, null), ("equip_board", Equipment.ValidateType.Inventory, 1, null),
 				("equip_s7", Equipment.ValidateType.Local, 2, null))).Equipment;
 			Func<string> current = () => equipment.GetCurrentEquipment()?.Key;
@@ -454,22 +351,22 @@ namespace Game.Tests
 			// Owned tools join their key's group: the key picks the group's first tool, then the next.
 			Inventory.GrantItem("equip_lantern");
 			Inventory.GrantItem("equip_board");
-			Issue07.Tap(RInput.Equip2);
+			TestHost.Press(RInput.Equip2);
 			Assert.Equal("equip_lantern", current());
 			Assert.True(equipment.Equipment[1].GameObject.activeInHierarchy);
-			Issue07.Tap(RInput.Equip2);
+			TestHost.Press(RInput.Equip2);
 			Assert.Equal("equip_board", current());
 			Assert.False(equipment.Equipment[1].GameObject.activeSelf);
 
 			// A local grant from the console makes its tool selectable; next wraps to the first, previous back.
-			Issue07.Tap(RInput.Equip3);
+			TestHost.Press(RInput.Equip3);
 			Assert.Equal("equip_board", current());
 			DevConsole.ProcessInput("local_equipment_grant equip_s7");
-			Issue07.Tap(RInput.Equip3);
+			TestHost.Press(RInput.Equip3);
 			Assert.Equal("equip_s7", current());
-			Issue07.Tap(RInput.NextEquipment);
+			TestHost.Press(RInput.NextEquipment);
 			Assert.Equal("empty", current());
-			Issue07.Tap(RInput.PreviousEquipment);
+			TestHost.Press(RInput.PreviousEquipment);
 			Assert.Equal("equip_s7", current());
 
 			// The cycle picker equips its choice only when it closes.
@@ -483,12 +380,12 @@ namespace Game.Tests
 			}
 			picker.SetActive(true);
 			overlay.Open();
-			Issue07.Tap(RewiredConsts.Action.UIOverlayRight);
-			Issue07.Tap(RewiredConsts.Action.UIOverlayRight);
+			TestHost.Press(RewiredConsts.Action.UIOverlayRight);
+			TestHost.Press(RewiredConsts.Action.UIOverlayRight);
 			Assert.Equal("equip_s7", current());
 			overlay.Close();
 			Assert.Equal("equip_lantern", current());
-			Issue07.Tap(RInput.Equip3);
+			TestHost.Press(RInput.Equip3);
 
 			// Disarms stack by owner: the tool comes back when the last one lifts (here a timed one).
 			object cutscene = new object(), call = new object();
@@ -518,26 +415,26 @@ namespace Game.Tests
 		[Fact]
 		public void J24_Tools()
 		{
-			TestHost.Start();
+			Issue07.Start();
 			GameObject lantern = Issue07.Prefab("Lantern", typeof(Animator), typeof(InputGuide), typeof(LanternEquipment));
-			Issue07.Set(lantern.GetComponent<LanternEquipment>(), ("fanBlades", new GameObject("Fan")), ("fanBladeRenderer", new GameObject("Blades").AddComponent<MeshRenderer>()),
+			TestHost.Set(lantern.GetComponent<LanternEquipment>(), ("fanBlades", new GameObject("Fan")), ("fanBladeRenderer", new GameObject("Blades").AddComponent<MeshRenderer>()),
 				("lanternThrowable", Issue07.Prefab("Thrown Lantern", typeof(Rigidbody), typeof(SphereCollider), typeof(LanternInteractable))));
 			GameObject board = Issue07.Prefab("Board", typeof(Animator), typeof(InputGuide), typeof(AnimationAudioTrigger), typeof(BoardEquipment));
-			Issue07.Set(board.GetComponent<BoardEquipment>(), ("animationAudioTrigger", board.GetComponent<AnimationAudioTrigger>()),
+			TestHost.Set(board.GetComponent<BoardEquipment>(), ("animationAudioTrigger", board.GetComponent<AnimationAudioTrigger>()),
 				("itemAnimator", board.GetComponent<Animator>()), ("hoverShakeTarget", new GameObject("Shake").transform));
-			PlayerCore player = Issue07.Player(Vector3.zero, Issue07.Loadout(("equip_lantern", Equipment.ValidateType.Innate, 0, lantern),
+			PlayerCore player = TestHost.Player(Vector3.zero, Issue07.Loadout(("equip_lantern", Equipment.ValidateType.Innate, 0, lantern),
 				("equip_board", Equipment.ValidateType.Innate, 1, board)));
-			BoxCollider hidden = Issue07.On(Issue07.Box<LanternTarget>(new Vector3(0f, 1f, 2f), Vector3.one, false)).GetComponent<BoxCollider>();
+			BoxCollider hidden = TestHost.On(Issue07.Box<LanternTarget>(new Vector3(0f, 1f, 2f), Vector3.one, false)).GetComponent<BoxCollider>();
 
 			// Lantern: use toggles its light (kept in the save), and the light reveals a lantern target's collider.
 			Assert.Equal(LanternLocationType.Equipment, LanternProperties.Location);
 			if (LanternEquipment.EquipmentToggled)
 			{
-				Issue07.Tap(ActionID.EquipmentUse);
+				TestHost.Press(ActionID.EquipmentUse);
 			}
 			TestHost.Step(30);
 			Assert.False(LanternProperties.LightActive || hidden.enabled);
-			Issue07.Tap(ActionID.EquipmentUse, 30);
+			TestHost.Press(ActionID.EquipmentUse, 30);
 			Assert.True(LanternProperties.LightActive && hidden.enabled);
 			Assert.True(SaveFile.CurrentSave.GetValue(DataType.Generic, "lantern_equipment_toggled", false));
 
@@ -549,7 +446,7 @@ namespace Game.Tests
 			Assert.True(thrown.transform.position.z > 4f);
 			TestHost.Step(60 * 6);
 			Assert.Equal(LanternInteractable.State.Thrown, thrown.CurrentState);
-			Issue07.Tap(ActionID.EquipmentUseSecondary);
+			TestHost.Press(ActionID.EquipmentUseSecondary);
 			Assert.Equal(LanternInteractable.State.Recalling, thrown.CurrentState);
 			TestHost.Step(90);
 			Assert.True(thrown == null);
@@ -559,14 +456,14 @@ namespace Game.Tests
 			BoardTarget hole = Issue07.Box<BoardTarget>(new Vector3(0f, 0f, 2.5f), Vector3.one);
 			hole.gameObject.layer = 9;
 			int placed = 0;
-			Issue07.Set(hole, ("interactable", hole.gameObject.AddComponent<Interactable>()), ("collider", new GameObject("Ramp").AddComponent<BoxCollider>()),
-				("holeVisual", Issue07.Set(hole.gameObject.AddComponent<BoardHoleVisual>(), ("renderHole", false), ("projectOntoSurface", false))),
+			TestHost.Set(hole, ("interactable", hole.gameObject.AddComponent<Interactable>()), ("collider", new GameObject("Ramp").AddComponent<BoxCollider>()),
+				("holeVisual", TestHost.Set(hole.gameObject.AddComponent<BoardHoleVisual>(), ("renderHole", false), ("projectOntoSurface", false))),
 				("interactableCollider", hole.GetComponent<BoxCollider>()), ("animator", hole.gameObject.AddComponent<Animator>()), ("supportFirstPlantCinematic", false),
-				("renderer", hole.gameObject.AddComponent<SkinnedMeshRenderer>()), ("armature", Issue07.Point(Vector3.zero)),
+				("renderer", hole.gameObject.AddComponent<SkinnedMeshRenderer>()), ("armature", TestHost.Point(Vector3.zero)),
 				("bloodParticleSystem", new GameObject("Blood").AddComponent<ParticleSystem>()), ("frozenParticleSystem", new GameObject("Frost").AddComponent<ParticleSystem>()));
-			Issue07.Get<UnityEvent>(hole, "onBoardPlaced").AddListener(() => placed++);
-			Issue07.On(hole);
-			Issue07.Tap(RInput.Equip2);
+			TestHost.Get<UnityEvent>(hole, "onBoardPlaced").AddListener(() => placed++);
+			TestHost.On(hole);
+			TestHost.Press(RInput.Equip2);
 			player.Viewer.ImmediatelySetRotation(30f, 0f);
 			Issue07.Hold(ActionID.EquipmentUse, 60);
 			Assert.True(placed == 1 && BoardTarget.IsPlaced);
@@ -581,18 +478,18 @@ namespace Game.Tests
 		[Fact]
 		public void MagnetsHandsTaxesAndKnifeActOnTheirInput()
 		{
-			TestHost.Start();
+			Issue07.Start();
 			GameObject hands = Issue07.Prefab("Hands", typeof(Animator), typeof(HandsEquipment));
-			Issue07.Set(hands.GetComponent<HandsEquipment>(), ("handsAnimator", hands.GetComponent<Animator>()));
+			TestHost.Set(hands.GetComponent<HandsEquipment>(), ("handsAnimator", hands.GetComponent<Animator>()));
 			GameObject crow = Issue07.Prefab("Crow", typeof(CrowMagnetEquipment));
-			Issue07.Set(crow.GetComponent<CrowMagnetEquipment>(), ("tempVisual", new GameObject("Visual").AddComponent<SpriteRenderer>()));
+			TestHost.Set(crow.GetComponent<CrowMagnetEquipment>(), ("tempVisual", new GameObject("Visual").AddComponent<SpriteRenderer>()));
 			GameObject taxes = Issue07.Prefab("Taxes", typeof(TMPro.TextMeshProUGUI), typeof(TaxesEquipment));
 			ParticleSystem coins = new GameObject("Coins").AddComponent<ParticleSystem>();
 			coins.transform.SetParent(taxes.transform);
-			Issue07.Set(taxes.GetComponent<TaxesEquipment>(), ("particleSystem", coins));
+			TestHost.Set(taxes.GetComponent<TaxesEquipment>(), ("particleSystem", coins));
 			GameObject knife = Issue07.Prefab("Knife", typeof(InputGuide), typeof(TMPro.TextMeshProUGUI), typeof(KnifeEquipment));
-			Issue07.Set(knife.GetComponent<KnifeEquipment>(), ("infoText", knife.GetComponent<TMPro.TextMeshProUGUI>()), ("sceneChanger", new SceneChanger("Outworld")));
-			PlayerCore player = Issue07.Player(Vector3.zero, Issue07.Loadout(("magnet", Equipment.ValidateType.Innate, 0, Issue07.Prefab("Magnet", typeof(MagnetEquipment))),
+			TestHost.Set(knife.GetComponent<KnifeEquipment>(), ("infoText", knife.GetComponent<TMPro.TextMeshProUGUI>()), ("sceneChanger", new SceneChanger("Outworld")));
+			PlayerCore player = TestHost.Player(Vector3.zero, Issue07.Loadout(("magnet", Equipment.ValidateType.Innate, 0, Issue07.Prefab("Magnet", typeof(MagnetEquipment))),
 				("crow", Equipment.ValidateType.Innate, 1, crow), ("hands", Equipment.ValidateType.Innate, 2, hands), ("taxes", Equipment.ValidateType.Innate, 3, taxes),
 				("knife", Equipment.ValidateType.Innate, 4, knife)));
 
@@ -603,25 +500,25 @@ namespace Game.Tests
 			TestHost.Step(120);
 
 			// Crow magnet: use pulls the player to the ring of the target in view.
-			Issue07.Tap(RInput.Equip2);
-			Transform perch = Issue07.Point(player.Mover.Position + new Vector3(0f, 1.25f, 6f));
+			TestHost.Press(RInput.Equip2);
+			Transform perch = TestHost.Point(player.Mover.Position + new Vector3(0f, 1.25f, 6f));
 			perch.gameObject.AddComponent<Animator>();
 			Vector3 ring = perch.gameObject.AddComponent<CrowMagnetTarget>().GetPositionOnRing(player.Mover.Position);
 			TestHost.Step();
-			Issue07.Tap((int)PlayerKeyAction.CrowMagnet, 32);
+			TestHost.Press((int)PlayerKeyAction.CrowMagnet, 32);
 			Assert.True(Vector3.Distance(ring, player.Mover.Position) < 0.3f);
 
 			// Hands: secondary holds focus mode while down.
-			Issue07.Tap(RInput.Equip3);
-			Issue07.Input.SetButton(ActionID.EquipmentUseSecondary, true);
+			TestHost.Press(RInput.Equip3);
+			TestHost.Input.SetButton(ActionID.EquipmentUseSecondary, true);
 			TestHost.Step(2);
 			Assert.True(player.Viewer.FocusMode);
-			Issue07.Release();
+			TestHost.Release();
 			Assert.False(player.Viewer.FocusMode);
 
 			// Taxes: secondary draws coins from a deposit in front, use spends them.
-			Issue07.Tap(RInput.Equip4);
-			TaxesTarget deposit = Issue07.On(Issue07.Box<TaxesTarget>(player.ViewPoint.position + player.ViewPoint.forward * 2f, Vector3.one, false));
+			TestHost.Press(RInput.Equip4);
+			TaxesTarget deposit = TestHost.On(Issue07.Box<TaxesTarget>(player.ViewPoint.position + player.ViewPoint.forward * 2f, Vector3.one, false));
 			int purse = SaveFile.CurrentSave.Inventory.TaxesCurrency;
 			Issue07.Hold(ActionID.EquipmentUseSecondary, 6);
 			Assert.True(SaveFile.CurrentSave.Inventory.TaxesCurrency > purse && deposit.CurrencyPercentage < 1f);
@@ -629,8 +526,8 @@ namespace Game.Tests
 			Assert.Equal(0, SaveFile.CurrentSave.Inventory.TaxesCurrency);
 
 			// Knife: a full charge is refused in a knife lock (the blocked line plays), else it changes the scene.
-			Issue07.Tap(RInput.Equip5);
-			PlayerRegionZone zone = Issue07.On(Issue07.Box<PlayerRegionZone>(player.Mover.Position, Vector3.one * 4f, true, ("regionType", PlayerRegion.RegionType.KnifeLock)));
+			TestHost.Press(RInput.Equip5);
+			PlayerRegionZone zone = TestHost.On(Issue07.Box<PlayerRegionZone>(player.Mover.Position, Vector3.one * 4f, true, ("regionType", PlayerRegion.RegionType.KnifeLock)));
 			Issue07.Hold(ActionID.EquipmentUse, 170);
 			Assert.Equal("Knife_Blocked", HUDDialogue.Instance.LastNodeStarted);
 			HUDDialogue.KillCurrentDialogue();
@@ -646,16 +543,16 @@ namespace Game.Tests
 		[Fact]
 		public void J25_RelocationAndBounds()
 		{
-			TestHost.Start();
-			PlayerCore player = Issue07.Player(new Vector3(0f, 0f, 26f));
+			Issue07.Start();
+			PlayerCore player = TestHost.Player(new Vector3(0f, 0f, 26f));
 			// A pit volume past the floor's edge is out of bounds: after its time the player is back on the last safe ground.
 			PlayerRelocator pit = Issue07.Relocator<PlayerRelocator>(new Vector3(0f, -6f, 40f), new Vector3(20f, 10f, 20f), PlayerRelocator.RelocateType.LastSafePosition, null, 0.2f, false);
-			OOBController bounds = Issue07.Set(pit.gameObject.AddComponent<OOBController>(), ("timeTillRelocate", 1f), ("oobSFXEventRef", FMODUnity.EventReference.Find("event:/SFX/OOB")));
-			Issue07.Set(pit.gameObject.AddComponent<OOBTrigger>(), ("controller", bounds));
-			Issue07.On(pit);
-			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
+			OOBController bounds = TestHost.Set(pit.gameObject.AddComponent<OOBController>(), ("timeTillRelocate", 1f), ("oobSFXEventRef", FMODUnity.EventReference.Find("event:/SFX/OOB")));
+			TestHost.Set(pit.gameObject.AddComponent<OOBTrigger>(), ("controller", bounds));
+			TestHost.On(pit);
+			TestHost.Input.SetAxis(ActionID.MoveV, 1f);
 			TestHost.Step(60);
-			Issue07.Release();
+			TestHost.Release();
 			TestHost.Step(40);
 			Assert.True(player.Mover.Position.y < -1.5f && bounds.IsOutOfBounds);
 			Assert.True(player.Mover.TryGetLastSafePosition(out PlayerMover.SafeLocation safe, true));
@@ -666,18 +563,18 @@ namespace Game.Tests
 			Assert.False(bounds.IsOutOfBounds);
 
 			// A relocator trigger sends the player to its destination, facing its forward.
-			Transform destination = Issue07.Point(new Vector3(-10f, 0f, 0f), 180f);
-			Issue07.On(Issue07.Relocator<RelocatorTrigger>(safe.position + Vector3.up, Vector3.one * 2f, PlayerRelocator.RelocateType.Destination, destination));
+			Transform destination = TestHost.Point(new Vector3(-10f, 0f, 0f), 180f);
+			TestHost.On(Issue07.Relocator<RelocatorTrigger>(safe.position + Vector3.up, Vector3.one * 2f, PlayerRelocator.RelocateType.Destination, destination));
 			TestHost.Step(3);
 			Assert.Equal(destination.position.ToString(), player.Mover.Position.ToString());
 			Assert.Equal(180f, player.Viewer.PlayerRotation, 1);
 
 			// A launch hazard throws the player back to the last safe ground in an arc, without control meanwhile.
 			TestHost.Step(40);
-			Issue07.On(Issue07.Box<LaunchRelocator>(new Vector3(-10f, 1f, -4f), Vector3.one * 2f));
-			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
+			TestHost.On(Issue07.Box<LaunchRelocator>(new Vector3(-10f, 1f, -4f), Vector3.one * 2f));
+			TestHost.Input.SetAxis(ActionID.MoveV, 1f);
 			TestHost.Step(40);
-			Issue07.Release();
+			TestHost.Release();
 			Assert.True(player.Mover.HasLerpTarget && !GameContext.CanControlPlayer);
 			TestHost.Step(180);
 			Assert.True(GameContext.CanControlPlayer);
@@ -686,7 +583,7 @@ namespace Game.Tests
 			Assert.InRange(landing.position.z, -3f, -1f);
 
 			// Far below the scene's bounds for 2.5 s, the emergency reset returns the player too.
-			Issue07.Set(player.gameObject.AddComponent<PlayerEmergencyReset>(), ("sceneVerticalBounds", new Vector2(-50f, 50f)));
+			TestHost.Set(player.gameObject.AddComponent<PlayerEmergencyReset>(), ("sceneVerticalBounds", new Vector2(-50f, 50f)));
 			player.Mover.Teleport(new Vector3(0f, -60f, 0f));
 			TestHost.Step(160);
 			Assert.Equal(landing.position.ToString(), player.Mover.Position.ToString());
@@ -699,11 +596,11 @@ namespace Game.Tests
 		[Fact]
 		public void LastSafeGroundRelocationKeepsOrZeroesVelocityAsSet()
 		{
-			TestHost.Start();
-			PlayerCore player = Issue07.Player(Vector3.zero);
-			PlayerRelocator keep = Issue07.On(Issue07.Relocator<PlayerRelocator>(Vector3.down * 20f, Vector3.one, PlayerRelocator.RelocateType.LastSafePosition));
-			PlayerRelocator stop = Issue07.On(Issue07.Relocator<PlayerRelocator>(Vector3.down * 20f, Vector3.one, PlayerRelocator.RelocateType.LastSafePosition, null, 0f, false));
-			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
+			Issue07.Start();
+			PlayerCore player = TestHost.Player(Vector3.zero);
+			PlayerRelocator keep = TestHost.On(Issue07.Relocator<PlayerRelocator>(Vector3.down * 20f, Vector3.one, PlayerRelocator.RelocateType.LastSafePosition));
+			PlayerRelocator stop = TestHost.On(Issue07.Relocator<PlayerRelocator>(Vector3.down * 20f, Vector3.one, PlayerRelocator.RelocateType.LastSafePosition, null, 0f, false));
+			TestHost.Input.SetAxis(ActionID.MoveV, 1f);
 			TestHost.Step(90);
 			Assert.True(player.Mover.TryGetLastSafePosition(out PlayerMover.SafeLocation safe, true));
 			Assert.True(player.Mover.Position.z - safe.position.z > 0.1f);
@@ -725,13 +622,13 @@ namespace Game.Tests
 		[Fact]
 		public void J26_StatusAndTransformation()
 		{
-			TestHost.Start();
+			Issue07.Start();
 			GameObject poisonEffect = Issue07.Effect("Poison");
-			PlayerCore player = Issue07.Player(Vector3.zero, null, core =>
+			PlayerCore player = TestHost.Player(Vector3.zero, null, core =>
 			{
-				Issue07.Set(core.Config, ("swimSustainTime", 1f));
+				TestHost.Set(core.Config, ("swimSustainTime", 1f));
 				core.HeadRegionObserver.gameObject.AddComponent<SphereCollider>().radius = 0.2f;
-				Issue07.Set(core.gameObject.AddComponent<PlayerStatusEffects>(), ("poisonEffectTemplate", poisonEffect));
+				TestHost.Set(core.gameObject.AddComponent<PlayerStatusEffects>(), ("poisonEffectTemplate", poisonEffect));
 			});
 
 			// Quick-time event: the player is held until interact presses fill the meter.
@@ -739,22 +636,22 @@ namespace Game.Tests
 			Assert.False(player.MovementAllowed);
 			for (int i = 0; i < 40 && player.Status.InQuickTimeEvent; i++)
 			{
-				Issue07.Tap(PlayerControls.Player.Interact, 3);
+				TestHost.Press(PlayerControls.Player.Interact, 3);
 			}
 			Assert.False(player.Status.InQuickTimeEvent);
 			Assert.True(player.MovementAllowed);
 
 			// Breath: a head under water runs out of air, and the water's suffocation action resets the player.
-			Transform shore = Issue07.Point(new Vector3(8f, 0f, 0f));
+			Transform shore = TestHost.Point(new Vector3(8f, 0f, 0f));
 			PlayerRegionZone water = Issue07.Box<PlayerRegionZone>(Vector3.up, new Vector3(4f, 3f, 4f));
-			Issue07.On(Issue07.Set(water.gameObject.AddComponent<SuffocationResetPosition>(), ("resetLocation", shore)));
+			TestHost.On(TestHost.Set(water.gameObject.AddComponent<SuffocationResetPosition>(), ("resetLocation", shore)));
 			TestHost.Step(30);
 			Assert.True(player.HeadRegionObserver.InWaterZone && player.Status.SustainPercentage < 0.6f);
 			TestHost.Step(40);
 			Assert.Equal(shore.position.ToString(), player.Mover.Position.ToString());
 
 			// Poison: the body in a poison zone plays the poison screen effect until it leaves.
-			PlayerRegionZone poison = Issue07.On(Issue07.Box<PlayerRegionZone>(shore.position, Vector3.one * 3f, true, ("regionType", PlayerRegion.RegionType.Poison)));
+			PlayerRegionZone poison = TestHost.On(Issue07.Box<PlayerRegionZone>(shore.position, Vector3.one * 3f, true, ("regionType", PlayerRegion.RegionType.Poison)));
 			TestHost.Step(3);
 			ScreenSpaceEffect effect = ScreenSpaceEffectManager.FindScreenSpaceEffect(poisonEffect);
 			Assert.Equal(ScreenSpaceEffect.State.Active, effect.CurrentState);
@@ -763,15 +660,15 @@ namespace Game.Tests
 			Assert.Equal(ScreenSpaceEffect.State.Inactive, effect.CurrentState);
 
 			// Transformation: the emitter puts the form's config and appearance on the player, and takes them off.
-			Transformation form = Issue07.Set(ScriptableObject.CreateInstance<Transformation>(), ("key", "frog"), ("canCommunicate", false),
-				("playerConfig", Issue07.Set(ScriptableObject.CreateInstance<PlayerConfig>(), ("walkSpeed", 2f))), ("transformationAppearance", Issue07.Prefab("Frog")));
-			TransformationEmitter emitter = Issue07.Set(TestHost.Add<TransformationEmitter>(), ("transformationConfig", form));
-			Transform model = Issue07.Get<Transform>(player.Transformation, "thirdPersonModel");
+			Transformation form = TestHost.Set(ScriptableObject.CreateInstance<Transformation>(), ("key", "frog"), ("canCommunicate", false),
+				("playerConfig", TestHost.Set(ScriptableObject.CreateInstance<PlayerConfig>(), ("walkSpeed", 2f))), ("transformationAppearance", Issue07.Prefab("Frog")));
+			TransformationEmitter emitter = TestHost.Set(TestHost.Add<TransformationEmitter>(), ("transformationConfig", form));
+			Transform model = TestHost.Get<Transform>(player.Transformation, "thirdPersonModel");
 			emitter.ApplyTransformation();
 			Assert.Equal("frog", player.Transformation.TransformationKey);
 			Assert.False(player.Transformation.CanCommunicate);
 			Assert.Same(form.PlayerConfig, player.Config);
-			Issue07.Input.SetAxis(ActionID.MoveV, 1f);
+			TestHost.Input.SetAxis(ActionID.MoveV, 1f);
 			TestHost.Step(30);
 			Assert.Equal(2f, player.Mover.Velocity.z, 1);
 			Assert.Equal("Frog(Clone)", model.GetChild(0).name);
@@ -789,12 +686,12 @@ namespace Game.Tests
 		[Fact]
 		public void ATimedFormOverridesConfigAndAppearanceUntilItRunsOut()
 		{
-			TestHost.Start();
-			PlayerCore player = Issue07.Player(Vector3.zero, Issue07.Loadout(("empty", Equipment.ValidateType.Innate, 0, null)));
+			Issue07.Start();
+			PlayerCore player = TestHost.Player(Vector3.zero, Issue07.Loadout(("empty", Equipment.ValidateType.Innate, 0, null)));
 			PlayerConfig own = player.Config;
-			Transformation[] forms = Array.ConvertAll(new[] { "A", "B" }, key => Issue07.Set(ScriptableObject.CreateInstance<Transformation>(), ("key", key),
+			Transformation[] forms = Array.ConvertAll(new[] { "A", "B" }, key => TestHost.Set(ScriptableObject.CreateInstance<Transformation>(), ("key", key),
 				("playerConfig", ScriptableObject.CreateInstance<PlayerConfig>()), ("transformationAppearance", Issue07.Prefab(key))));
-			Transform model = Issue07.Get<Transform>(player.Transformation, "thirdPersonModel");
+			Transform model = TestHost.Get<Transform>(player.Transformation, "thirdPersonModel");
 
 			// A second form replaces the first, config and appearance; tools are put away meanwhile.
 			player.Transformation.SetTransformation(forms[0]);
@@ -820,12 +717,12 @@ namespace Game.Tests
 		[Fact]
 		public void J27_PlatformsAndTriggers()
 		{
-			TestHost.Start();
-			PlayerCore player = Issue07.Player(new Vector3(0f, 0f, -20f));
+			Issue07.Start();
+			PlayerCore player = TestHost.Player(new Vector3(0f, 0f, -20f));
 			Vector3 pad = new Vector3(2f, 0.5f, 2f);
 
 			// A jump pad launches the player to its height; a repulsion pad sets the velocity it gives.
-			Issue07.On(Issue07.Box<JumpLaunchPlatform>(new Vector3(0f, 0.25f, 0f), pad));
+			TestHost.On(Issue07.Box<JumpLaunchPlatform>(new Vector3(0f, 0.25f, 0f), pad));
 			player.Mover.Teleport(Vector3.zero);
 			float top = 0f;
 			for (int i = 0; i < 60; i++, top = Mathf.Max(top, player.Mover.Position.y))
@@ -833,13 +730,13 @@ namespace Game.Tests
 				TestHost.Step();
 			}
 			Assert.InRange(top, 1.8f, 2.2f);
-			Issue07.On(Issue07.Box<RepulsionPlatform>(new Vector3(6f, 0.25f, 0f), pad, true, ("directionMethod", 2), ("magnitudeMethod", 1)));
+			TestHost.On(Issue07.Box<RepulsionPlatform>(new Vector3(6f, 0.25f, 0f), pad, true, ("directionMethod", 2), ("magnitudeMethod", 1)));
 			player.Mover.Teleport(new Vector3(6f, 0f, 0f));
 			TestHost.Step(2);
 			Assert.InRange(player.Mover.Velocity.y, 9.5f, 10f);
 
 			// Wind carries the player while inside.
-			Issue07.On(Issue07.Box<WindTrigger>(new Vector3(-10f, 1f, 0f), new Vector3(4f, 2f, 4f), true, ("impulseDirection", new Vector3(4f, 0f, 0f))));
+			TestHost.On(Issue07.Box<WindTrigger>(new Vector3(-10f, 1f, 0f), new Vector3(4f, 2f, 4f), true, ("impulseDirection", new Vector3(4f, 0f, 0f))));
 			player.Mover.Teleport(new Vector3(-11f, 0f, 0f), true, false);
 			TestHost.Step(30);
 			Assert.InRange(player.Mover.Position.x, -9.2f, -8.8f);
@@ -858,20 +755,20 @@ namespace Game.Tests
 			path.SetActive(true);
 			player.Mover.Teleport(new Vector3(10f, 0f, 10f));
 			TestHost.Step(3);
-			Assert.True(director.IsPathActive && Issue07.Get<bool>(platforms[0], "falling"));
-			Assert.False(Issue07.Get<bool>(platforms[1], "falling"));
+			Assert.True(director.IsPathActive && TestHost.Get<bool>(platforms[0], "falling"));
+			Assert.False(TestHost.Get<bool>(platforms[1], "falling"));
 			director.ResetPlatforms();
-			Assert.False(director.IsPathActive || Issue07.Get<bool>(platforms[0], "falling"));
+			Assert.False(director.IsPathActive || TestHost.Get<bool>(platforms[0], "falling"));
 
 			// A generic trigger raises its editor-wired enter, linger and exit listeners for the player.
 			GameObject lamp = new GameObject("Lamp");
 			lamp.SetActive(false);
 			Interactable bell = TestHost.Add<Interactable>();
 			GenericTrigger area = Issue07.Box<GenericTrigger>(new Vector3(0f, 1f, -10f), Vector3.one * 3f, true, ("lingerInterval", 0.25f));
-			Issue07.Wire(Issue07.Get<UnityEvent>(area, "OnEnter"), lamp, "SetActive", true);
-			Issue07.Wire(Issue07.Get<UnityEvent>(area, "OnExit"), lamp, "SetActive", false);
-			Issue07.Wire(Issue07.Get<UnityEvent>(area, "OnLinger"), bell, "TriggerBehavior");
-			Issue07.On(area);
+			Issue07.Wire(TestHost.Get<UnityEvent>(area, "OnEnter"), lamp, "SetActive", true);
+			Issue07.Wire(TestHost.Get<UnityEvent>(area, "OnExit"), lamp, "SetActive", false);
+			Issue07.Wire(TestHost.Get<UnityEvent>(area, "OnLinger"), bell, "TriggerBehavior");
+			TestHost.On(area);
 			player.Mover.Teleport(new Vector3(0f, 0f, -10f));
 			TestHost.Step(40);
 			Assert.True(lamp.activeSelf);
@@ -885,21 +782,21 @@ namespace Game.Tests
 			player.Viewer.ImmediatelySetRotation(0f, 0f);
 			foreach (float z in new[] { -12f, -21f })
 			{
-				LookEvent look = Issue07.Set(TestHost.Add<LookEvent>(), ("minDistance", 2f), ("requiredLookTime", 0.5f));
+				LookEvent look = TestHost.Set(TestHost.Add<LookEvent>(), ("minDistance", 2f), ("requiredLookTime", 0.5f));
 				look.transform.position = new Vector3(0f, 1.25f, z);
-				Issue07.Get<UnityEvent>(look, "onSeen").AddListener(() => seen++);
+				TestHost.Get<UnityEvent>(look, "onSeen").AddListener(() => seen++);
 			}
 			LookReactor reactor = TestHost.Add<LookReactor>();
 			reactor.transform.position = new Vector3(1f, 1.25f, -15f);
-			Issue07.Get<UnityEvent>(reactor, "OnSeen").AddListener(() => reacted++);
+			TestHost.Get<UnityEvent>(reactor, "OnSeen").AddListener(() => reacted++);
 			TestHost.Step(45);
 			Assert.Equal(2, seen);
 			Assert.Equal(1, reacted);
 
 			// A nightmare looked at long enough plays its effect and takes the player to its scene.
 			GameObject nightmare = Issue07.Effect("Nightmare", typeof(NightmareScreenSpaceEffect));
-			Issue07.Set(nightmare.GetComponent<NightmareScreenSpaceEffect>(), ("image", new GameObject("Image").AddComponent<Image>()));
-			Issue07.On(Issue07.Box<NightmareTrigger>(new Vector3(0f, 1.25f, -18.5f), Vector3.one * 3f, true, ("nightmarePrefab", nightmare), ("delayTime", 0.5f),
+			TestHost.Set(nightmare.GetComponent<NightmareScreenSpaceEffect>(), ("image", new GameObject("Image").AddComponent<Image>()));
+			TestHost.On(Issue07.Box<NightmareTrigger>(new Vector3(0f, 1.25f, -18.5f), Vector3.one * 3f, true, ("nightmarePrefab", nightmare), ("delayTime", 0.5f),
 				("commitTime", 0.3f), ("angleCutoff", 30f), ("sceneChanger", new SceneChanger("Outworld"))));
 			TestHost.Step(20);
 			Assert.Equal(ScreenSpaceEffect.State.Inactive, ScreenSpaceEffectManager.FindScreenSpaceEffect(nightmare).CurrentState);

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using FMODUnity;
 using LMirman.Utilities;
 using LMirman.Utilities.UI;
 using ObraNex.ENA4;
-using ObraNex.ENA4.Rendering;
 using ObraNex.ENA4.UI;
-using Rewired;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -18,46 +15,6 @@ namespace Game.Tests
 {
 	internal static class Issue08
 	{
-		public static void Set(object target, string field, object value) => Field(target.GetType(), field).SetValue(target, value);
-
-		public static T Get<T>(object target, string field) => (T)Field(target.GetType(), field).GetValue(target);
-
-		private static FieldInfo Field(Type type, string name)
-		{
-			for (; type != null; type = type.BaseType)
-			{
-				FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				if (field != null)
-				{
-					return field;
-				}
-			}
-			throw new MissingFieldException(name);
-		}
-
-		/// <summary>Presses and releases a button of player 0, a frame each.</summary>
-		public static void Press(int action)
-		{
-			Player player = ReInput.players.GetPlayer(0);
-			player.SetButton(action, true);
-			TestHost.Step();
-			player.SetButton(action, false);
-			TestHost.Step();
-		}
-
-		/// <summary>The game's start spawns the HUD and the overlays into a fresh scene.</summary>
-		public static OverlayManager SpawnOverlays()
-		{
-			TestHost.Start();
-			CameraController rig = TestHost.Add<CameraController>();
-			Set(rig, "mainCamera", rig.gameObject.AddComponent<Camera>());
-			Set(rig, "viewModelCamera", new GameObject("View Model").AddComponent<Camera>());
-			Set(rig, "worldInterfaceCamera", new GameObject("World Interface").AddComponent<Camera>());
-			TestHost.Add<ContentSpawner>();
-			TestHost.Step(2);
-			return GameOverlays.Instance;
-		}
-
 		public static void Click(GameObject root, string path) => root.transform.Find(path).GetComponent<Button>().onClick.Invoke();
 
 		public static bool BusPaused(string path)
@@ -90,8 +47,8 @@ namespace Game.Tests
 				changer.SetDestination("Hub", "north");
 				SceneGateway gateway = TestHost.Add<SceneGateway>();
 				gateway.gameObject.AddComponent<BoxCollider>().isTrigger = true;
-				Issue08.Set(gateway, "sceneChanger", changer);
-				Issue08.Set(gateway, "restrictPlayer", true);
+				TestHost.Set(gateway, "sceneChanger", changer);
+				TestHost.Set(gateway, "restrictPlayer", true);
 
 				// The player's body walks into the gateway.
 				GameObject player = new GameObject("Player");
@@ -128,9 +85,9 @@ namespace Game.Tests
 		public void J30_PauseAndOverlays()
 		{
 			EngineHost.Exceptions.Clear();
-			OverlayManager overlays = Issue08.SpawnOverlays();
+			OverlayManager overlays = TestHost.SpawnOverlays();
 			OverlayInterface pause = overlays.GetInterface("pause_menu");
-			Issue08.Press(RewiredConsts.ActionID.Pause);
+			TestHost.Press(RewiredConsts.ActionID.Pause);
 			Assert.Same(pause, overlays.ActiveInterface);
 			Assert.True(TimeManager.IsPaused);
 			Assert.Equal(0f, Time.timeScale);
@@ -166,7 +123,7 @@ namespace Game.Tests
 		public void J31_InventoryScreen()
 		{
 			EngineHost.Exceptions.Clear();
-			OverlayManager overlays = Issue08.SpawnOverlays();
+			OverlayManager overlays = TestHost.SpawnOverlays();
 			SaveFile.ResetGame();
 			try
 			{
@@ -178,33 +135,33 @@ namespace Game.Tests
 				entry.RecordLine("Witch: where did I go?");
 				SaveFile.CurrentSave.DialogueLog.AddEntry(entry);
 
-				Issue08.Press(RewiredConsts.ActionID.Inventory);
+				TestHost.Press(RewiredConsts.ActionID.Inventory);
 				InventoryOverlay inventory = Assert.IsType<InventoryOverlay>(overlays.ActiveInterface);
 				TestHost.Step(200);
 				Transform tabs = inventory.transform.Find("Functionality/Tabs");
 				List<string> shown = new List<string>();
 				foreach (InventoryItemElement element in tabs.Find("items").GetComponentsInChildren<InventoryItemElement>())
 				{
-					Item item = Issue08.Get<Item>(element, "item");
+					Item item = TestHost.Get<Item>(element, "item");
 					if (item != null)
 					{
-						shown.Add(item.Key + " " + Issue08.Get<TMPro.TextMeshProUGUI>(element, "countText").text);
+						shown.Add(item.Key + " " + TestHost.Get<TMPro.TextMeshProUGUI>(element, "countText").text);
 					}
 				}
 				shown.Sort();
 				Assert.Equal(new[] { "equip_lantern ", "item_chocolates 3" }, shown);
 
-				Issue08.Press(RewiredConsts.ActionID.UINextTab);
+				TestHost.Press(RewiredConsts.ActionID.UINextTab);
 				TestHost.Step(60);
 				InventoryQuestElement quest = tabs.Find("quests").GetComponentInChildren<InventoryQuestElement>();
-				Assert.Equal("missingWitch", Issue08.Get<Quest>(quest, "quest").Key);
+				Assert.Equal("missingWitch", TestHost.Get<Quest>(quest, "quest").Key);
 
-				Issue08.Press(RewiredConsts.ActionID.UINextTab);
+				TestHost.Press(RewiredConsts.ActionID.UINextTab);
 				TestHost.Step(60);
 				TMPro.TMP_Text line = tabs.Find("dialogue history/Scroll/Layout").GetComponentInChildren<TMPro.TMP_Text>();
 				Assert.Equal("Witch: where did I go?", line.text);
 
-				Issue08.Press(RewiredConsts.ActionID.Inventory);
+				TestHost.Press(RewiredConsts.ActionID.Inventory);
 				TestHost.Step(60);
 				Assert.Null(overlays.ActiveInterface);
 				Assert.Empty(EngineHost.Exceptions);
@@ -235,48 +192,48 @@ namespace Game.Tests
 			MainMenuBorders borders = Root.AddComponent<MainMenuBorders>();
 			foreach (string field in new[] { "bordersSizer", "topBordersRect", "bottomBordersRect", "contentMask", "topTriangleRect", "bottomTriangleRect" })
 			{
-				Issue08.Set(borders, field, Ui<RectTransform>(Root, field));
+				TestHost.Set(borders, field, TestHost.Child<RectTransform>(Root.transform, field));
 			}
-			Issue08.Set(borders, "borderLayout", new MainMenuBorders.Layout());
+			TestHost.Set(borders, "borderLayout", new MainMenuBorders.Layout());
 			MainMenuBordersAnimator animator = Root.AddComponent<MainMenuBordersAnimator>();
-			Issue08.Set(animator, "fallbackLayout", new MainMenuBorders.Layout());
-			Issue08.Set(animator, "borders", borders);
-			Issue08.Set(animator, "panelGroup", Panels);
-			Issue08.Set(animator, "emojiVisuals", new MainMenuEmojiVisual[0]);
-			Issue08.Set(animator, "backButtonRect", Ui<RectTransform>(Root, "Back"));
+			TestHost.Set(animator, "fallbackLayout", new MainMenuBorders.Layout());
+			TestHost.Set(animator, "borders", borders);
+			TestHost.Set(animator, "panelGroup", Panels);
+			TestHost.Set(animator, "emojiVisuals", new MainMenuEmojiVisual[0]);
+			TestHost.Set(animator, "backButtonRect", TestHost.Child<RectTransform>(Root.transform, "Back"));
 
 			MainMenuPanel title = Panel("title", null);
 			MainMenuPanel saves = Panel("saves", title);
 			CreditsMainMenu credits = Panel("credits", title).gameObject.AddComponent<CreditsMainMenu>();
-			Issue08.Set(credits, "creditsRect", Ui<RectTransform>(credits.gameObject, "Credits"));
-			Issue08.Set(credits, "mainMenuPanelGroup", Panels);
+			TestHost.Set(credits, "creditsRect", TestHost.Child<RectTransform>(credits, "Credits"));
+			TestHost.Set(credits, "mainMenuPanelGroup", Panels);
 			Panel("null", null);
 
 			SlotUI = saves.gameObject.AddComponent<MenuSaveSlotUI>();
-			Issue08.Set(SlotUI, "mainMenu", menu);
-			Issue08.Set(SlotUI, "toggleResetEmitter", saves.gameObject.AddComponent<ActionEmitter>());
-			Issue08.Set(SlotUI, "headerTextMesh", Ui<TMPro.TextMeshProUGUI>(saves.gameObject, "Header"));
-			Issue08.Set(SlotUI, "backgroundImage", Ui<Image>(saves.gameObject, "Background"));
+			TestHost.Set(SlotUI, "mainMenu", menu);
+			TestHost.Set(SlotUI, "toggleResetEmitter", saves.gameObject.AddComponent<ActionEmitter>());
+			TestHost.Set(SlotUI, "headerTextMesh", TestHost.Child<TMPro.TextMeshProUGUI>(saves, "Header"));
+			TestHost.Set(SlotUI, "backgroundImage", TestHost.Child<Image>(saves, "Background"));
 			foreach (string particles in new[] { "resetModeParticle", "resetFinalizedParticle" })
 			{
-				Issue08.Set(SlotUI, particles + "System", Ui<ParticleSystem>(saves.gameObject, particles));
-				Issue08.Set(SlotUI, particles + "Rect", Ui<RectTransform>(saves.gameObject, particles));
+				TestHost.Set(SlotUI, particles + "System", TestHost.Child<ParticleSystem>(saves, particles));
+				TestHost.Set(SlotUI, particles + "Rect", TestHost.Child<RectTransform>(saves, particles));
 			}
 			for (int i = 0; i < Slots.Length; i++)
 			{
-				MenuSaveSlot slot = Slots[i] = Ui<MenuSaveSlot>(saves.gameObject, "Slot " + i);
-				Issue08.Set(slot, "index", i);
-				Issue08.Set(slot, "saveSlotUI", SlotUI);
-				Issue08.Set(slot, "button", slot.gameObject.AddComponent<Button>());
-				Issue08.Set(slot, "locationTextMesh", Ui<TMPro.TextMeshProUGUI>(slot.gameObject, "Location"));
-				Issue08.Set(slot, "descriptionText", Ui<TMPro.TextMeshProUGUI>(slot.gameObject, "Description"));
+				MenuSaveSlot slot = Slots[i] = TestHost.Child<MenuSaveSlot>(saves, "Slot " + i);
+				TestHost.Set(slot, "index", i);
+				TestHost.Set(slot, "saveSlotUI", SlotUI);
+				TestHost.Set(slot, "button", slot.gameObject.AddComponent<Button>());
+				TestHost.Set(slot, "locationTextMesh", TestHost.Child<TMPro.TextMeshProUGUI>(slot, "Location"));
+				TestHost.Set(slot, "descriptionText", TestHost.Child<TMPro.TextMeshProUGUI>(slot, "Description"));
 				foreach (string image in new[] { "borderImage", "backgroundImage", "frameImage", "previewImage" })
 				{
-					Issue08.Set(slot, image, Ui<Image>(slot.gameObject, image));
+					TestHost.Set(slot, image, TestHost.Child<Image>(slot, image));
 				}
 				foreach (string sequence in new[] { "noDataSelectSequence", "introSelectSequence", "lonelyDoorSelectSequence", "crowdDoorSelectSequence", "horseDoorSelectSequence" })
 				{
-					Issue08.Set(slot, sequence, new[] { Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero) });
+					TestHost.Set(slot, sequence, new[] { Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero) });
 				}
 			}
 			Root.SetActive(true);
@@ -296,17 +253,10 @@ namespace Game.Tests
 
 		private MainMenuPanel Panel(string key, MainMenuPanel parent)
 		{
-			MainMenuPanel panel = Ui<MainMenuPanel>(Root, key);
-			Issue08.Set(panel, "parentPanel", parent);
-			Issue08.Set(panel, "borderLayout", new MainMenuBorders.Layout());
+			MainMenuPanel panel = TestHost.Child<MainMenuPanel>(Root.transform, key);
+			TestHost.Set(panel, "parentPanel", parent);
+			TestHost.Set(panel, "borderLayout", new MainMenuBorders.Layout());
 			return panel;
-		}
-
-		private static T Ui<T>(GameObject parent, string name) where T : Component
-		{
-			GameObject child = new GameObject(name, typeof(RectTransform));
-			child.transform.SetParent(parent.transform, false);
-			return child.GetComponent<T>() ?? child.AddComponent<T>();
 		}
 	}
 
@@ -318,7 +268,7 @@ namespace Game.Tests
 			TestHost.Start();
 			SaveFile.LoadSave(0);
 			SaveFile.CurrentSave.GameState.SetAtSceneName("Hub", "north");
-			Issue08.Set(SaveFile.CurrentSave.Timer, "totalGameTimeRealtime", 3725d);
+			TestHost.Set(SaveFile.CurrentSave.Timer, "totalGameTimeRealtime", 3725d);
 			SaveFile.WriteSave();
 			SaveFile.DeleteSave(1);
 			try
@@ -329,11 +279,11 @@ namespace Game.Tests
 				scene.StepToPanel("saves");
 
 				MenuSaveSlot slot = scene.Slots[0];
-				Assert.Equal("HUB", Issue08.Get<TMPro.TMP_Text>(slot, "locationTextMesh").text);
-				string description = Issue08.Get<TMPro.TMP_Text>(slot, "descriptionText").text;
+				Assert.Equal("HUB", TestHost.Get<TMPro.TMP_Text>(slot, "locationTextMesh").text);
+				string description = TestHost.Get<TMPro.TMP_Text>(slot, "descriptionText").text;
 				Assert.StartsWith("1час. 2мин. 5сек.\n", description);
 				Assert.Contains("1 мин. назад", description);
-				Assert.Contains("+", Issue08.Get<TMPro.TMP_Text>(scene.Slots[1], "descriptionText").text);
+				Assert.Contains("+", TestHost.Get<TMPro.TMP_Text>(scene.Slots[1], "descriptionText").text);
 
 				slot.SelectSave();
 				Assert.Equal(0, scene.SlotUI.SelectedSlotIndex);
@@ -356,7 +306,7 @@ namespace Game.Tests
 			TestHost.Start();
 			string start = SceneManager.GetActiveScene().name;
 			SceneChangeEmitter emitter = TestHost.Add<SceneChangeEmitter>();
-			Issue08.Set(emitter, "sceneChanger", new SceneChanger("Outworld"));
+			TestHost.Set(emitter, "sceneChanger", new SceneChanger("Outworld"));
 			emitter.ChangeScene();
 			TestHost.Step(2);
 			Assert.Equal(start, SceneManager.GetActiveScene().name);
@@ -369,12 +319,12 @@ namespace Game.Tests
 			prefab.AddComponent<Animator>();
 			prefab.AddComponent<SceneAnimatedTransition>();
 			SceneChanger changer = new SceneChanger();
-			Issue08.Set(changer, "destinationName", "Outworld");
-			Issue08.Set(changer, "transition", SceneChanger.TransitionType.Animation);
-			Issue08.Set(changer, "animationPrefab", prefab);
-			Issue08.Set(changer, "transitionEnterDuration", 0.5f);
-			Issue08.Set(changer, "transitionExitDuration", 0.5f);
-			Issue08.Set(changer, "notifySaveOnChange", SceneChanger.NotifyType.None);
+			TestHost.Set(changer, "destinationName", "Outworld");
+			TestHost.Set(changer, "transition", SceneChanger.TransitionType.Animation);
+			TestHost.Set(changer, "animationPrefab", prefab);
+			TestHost.Set(changer, "transitionEnterDuration", 0.5f);
+			TestHost.Set(changer, "transitionExitDuration", 0.5f);
+			TestHost.Set(changer, "notifySaveOnChange", SceneChanger.NotifyType.None);
 			changer.GoToDestination();
 			changer.GoToDestination();
 			SceneAnimatedTransition transition = UnityEngine.Object.FindObjectOfType<SceneAnimatedTransition>();
@@ -395,7 +345,7 @@ namespace Game.Tests
 		[Fact]
 		public void Overlays_OneOpenAtATimeAndClosingPauseRestoresTimeAndAudio()
 		{
-			OverlayManager overlays = Issue08.SpawnOverlays();
+			OverlayManager overlays = TestHost.SpawnOverlays();
 			SaveFile.ResetGame();
 			Inventory.GrantItem("item_chocolates");
 			TestHost.Step(30, 0.25f); // the item popup plays first
@@ -403,25 +353,25 @@ namespace Game.Tests
 			{
 				OverlayInterface pause = overlays.GetInterface("pause_menu");
 				OverlayInterface inventory = overlays.GetInterface("inventory");
-				Issue08.Press(RewiredConsts.ActionID.Pause);
+				TestHost.Press(RewiredConsts.ActionID.Pause);
 				Assert.Same(pause, overlays.ActiveInterface);
 
 				// Another overlay's button only closes the open one.
-				Issue08.Press(RewiredConsts.ActionID.Inventory);
+				TestHost.Press(RewiredConsts.ActionID.Inventory);
 				Assert.Null(overlays.ActiveInterface);
 				Assert.False(inventory.IsOpen);
 				Assert.False(TimeManager.IsPaused);
 				Assert.Equal(1f, Time.timeScale);
 				Assert.False(Issue08.BusPaused("bus:/SFX"));
 
-				Issue08.Press(RewiredConsts.ActionID.Inventory);
+				TestHost.Press(RewiredConsts.ActionID.Inventory);
 				Assert.Same(inventory, overlays.ActiveInterface);
 				overlays.SetActiveInterface(pause);
 				Assert.False(inventory.IsOpen);
 				Assert.Same(pause, overlays.ActiveInterface);
 
 				// Cancel closes the pause menu and resumes.
-				Issue08.Press(RewiredConsts.ActionID.UICancel);
+				TestHost.Press(RewiredConsts.ActionID.UICancel);
 				Assert.Null(overlays.ActiveInterface);
 				Assert.False(TimeManager.IsPaused);
 				Assert.False(Issue08.BusPaused("bus:/Ambience"));
@@ -429,7 +379,7 @@ namespace Game.Tests
 				// Quitting asks first.
 				bool quit = false;
 				Application.quitting += () => quit = true;
-				Issue08.Press(RewiredConsts.ActionID.Pause);
+				TestHost.Press(RewiredConsts.ActionID.Pause);
 				Issue08.Click(pause.gameObject, "Panels/main/Quit");
 				pause.GetComponentInChildren<ENAConfirmationWindow>().Cancel();
 				Assert.False(quit);
@@ -457,12 +407,12 @@ namespace Game.Tests
 				MenuScene scene = new MenuScene();
 				scene.Panels.TransitionToPanel("saves");
 				scene.StepToPanel("saves");
-				ActionEmitter toggleReset = Issue08.Get<ActionEmitter>(scene.SlotUI, "toggleResetEmitter");
+				ActionEmitter toggleReset = TestHost.Get<ActionEmitter>(scene.SlotUI, "toggleResetEmitter");
 				toggleReset.InvokeAction(0);
 				Assert.True(scene.SlotUI.IsResetMode);
 				EventSystem.current.SetSelectedGameObject(scene.Slots[0].gameObject);
 				TestHost.Step();
-				Assert.True(Issue08.Get<ParticleSystem>(scene.SlotUI, "resetModeParticleSystem").emission.enabled);
+				Assert.True(TestHost.Get<ParticleSystem>(scene.SlotUI, "resetModeParticleSystem").emission.enabled);
 				scene.Slots[0].SelectSave();
 				scene.Window.Cancel();
 				TestHost.Step();
@@ -500,12 +450,12 @@ namespace Game.Tests
 			MenuScene scene = new MenuScene();
 			scene.Panels.TransitionToPanel("saves");
 			scene.StepToPanel("saves");
-			Issue08.Press(RewiredConsts.ActionID.UICancel);
+			TestHost.Press(RewiredConsts.ActionID.UICancel);
 			Assert.Equal("title", scene.Panels.TransitionTarget);
 			scene.StepToPanel("title");
 
 			CreditsMainMenu credits = scene.Root.GetComponentInChildren<CreditsMainMenu>(true);
-			Issue08.Set(credits, "scrollTime", 1f);
+			TestHost.Set(credits, "scrollTime", 1f);
 			scene.Panels.TransitionToPanel("credits");
 			scene.StepToPanel("credits");
 			scene.StepToPanel("title");

@@ -27,82 +27,17 @@ namespace Game.Tests
 {
 	internal static class Issue09
 	{
-		private static FieldInfo Field(object target, string name)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				if (field != null)
-				{
-					return field;
-				}
-			}
-			throw new MissingFieldException(target.GetType().Name, name);
-		}
-
-		public static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
-
-		public static T Get<T>(object target, string field) => (T)Field(target, field).GetValue(target);
-
-		/// <summary>An object holding the given components and then T, its serialized fields set (name, value pairs) as the editor saves them; then woken.</summary>
-		public static T Build<T>(string name, Type[] with, params object[] fields) where T : Component
-		{
-			GameObject go = new GameObject(name);
-			go.SetActive(false);
-			foreach (Type type in with ?? Type.EmptyTypes)
-			{
-				go.AddComponent(type);
-			}
-			T component = go.AddComponent<T>();
-			for (int i = 0; i < fields.Length; i += 2)
-			{
-				Set(component, (string)fields[i], fields[i + 1]);
-			}
-			go.SetActive(true);
-			return component;
-		}
-
 		/// <summary>The letterbox filter outlives scenes: drops requests other tests left, as a fresh start has none.</summary>
 		public static void ClearLetterbox()
 		{
-			Get<List<LetterboxFilter.FitParameters>>(LetterboxFilter.GetInstance(), "fitParametersList").Clear();
+			TestHost.Get<List<LetterboxFilter.FitParameters>>(LetterboxFilter.GetInstance(), "fitParametersList").Clear();
 			TestHost.Step(30);
 		}
 
+		/// <summary>A main camera at the origin looking down +z, and a player under it, as a level holds them.</summary>
+		public static PlayerCore Player() => TestHost.Player(new Vector3(0f, -1.5f, 0f), settle: false, level: false);
+
 		public static Sprite[] Sprites(int count) => Enumerable.Range(0, count).Select(i => Sprite.Create(null, new Rect(0, 0, 4, 4), Vector2.zero)).ToArray();
-
-		/// <summary>A main camera at the origin looking down +z, and a player standing under it, as a level holds them.</summary>
-		public static PlayerCore BuildPlayer()
-		{
-			GameObject eye = new GameObject("Main Camera");
-			eye.SetActive(false);
-			Set(eye.AddComponent<CameraController>(), "mainCamera", eye.AddComponent<Camera>());
-			Set(eye.GetComponent<CameraController>(), "viewModelCamera", new GameObject("View Model").AddComponent<Camera>());
-			eye.SetActive(true);
-
-			GameObject body = new GameObject("Player") { tag = "Player" };
-			body.SetActive(false);
-			body.transform.position = new Vector3(0f, -1.5f, 0f);
-			PlayerCore core = body.AddComponent<PlayerCore>();
-			foreach (Type part in new[] { typeof(PlayerMover), typeof(PlayerViewer), typeof(PlayerStatus), typeof(PlayerInteractor), typeof(PlayerRegionObserver), typeof(PlayerTransformation), typeof(PlayerEquipment) })
-			{
-				body.AddComponent(part);
-			}
-			Transform view = new GameObject("View").transform;
-			view.SetParent(body.transform, false);
-			view.localPosition = new Vector3(0f, 1.5f, 0f);
-			Transform horizontal = new GameObject("Horizontal").transform;
-			horizontal.SetParent(body.transform, false);
-			GameObject head = new GameObject("Head");
-			head.transform.SetParent(view, false);
-			Set(core, "viewPoint", view);
-			Set(core, "horizontalPoint", horizontal);
-			Set(core, "headRegionObserver", head.AddComponent<PlayerRegionObserver>());
-			Set(core, "config", ScriptableObject.CreateInstance<PlayerConfig>());
-			Set(body.GetComponent<PlayerEquipment>(), "equipmentTransform", horizontal);
-			body.SetActive(true);
-			return core;
-		}
 	}
 
 	public class J32_HudTests
@@ -112,7 +47,7 @@ namespace Game.Tests
 		{
 			TestHost.Start();
 			GameObject hud = Object.Instantiate(Resources.Load<GameObject>("HUD"));
-			PlayerCore player = Issue09.BuildPlayer();
+			PlayerCore player = Issue09.Player();
 			TestHost.Step(2);
 
 			// A save plays the save notice.
@@ -122,9 +57,9 @@ namespace Game.Tests
 
 			// An input guide in the level puts its action on the HUD until its save key is cleared.
 			InputGuide.InputAction action = new InputGuide.InputAction();
-			Issue09.Set(action, "description", "Walk around");
-			Issue09.Set(action, "saveKey", "s9_walk");
-			InputGuide guide = Issue09.Build<InputGuide>("Guide", null, "inputActions", new List<InputGuide.InputAction> { action });
+			TestHost.Set(action, "description", "Walk around");
+			TestHost.Set(action, "saveKey", "s9_walk");
+			InputGuide guide = TestHost.Build<InputGuide>("Guide", ("inputActions", new List<InputGuide.InputAction> { action }));
 			TestHost.Step();
 			HUDInputGuideGlyph row = hud.GetComponentsInChildren<HUDInputGuideGlyph>(true).Single(glyph => glyph.GetComponentInChildren<TMP_Text>(true).text == "Walk around");
 			Assert.True(row.gameObject.activeSelf);
@@ -133,7 +68,7 @@ namespace Game.Tests
 			Assert.False(row.gameObject.activeSelf);
 
 			// The player's own guides suggest moving after eight seconds standing still.
-			Issue09.Build<PlayerInputGuides>("Guides", null, "playerCore", player, "suggestBasicInputs", true);
+			TestHost.Build<PlayerInputGuides>("Guides", ("playerCore", player), ("suggestBasicInputs", true));
 			TestHost.Step(7 * 60);
 			Assert.False(SaveFile.CurrentSave.GetValue(DataType.InputGuide, "player_suggest_move", false));
 			TestHost.Step(2 * 60);
@@ -142,7 +77,7 @@ namespace Game.Tests
 			// Looking at an interactable shows the prompt.
 			CanvasGroup prompt = hud.transform.Find("Interaction").GetComponent<CanvasGroup>();
 			Assert.Equal(0f, prompt.alpha);
-			Interactable box = Issue09.Build<Interactable>("Box", new[] { typeof(BoxCollider) });
+			Interactable box = TestHost.Build<Interactable>("Box", new[] { typeof(BoxCollider) });
 			box.transform.position = new Vector3(0f, 0f, 2f);
 			TestHost.Step(3);
 			Assert.Same(box, player.Interactor.Target);
@@ -180,12 +115,12 @@ namespace Game.Tests
 		public void J33_ScreenEffects()
 		{
 			TestHost.Start();
-			Issue09.BuildPlayer();
+			Issue09.Player();
 
 			// A fade emitter spawns its effect through the manager and fades it in, then out.
-			GameObject template = Issue09.Build<ScreenSpaceEffect>("Fade Effect", new[] { typeof(Image) }).gameObject;
+			GameObject template = TestHost.Build<ScreenSpaceEffect>("Fade Effect", new[] { typeof(Image) }).gameObject;
 			template.AddComponent<FadeScreenEffect>();
-			FadeEffectEmitter fade = Issue09.Build<FadeEffectEmitter>("Fade", null, "effectTemplate", template);
+			FadeEffectEmitter fade = TestHost.Build<FadeEffectEmitter>("Fade", ("effectTemplate", template));
 			fade.Play();
 			TestHost.Step(70);
 			Image fadeImage = ScreenSpaceEffectManager.FindScreenSpaceEffect(template).GetComponent<Image>();
@@ -199,24 +134,24 @@ namespace Game.Tests
 			Issue09.ClearLetterbox();
 			Type entryType = typeof(LetterboxFilterEmitter).GetNestedType("LetterboxInstance", BindingFlags.NonPublic);
 			object entry = Activator.CreateInstance(entryType, true);
-			Issue09.Set(Issue09.Get<object>(entry, "fitParameters"), "ratio", new Vector2Int(4, 3));
-			Issue09.Set(entry, "duration", 1f);
+			TestHost.Set(TestHost.Get<object>(entry, "fitParameters"), "ratio", new Vector2Int(4, 3));
+			TestHost.Set(entry, "duration", 1f);
 			Array entries = Array.CreateInstance(entryType, 1);
 			entries.SetValue(entry, 0);
-			Issue09.Build<LetterboxFilterEmitter>("Letterbox", null, "letterboxInstances", entries).SetFit(0);
+			TestHost.Build<LetterboxFilterEmitter>("Letterbox", ("letterboxInstances", entries)).SetFit(0);
 			TestHost.Step(10);
 			Assert.True(LetterboxFilter.GetIsActive());
 			Assert.Equal(new Vector2(1f, 0f), LetterboxFilter.GetStrengthValues());
-			Assert.Equal(240f, Issue09.Get<Image>(LetterboxFilter.GetInstance(), "left").rectTransform.sizeDelta.x);
+			Assert.Equal(240f, TestHost.Get<Image>(LetterboxFilter.GetInstance(), "left").rectTransform.sizeDelta.x);
 			TestHost.Step(60);
 			Assert.False(LetterboxFilter.GetIsActive());
 
 			// A video transition plays its clip full screen and changes scene at its end.
-			ScreenSpaceVideoTransition transition = Issue09.Build<ScreenSpaceVideoTransition>("Video Transition", null,
-				"clip", new VideoClip { length = 0.5 }, "sceneChanger", new SceneChanger("S9 After Video"));
+			ScreenSpaceVideoTransition transition = TestHost.Build<ScreenSpaceVideoTransition>("Video Transition",
+				("clip", new VideoClip { length = 0.5 }), ("sceneChanger", new SceneChanger("S9 After Video")));
 			TestHost.Step();
 			transition.PlayVideoTransition();
-			ScreenSpaceVideo video = Issue09.Get<ScreenSpaceVideo>(transition, "screenVideo");
+			ScreenSpaceVideo video = TestHost.Get<ScreenSpaceVideo>(transition, "screenVideo");
 			Assert.True(video.CanvasComponent.enabled && video.Player.isPlaying);
 			TestHost.Step(40);
 			Assert.Equal("S9 After Video", SceneManager.GetActiveScene().name);
@@ -226,7 +161,7 @@ namespace Game.Tests
 			LetterboxFilter.SetFit(new LetterboxFilter.FitParameters(21, 9, LetterboxFilter.FitMode.UseHorizontals, Color.black, 0f, 0f, this));
 			SpriteAnimator.Animation talk = new SpriteAnimator.Animation();
 			Sprite[] face = Issue09.Sprites(1);
-			Issue09.Set(talk, "sprites", face);
+			TestHost.Set(talk, "sprites", face);
 			ScreenSpaceCharacter.SetScalingMode(PivotedLayoutElement.ScalingMode.Letterbox);
 			ScreenSpaceCharacter.Play(talk);
 			TestHost.Step(2);
@@ -245,13 +180,13 @@ namespace Game.Tests
 		public void J34_ScreenShakeAndVibration()
 		{
 			TestHost.Start();
-			Issue09.BuildPlayer();
+			Issue09.Player();
 			TestHost.Step();
 
 			// An emitter's shake reaches the camera through the player's viewer and ends with its duration.
 			SinShakeAsset shake = ScriptableObject.CreateInstance<SinShakeAsset>();
-			Issue09.Set(shake, "screenShake", new SinScreenShake { duration = 1f });
-			Issue09.Build<ScreenShakeEmitter>("Shaker", null, "screenShakes", new List<ScreenShakeAsset> { shake }).PlayShake(0);
+			TestHost.Set(shake, "screenShake", new SinScreenShake { duration = 1f });
+			TestHost.Build<ScreenShakeEmitter>("Shaker", ("screenShakes", new List<ScreenShakeAsset> { shake })).PlayShake(0);
 			TestHost.Step(8);
 			Assert.InRange(GlobalScreenShake.Angle.x, 0.9f, 1f);
 			TestHost.Step(60);
@@ -285,7 +220,7 @@ namespace Game.Tests
 		public void ShakeInstances_ExpireAndScaleByPreference()
 		{
 			TestHost.Start();
-			PlayerViewer viewer = Issue09.BuildPlayer().Viewer;
+			PlayerViewer viewer = Issue09.Player().Viewer;
 			TestHost.Step();
 			Preferences.Current.accessibility.screenShakeScalar.Value = 0.5f;
 			try
@@ -373,18 +308,18 @@ namespace Game.Tests
 
 			// Selecting a control plays its UI sound; a one-shot emitter does not stack its event.
 			EventSystem events = TestHost.Add<EventSystem>();
-			InterfaceAudioEmitter button = Issue09.Build<InterfaceAudioEmitter>("Button", null, "emitOnSelect", true);
+			InterfaceAudioEmitter button = TestHost.Build<InterfaceAudioEmitter>("Button", ("emitOnSelect", true));
 			TestHost.Step(10);
 			int played = RuntimeManager.StandInPlayedOneShots.Count;
 			events.SetSelectedGameObject(button.gameObject);
 			Assert.Equal(played + 1, RuntimeManager.StandInPlayedOneShots.Count);
 			Assert.Equal("event:/UI/Components/ui_selectable_select", RuntimeManager.StandInPlayedOneShots.Last());
 
-			OneShotEmitter oneShot = Issue09.Build<OneShotEmitter>("Bell", null, "eventRef", EventReference.Find("event:/SFX/S9 Bell"));
+			OneShotEmitter oneShot = TestHost.Build<OneShotEmitter>("Bell", ("eventRef", EventReference.Find("event:/SFX/S9 Bell")));
 			oneShot.PlayEvent();
-			EventInstance first = Issue09.Get<EventInstance>(oneShot, "instance");
+			EventInstance first = TestHost.Get<EventInstance>(oneShot, "instance");
 			oneShot.PlayEvent();
-			Assert.Equal(first.handle, Issue09.Get<EventInstance>(oneShot, "instance").handle);
+			Assert.Equal(first.handle, TestHost.Get<EventInstance>(oneShot, "instance").handle);
 			first.getPlaybackState(out state);
 			Assert.Equal(PLAYBACK_STATE.PLAYING, state);
 			AudioPlayback.StopAllAudio();
@@ -402,9 +337,9 @@ namespace Game.Tests
 				emitter.EventReference = EventReference.Find("event:/Music/S9 Theme");
 				emitter.Params = parameters;
 				MusicController controller = go.AddComponent<MusicController>();
-				Issue09.Set(controller, "key", "s9_theme");
-				Issue09.Set(controller, "isScenePersistent", true);
-				Issue09.Set(controller, "paramTransferMethod", MusicController.ParamTransferMethod.ApplyToOther);
+				TestHost.Set(controller, "key", "s9_theme");
+				TestHost.Set(controller, "isScenePersistent", true);
+				TestHost.Set(controller, "paramTransferMethod", MusicController.ParamTransferMethod.ApplyToOther);
 				go.SetActive(true);
 				return controller;
 			}
@@ -441,8 +376,8 @@ namespace Game.Tests
 		private static SpriteAnimator.Animation Animation(Sprite[] sprites, SpriteAnimator.AnimationEndBehavior end)
 		{
 			SpriteAnimator.Animation animation = new SpriteAnimator.Animation();
-			Issue09.Set(animation, "sprites", sprites);
-			Issue09.Set(animation, "endBehavior", end);
+			TestHost.Set(animation, "sprites", sprites);
+			TestHost.Set(animation, "endBehavior", end);
 			return animation;
 		}
 
@@ -450,12 +385,12 @@ namespace Game.Tests
 		public void J36_SpritesAndAnimation()
 		{
 			TestHost.Start();
-			Issue09.BuildPlayer();
+			Issue09.Player();
 
 			// A keyed sprite animation advances a frame every interval.
 			Sprite[] walk = Issue09.Sprites(3);
 			SpriteAnimator.SAnimationClip clip = new SpriteAnimator.SAnimationClip { key = "walk", animation = Animation(walk, SpriteAnimator.AnimationEndBehavior.Restart) };
-			SpriteAnimator animator = Issue09.Build<SpriteAnimator>("Npc", new[] { typeof(SpriteRenderer) }, "animationClips", new[] { clip });
+			SpriteAnimator animator = TestHost.Build<SpriteAnimator>("Npc", new[] { typeof(SpriteRenderer) }, ("animationClips", new[] { clip }));
 			SpriteRenderer npc = animator.GetComponent<SpriteRenderer>();
 			animator.Play("Walk");
 			Assert.Same(walk[0], npc.sprite);
@@ -467,14 +402,14 @@ namespace Game.Tests
 			// A directional sprite shows the view the camera stands in, from its first frame.
 			Sprite[] views = Issue09.Sprites(4);
 			DirectionalSpriteFrames frames = ScriptableObject.CreateInstance<DirectionalSpriteFrames>();
-			Issue09.Set(frames, "directionFrames", views.Select(view =>
+			TestHost.Set(frames, "directionFrames", views.Select(view =>
 			{
 				DirectionalSpriteFrames.DirectionSpriteFrames set = new DirectionalSpriteFrames.DirectionSpriteFrames();
-				Issue09.Set(set, "frames", new[] { view });
+				TestHost.Set(set, "frames", new[] { view });
 				return set;
 			}).ToArray());
 			SpriteRenderer statue = new GameObject("Sprite").AddComponent<SpriteRenderer>();
-			DirectionalSprite directional = Issue09.Build<DirectionalSprite>("Statue", null, "spriteRenderer", statue, "frames", frames);
+			DirectionalSprite directional = TestHost.Build<DirectionalSprite>("Statue", ("spriteRenderer", statue), ("frames", frames));
 			directional.transform.SetPositionAndRotation(new Vector3(0f, 0f, 5f), Quaternion.Euler(0f, 180f, 0f));
 			List<int> updates = new List<int>();
 			directional.OnSpriteUpdated += (sprite, frame, angle) => updates.Add(angle);
@@ -486,13 +421,13 @@ namespace Game.Tests
 			Assert.Equal(new[] { 0, 1 }, updates);
 
 			// A billboard on a sprite turns to face the camera while the sprite is seen.
-			SpriteBillboard sign = Issue09.Build<SpriteBillboard>("Sign", new[] { typeof(SpriteRenderer) });
+			SpriteBillboard sign = TestHost.Build<SpriteBillboard>("Sign", new[] { typeof(SpriteRenderer) });
 			sign.transform.position = new Vector3(3f, 1f, 3f);
 			TestHost.Step(2);
 			Assert.True(Vector3.Distance(new Vector3(-3f, 0f, -3f).normalized, sign.transform.forward) < 0.01f);
 
 			// A barrier the player touches fades out over its fade time.
-			BarrierFade barrier = Issue09.Build<BarrierFade>("Barrier", new[] { typeof(BoxCollider) });
+			BarrierFade barrier = TestHost.Build<BarrierFade>("Barrier", new[] { typeof(BoxCollider) });
 			barrier.GetComponent<BoxCollider>().isTrigger = true;
 			barrier.transform.position = new Vector3(20f, 0f, 0f);
 			GameObject walker = new GameObject("Walker") { tag = "Player" };
@@ -513,8 +448,8 @@ namespace Game.Tests
 				blink.frames.Add(frame);
 			}
 			blink.stopStates.Add(new ShapeKeyAnimator.AnimationState { index = 2, value = 0f });
-			ShapeKeyAnimator shapes = Issue09.Build<ShapeKeyAnimator>("Face", new[] { typeof(SkinnedMeshRenderer) },
-				"animationClips", new List<ShapeKeyAnimator.SAnimationClip> { new ShapeKeyAnimator.SAnimationClip { key = "blink", animation = blink } });
+			ShapeKeyAnimator shapes = TestHost.Build<ShapeKeyAnimator>("Face", new[] { typeof(SkinnedMeshRenderer) },
+				("animationClips", new List<ShapeKeyAnimator.SAnimationClip> { new ShapeKeyAnimator.SAnimationClip { key = "blink", animation = blink } }));
 			SkinnedMeshRenderer mesh = shapes.GetComponent<SkinnedMeshRenderer>();
 			TestHost.Step();
 			shapes.PlayAnimation("blink");
@@ -533,8 +468,8 @@ namespace Game.Tests
 			Sprite[] wave = Issue09.Sprites(2);
 			SpriteRenderer Run(SpriteAnimator.AnimationEndBehavior end)
 			{
-				SpriteAnimator animator = Issue09.Build<SpriteAnimator>(end.ToString(), new[] { typeof(SpriteRenderer) },
-					"defaultAnimation", Animation(idle, SpriteAnimator.AnimationEndBehavior.Restart));
+				SpriteAnimator animator = TestHost.Build<SpriteAnimator>(end.ToString(), new[] { typeof(SpriteRenderer) },
+					("defaultAnimation", Animation(idle, SpriteAnimator.AnimationEndBehavior.Restart)));
 				animator.Play(Animation(wave, end));
 				return animator.GetComponent<SpriteRenderer>();
 			}
@@ -575,8 +510,8 @@ namespace Game.Tests
 			{
 				TestHost.Step();
 				LetterboxFilter filter = LetterboxFilter.GetInstance();
-				Assert.Equal(new Vector2(0f, 1f), Issue09.Get<Image>(filter, "top").rectTransform.anchoredPosition);
-				Assert.Equal(new Vector2(-1f, 0f), Issue09.Get<Image>(filter, "left").rectTransform.anchoredPosition);
+				Assert.Equal(new Vector2(0f, 1f), TestHost.Get<Image>(filter, "top").rectTransform.anchoredPosition);
+				Assert.Equal(new Vector2(-1f, 0f), TestHost.Get<Image>(filter, "left").rectTransform.anchoredPosition);
 			}
 			finally
 			{
@@ -592,7 +527,7 @@ namespace Game.Tests
 		public void ScreenSpaceEffect_AuthoredInactiveStartsOnPlay()
 		{
 			TestHost.Start();
-			GameObject template = Issue09.Build<ScreenSpaceEffect>("Inactive Effect", null, "initialState", ScreenSpaceEffect.State.Inactive).gameObject;
+			GameObject template = TestHost.Build<ScreenSpaceEffect>("Inactive Effect", ("initialState", ScreenSpaceEffect.State.Inactive)).gameObject;
 			ScreenSpaceEffectEmitter emitter = TestHost.Add<ScreenSpaceEffectEmitter>();
 			emitter.screenEffectTemplates = new[] { template };
 			ScreenSpaceEffect effect = emitter.GetScreenEffect(0);

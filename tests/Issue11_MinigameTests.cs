@@ -1,17 +1,14 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Cinemachine;
 using FMOD.Studio;
 using FMODUnity;
 using LMirman.Utilities;
 using LMirman.Utilities.UI;
 using ObraNex.ENA4;
-using ObraNex.ENA4.Rendering;
 using ObraNex.ENA4.UI;
 using ObraNex.ENA4.UI.HUD;
 using ObraNex.ENA4.UI.HUD.Dialogue;
-using Rewired;
 using Steamworks;
 using TMPro;
 using UnityEngine;
@@ -26,65 +23,12 @@ namespace Game.Tests
 {
 	internal static class Issue11
 	{
-		public static void Set(object target, string field, object value) => Field(target.GetType(), field).SetValue(target, value);
-
-		public static T Get<T>(object target, string field) => (T)Field(target.GetType(), field).GetValue(target);
-
-		private static FieldInfo Field(Type type, string name)
-		{
-			for (; type != null; type = type.BaseType)
-			{
-				FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				if (field != null)
-				{
-					return field;
-				}
-			}
-			throw new MissingFieldException(name);
-		}
-
-		/// <summary>Adds the component to an inactive object, sets its serialized fields as the editor would, then activates it.</summary>
-		public static T Build<T>(string name, Transform parent, params (string field, object value)[] fields) where T : Component
-		{
-			GameObject gameObject = new GameObject(name);
-			gameObject.SetActive(false);
-			gameObject.transform.SetParent(parent);
-			T component = gameObject.AddComponent<T>();
-			foreach ((string field, object value) in fields)
-			{
-				Set(component, field, value);
-			}
-			gameObject.SetActive(true);
-			return component;
-		}
-
 		/// <summary>The crane the puzzle belongs to, as the scene holds it.</summary>
 		public static WitchQuestPuzzleInteractable Crane(UnityEvent onClose = null, UnityEvent onSolve = null)
 		{
-			return Build<WitchQuestPuzzleInteractable>("Crane", null, ("OverlayCloseEvent", onClose ?? new UnityEvent()),
+			return TestHost.Build<WitchQuestPuzzleInteractable>("Crane", ("OverlayCloseEvent", onClose ?? new UnityEvent()),
 				("PuzzleSolveEvent", onSolve ?? new UnityEvent()), ("OverlayOpenEvent", new UnityEvent()), ("OnPuzzleSolved", new UnityEvent()),
 				("OnPuzzleNotSolved", new UnityEvent()), ("onTrigger", new UnityEvent()));
-		}
-
-		public static UnityEvent Counter(Action action)
-		{
-			UnityEvent unityEvent = new UnityEvent();
-			unityEvent.AddListener(() => action());
-			return unityEvent;
-		}
-
-		/// <summary>The game's start spawns the HUD and the overlays into a fresh scene with a camera rig.</summary>
-		public static OverlayManager SpawnContent()
-		{
-			TestHost.Start();
-			ForgetPuzzle();
-			CameraController rig = TestHost.Add<CameraController>();
-			Set(rig, "mainCamera", rig.gameObject.AddComponent<Camera>());
-			Set(rig, "viewModelCamera", new GameObject("View Model").AddComponent<Camera>());
-			Set(rig, "worldInterfaceCamera", new GameObject("World Interface").AddComponent<Camera>());
-			TestHost.Add<ContentSpawner>();
-			TestHost.Step(2);
-			return GameOverlays.Instance;
 		}
 
 		/// <summary>Removes what the crane and its puzzle keep in the save.</summary>
@@ -98,23 +42,22 @@ namespace Game.Tests
 		/// <summary>Pushes the move stick one frame, lets go and waits for the puzzle to take input again.</summary>
 		public static Vector2Int Slide(WitchQuestPuzzleOverlay puzzle, Direction direction)
 		{
-			Player player = ReInput.players.GetPlayer(0);
+			Rewired.Player player = TestHost.Input;
 			Vector2 stick = direction == Direction.Up ? Vector2.up : direction == Direction.Down ? Vector2.down : direction == Direction.Left ? Vector2.left : Vector2.right;
 			player.SetAxis(RewiredConsts.ActionID.MoveH, stick.x);
 			player.SetAxis(RewiredConsts.ActionID.MoveV, stick.y);
 			TestHost.Step();
 			player.SetAxis(RewiredConsts.ActionID.MoveH, 0f);
 			player.SetAxis(RewiredConsts.ActionID.MoveV, 0f);
-			Assert.True(EngineHost.StepUntil(() => !Get<bool>(puzzle, "isBusy"), 300));
-			return Get<Vector2Int>(puzzle, "currentPosition");
+			Assert.True(EngineHost.StepUntil(() => !TestHost.Get<bool>(puzzle, "isBusy"), 300));
+			return TestHost.Get<Vector2Int>(puzzle, "currentPosition");
 		}
 
 		public static void Hold(int action, Func<bool> until)
 		{
-			Player player = ReInput.players.GetPlayer(0);
-			player.SetButton(action, true);
+			TestHost.Input.SetButton(action, true);
 			Assert.True(EngineHost.StepUntil(until, 120));
-			player.SetButton(action, false);
+			TestHost.Input.SetButton(action, false);
 			TestHost.Step();
 		}
 	}
@@ -125,10 +68,11 @@ namespace Game.Tests
 		public void J38_Minigames_CraneDialogueOpensThePuzzleAndASolveSavesOnce()
 		{
 			EngineHost.Exceptions.Clear();
-			OverlayManager overlays = Issue11.SpawnContent();
+			OverlayManager overlays = TestHost.SpawnOverlays();
+			Issue11.ForgetPuzzle();
 			SaveFile.CurrentSave.SetStruct(DataType.Dialogue, "$witchSpoken", true);
 			int closes = 0, solves = 0;
-			WitchQuestPuzzleInteractable crane = Issue11.Crane(Issue11.Counter(() => closes++), Issue11.Counter(() => solves++));
+			WitchQuestPuzzleInteractable crane = Issue11.Crane(TestHost.Event(() => closes++), TestHost.Event(() => solves++));
 			TestHost.Step();
 			SteamManager.StartStandIn();
 			try
@@ -168,7 +112,8 @@ namespace Game.Tests
 		[Fact]
 		public void J38_SlidePuzzle_RefusesBlockedAndSameAxisMovesAndResetsOffTheBoard()
 		{
-			OverlayManager overlays = Issue11.SpawnContent();
+			OverlayManager overlays = TestHost.SpawnOverlays();
+			Issue11.ForgetPuzzle();
 			Issue11.Crane();
 			try
 			{
@@ -187,7 +132,7 @@ namespace Game.Tests
 
 				// The ship obstacle right of (3, 2) blocks the move: no step, and the move still stops.
 				Assert.Equal(new Vector2Int(3, 2), Issue11.Slide(puzzle, Direction.Right));
-				Assert.False(Issue11.Get<EventInstance>(audio, "travelEventInstance").isValid());
+				Assert.False(TestHost.Get<EventInstance>(audio, "travelEventInstance").isValid());
 				Assert.False(guide.GetBool("Is Inputting"));
 				Assert.Equal((int)Direction.None, guide.GetInteger("Direction"));
 
@@ -233,9 +178,9 @@ namespace Game.Tests
 			WorldMinigameIntroProperties intro = ScriptableObject.CreateInstance<WorldMinigameIntroProperties>();
 			intro.animationType = 2;
 			int wins = 0, ends = 0, terminates = 0;
-			AimMinigame game = Issue11.Build<AimMinigame>("Minigame", null, ("virtualCamera", virtualCamera),
+			AimMinigame game = TestHost.Build<AimMinigame>("Minigame", ("virtualCamera", virtualCamera),
 				("aimMode", 3), ("screenIntroProperties", intro), ("onInitialize", new UnityEvent()), ("onStart", new UnityEvent()),
-				("onWin", Issue11.Counter(() => wins++)), ("onEnd", Issue11.Counter(() => ends++)), ("onTerminate", Issue11.Counter(() => terminates++)));
+				("onWin", TestHost.Event(() => wins++)), ("onEnd", TestHost.Event(() => ends++)), ("onTerminate", TestHost.Event(() => terminates++)));
 			TestHost.Step();
 			Assert.True(GameContext.CanControlPlayer);
 
@@ -254,7 +199,7 @@ namespace Game.Tests
 			Assert.False(GameContext.CanControlPlayer);
 
 			// Aiming right with the stick carries the crosshair past the win line.
-			Player player = ReInput.players.GetPlayer(0);
+			Rewired.Player player = TestHost.Input;
 			player.SetAxis(RewiredConsts.ActionID.LookH, 1f);
 			try
 			{
@@ -295,20 +240,20 @@ namespace Game.Tests
 				{
 					UnityEvent onSubmit = new UnityEvent();
 					onSubmit.AddListener(submit);
-					return Issue11.Build<USBrightVendingCapsule>(name, vending.transform, ("onSubmit", onSubmit),
+					return TestHost.Off<USBrightVendingCapsule>(name, vending.transform).Set(("onSubmit", onSubmit),
 						("submitImage", new GameObject("Fill").AddComponent<Image>()), ("maxAnimationScale", Vector3.one * 1.1f),
 						("previewPanelRectTransform", new GameObject("Panel").AddComponent<RectTransform>()),
-						("capsulePressEventEmitter", new GameObject("Press").AddComponent<StudioEventEmitter>()));
+						("capsulePressEventEmitter", new GameObject("Press").AddComponent<StudioEventEmitter>())).On();
 				}
 				USBrightVendingCapsule mayo = Capsule("Mayo", overlay.PurchaseMayo);
 				USBrightVendingCapsule cursed = Capsule("Cursed", overlay.PurchaseCursedItem);
 				GameObject cancelGuide = new GameObject("Cancel Guide");
 				cancelGuide.transform.SetParent(vending.transform);
-				Issue11.Set(overlay, "animators", new[] { vending.AddComponent<Animator>() });
-				Issue11.Set(overlay, "capsules", new[] { mayo, cursed });
-				Issue11.Set(overlay, "primaryCapsule", mayo);
-				Issue11.Set(overlay, "vendingPointer", Issue11.Build<USBrightVendingPointer>("Pointer", vending.transform));
-				Issue11.Set(overlay, "cancelInputGuide", cancelGuide);
+				TestHost.Set(overlay, "animators", new[] { vending.AddComponent<Animator>() });
+				TestHost.Set(overlay, "capsules", new[] { mayo, cursed });
+				TestHost.Set(overlay, "primaryCapsule", mayo);
+				TestHost.Set(overlay, "vendingPointer", TestHost.Off<USBrightVendingPointer>("Pointer", vending.transform).On());
+				TestHost.Set(overlay, "cancelInputGuide", cancelGuide);
 				GameObject currency = new GameObject("Currency");
 				currency.AddComponent<TextMeshProUGUI>();
 				currency.transform.SetParent(vending.transform);
@@ -369,7 +314,7 @@ namespace Game.Tests
 			// A corrupt capsule fills its texts with garbage and keeps rolling new garbage.
 			TMP_Text Text(string name) => new GameObject(name).AddComponent<TextMeshProUGUI>();
 			TMP_Text itemName = Text("Name"), cost = Text("Cost"), description = Text("Description");
-			Issue11.Build<USBrightVendingCorruptCapsule>("Corrupt Capsule", null, ("itemNameTextMesh", itemName), ("itemCostTextMesh", cost), ("itemDescriptionTextMesh", description));
+			TestHost.Build<USBrightVendingCorruptCapsule>("Corrupt Capsule", ("itemNameTextMesh", itemName), ("itemCostTextMesh", cost), ("itemDescriptionTextMesh", description));
 			Assert.Matches("^[ɜɞɢɣɥə]{8}$", itemName.text);
 			Assert.Matches("^¢[2-9]{4}$", cost.text);
 			Assert.Matches("^[ɜɞɢɣɥə]{12}\nНЕ ДЛЯ ЕНЫ\n[ɜɞɢɣɥə]{12}$", description.text);

@@ -22,46 +22,6 @@ namespace Game.Tests
 	/// <summary>Level events as a scene holds them: objects set up as the editor leaves them, saves in slots 12 and 13.</summary>
 	internal static class Issue12
 	{
-		public static void Set(object target, string field, object value) => Field(target.GetType(), field).SetValue(target, value);
-
-		public static T Get<T>(object target, string field) => (T)Field(target.GetType(), field).GetValue(target);
-
-		private static FieldInfo Field(Type type, string name)
-		{
-			for (; type != null; type = type.BaseType)
-			{
-				FieldInfo info = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (info != null)
-				{
-					return info;
-				}
-			}
-			throw new MissingFieldException(name);
-		}
-
-		/// <summary>A component on an inactive object, to set its fields before it wakes.</summary>
-		public static T Off<T>(string name = null, Transform parent = null) where T : Component
-		{
-			GameObject go = new GameObject(name ?? typeof(T).Name);
-			go.SetActive(false);
-			go.transform.SetParent(parent, false);
-			return go.AddComponent<T>();
-		}
-
-		public static T On<T>(string name = null) where T : Component => Make<T>(true);
-
-		/// <summary>A component with its fields set by name (name, value, ...), activated or left for activation.</summary>
-		public static T Make<T>(bool active, params object[] fields) where T : Component
-		{
-			T component = Off<T>();
-			for (int i = 0; i < fields.Length; i += 2)
-			{
-				Set(component, (string)fields[i], fields[i + 1]);
-			}
-			component.gameObject.SetActive(active);
-			return component;
-		}
-
 		public static GameObject Child(GameObject parent, string name, bool active = true)
 		{
 			GameObject go = new GameObject(name);
@@ -73,7 +33,7 @@ namespace Game.Tests
 		public static Func<int> Count(object target, string field)
 		{
 			int count = 0;
-			Get<UnityEvent>(target, field).AddListener(() => count++);
+			TestHost.Get<UnityEvent>(target, field).AddListener(() => count++);
 			return () => count;
 		}
 
@@ -100,44 +60,6 @@ namespace Game.Tests
 		/// <summary>Nothing thrown in the host loop since Fresh.</summary>
 		public static void NoErrors() => Assert.True(EngineHost.Exceptions.Count == 0, string.Join("\n", EngineHost.Exceptions));
 
-		/// <summary>The player as a scene holds it, on a floor, with its camera rig; switched on and settled.</summary>
-		public static PlayerCore Player()
-		{
-			GameObject camera = new GameObject("Main Camera");
-			camera.SetActive(false);
-			camera.AddComponent<Cinemachine.CinemachineBrain>();
-			CameraController controller = camera.AddComponent<CameraController>();
-			Set(controller, "mainCamera", camera.AddComponent<Camera>());
-			Set(controller, "viewModelCamera", new GameObject("View Model").AddComponent<Camera>());
-			camera.SetActive(true);
-			new GameObject("Floor") { transform = { position = Vector3.down * 0.5f } }.AddComponent<BoxCollider>().size = new Vector3(60f, 1f, 60f);
-			GameObject body = new GameObject("Player") { tag = "Player" };
-			body.SetActive(false);
-			body.AddComponent<Rigidbody>();
-			CapsuleCollider capsule = body.AddComponent<CapsuleCollider>();
-			capsule.center = Vector3.up * 0.75f;
-			capsule.height = 1.5f;
-			GameObject view = Child(body, "View");
-			view.transform.localPosition = Vector3.up * 1.25f;
-			body.AddComponent<PlayerRegionObserver>();
-			PlayerCore core = body.AddComponent<PlayerCore>();
-			Set(core, "viewPoint", view.transform);
-			Set(core, "horizontalPoint", Child(body, "Horizontal").transform);
-			Set(core, "headRegionObserver", Child(view, "Head").AddComponent<PlayerRegionObserver>());
-			Set(core, "config", ScriptableObject.CreateInstance<PlayerConfig>());
-			body.AddComponent<PlayerMover>();
-			Set(body.AddComponent<PlayerViewer>(), "firstPersonCamera", Child(view, "First Person").AddComponent<Cinemachine.CinemachineVirtualCamera>());
-			body.AddComponent<PlayerInteractor>();
-			Set(body.AddComponent<PlayerEquipment>(), "equipmentTransform", Child(view, "Equipment").transform);
-			PlayerTransformation transformation = body.AddComponent<PlayerTransformation>();
-			Set(transformation, "thirdPersonModel", Child(body, "Model").transform);
-			Set(transformation, "transformParticles", new GameObject("Particles").AddComponent<ParticleSystem>());
-			body.AddComponent<PlayerStatus>();
-			body.SetActive(true);
-			TestHost.Step(40);
-			return core;
-		}
-
 		public static void FreshSave(int slot)
 		{
 			SaveFile.ResetSave(slot);
@@ -160,12 +82,12 @@ namespace Game.Tests
 
 		public static UncannyTaxiStateController Taxi(Dictionary<string, GameObject> parts)
 		{
-			UncannyTaxiStateController taxi = Off<UncannyTaxiStateController>();
+			UncannyTaxiStateController taxi = TestHost.Off<UncannyTaxiStateController>();
 			foreach (string f in new[] { "taxiDriverAlive", "taxiDriverHeadless", "operableTaxi", "driverlessTaxi", "destroyedTaxi", "npcFEN", "taxiMusicTrigger", "taxiHeadsItem", "parkourBlocker" })
 			{
-				Set(taxi, f, parts[f] = Child(taxi.gameObject, f, f != "parkourBlocker"));
+				TestHost.Set(taxi, f, parts[f] = Child(taxi.gameObject, f, f != "parkourBlocker"));
 			}
-			Set(taxi, "headAnimators", new List<Animator> { taxi.gameObject.AddComponent<Animator>() });
+			TestHost.Set(taxi, "headAnimators", new List<Animator> { taxi.gameObject.AddComponent<Animator>() });
 			taxi.gameObject.SetActive(true);
 			return taxi;
 		}
@@ -174,7 +96,7 @@ namespace Game.Tests
 		{
 			fallen = new GameObject("Fallen");
 			fallen.SetActive(false);
-			return Make<BuildingFallEvent>(true, "cinematic", Cinematic(2f), "buildingFallen", fallen, "buildingEventParent", standing = new GameObject("Standing"));
+			return TestHost.Off<BuildingFallEvent>().Set(("cinematic", Cinematic(2f)), ("buildingFallen", fallen), ("buildingEventParent", standing = new GameObject("Standing"))).On();
 		}
 
 		// The purge trial: the director with its room and obstacle templates.
@@ -182,38 +104,38 @@ namespace Game.Tests
 		{
 			GameObject templates = new GameObject("Templates");
 			templates.SetActive(false);
-			PurgeEventRoom room = Off<PurgeEventRoom>("Purge Room", templates.transform);
+			PurgeEventRoom room = TestHost.Off<PurgeEventRoom>("Purge Room", templates.transform);
 			PurgeEventRoom.Gates gates = new PurgeEventRoom.Gates();
 			foreach (string name in new[] { "forwardGate", "leftGate", "rightGate", "entranceGate" })
 			{
 				GameObject g = Child(room.gameObject, name);
 				PurgeEventRoom.Gate gate = new PurgeEventRoom.Gate();
-				Set(gate, "collider", Child(g, "Collider"));
-				Set(gate, "fish", Child(g, "Fish", false));
-				Set(gate, "fogOfWar", Child(g, "Fog"));
+				TestHost.Set(gate, "collider", Child(g, "Collider"));
+				TestHost.Set(gate, "fish", Child(g, "Fish", false));
+				TestHost.Set(gate, "fogOfWar", Child(g, "Fog"));
 				PurgeEventDoor door = Child(g, "Door").AddComponent<PurgeEventDoor>();
-				Set(door, "doorAnimator", door.gameObject.AddComponent<Animator>());
-				Set(gate, "door", door);
-				Set(gate, "eyeAnimator", Child(g, "Eye").AddComponent<Animator>());
-				Set(gate, "curtainAnimator", Child(g, "Curtain").AddComponent<Animator>());
-				Set(gates, name, gate);
+				TestHost.Set(door, "doorAnimator", door.gameObject.AddComponent<Animator>());
+				TestHost.Set(gate, "door", door);
+				TestHost.Set(gate, "eyeAnimator", Child(g, "Eye").AddComponent<Animator>());
+				TestHost.Set(gate, "curtainAnimator", Child(g, "Curtain").AddComponent<Animator>());
+				TestHost.Set(gates, name, gate);
 			}
-			Set(room, "gates", gates);
+			TestHost.Set(room, "gates", gates);
 			PurgeEventWanderingFish fish = Child(room.gameObject, "Wandering Fish").AddComponent<PurgeEventWanderingFish>();
-			Set(fish, "follower", fish.gameObject.AddComponent<PathFollower>());
-			Set(fish, "straight", Child(room.gameObject, "Straight").AddComponent<PathCreator>());
-			Set(fish, "turn", Child(room.gameObject, "Turn").AddComponent<PathCreator>());
+			TestHost.Set(fish, "follower", fish.gameObject.AddComponent<PathFollower>());
+			TestHost.Set(fish, "straight", Child(room.gameObject, "Straight").AddComponent<PathCreator>());
+			TestHost.Set(fish, "turn", Child(room.gameObject, "Turn").AddComponent<PathCreator>());
 			PurgeEventEntity entity = Child(room.gameObject, "Entity").AddComponent<PurgeEventEntity>();
-			Set(entity, "animator", room.gameObject.AddComponent<Animator>());
-			Set(entity, "parameter", Animator.StringToHash("Type"));
+			TestHost.Set(entity, "animator", room.gameObject.AddComponent<Animator>());
+			TestHost.Set(entity, "parameter", Animator.StringToHash("Type"));
 			room.gameObject.SetActive(true);
-			PurgeEventDirector director = Off<PurgeEventDirector>();
-			Set(director, "roomTemplate", room.gameObject);
-			Set(director, "obstacleTemplates", Enumerable.Range(0, 4).Select(i => Child(templates, "Obstacle " + i)).ToArray());
-			Set(director, "sceneChanger", new SceneChanger("Purge Exit", SceneChanger.NotifyType.NotifyAndSave));
+			PurgeEventDirector director = TestHost.Off<PurgeEventDirector>();
+			TestHost.Set(director, "roomTemplate", room.gameObject);
+			TestHost.Set(director, "obstacleTemplates", Enumerable.Range(0, 4).Select(i => Child(templates, "Obstacle " + i)).ToArray());
+			TestHost.Set(director, "sceneChanger", new SceneChanger("Purge Exit", SceneChanger.NotifyType.NotifyAndSave));
 			foreach (string sound in new[] { "purgeWhistleEventRef", "goodDoorEnterEventRef", "badDoorEnterNoStreakEventRef", "streakBrokenEventRef" })
 			{
-				Set(director, sound, FMODUnity.EventReference.Find("event:/Purge/" + sound));
+				TestHost.Set(director, sound, FMODUnity.EventReference.Find("event:/Purge/" + sound));
 			}
 			fishReached = Count(director, "onEndFishReached");
 			director.gameObject.SetActive(true);
@@ -221,7 +143,7 @@ namespace Game.Tests
 			return director;
 		}
 
-		public static PurgeEventRoom.Gate Gate(PurgeEventRoom room, PurgeDirection direction) => Get<PurgeEventRoom.Gates>(room, "gates").Lookup[direction];
+		public static PurgeEventRoom.Gate Gate(PurgeEventRoom room, PurgeDirection direction) => TestHost.Get<PurgeEventRoom.Gates>(room, "gates").Lookup[direction];
 
 		private static readonly PurgeDirection[] Exits = { PurgeDirection.Forward, PurgeDirection.Left, PurgeDirection.Right };
 
@@ -300,7 +222,7 @@ namespace Game.Tests
 
 			// Read back on the next load: Kane is gone from the hub once the purge has played.
 			SaveFile.LoadSave(12);
-			HubKaneController kane = On<HubKaneController>();
+			HubKaneController kane = TestHost.Add<HubKaneController>();
 			TestHost.Step();
 			Assert.False(kane.gameObject.activeSelf);
 			NoErrors();
@@ -329,14 +251,14 @@ namespace Game.Tests
 		public void J41_OutworldLoop()
 		{
 			using IDisposable slot = Fresh(12);
-			Set(SaveFile.CurrentSave, "saveHash", 1212);
+			TestHost.Set(SaveFile.CurrentSave, "saveHash", 1212);
 			GameObject[] queued = Enumerable.Range(0, 5).Select(i => new GameObject("Queued " + i)).ToArray();
 			GameObject listed = new GameObject("Listed");
-			OutworldLoopPrefabQueue queue = Make<OutworldLoopPrefabQueue>(true, "targets", queued, "shuffleQueue", true);
-			OutworldLoopPrefabList list = Make<OutworldLoopPrefabList>(true, "targets", new[] { listed }, "enableProbability", 1f);
-			OutworldLoopUnityEvent odd = Make<OutworldLoopUnityEvent>(true, "reactOffset", 1, "reactFrequency", 2);
+			OutworldLoopPrefabQueue queue = TestHost.Off<OutworldLoopPrefabQueue>().Set(("targets", queued), ("shuffleQueue", true)).On();
+			OutworldLoopPrefabList list = TestHost.Off<OutworldLoopPrefabList>().Set(("targets", new[] { listed }), ("enableProbability", 1f)).On();
+			OutworldLoopUnityEvent odd = TestHost.Off<OutworldLoopUnityEvent>().Set(("reactOffset", 1), ("reactFrequency", 2)).On();
 			Func<int> reactions = Count(odd, "onLoopReaction");
-			OutworldLoopManager manager = Make<OutworldLoopManager>(true, "majorLoopCooldown", 1f, "loopReactors", new OutworldLoopReactor[] { queue, list, odd });
+			OutworldLoopManager manager = TestHost.Off<OutworldLoopManager>().Set(("majorLoopCooldown", 1f), ("loopReactors", new OutworldLoopReactor[] { queue, list, odd })).On();
 			Assert.DoesNotContain(queued.Append(listed), g => g.activeSelf);
 
 			// Each major loop reveals the next queued object; a teleport within the cooldown is no loop.
@@ -372,19 +294,19 @@ namespace Game.Tests
 			SaveFileData save = SaveFile.CurrentSave;
 			save.SetStruct(DataType.Generic, "LonelySmokeDisabled", true);
 			save.SetStruct(DataType.Generic, "CrowdSmokeDisabled", true);
-			HubStateController hub = On<HubStateController>();
+			HubStateController hub = TestHost.Add<HubStateController>();
 			Func<int> bothSmoke = Count(hub, "on2SmokeDisabled");
 			Dictionary<string, GameObject> taxiParts = new Dictionary<string, GameObject>();
 			UncannyTaxiStateController taxi = Taxi(taxiParts);
 			List<bool> crushedBright = new List<bool>();
-			UncannyTaxiStateObserver observer = Make<UncannyTaxiStateObserver>(false, "expectedStates", new[] { UncannyTaxiState.TaxiDriverFlags.BrightSide | UncannyTaxiState.TaxiDriverFlags.Crushed });
-			Get<UnityEvent<bool>>(observer, "evaluateEvent").AddListener(crushedBright.Add);
+			UncannyTaxiStateObserver observer = TestHost.Off<UncannyTaxiStateObserver>().Set(("expectedStates", new[] { UncannyTaxiState.TaxiDriverFlags.BrightSide | UncannyTaxiState.TaxiDriverFlags.Crushed }));
+			TestHost.Get<UnityEvent<bool>>(observer, "evaluateEvent").AddListener(crushedBright.Add);
 			observer.gameObject.SetActive(true);
 			BuildingFallEvent fall = Building(out _, out _);
 			GameObject alexWanderer = new GameObject("Alex Wanderer");
-			Make<WandererQuestController>(true, "alexWanderers", new[] { alexWanderer }, "ascensionController", Off<AscensionControllerUSBright>());
-			HoarderAlexStateController alex = On<HoarderAlexStateController>();
-			NeighbourLobbyShuffle lobby = Make<NeighbourLobbyShuffle>(true, "quest", Resources.Load<QuestAsset>("Collections/Quests/missingWitch"));
+			TestHost.Off<WandererQuestController>().Set(("alexWanderers", new[] { alexWanderer }), ("ascensionController", TestHost.Off<AscensionControllerUSBright>())).On();
+			HoarderAlexStateController alex = TestHost.Add<HoarderAlexStateController>();
+			NeighbourLobbyShuffle lobby = TestHost.Off<NeighbourLobbyShuffle>().Set(("quest", Resources.Load<QuestAsset>("Collections/Quests/missingWitch"))).On();
 			Func<int> questDone = Count(lobby, "onEvaluateQuestComplete");
 			TestHost.Step(2);
 
@@ -397,7 +319,7 @@ namespace Game.Tests
 
 			// The events set their flags: the crushed taxi, the driver's flags, the falling building as a cutscene.
 			taxi.CrushTaxi();
-			On<UncannyTaxiStateEmitter>().SetStateIsCrushed(true);
+			TestHost.Add<UncannyTaxiStateEmitter>().SetStateIsCrushed(true);
 			Assert.True(taxiParts["destroyedTaxi"].activeSelf && taxiParts["parkourBlocker"].activeSelf && !taxiParts["driverlessTaxi"].activeSelf && !taxiParts["taxiHeadsItem"].activeSelf);
 			Assert.True(taxi.GetComponent<Animator>().GetBool("IsTaxiCrushed") && save.GetStruct(DataType.Generic, "USB_TaxiDestroyed", false));
 			Assert.Equal(new[] { false, true }, crushedBright);
@@ -439,8 +361,8 @@ namespace Game.Tests
 			SaveFile.LoadSave(12);
 			Taxi(taxiParts);
 			Building(out GameObject fallen, out GameObject standing);
-			GutsWandererNoiseControl noise = Off<GutsWandererNoiseControl>();
-			Set(noise, "ownObject", noise.gameObject);
+			GutsWandererNoiseControl noise = TestHost.Off<GutsWandererNoiseControl>();
+			TestHost.Set(noise, "ownObject", noise.gameObject);
 			noise.gameObject.SetActive(true);
 			TestHost.Step(2);
 			Assert.True(taxiParts["destroyedTaxi"].activeSelf && taxiParts["parkourBlocker"].activeSelf && !taxiParts["driverlessTaxi"].activeSelf);
@@ -453,15 +375,11 @@ namespace Game.Tests
 		public void J43_ScriptedSequences()
 		{
 			using IDisposable slot = Fresh(12);
-			GameObject spawner = new GameObject("Content Spawner");
-			spawner.SetActive(false);
-			Set(spawner.AddComponent<ContentSpawner>(), "spawnOverlays", false);
-			spawner.SetActive(true);
-			PlayerCore player = Player();
-			GameObject effect = On<ScreenSpaceEffect>().gameObject;
+			PlayerCore player = TestHost.Player(Vector3.zero);
+			GameObject effect = TestHost.Add<ScreenSpaceEffect>().gameObject;
 
 			// The core intro holds the player for its lock time; its targets, dizziness and disarm last until Unlock.
-			CoreIntro intro = Make<CoreIntro>(true, "screenEffect", effect, "lookAt", new GameObject("Look").transform, "moveTo", new GameObject("Move").transform);
+			CoreIntro intro = TestHost.Off<CoreIntro>().Set(("screenEffect", effect), ("lookAt", new GameObject("Look").transform), ("moveTo", new GameObject("Move").transform)).On();
 			TestHost.Step(2);
 			Assert.False(GameContext.CanControlPlayer);
 			Assert.True(player.Mover.HasLerpTarget && player.Viewer.HasLookAtTarget && player.Equipment.Disarmed && player.Viewer.DizzyStrength == 5f);
@@ -475,16 +393,16 @@ namespace Game.Tests
 			UnityEngine.UI.Image blackOut = new GameObject("Black Out").AddComponent<UnityEngine.UI.Image>();
 			VideoClipBundle video = ScriptableObject.CreateInstance<VideoClipBundle>();
 			video.SetClips(new UnityEngine.Video.VideoClip { length = 2 }, null);
-			D1GreyCreditsSequence credits = Make<D1GreyCreditsSequence>(true, "creditsBackgroundLoop", video, "scrollTime", 2f,
-				"nextCinematic", finale, "creditsRect", new GameObject("Credits").AddComponent<RectTransform>(), "creditsMusic", new GameObject("Music").AddComponent<FMODUnity.StudioEventEmitter>(),
-				"blackOut", blackOut, "fadeToBlackCurve", AnimationCurve.Linear(0, 0, 1, 1), "skipInputGroup", new GameObject("Skip").AddComponent<CanvasGroup>());
+			D1GreyCreditsSequence credits = TestHost.Off<D1GreyCreditsSequence>().Set(("creditsBackgroundLoop", video), ("scrollTime", 2f),
+				("nextCinematic", finale), ("creditsRect", new GameObject("Credits").AddComponent<RectTransform>()), ("creditsMusic", new GameObject("Music").AddComponent<FMODUnity.StudioEventEmitter>()),
+				("blackOut", blackOut), ("fadeToBlackCurve", AnimationCurve.Linear(0, 0, 1, 1)), ("skipInputGroup", new GameObject("Skip").AddComponent<CanvasGroup>())).On();
 			Func<int> creditsEnded = Count(credits, "onCreditsEnd");
 			credits.PlaySequence();
 			TestHost.Step(2);
 			Assert.True(GameContext.InCutscene && LetterboxFilter.GetIsActive());
-			Rewired.ReInput.players.GetPlayer(0).SetButton(36, true);
+			TestHost.Input.SetButton(36, true);
 			TestHost.Step(30);
-			Rewired.ReInput.players.GetPlayer(0).SetButton(36, false);
+			TestHost.Input.SetButton(36, false);
 			Assert.Equal(1, creditsEnded());
 			Assert.True(finale.IsActive && GameContext.InCutscene);
 			Assert.False(LetterboxFilter.GetIsActive() || blackOut.gameObject.activeSelf);
@@ -494,9 +412,9 @@ namespace Game.Tests
 
 			// The tetrahedra: asking for more targets than remain pairs the rest and colours the material to its end.
 			Material material = new Material((Shader)null);
-			TetrahedralAttacher attacher = Make<TetrahedralAttacher>(false, "tetraMaterial", material, "endColor", Color.red, "tetrahedras", Enumerable.Range(0, 3).Select(i => new GameObject("Tetrahedron")).ToList());
+			TetrahedralAttacher attacher = TestHost.Off<TetrahedralAttacher>().Set(("tetraMaterial", material), ("endColor", Color.red), ("tetrahedras", Enumerable.Range(0, 3).Select(i => new GameObject("Tetrahedron")).ToList()));
 			List<ViewmodelTetrahedralTarget> targets = Enumerable.Range(0, 3).Select(i => Child(attacher.gameObject, "Target").AddComponent<ViewmodelTetrahedralTarget>()).ToList();
-			Set(attacher, "targets", targets.ToList());
+			TestHost.Set(attacher, "targets", targets.ToList());
 			attacher.gameObject.SetActive(true);
 			TestHost.Step();
 			attacher.ActivateSome(2);
@@ -505,10 +423,10 @@ namespace Game.Tests
 			Assert.Equal(Color.red, material.GetColor("_Color"));
 
 			// The smoke machine: led to its spot and held while the player slaps it through the quick-time event, then saved and let go.
-			Interactable machine = On<Interactable>();
-			MoveAndLookTargetEmitter spot = Make<MoveAndLookTargetEmitter>(true, "moveTarget", new GameObject("Spot").transform, "lookTarget", machine.transform);
-			SmokeMachineSlap slap = Make<SmokeMachineSlap>(false, "interactable", machine, "smokeMachineScreenEffect", effect, "smokeMachineAnim", machine.gameObject.AddComponent<Animator>(),
-				"saveState", Make<BooleanSaveState>(true, "key", "s12_slapped"), "positionTargetEmitter", spot);
+			Interactable machine = TestHost.Add<Interactable>();
+			MoveAndLookTargetEmitter spot = TestHost.Off<MoveAndLookTargetEmitter>().Set(("moveTarget", new GameObject("Spot").transform), ("lookTarget", machine.transform)).On();
+			SmokeMachineSlap slap = TestHost.Off<SmokeMachineSlap>().Set(("interactable", machine), ("smokeMachineScreenEffect", effect), ("smokeMachineAnim", machine.gameObject.AddComponent<Animator>()),
+				("saveState", TestHost.Off<BooleanSaveState>().Set(("key", "s12_slapped")).On()), ("positionTargetEmitter", spot));
 			slap.gameObject.AddComponent<ScreenShakeEmitter>();
 			slap.gameObject.SetActive(true);
 			Func<int> smacks = Count(slap, "onSmack");
@@ -519,10 +437,10 @@ namespace Game.Tests
 			Assert.True(EngineHost.StepUntil(() => player.Status.InQuickTimeEvent, 300));
 			for (int i = 0; i < 600 && player.Status.InQuickTimeEvent; i++)
 			{
-				Rewired.ReInput.players.GetPlayer(0).SetButton(PlayerControls.Player.Interact, i % 2 == 0);
+				TestHost.Input.SetButton(PlayerControls.Player.Interact, i % 2 == 0);
 				TestHost.Step();
 			}
-			Rewired.ReInput.players.GetPlayer(0).SetButton(PlayerControls.Player.Interact, false);
+			TestHost.Input.SetButton(PlayerControls.Player.Interact, false);
 			TestHost.Step(2);
 			Assert.True(smacks() > 1 && SaveFile.CurrentSave.GetStruct(DataType.Generic, "s12_slapped", false));
 			Assert.False(GameContext.InCutscene || player.Mover.HasLerpTarget || player.Viewer.HasLookAtTarget);
@@ -531,11 +449,11 @@ namespace Game.Tests
 			Type entryType = typeof(AscensionAngelPath).GetNestedType("Angel", BindingFlags.NonPublic);
 			object entry = Activator.CreateInstance(entryType, true);
 			Transform angel = new GameObject("Angel").transform;
-			Set(entry, "transform", angel);
-			Set(entry, "pathCreator", new GameObject("Angel Path").AddComponent<PathCreator>());
+			TestHost.Set(entry, "transform", angel);
+			TestHost.Set(entry, "pathCreator", new GameObject("Angel Path").AddComponent<PathCreator>());
 			Array angels = Array.CreateInstance(entryType, 1);
 			angels.SetValue(entry, 0);
-			AscensionAngelPath flight = Make<AscensionAngelPath>(true, "angels", angels, "saveKey", "s12_angels", "travelTime", 1f);
+			AscensionAngelPath flight = TestHost.Off<AscensionAngelPath>().Set(("angels", angels), ("saveKey", "s12_angels"), ("travelTime", 1f)).On();
 			flight.Travel();
 			TestHost.Step(30);
 			Assert.True(angel.gameObject.activeSelf && angel.position != Vector3.zero && SaveFile.CurrentSave.GetStruct(DataType.Generic, "s12_angels", false));
@@ -545,9 +463,9 @@ namespace Game.Tests
 			Assert.False(flight.gameObject.activeSelf);
 
 			// Broken Theodora: held, framed and turned, her last words, then the next scene with control back.
-			SceneChangeEmitter exit = Make<SceneChangeEmitter>(true, "sceneChanger", new SceneChanger("Theodora Exit"));
-			BrokenTheodoraTransition theodora = Make<BrokenTheodoraTransition>(true, "sceneChanger", exit, "screenEffectFade", effect, "screenEffectPet", effect,
-				"lookTarget", new GameObject("Look").transform, "moveTarget", new GameObject("Move").transform, "fadeProperties", new FadeScreenEffect.FadeProperties(), "startFadeAfter", 1f, "changeSceneAfter", 1f);
+			SceneChangeEmitter exit = TestHost.Off<SceneChangeEmitter>().Set(("sceneChanger", new SceneChanger("Theodora Exit"))).On();
+			BrokenTheodoraTransition theodora = TestHost.Off<BrokenTheodoraTransition>().Set(("sceneChanger", exit), ("screenEffectFade", effect), ("screenEffectPet", effect),
+				("lookTarget", new GameObject("Look").transform), ("moveTarget", new GameObject("Move").transform), ("fadeProperties", new FadeScreenEffect.FadeProperties()), ("startFadeAfter", 1f), ("changeSceneAfter", 1f)).On();
 			TestHost.Step();
 			theodora.StartTransition();
 			TestHost.Step();
@@ -564,7 +482,7 @@ namespace Game.Tests
 		public void HutCutscene_ReleasesTheRestrictionWhenItEnds()
 		{
 			using IDisposable slot = Fresh(12);
-			LostVillageHutDirector village = Make<LostVillageHutDirector>(false, "specialAnimationsSet", new[] { Timeline(1f) });
+			LostVillageHutDirector village = TestHost.Off<LostVillageHutDirector>().Set(("specialAnimationsSet", new[] { Timeline(1f) }));
 			LostVillageHut[] huts = Enumerable.Range(0, 3).Select(i => Child(village.gameObject, "Hut").AddComponent<LostVillageHut>()).ToArray();
 			DirectorWrapMode[] endings = { DirectorWrapMode.None, DirectorWrapMode.Hold, DirectorWrapMode.Loop };
 			village.gameObject.SetActive(true);
@@ -572,7 +490,7 @@ namespace Game.Tests
 			// A hut's animation holds the player until it stops at its end, holds its end, or is stopped early.
 			for (int i = 0; i < 3; i++)
 			{
-				Set(huts[i], "defaultAnim", Timeline(1f));
+				TestHost.Set(huts[i], "defaultAnim", Timeline(1f));
 				huts[i].GetComponent<PlayableDirector>().extrapolationMode = endings[i];
 				huts[i].Interact();
 				TestHost.Step(30);
@@ -596,17 +514,17 @@ namespace Game.Tests
 			RuntimeAnimatorController controller = new RuntimeAnimatorController();
 			controller.parameters.Add(new AnimatorControllerParameter { name = "Speed", type = AnimatorControllerParameterType.Float });
 			WanderWithinBounds.WeightedWanderValues type = new WanderWithinBounds.WeightedWanderValues();
-			Set(type, "weight", 1f);
-			Set(type, "mannequinAnimator", controller);
-			Set(type, "walkingSpeed", 2f);
-			WalkableBox area = Make<WalkableBox>(true, "size", new Vector2(20f, 20f));
+			TestHost.Set(type, "weight", 1f);
+			TestHost.Set(type, "mannequinAnimator", controller);
+			TestHost.Set(type, "walkingSpeed", 2f);
+			WalkableBox area = TestHost.Off<WalkableBox>().Set(("size", new Vector2(20f, 20f))).On();
 			List<SkinnedMeshRenderer[]> limbs = new List<SkinnedMeshRenderer[]>();
 			for (int i = 0; i < 16; i++)
 			{
-				WanderingMannequinPicker picker = Make<WanderingMannequinPicker>(false, "mannequinTypes", new[] { type });
-				Set(picker.GetComponent<WanderWithinBounds>(), "walkableBounds", area);
+				WanderingMannequinPicker picker = TestHost.Off<WanderingMannequinPicker>().Set(("mannequinTypes", new[] { type }));
+				TestHost.Set(picker.GetComponent<WanderWithinBounds>(), "walkableBounds", area);
 				limbs.Add(new[] { Child(picker.gameObject, "Arm").AddComponent<SkinnedMeshRenderer>(), Child(picker.gameObject, "Arm").AddComponent<SkinnedMeshRenderer>() });
-				Set(picker, "removableMannequinLimbs", limbs[i]);
+				TestHost.Set(picker, "removableMannequinLimbs", limbs[i]);
 				picker.gameObject.SetActive(true);
 			}
 			TestHost.Step(2);
@@ -625,7 +543,7 @@ namespace Game.Tests
 			BoxCollider box = new GameObject("Box").AddComponent<BoxCollider>();
 			box.transform.position = new Vector3(0f, 5f, 0f);
 			box.size = new Vector3(4f, 4f, 4f);
-			SpawnInRandomBounds spawner = Make<SpawnInRandomBounds>(true, "prefabToSpawn", new GameObject("Spawned"), "bounds", new[] { box }, "ignoreY", true, "totalSpawns", 5);
+			SpawnInRandomBounds spawner = TestHost.Off<SpawnInRandomBounds>().Set(("prefabToSpawn", new GameObject("Spawned")), ("bounds", new[] { box }), ("ignoreY", true), ("totalSpawns", 5)).On();
 			spawner.transform.position = new Vector3(0f, 3f, 0f);
 			spawner.Spawn();
 			Assert.All(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "Spawned(Clone)"), t => Assert.Equal(5f, t.position.y, 3));
@@ -634,7 +552,7 @@ namespace Game.Tests
 			GameObject npc = new GameObject("Floating Npc");
 			npc.AddComponent<Rigidbody>().useGravity = false;
 			npc.SetActive(false);
-			Make<FloatingBuildingNPCSpawner>(true, "npc", npc, "chance", 2, "time", 0.05f);
+			TestHost.Off<FloatingBuildingNPCSpawner>().Set(("npc", npc), ("chance", 2), ("time", 0.05f)).On();
 			int fired = 0;
 			for (int frame = 0; frame < 240; frame++)
 			{
@@ -659,7 +577,7 @@ namespace Game.Tests
 			}
 
 			// Repenting: only the player leaving resets the wait or ends the zone.
-			HGHRepentController zone = Make<HGHRepentController>(false, "timeToWait", 1f);
+			HGHRepentController zone = TestHost.Off<HGHRepentController>().Set(("timeToWait", 1f));
 			zone.gameObject.AddComponent<BoxCollider>().isTrigger = true;
 			Func<int> repented = Count(zone, "onTimeComplete");
 			Func<int> leftRepented = Count(zone, "onExitRepented");
@@ -677,7 +595,7 @@ namespace Game.Tests
 			Assert.False(zone.gameObject.activeSelf);
 
 			// The loop completes on its tenth pass with no target set.
-			HGHLoopController loop = On<HGHLoopController>();
+			HGHLoopController loop = TestHost.Add<HGHLoopController>();
 			Func<int> looped = Count(loop, "onComplete");
 			for (int i = 0; i < 10; i++)
 			{
@@ -687,10 +605,10 @@ namespace Game.Tests
 
 			// A key stomped from above presses once and counts every stomp: the tenth shows the secret.
 			ParticleSystem secret = new GameObject("Secret").AddComponent<ParticleSystem>();
-			Set(secret, "playOnAwake", false);
-			KeyboardAbyssKeyInteractable key = Make<KeyboardAbyssKeyInteractable>(false, "pressDistance", 0.2f, "secretParticles", secret);
+			TestHost.Set(secret, "playOnAwake", false);
+			KeyboardAbyssKeyInteractable key = TestHost.Off<KeyboardAbyssKeyInteractable>().Set(("pressDistance", 0.2f), ("secretParticles", secret));
 			Transform cap = Child(key.gameObject, "Cap").transform;
-			Set(key, "key", cap);
+			TestHost.Set(key, "key", cap);
 			key.gameObject.AddComponent<BoxCollider>();
 			Func<int> stomped = Count(key, "OnStomped");
 			key.gameObject.SetActive(true);
