@@ -6,9 +6,7 @@ namespace Cinemachine
 {
 	public interface ICinemachineCamera
 	{
-		string Name { get; }
 		int Priority { get; set; }
-		Transform LookAt { get; set; }
 		CameraState State { get; }
 	}
 
@@ -84,21 +82,12 @@ namespace Cinemachine
 	public abstract class CinemachineVirtualCameraBase : MonoBehaviour, ICinemachineCamera
 	{
 		[SerializeField] private int m_Priority = 10;
-		public Transform m_LookAt;
 		private readonly List<CinemachineExtension> extensions = new List<CinemachineExtension>();
-
-		public string Name => name;
 
 		public int Priority
 		{
 			get => m_Priority;
 			set => m_Priority = value;
-		}
-
-		public virtual Transform LookAt
-		{
-			get => m_LookAt;
-			set => m_LookAt = value;
 		}
 
 		public virtual CameraState State

@@ -8,10 +8,7 @@ namespace DG.Tweening
 {
 	public enum RotateMode
 	{
-		Fast,
-		FastBeyond360,
-		WorldAxisAdd,
-		LocalAxisAdd
+		Fast
 	}
 
 	public static class DOTween
@@ -35,31 +32,6 @@ namespace DG.Tweening
 		{
 			return TweenManager.Add(new TweenerCore<Color>(getter, setter, endValue, duration, Lerps.Col, (a, b) => a + b));
 		}
-
-		public static Sequence Sequence()
-		{
-			return TweenManager.Add(new Sequence());
-		}
-
-		/// <summary>Kills every tween whose target or id is the given object; returns how many.</summary>
-		public static int Kill(object targetOrId, bool complete = false)
-		{
-			int count = 0;
-			foreach (Tween tween in TweenManager.All)
-			{
-				if (tween.active && Matches(tween, targetOrId))
-				{
-					tween.Kill(complete);
-					count++;
-				}
-			}
-			return count;
-		}
-
-		private static bool Matches(Tween tween, object targetOrId)
-		{
-			return targetOrId != null && (Equals(tween.target, targetOrId) || Equals(tween.id, targetOrId));
-		}
 	}
 
 	public static class DOVirtual
@@ -72,12 +44,6 @@ namespace DG.Tweening
 				value = x;
 				onVirtualUpdate?.Invoke(x);
 			}, to, duration);
-		}
-
-		public static Tween DelayedCall(float delay, TweenCallback callback, bool ignoreTimeScale = true)
-		{
-			float value = 0f;
-			return DOTween.To(() => value, x => value = x, 1f, 0f).SetDelay(delay).SetUpdate(ignoreTimeScale).OnComplete(callback);
 		}
 
 		public static float EasedValue(float from, float to, float lifetimePercentage, Ease easeType)
@@ -133,19 +99,6 @@ namespace DG.Tweening
 			return t;
 		}
 
-		public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate = false) where T : Tween
-		{
-			t.unscaled = isIndependentUpdate;
-			return t;
-		}
-
-		/// <summary>The tween is killed when the linked object is destroyed.</summary>
-		public static T SetLink<T>(this T t, GameObject gameObject) where T : Tween
-		{
-			t.link = gameObject;
-			return t;
-		}
-
 		public static T SetTarget<T>(this T t, object target) where T : Tween
 		{
 			t.target = target;
@@ -181,30 +134,11 @@ namespace DG.Tweening
 			t.onComplete = action;
 			return t;
 		}
-
-		public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
-		{
-			t.onUpdate = action;
-			return t;
-		}
-
-		public static T OnKill<T>(this T t, TweenCallback action) where T : Tween
-		{
-			t.onKill = action;
-			return t;
-		}
-
-
-
-
-
 	}
 
 	public static class TweenExtensions
 	{
 		public static bool IsActive(this Tween t) => t != null && t.active;
-
-		public static bool IsPlaying(this Tween t) => t != null && t.active && t.playing;
 
 		public static void Kill(this Tween t, bool complete = false)
 		{
@@ -260,16 +194,6 @@ namespace DG.Tweening
 			}
 			t.DoRewind(includeDelay);
 			t.playing = true;
-		}
-
-		public static void Rewind(this Tween t, bool includeDelay = true)
-		{
-			if (t == null || !t.active)
-			{
-				return;
-			}
-			t.DoRewind(includeDelay);
-			t.playing = false;
 		}
 
 		public static void PlayForward(this Tween t)
@@ -342,11 +266,6 @@ namespace DG.Tweening
 			return DOTween.To(() => target.localScale, x => target.localScale = x, endValue, duration).SetTarget(target);
 		}
 
-		public static TweenerCore<Vector3> DOScale(this Transform target, float endValue, float duration)
-		{
-			return target.DOScale(new Vector3(endValue, endValue, endValue), duration);
-		}
-
 		public static TweenerCore<Vector3> DOPunchPosition(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f)
 		{
 			return Lerps.Punch(() => target.localPosition, x => target.localPosition = x, punch, duration, vibrato, elasticity).SetTarget(target);
@@ -360,11 +279,6 @@ namespace DG.Tweening
 		public static TweenerCore<Vector3> DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f)
 		{
 			return Lerps.Punch(() => target.localScale, x => target.localScale = x, punch, duration, vibrato, elasticity).SetTarget(target);
-		}
-
-		public static TweenerCore<Vector3> DOShakePosition(this Transform target, float duration, float strength = 1f, int vibrato = 10)
-		{
-			return target.DOShakePosition(duration, new Vector3(strength, strength, strength), vibrato);
 		}
 
 		public static TweenerCore<Vector3> DOShakePosition(this Transform target, float duration, Vector3 strength, int vibrato = 10)

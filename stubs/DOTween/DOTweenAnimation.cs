@@ -94,14 +94,6 @@ namespace DG.Tweening
 			}
 		}
 
-		public void DOPlay() => tween.Play();
-
-		public void DOPause() => tween.Pause();
-
-		public void DOComplete() => tween.Complete();
-
-		public void DOKill() => tween.Kill();
-
 		/// <summary>Plays the tween again from its start values. The tween is never auto-killed, so it can always be replayed.</summary>
 		public void DORestart()
 		{

@@ -46,14 +46,6 @@ namespace DG.Tweening
 		Incremental
 	}
 
-	public enum UpdateType
-	{
-		Normal,
-		Late,
-		Fixed,
-		Manual
-	}
-
 	public delegate void TweenCallback();
 	public delegate void TweenCallback<in T>(T value);
 

@@ -1,7 +1,6 @@
 // Stand-in for DOTween's tweens (DG.Tweening): Tween, Tweener, Sequence, really advanced by the host loop's time.
 using System;
 using System.Collections.Generic;
-using DG.Tweening.Core;
 using UnityEngine;
 
 namespace DG.Tweening
@@ -139,16 +138,6 @@ namespace DG.Tweening
 			}
 		}
 
-		/// <summary>Moves a tween that a sequence holds to its own time (delay included).</summary>
-		internal void GotoInParent(float time)
-		{
-			if (time < 0f && !started)
-			{
-				return;
-			}
-			Goto(time - delay, true);
-		}
-
 		internal static void KillNow(Tween tween)
 		{
 			if (!tween.active)
@@ -175,109 +164,6 @@ namespace DG.Tweening
 
 	public abstract class Tweener : Tween
 	{
-	}
-
-	public sealed class Sequence : Tween
-	{
-		private struct Entry
-		{
-			public float time;
-			public Tween tween;
-			public TweenCallback callback;
-		}
-
-		private readonly List<Entry> entries = new List<Entry>();
-		private float lastAppendTime;
-		private float lastTime = -1f;
-
-		internal Sequence()
-		{
-			ease = Ease.Linear;
-		}
-
-		internal void Add(float time, Tween tween)
-		{
-			TweenManager.Remove(tween);
-			tween.inSequence = true;
-			tween.autoKill = false;
-			tween.playing = true;
-			entries.Add(new Entry { time = time, tween = tween });
-			float length = tween.loops < 0 ? tween.duration : tween.TotalDuration;
-			duration = Math.Max(duration, time + tween.delay + length);
-		}
-
-		internal void AddCallback(float time, TweenCallback callback)
-		{
-			entries.Add(new Entry { time = time, callback = callback });
-			duration = Math.Max(duration, time);
-		}
-
-		public Sequence Append(Tween tween)
-		{
-			lastAppendTime = duration;
-			Add(duration, tween);
-			return this;
-		}
-
-		public Sequence Join(Tween tween)
-		{
-			Add(lastAppendTime, tween);
-			return this;
-		}
-
-		public Sequence Insert(float atPosition, Tween tween)
-		{
-			Add(atPosition, tween);
-			return this;
-		}
-
-		public Sequence AppendInterval(float interval)
-		{
-			duration += interval;
-			return this;
-		}
-
-		public Sequence AppendCallback(TweenCallback callback)
-		{
-			AddCallback(duration, callback);
-			return this;
-		}
-
-		public Sequence InsertCallback(float atPosition, TweenCallback callback)
-		{
-			AddCallback(atPosition, callback);
-			return this;
-		}
-
-		internal override void Startup()
-		{
-		}
-
-		internal override void OnRestart()
-		{
-			lastTime = -1f;
-		}
-
-		internal override void Apply(float t, int loop)
-		{
-			float time = EaseManager.Evaluate(ease, t) * duration;
-			if (time < lastTime)
-			{
-				lastTime = -1f;
-			}
-			foreach (Entry entry in entries.ToArray())
-			{
-				if (entry.tween != null)
-				{
-					entry.tween.GotoInParent(time - entry.time);
-				}
-				else if (entry.time > lastTime && entry.time <= time)
-				{
-					entry.callback?.Invoke();
-				}
-			}
-			lastTime = time;
-		}
 	}
 }
 
@@ -360,8 +246,6 @@ namespace DG.Tweening.Core
 		private static readonly List<Tween> Tweens = new List<Tween>();
 		private static DOTweenComponent runner;
 
-		internal static IEnumerable<Tween> All => Tweens.ToArray();
-
 		internal static T Add<T>(T tween) where T : Tween
 		{
 			if (runner == null)
@@ -375,11 +259,6 @@ namespace DG.Tweening.Core
 			tween.delayLeft = tween.delay;
 			Tweens.Add(tween);
 			return tween;
-		}
-
-		internal static void Remove(Tween tween)
-		{
-			Tweens.Remove(tween);
 		}
 
 		internal static void Update(float deltaTime, float unscaledDeltaTime)

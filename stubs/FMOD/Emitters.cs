@@ -20,7 +20,6 @@ namespace FMODUnity
 	{
 		public string Name;
 		public float Value;
-		public PARAMETER_ID ID;
 	}
 
 	[Serializable]
@@ -143,8 +142,6 @@ namespace FMODUnity
 
 	public class StudioListener : MonoBehaviour
 	{
-		public GameObject attenuationObject;
-		public int ListenerNumber;
 	}
 
 	/// <summary>Sets its parameters on the target emitters when its trigger event happens (or when asked).</summary>

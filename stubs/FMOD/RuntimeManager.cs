@@ -76,8 +76,6 @@ namespace FMODUnity
 			return description;
 		}
 
-		public static EventDescription GetEventDescription(FMOD.GUID guid) => GetEventDescription(GetPath(guid));
-
 		public static EventDescription GetEventDescription(EventReference eventReference) => GetEventDescription(GetPath(eventReference));
 
 		public static EventInstance CreateInstance(string path)
@@ -141,7 +139,5 @@ namespace FMODUnity
 				up = transform.up.ToFMODVector()
 			};
 		}
-
-		public static ATTRIBUTES_3D To3DAttributes(this GameObject gameObject) => gameObject.transform.To3DAttributes();
 	}
 }

@@ -117,6 +117,21 @@ namespace FMOD.Studio
 			public float volume = 1f;
 		}
 
+		/// <summary>Applies the change to an instance's or bus's state: OK, or ERR_INVALID_HANDLE when there is none.</summary>
+		internal static RESULT Change<TState>(TState state, Action<TState> change) where TState : class
+		{
+			if (state == null) return RESULT.ERR_INVALID_HANDLE;
+			change(state);
+			return RESULT.OK;
+		}
+
+		/// <summary>Reads a value from an instance's or bus's state (default, with ERR_INVALID_HANDLE, when there is none).</summary>
+		internal static RESULT Read<TState, T>(TState state, out T value, Func<TState, T> read) where TState : class
+		{
+			value = state == null ? default : read(state);
+			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+		}
+
 		private static long nextHandle = 1;
 		internal static readonly Dictionary<IntPtr, Instance> Instances = new Dictionary<IntPtr, Instance>();
 		internal static readonly Dictionary<string, IntPtr> DescriptionsByPath = new Dictionary<string, IntPtr>(StringComparer.OrdinalIgnoreCase);
@@ -188,14 +203,7 @@ namespace FMOD.Studio
 
 		public void clearHandle() => handle = IntPtr.Zero;
 
-		public RESULT start()
-		{
-			StudioState.Instance state = State;
-			if (state == null) return RESULT.ERR_INVALID_HANDLE;
-			state.started = true;
-			state.timelinePosition = 0;
-			return RESULT.OK;
-		}
+		public RESULT start() => StudioState.Change(State, s => { s.started = true; s.timelinePosition = 0; });
 
 		public RESULT stop(STOP_MODE mode)
 		{
@@ -222,51 +230,17 @@ namespace FMOD.Studio
 			return instance == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
 		}
 
-		public RESULT getDescription(out EventDescription description)
-		{
-			StudioState.Instance state = State;
-			description = state == null ? default : StudioState.GetDescription(state.path);
-			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-		}
+		public RESULT getDescription(out EventDescription description) => StudioState.Read(State, out description, s => StudioState.GetDescription(s.path));
 
-		public RESULT setPaused(bool paused)
-		{
-			StudioState.Instance state = State;
-			if (state == null) return RESULT.ERR_INVALID_HANDLE;
-			state.paused = paused;
-			return RESULT.OK;
-		}
+		public RESULT setPaused(bool paused) => StudioState.Change(State, s => s.paused = paused);
 
-		public RESULT getPaused(out bool paused)
-		{
-			StudioState.Instance state = State;
-			paused = state != null && state.paused;
-			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-		}
+		public RESULT getPaused(out bool paused) => StudioState.Read(State, out paused, s => s.paused);
 
-		public RESULT setVolume(float volume)
-		{
-			StudioState.Instance state = State;
-			if (state == null) return RESULT.ERR_INVALID_HANDLE;
-			state.volume = volume;
-			return RESULT.OK;
-		}
+		public RESULT setVolume(float volume) => StudioState.Change(State, s => s.volume = volume);
 
-		public RESULT setPitch(float pitch)
-		{
-			StudioState.Instance state = State;
-			if (state == null) return RESULT.ERR_INVALID_HANDLE;
-			state.pitch = pitch;
-			return RESULT.OK;
-		}
+		public RESULT setPitch(float pitch) => StudioState.Change(State, s => s.pitch = pitch);
 
-		public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
-		{
-			StudioState.Instance state = State;
-			if (state == null) return RESULT.ERR_INVALID_HANDLE;
-			state.parameters[name] = value;
-			return RESULT.OK;
-		}
+		public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false) => StudioState.Change(State, s => s.parameters[name] = value);
 
 		public RESULT getParameterByName(string name, out float value)
 		{
@@ -285,52 +259,17 @@ namespace FMOD.Studio
 			return RESULT.OK;
 		}
 
-		public RESULT set3DAttributes(ATTRIBUTES_3D attributes)
-		{
-			StudioState.Instance state = State;
-			if (state == null) return RESULT.ERR_INVALID_HANDLE;
-			state.attributes = attributes;
-			return RESULT.OK;
-		}
+		public RESULT set3DAttributes(ATTRIBUTES_3D attributes) => StudioState.Change(State, s => s.attributes = attributes);
 
-		public RESULT setTimelinePosition(int position)
-		{
-			StudioState.Instance state = State;
-			if (state == null) return RESULT.ERR_INVALID_HANDLE;
-			state.timelinePosition = position;
-			return RESULT.OK;
-		}
+		public RESULT setTimelinePosition(int position) => StudioState.Change(State, s => s.timelinePosition = position);
 
-		public RESULT getTimelinePosition(out int position)
-		{
-			StudioState.Instance state = State;
-			position = state?.timelinePosition ?? 0;
-			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-		}
+		public RESULT getTimelinePosition(out int position) => StudioState.Read(State, out position, s => s.timelinePosition);
 
-		public RESULT setCallback(EVENT_CALLBACK callback, EVENT_CALLBACK_TYPE callbackmask = EVENT_CALLBACK_TYPE.ALL)
-		{
-			StudioState.Instance state = State;
-			if (state == null) return RESULT.ERR_INVALID_HANDLE;
-			state.callback = callback;
-			state.callbackMask = callbackmask;
-			return RESULT.OK;
-		}
+		public RESULT setCallback(EVENT_CALLBACK callback, EVENT_CALLBACK_TYPE callbackmask = EVENT_CALLBACK_TYPE.ALL) => StudioState.Change(State, s => { s.callback = callback; s.callbackMask = callbackmask; });
 
-		public RESULT setUserData(IntPtr userdata)
-		{
-			StudioState.Instance state = State;
-			if (state == null) return RESULT.ERR_INVALID_HANDLE;
-			state.userData = userdata;
-			return RESULT.OK;
-		}
+		public RESULT setUserData(IntPtr userdata) => StudioState.Change(State, s => s.userData = userdata);
 
-		public RESULT getUserData(out IntPtr userdata)
-		{
-			StudioState.Instance state = State;
-			userdata = state?.userData ?? IntPtr.Zero;
-			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-		}
+		public RESULT getUserData(out IntPtr userdata) => StudioState.Read(State, out userdata, s => s.userData);
 
 		public RESULT getChannelGroup(out ChannelGroup group)
 		{
@@ -442,50 +381,17 @@ namespace FMOD.Studio
 
 		private StudioState.BusState State => StudioState.Buses.TryGetValue(handle, out StudioState.BusState bus) ? bus : null;
 
-		public RESULT setPaused(bool paused)
-		{
-			StudioState.BusState state = State;
-			if (state == null) return RESULT.ERR_INVALID_HANDLE;
-			state.paused = paused;
-			return RESULT.OK;
-		}
+		public RESULT setPaused(bool paused) => StudioState.Change(State, s => s.paused = paused);
 
-		public RESULT getPaused(out bool paused)
-		{
-			StudioState.BusState state = State;
-			paused = state != null && state.paused;
-			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-		}
+		public RESULT getPaused(out bool paused) => StudioState.Read(State, out paused, s => s.paused);
 
-		public RESULT setMute(bool mute)
-		{
-			StudioState.BusState state = State;
-			if (state == null) return RESULT.ERR_INVALID_HANDLE;
-			state.mute = mute;
-			return RESULT.OK;
-		}
+		public RESULT setMute(bool mute) => StudioState.Change(State, s => s.mute = mute);
 
-		public RESULT getMute(out bool mute)
-		{
-			StudioState.BusState state = State;
-			mute = state != null && state.mute;
-			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-		}
+		public RESULT getMute(out bool mute) => StudioState.Read(State, out mute, s => s.mute);
 
-		public RESULT setVolume(float volume)
-		{
-			StudioState.BusState state = State;
-			if (state == null) return RESULT.ERR_INVALID_HANDLE;
-			state.volume = volume;
-			return RESULT.OK;
-		}
+		public RESULT setVolume(float volume) => StudioState.Change(State, s => s.volume = volume);
 
-		public RESULT getVolume(out float volume)
-		{
-			StudioState.BusState state = State;
-			volume = state?.volume ?? 0f;
-			return state == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-		}
+		public RESULT getVolume(out float volume) => StudioState.Read(State, out volume, s => s.volume);
 
 		public RESULT stopAllEvents(STOP_MODE mode)
 		{

@@ -31,6 +31,5 @@ namespace Febucci.UI.Effects
 	/// <summary>Base of the text effects; effects are not drawn here.</summary>
 	public abstract class EffectsBase
 	{
-		public float effectIntensity = 1f;
 	}
 }

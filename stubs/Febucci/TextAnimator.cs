@@ -38,8 +38,6 @@ namespace Febucci.UI
 
 		public int charactersCount => characters.Length;
 
-		public bool behaviorsLocallyEnabled => behaviorsEnabled;
-
 		/// <summary>Writes the text to the TMP_Text, hidden (for the typewriter) or all shown.</summary>
 		public void SetText(string value, bool hideText)
 		{

@@ -19,7 +19,6 @@ namespace Febucci.UI
 		public float waitLong = 0.6f;
 		public UnityEvent onTextShowed = new UnityEvent();
 		public UnityEvent onTypewriterStart = new UnityEvent();
-		public UnityEvent onTextDisappeared = new UnityEvent();
 		public CharacterEvent onCharacterVisible = new CharacterEvent();
 
 		private TextAnimator animator;
@@ -37,8 +36,6 @@ namespace Febucci.UI
 				return animator;
 			}
 		}
-
-		public bool isShowingText => typing;
 
 		public void ShowText(string text)
 		{
@@ -69,11 +66,6 @@ namespace Febucci.UI
 			onTypewriterStart?.Invoke();
 		}
 
-		public void StopShowingText()
-		{
-			typing = false;
-		}
-
 		public void SkipTypewriter()
 		{
 			typing = false;
@@ -83,17 +75,6 @@ namespace Febucci.UI
 			}
 			textAnimator.ShowAllCharacters();
 			onTextShowed?.Invoke();
-		}
-
-		/// <summary>Hides the text at once and raises onTextDisappeared.</summary>
-		public void StartDisappearingText()
-		{
-			typing = false;
-			if (textAnimator != null)
-			{
-				textAnimator.SetText(string.Empty, false);
-			}
-			onTextDisappeared?.Invoke();
 		}
 
 		private void Update()

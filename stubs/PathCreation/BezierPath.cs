@@ -7,9 +7,7 @@ namespace PathCreation
 {
 	public enum PathSpace
 	{
-		xyz,
-		xy,
-		xz
+		xyz
 	}
 
 	public enum EndOfPathInstruction
@@ -55,15 +53,7 @@ namespace PathCreation
 
 		public PathSpace Space => space;
 
-		public int NumPoints => Full.Count;
-
 		public int NumSegments => Math.Max(0, isClosed ? Full.Count / 3 : (Full.Count - 1) / 3);
-
-		public int NumAnchorPoints => isClosed ? Full.Count / 3 : (Full.Count + 2) / 3;
-
-		public Vector3 this[int i] => GetPoint(i);
-
-		public Vector3 GetPoint(int i) => Full[i];
 
 		/// <summary>The four points of one cubic segment.</summary>
 		public Vector3[] GetPointsInSegment(int segmentIndex)

@@ -31,12 +31,5 @@ namespace PathCreation
 				return vertexPath;
 			}
 		}
-
-		/// <summary>Rebuilds the vertex path and raises pathUpdated, as the editor does after an edit.</summary>
-		public void TriggerPathUpdate()
-		{
-			vertexPath = null;
-			pathUpdated?.Invoke();
-		}
 	}
 }

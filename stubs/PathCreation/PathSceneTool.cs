@@ -17,8 +17,6 @@ namespace PathCreation
 
 		public event Action onDestroyed;
 
-		protected VertexPath path => pathCreator.path;
-
 		public void TriggerUpdate()
 		{
 			PathUpdated();

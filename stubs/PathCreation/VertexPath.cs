@@ -67,19 +67,9 @@ namespace PathCreation
 			}
 		}
 
-		public int NumPoints => localPoints.Length;
-
 		public Vector3 GetPoint(int index) => ToWorld(localPoints[index]);
 
-		public Vector3 GetTangent(int index) => DirectionToWorld(localTangents[index]);
-
-		public Vector3 GetNormal(int index) => DirectionToWorld(localNormals[index]);
-
 		public Vector3 GetPointAtDistance(float dst, EndOfPathInstruction endOfPathInstruction = EndOfPathInstruction.Loop) => GetPointAtTime(dst / Safe(length), endOfPathInstruction);
-
-		public Vector3 GetDirectionAtDistance(float dst, EndOfPathInstruction endOfPathInstruction = EndOfPathInstruction.Loop) => GetDirection(dst / Safe(length), endOfPathInstruction);
-
-		public Vector3 GetNormalAtDistance(float dst, EndOfPathInstruction endOfPathInstruction = EndOfPathInstruction.Loop) => GetNormal(dst / Safe(length), endOfPathInstruction);
 
 		public Quaternion GetRotationAtDistance(float dst, EndOfPathInstruction endOfPathInstruction = EndOfPathInstruction.Loop) => GetRotation(dst / Safe(length), endOfPathInstruction);
 

@@ -35,7 +35,6 @@ namespace Rewired
 		public int axisCount { get; }
 		public int buttonCount { get; }
 		public bool isConnected { get; internal set; } = true;
-		public bool enabled { get; set; } = true;
 
 		public virtual Element GetElementById(int elementIdentifierId)
 		{
@@ -66,8 +65,6 @@ namespace Rewired
 
 		public bool GetButtonDown(int index) => Button(index).Down(false);
 
-		public bool GetButtonUp(int index) => Button(index).Up(false);
-
 		/// <summary>Stand-in (not Rewired API): the host presses or releases a button by index (seen from the next frame).</summary>
 		public void SetButton(int index, bool pressed)
 		{
@@ -87,11 +84,7 @@ namespace Rewired
 			return elementIdentifierId <= 0 ? null : new Element { id = elementIdentifierId, type = ControllerElementType.Button, name = ((KeyCode)elementIdentifierId).ToString() };
 		}
 
-		public bool GetKey(KeyCode key) => GetButton((int)key);
-
 		public bool GetKeyDown(KeyCode key) => GetButtonDown((int)key);
-
-		public bool GetKeyUp(KeyCode key) => GetButtonUp((int)key);
 
 		/// <summary>Stand-in (not Rewired API): the host presses or releases a key (seen from the next frame).</summary>
 		public void SetKey(KeyCode key, bool pressed) => SetButton((int)key, pressed);
@@ -134,8 +127,6 @@ namespace Rewired
 		internal Joystick(string name) : base(ControllerType.Joystick, name, 6, 16)
 		{
 		}
-
-		public bool supportsVibration => true;
 
 		public int vibrationMotorCount => motorLevels.Length;
 
@@ -186,20 +177,15 @@ namespace Rewired
 		public string name { get; }
 		public int controllerId { get; }
 		public ControllerType controllerType { get; }
-		public Controller controller => ReInput.controllers.GetController(controllerType, controllerId);
 	}
 
 	/// <summary>What an InputMapper captured: a test fills it and hands it to <see cref="InputMapper.StandInCapture"/>.</summary>
 	public struct ControllerPollingInfo
 	{
 		public bool success;
-		public int playerId;
-		public int controllerId;
-		public string controllerName;
 		public ControllerType controllerType;
 		public ControllerElementType elementType;
 		public int elementIdentifierId;
-		public string elementIdentifierName;
 		public KeyCode keyboardKey;
 		public Pole axisPole;
 	}

@@ -34,10 +34,7 @@ namespace Rewired
 	public enum ModifierKeyFlags
 	{
 		None = 0,
-		Control = 1,
-		Alt = 2,
-		Shift = 4,
-		Command = 8
+		Control = 1
 	}
 
 	public enum InputActionType

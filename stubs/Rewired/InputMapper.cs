@@ -116,14 +116,6 @@ namespace Rewired
 			}
 		}
 
-		internal static void StopAll()
-		{
-			foreach (InputMapper mapper in Listening.ToArray())
-			{
-				mapper.Stop();
-			}
-		}
-
 		internal static void TickAll()
 		{
 			foreach (InputMapper mapper in Listening.ToArray())

@@ -78,8 +78,6 @@ namespace Rewired
 			return Time.frameCount == changeFrame + 1 && !Pressed(value, negative) && Pressed(previous, negative);
 		}
 
-		public float TimePressed(bool negative) => Held(negative) ? Time.unscaledTime - pressTime[negative ? 1 : 0] : 0f;
-
 		public bool Repeating(bool negative)
 		{
 			if (Down(negative))

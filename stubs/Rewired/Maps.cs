@@ -96,7 +96,6 @@ namespace Rewired
 		public int id { get; }
 		public Controller controller { get; }
 		public ControllerType controllerType => controller.type;
-		public int controllerId => controller.id;
 		public int categoryId { get; }
 		public int layoutId { get; }
 		public bool enabled { get; set; } = true;

@@ -60,22 +60,13 @@ namespace Rewired
 		public bool GetButtonDown(int actionId) => Read(Action(actionId), v => v.Down(false));
 		public bool GetButtonDown(string actionName) => Read(Action(actionName), v => v.Down(false));
 		public bool GetButtonUp(int actionId) => Read(Action(actionId), v => v.Up(false));
-		public bool GetButtonUp(string actionName) => Read(Action(actionName), v => v.Up(false));
 		public bool GetButtonRepeating(int actionId) => Read(Action(actionId), v => v.Repeating(false));
 		public bool GetButtonRepeating(string actionName) => Read(Action(actionName), v => v.Repeating(false));
-		public bool GetNegativeButton(int actionId) => Read(Action(actionId), v => v.Held(true));
-		public bool GetNegativeButton(string actionName) => Read(Action(actionName), v => v.Held(true));
 		public bool GetNegativeButtonDown(int actionId) => Read(Action(actionId), v => v.Down(true));
-		public bool GetNegativeButtonDown(string actionName) => Read(Action(actionName), v => v.Down(true));
-		public bool GetNegativeButtonUp(int actionId) => Read(Action(actionId), v => v.Up(true));
-		public bool GetNegativeButtonUp(string actionName) => Read(Action(actionName), v => v.Up(true));
 		public bool GetNegativeButtonRepeating(int actionId) => Read(Action(actionId), v => v.Repeating(true));
 		public bool GetNegativeButtonRepeating(string actionName) => Read(Action(actionName), v => v.Repeating(true));
-		public float GetButtonTimePressed(int actionId) => isPlaying ? Action(actionId).TimePressed(false) : 0f;
 		public float GetAxis(int actionId) => ReadAxis(Action(actionId));
 		public float GetAxis(string actionName) => ReadAxis(Action(actionName));
-		public float GetAxisRaw(int actionId) => ReadAxis(Action(actionId));
-		public float GetAxisRaw(string actionName) => ReadAxis(Action(actionName));
 		public Vector2 GetAxis2D(int xAxisActionId, int yAxisActionId) => new Vector2(GetAxis(xAxisActionId), GetAxis(yAxisActionId));
 		public Vector2 GetAxis2D(string xAxisActionName, string yAxisActionName) => new Vector2(GetAxis(xAxisActionName), GetAxis(yAxisActionName));
 		public bool GetAnyButton() => isPlaying && actions.Values.Any(v => v.Held(false));
@@ -105,8 +96,6 @@ namespace Rewired
 			public bool hasMouse => true;
 			public IList<Joystick> Joysticks => ReInput.controllers.Joysticks;
 			public int joystickCount => ReInput.controllers.joystickCount;
-			public IList<CustomController> CustomControllers => ReInput.controllers.CustomControllers;
-			public int customControllerCount => ReInput.controllers.customControllerCount;
 
 			public Controller GetLastActiveController() => ReInput.controllers.GetLastActiveController();
 
@@ -162,8 +151,6 @@ namespace Rewired
 					return MapsOf(controller).Find(map => map.categoryId == categoryId && map.layoutId == layoutId);
 				}
 
-				public IEnumerable<ControllerMap> GetMaps(Controller controller) => controller == null ? new ControllerMap[0] : MapsOf(controller).ToArray();
-
 				public IEnumerable<ControllerMap> GetAllMaps(ControllerType controllerType)
 				{
 					return Controllers(controllerType).SelectMany(MapsOf).ToArray();
@@ -172,12 +159,6 @@ namespace Rewired
 				public IEnumerable<ControllerMap> GetAllMaps()
 				{
 					return new[] { ControllerType.Keyboard, ControllerType.Mouse, ControllerType.Joystick, ControllerType.Custom }.SelectMany(GetAllMaps).ToArray();
-				}
-
-				/// <summary>Every binding of the action in this player's enabled maps for that controller type.</summary>
-				public IEnumerable<ActionElementMap> ElementMapsWithAction(ControllerType controllerType, int actionId, bool skipDisabledMaps)
-				{
-					return GetAllMaps(controllerType).Where(map => map.enabled || !skipDisabledMaps).SelectMany(map => map.ElementMapsWithAction(actionId)).ToArray();
 				}
 
 				/// <summary>Puts the maps of every controller of that type back to their defaults (no bindings, enabled).</summary>
@@ -199,17 +180,6 @@ namespace Rewired
 					foreach (ControllerMap map in GetAllMaps())
 					{
 						if (map.categoryId == categoryId.Value)
-						{
-							map.enabled = state;
-						}
-					}
-				}
-
-				public void SetMapsEnabled(bool state, int categoryId)
-				{
-					foreach (ControllerMap map in GetAllMaps())
-					{
-						if (map.categoryId == categoryId)
 						{
 							map.enabled = state;
 						}

@@ -86,14 +86,6 @@ namespace Rewired
 			ControllerDisconnectedEvent?.Invoke(args);
 		}
 
-		/// <summary>Stand-in (not Rewired API): forgets all input, maps, joysticks and listening mappers (between tests). Events stay subscribed.</summary>
-		public static void StandInReset()
-		{
-			players = new PlayerHelper();
-			controllers = new ControllerHelper();
-			InputMapper.StopAll();
-		}
-
 		public class PlayerHelper
 		{
 			private Dictionary<int, Player> byId;
@@ -119,19 +111,11 @@ namespace Rewired
 
 			/// <summary>The player with that id, or null when RewiredConsts.Player has no such player.</summary>
 			public Player GetPlayer(int playerId) => ById.TryGetValue(playerId, out Player player) ? player : null;
-
-			public Player GetPlayer(string playerName) => ById.Values.FirstOrDefault(player => player.name == playerName);
-
-			public IList<Player> AllPlayers => ById.Values.ToList();
-
-			public int playerCount => ById.Count;
 		}
 
 		public class MappingHelper
 		{
 			public IEnumerable<InputAction> Actions => RewiredConstsCatalogue.Actions;
-
-			public IEnumerable<InputCategory> ActionCategories => RewiredConstsCatalogue.Categories;
 
 			public IEnumerable<InputCategory> UserAssignableActionCategories => RewiredConstsCatalogue.Categories.Where(category => category.userAssignable);
 
@@ -143,12 +127,6 @@ namespace Rewired
 			}
 
 			public IEnumerable<InputAction> ActionsInCategory(int categoryId) => RewiredConstsCatalogue.Actions.Where(action => action.categoryId == categoryId);
-
-			public IEnumerable<InputAction> ActionsInCategory(string categoryName)
-			{
-				InputCategory category = RewiredConstsCatalogue.Categories.FirstOrDefault(c => c.name == categoryName);
-				return category == null ? Enumerable.Empty<InputAction>() : ActionsInCategory(category.id);
-			}
 
 			internal IEnumerable<int> MapCategoryIds => RewiredConstsCatalogue.MapCategories.Values.Distinct().OrderBy(id => id);
 
@@ -175,21 +153,6 @@ namespace Rewired
 			public Controller GetLastActiveController() => LastActiveAny;
 
 			public Controller GetLastActiveController(ControllerType controllerType) => LastActive.TryGetValue(controllerType, out Controller controller) ? controller : null;
-
-			public Controller GetController(ControllerType controllerType, int controllerId)
-			{
-				switch (controllerType)
-				{
-					case ControllerType.Keyboard:
-						return Keyboard;
-					case ControllerType.Mouse:
-						return Mouse;
-					case ControllerType.Joystick:
-						return JoystickList.Find(joystick => joystick.id == controllerId);
-					default:
-						return CustomControllerList.Find(controller => controller.id == controllerId);
-				}
-			}
 		}
 	}
 

@@ -6,15 +6,12 @@ namespace Steamworks
 {
 	public enum EResult
 	{
-		k_EResultOK = 1,
-		k_EResultFail = 2
+		k_EResultOK = 1
 	}
 
 	public enum EOverlayToStoreFlag
 	{
-		k_EOverlayToStoreFlag_None = 0,
-		k_EOverlayToStoreFlag_AddToCart = 1,
-		k_EOverlayToStoreFlag_AddToCartAndShow = 2
+		k_EOverlayToStoreFlag_None = 0
 	}
 
 	public struct AppId_t : IEquatable<AppId_t>
@@ -121,16 +118,6 @@ namespace Steamworks
 			return callback;
 		}
 
-		public void Unregister()
-		{
-			Registered.Remove(this);
-		}
-
-		public void Dispose()
-		{
-			Unregister();
-		}
-
 		internal static void Dispatch(T data)
 		{
 			foreach (Callback<T> callback in Registered.ToArray())
@@ -143,8 +130,6 @@ namespace Steamworks
 	public static class SteamApps
 	{
 		public static bool BIsSubscribedApp(AppId_t appID) => SteamManager.Initialized && SteamAPI.OwnedApps.Contains(appID.m_AppId);
-
-		public static bool BIsDlcInstalled(AppId_t appID) => BIsSubscribedApp(appID);
 
 		/// <summary>Stand-in (not Steamworks API): a test grants the signed-in user an app or DLC; a session must be started.</summary>
 		public static void StandInGrant(uint appId)

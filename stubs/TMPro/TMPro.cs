@@ -155,27 +155,15 @@ namespace TMPro
 		{
 		}
 
-		[Serializable]
-		public class SubmitEvent : UnityEvent<string>
-		{
-		}
-
 		[SerializeField] protected TMP_Text m_TextComponent;
 		[SerializeField] protected string m_Text = string.Empty;
 		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-		[SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
 
 		/// <summary>A change shows in the text component and raises onValueChanged.</summary>
 		public string text
 		{
 			get => m_Text;
 			set => SetText(value, true);
-		}
-
-		public SubmitEvent onSubmit
-		{
-			get => m_OnSubmit;
-			set => m_OnSubmit = value;
 		}
 
 		public void SetTextWithoutNotify(string input) => SetText(input, false);

@@ -78,18 +78,7 @@ namespace UnityEngine
 		internal bool m_Loop;
 
 		public int shortNameHash => m_Hash;
-		public int nameHash => m_Hash;
-		public int fullPathHash => m_FullHash;
-		public float normalizedTime => m_Time;
 		public float length => m_Length;
-		public float speed => m_Speed;
-		public bool loop => m_Loop;
-
-		public bool IsName(string name)
-		{
-			int hash = Animator.StringToHash(name);
-			return hash == m_Hash || hash == m_FullHash;
-		}
 	}
 
 	public class Animator : Behaviour

@@ -5,7 +5,6 @@ namespace UnityEngine
 {
 	public class PropertyAttribute : Attribute
 	{
-		public int order { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
@@ -48,11 +47,6 @@ namespace UnityEngine
 		public SpaceAttribute()
 		{
 			height = 8f;
-		}
-
-		public SpaceAttribute(float height)
-		{
-			this.height = height;
 		}
 	}
 
@@ -100,22 +94,6 @@ namespace UnityEngine
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class MultilineAttribute : PropertyAttribute
-	{
-		public readonly int lines;
-
-		public MultilineAttribute()
-		{
-			lines = 3;
-		}
-
-		public MultilineAttribute(int lines)
-		{
-			this.lines = lines;
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Field)]
 	public class InspectorNameAttribute : PropertyAttribute
 	{
 		public readonly string displayName;
@@ -123,29 +101,6 @@ namespace UnityEngine
 		public InspectorNameAttribute(string displayName)
 		{
 			this.displayName = displayName;
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class DelayedAttribute : PropertyAttribute
-	{
-	}
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class ColorUsageAttribute : PropertyAttribute
-	{
-		public readonly bool showAlpha;
-		public readonly bool hdr;
-
-		public ColorUsageAttribute(bool showAlpha)
-		{
-			this.showAlpha = showAlpha;
-		}
-
-		public ColorUsageAttribute(bool showAlpha, bool hdr)
-		{
-			this.showAlpha = showAlpha;
-			this.hdr = hdr;
 		}
 	}
 
@@ -165,13 +120,6 @@ namespace UnityEngine
 		{
 			m_Type0 = requiredComponent;
 			m_Type1 = requiredComponent2;
-		}
-
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-			m_Type2 = requiredComponent3;
 		}
 
 		public Type[] Types
@@ -229,11 +177,6 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ExecuteInEditMode : Attribute
-	{
-	}
-
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class SelectionBaseAttribute : Attribute
 	{
 	}
 

@@ -7,7 +7,6 @@ namespace UnityEngine
 	public enum LogType
 	{
 		Error = 0,
-		Assert = 1,
 		Warning = 2,
 		Log = 3,
 		Exception = 4
@@ -30,8 +29,6 @@ namespace UnityEngine
 		public static int targetFrameRate { get; set; } = -1;
 
 		public static string version { get; set; } = "1.0.0";
-
-		public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 
 		public static string dataPath => AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
 
@@ -110,11 +107,6 @@ namespace UnityEngine
 			Write(Text(message), LogType.Log);
 		}
 
-		public static void Log(object message, Object context)
-		{
-			Write(Text(message), LogType.Log);
-		}
-
 		public static void LogWarning(object message)
 		{
 			Write(Text(message), LogType.Warning);
@@ -139,48 +131,5 @@ namespace UnityEngine
 		{
 			Write(exception == null ? "Null" : exception.ToString(), LogType.Exception, exception?.StackTrace ?? string.Empty);
 		}
-
-		public static void LogException(Exception exception, Object context)
-		{
-			LogException(exception);
-		}
-
-		public static void Assert(bool condition)
-		{
-			if (!condition)
-			{
-				Write("Assertion failed", LogType.Assert);
-			}
-		}
-
-		public static void Assert(bool condition, object message)
-		{
-			if (!condition)
-			{
-				Write(Text(message), LogType.Assert);
-			}
-		}
-
-		public static void Assert(bool condition, object message, Object context)
-		{
-			Assert(condition, message);
-		}
-
-		public static void DrawLine(Vector3 start, Vector3 end)
-		{
-		}
-
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true)
-		{
-		}
-
-		public static void DrawRay(Vector3 start, Vector3 dir)
-		{
-		}
-
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true)
-		{
-		}
-
 	}
 }

@@ -1,7 +1,6 @@
 // Stand-in for Component, Behaviour, MonoBehaviour and ScriptableObject (UnityEngine): lifecycle and coroutines.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -16,12 +15,6 @@ namespace UnityEngine
 
 		public Transform transform => (object)m_GameObject == null ? null : m_GameObject.m_Transform;
 
-		public string tag
-		{
-			get => m_GameObject.tag;
-			set => m_GameObject.tag = value;
-		}
-
 		public bool CompareTag(string tag)
 		{
 			return m_GameObject.CompareTag(tag);
@@ -34,34 +27,14 @@ namespace UnityEngine
 			return m_GameObject.GetComponent<T>();
 		}
 
-		public Component GetComponent(Type type)
-		{
-			return m_GameObject.GetComponent(type);
-		}
-
 		public bool TryGetComponent<T>(out T component)
 		{
 			return m_GameObject.TryGetComponent(out component);
 		}
 
-		public bool TryGetComponent(Type type, out Component component)
-		{
-			return m_GameObject.TryGetComponent(type, out component);
-		}
-
 		public T[] GetComponents<T>()
 		{
 			return m_GameObject.GetComponents<T>();
-		}
-
-		public void GetComponents<T>(List<T> results)
-		{
-			m_GameObject.GetComponents(results);
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			return m_GameObject.GetComponents(type);
 		}
 
 		public T GetComponentInChildren<T>()
@@ -74,11 +47,6 @@ namespace UnityEngine
 			return m_GameObject.GetComponentInChildren<T>(includeInactive);
 		}
 
-		public Component GetComponentInChildren(Type type, bool includeInactive = false)
-		{
-			return m_GameObject.GetComponentInChildren(type, includeInactive);
-		}
-
 		public T[] GetComponentsInChildren<T>()
 		{
 			return m_GameObject.GetComponentsInChildren<T>(false);
@@ -87,21 +55,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
 			return m_GameObject.GetComponentsInChildren<T>(includeInactive);
-		}
-
-		public void GetComponentsInChildren<T>(List<T> results)
-		{
-			m_GameObject.GetComponentsInChildren(false, results);
-		}
-
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-		{
-			m_GameObject.GetComponentsInChildren(includeInactive, results);
-		}
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-		{
-			return m_GameObject.GetComponentsInChildren(type, includeInactive);
 		}
 
 		public T GetComponentInParent<T>()
@@ -114,29 +67,9 @@ namespace UnityEngine
 			return m_GameObject.GetComponentInParent<T>(includeInactive);
 		}
 
-		public Component GetComponentInParent(Type type, bool includeInactive = false)
-		{
-			return m_GameObject.GetComponentInParent(type, includeInactive);
-		}
-
 		public T[] GetComponentsInParent<T>()
 		{
 			return m_GameObject.GetComponentsInParent<T>(false);
-		}
-
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			return m_GameObject.GetComponentsInParent<T>(includeInactive);
-		}
-
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			m_GameObject.SendMessage(methodName, value, options);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			m_GameObject.BroadcastMessage(methodName, parameter, options);
 		}
 	}
 
@@ -182,43 +115,12 @@ namespace UnityEngine
 			return EngineHost.StartCoroutine(this, routine, null);
 		}
 
-		public Coroutine StartCoroutine(string methodName)
-		{
-			return StartCoroutine(methodName, null);
-		}
-
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			object result = EngineHost.CallByName(this, methodName, value);
-			if (result is IEnumerator routine)
-			{
-				if (m_Destroyed || !m_GameObject.activeInHierarchy)
-				{
-					Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!");
-					return null;
-				}
-				return EngineHost.StartCoroutine(this, routine, methodName);
-			}
-			Debug.LogError($"Coroutine '{methodName}' couldn't be started!");
-			return null;
-		}
-
 		public void StopCoroutine(Coroutine routine)
 		{
 			if (routine != null)
 			{
 				EngineHost.StopCoroutine(routine);
 			}
-		}
-
-		public void StopCoroutine(IEnumerator routine)
-		{
-			EngineHost.StopCoroutines(this, routine, null);
-		}
-
-		public void StopCoroutine(string methodName)
-		{
-			EngineHost.StopCoroutines(this, null, methodName);
 		}
 
 		public void StopAllCoroutines()
@@ -230,7 +132,6 @@ namespace UnityEngine
 		{
 			EngineHost.AddInvoke(this, methodName, time, repeatRate);
 		}
-
 	}
 
 	public class ScriptableObject : Object
@@ -245,12 +146,6 @@ namespace UnityEngine
 			ScriptableObject instance = CreateUninitialized(type);
 			EngineHost.AwakeScriptable(instance);
 			return instance;
-		}
-
-		public static ScriptableObject CreateInstance(string className)
-		{
-			Type type = EngineHost.FindType(className);
-			return type == null ? null : CreateInstance(type);
 		}
 
 		internal static ScriptableObject CreateUninitialized(Type type)

@@ -60,40 +60,6 @@ namespace UnityEngine
 		}
 	}
 
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		private double m_WaitUntilTime = -1d;
-
-		public float waitTime { get; set; }
-
-		public WaitForSecondsRealtime(float time)
-		{
-			waitTime = time;
-		}
-
-		public override bool keepWaiting
-		{
-			get
-			{
-				if (m_WaitUntilTime < 0d)
-				{
-					m_WaitUntilTime = Time.s_UnscaledTime + waitTime;
-				}
-				bool wait = Time.s_UnscaledTime < m_WaitUntilTime;
-				if (!wait)
-				{
-					Reset();
-				}
-				return wait;
-			}
-		}
-
-		public override void Reset()
-		{
-			m_WaitUntilTime = -1d;
-		}
-	}
-
 	public sealed class WaitUntil : CustomYieldInstruction
 	{
 		private readonly Func<bool> m_Predicate;
@@ -127,20 +93,6 @@ namespace UnityEngine
 		public float progress { get; internal set; }
 
 		public bool allowSceneActivation { get; set; } = true;
-
-		public event Action<AsyncOperation> completed
-		{
-			add
-			{
-				if (isDone)
-				{
-					value?.Invoke(this);
-					return;
-				}
-				m_Completed += value;
-			}
-			remove => m_Completed -= value;
-		}
 
 		internal void SetDone()
 		{

@@ -8,12 +8,6 @@ namespace UnityEngine
 	{
 		None = 0,
 		HideInHierarchy = 1,
-		HideInInspector = 2,
-		DontSaveInEditor = 4,
-		NotEditable = 8,
-		DontSaveInBuild = 16,
-		DontUnloadUnusedAsset = 32,
-		DontSave = 52,
 		HideAndDontSave = 61
 	}
 
@@ -57,24 +51,5 @@ namespace UnityEngine
 		{
 			this.order = order;
 		}
-	}
-
-	public enum RuntimePlatform
-	{
-		OSXEditor = 0,
-		OSXPlayer = 1,
-		WindowsPlayer = 2,
-		WindowsEditor = 7,
-		IPhonePlayer = 8,
-		Android = 11,
-		LinuxPlayer = 13,
-		LinuxEditor = 16,
-		WebGLPlayer = 17,
-		PS4 = 25,
-		XboxOne = 27,
-		Switch = 32,
-		GameCoreXboxSeries = 36,
-		GameCoreXboxOne = 37,
-		PS5 = 38
 	}
 }

@@ -10,9 +10,7 @@ namespace UnityEngine
 		Sphere = 0,
 		Capsule = 1,
 		Cylinder = 2,
-		Cube = 3,
-		Plane = 4,
-		Quad = 5
+		Cube = 3
 	}
 
 	public sealed class GameObject : Object
@@ -61,8 +59,6 @@ namespace UnityEngine
 		public GameObject gameObject => this;
 
 		public Transform transform => m_Transform;
-
-		public Scene scene => new Scene(m_Scene);
 
 		public bool activeSelf => m_ActiveSelf;
 
@@ -190,12 +186,6 @@ namespace UnityEngine
 			return component != null;
 		}
 
-		public bool TryGetComponent(Type type, out Component component)
-		{
-			component = GetComponent(type);
-			return component != null;
-		}
-
 		public T[] GetComponents<T>()
 		{
 			List<T> results = new List<T>();
@@ -213,19 +203,6 @@ namespace UnityEngine
 					results.Add(result);
 				}
 			}
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> results = new List<Component>();
-			foreach (Component component in m_Components)
-			{
-				if (type.IsInstanceOfType(component))
-				{
-					results.Add(component);
-				}
-			}
-			return results.ToArray();
 		}
 
 		public T GetComponentInChildren<T>()
@@ -259,33 +236,11 @@ namespace UnityEngine
 			return default;
 		}
 
-		public Component GetComponentInChildren(Type type)
-		{
-			return GetComponentInChildren(type, false);
-		}
-
-		public Component GetComponentInChildren(Type type, bool includeInactive)
-		{
-			List<Component> results = new List<Component>();
-			CollectInChildren(type, includeInactive, results);
-			return results.Count > 0 ? results[0] : null;
-		}
-
-		public T[] GetComponentsInChildren<T>()
-		{
-			return GetComponentsInChildren<T>(false);
-		}
-
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
 			List<T> results = new List<T>();
 			GetComponentsInChildren(includeInactive, results);
 			return results.ToArray();
-		}
-
-		public void GetComponentsInChildren<T>(List<T> results)
-		{
-			GetComponentsInChildren(false, results);
 		}
 
 		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
@@ -300,13 +255,6 @@ namespace UnityEngine
 					results.Add(result);
 				}
 			}
-		}
-
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-		{
-			List<Component> results = new List<Component>();
-			CollectInChildren(type, includeInactive, results);
-			return results.ToArray();
 		}
 
 		private void CollectInChildren(Type type, bool includeInactive, List<Component> results)
@@ -332,11 +280,6 @@ namespace UnityEngine
 			}
 		}
 
-		public T GetComponentInParent<T>()
-		{
-			return GetComponentInParent<T>(false);
-		}
-
 		public T GetComponentInParent<T>(bool includeInactive)
 		{
 			for (Transform t = m_Transform; (object)t != null; t = t.m_Parent)
@@ -352,33 +295,6 @@ namespace UnityEngine
 				}
 			}
 			return default;
-		}
-
-		public Component GetComponentInParent(Type type)
-		{
-			return GetComponentInParent(type, false);
-		}
-
-		public Component GetComponentInParent(Type type, bool includeInactive)
-		{
-			for (Transform t = m_Transform; (object)t != null; t = t.m_Parent)
-			{
-				GameObject go = t.m_GameObject;
-				if (includeInactive || go.activeInHierarchy || go.m_IsTemplate)
-				{
-					Component found = go.GetComponent(type);
-					if (found != null)
-					{
-						return found;
-					}
-				}
-			}
-			return null;
-		}
-
-		public T[] GetComponentsInParent<T>()
-		{
-			return GetComponentsInParent<T>(false);
 		}
 
 		public T[] GetComponentsInParent<T>(bool includeInactive)
@@ -408,28 +324,6 @@ namespace UnityEngine
 			{
 				Debug.LogError($"SendMessage {methodName} has no receiver!");
 			}
-		}
-
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			bool received = Broadcast(methodName, parameter);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-			{
-				Debug.LogError($"BroadcastMessage {methodName} has no receiver!");
-			}
-		}
-
-		private bool Broadcast(string methodName, object parameter)
-		{
-			bool received = EngineHost.SendMessageTo(this, methodName, parameter);
-			foreach (Transform child in m_Transform.m_Children.ToArray())
-			{
-				if (child.m_GameObject.activeInHierarchy)
-				{
-					received |= child.m_GameObject.Broadcast(methodName, parameter);
-				}
-			}
-			return received;
 		}
 
 		public static GameObject CreatePrimitive(PrimitiveType type)

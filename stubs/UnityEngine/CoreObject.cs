@@ -144,11 +144,6 @@ namespace UnityEngine
 			return ObjectCloner.Instantiate(original, parent, false, false, default, default);
 		}
 
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return ObjectCloner.Instantiate(original, parent, instantiateInWorldSpace, false, default, default);
-		}
-
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
 			return ObjectCloner.Instantiate(original, null, false, true, position, rotation);
@@ -169,11 +164,6 @@ namespace UnityEngine
 			return (T)Instantiate((Object)original, parent);
 		}
 
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-		{
-			return (T)Instantiate((Object)original, parent, worldPositionStays);
-		}
-
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
 			return (T)Instantiate((Object)original, position, rotation);
@@ -182,16 +172,6 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
 		{
 			return (T)Instantiate((Object)original, position, rotation, parent);
-		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return FindObjectsOfType(type, false);
-		}
-
-		public static Object[] FindObjectsOfType(Type type, bool includeInactive)
-		{
-			return EngineHost.FindObjects(type, includeInactive).ToArray();
 		}
 
 		public static Object FindObjectOfType(Type type)
@@ -226,15 +206,9 @@ namespace UnityEngine
 			return (T)FindObjectOfType(typeof(T), false);
 		}
 
-		public static T FindObjectOfType<T>(bool includeInactive) where T : Object
-		{
-			return (T)FindObjectOfType(typeof(T), includeInactive);
-		}
-
 		public static T FindAnyObjectByType<T>() where T : Object
 		{
 			return (T)FindObjectOfType(typeof(T), false);
 		}
-
 	}
 }

@@ -50,8 +50,6 @@ namespace UnityEngine
 
 		public string text => m_Text ??= System.Text.Encoding.UTF8.GetString(m_Bytes);
 
-		public byte[] bytes => m_Bytes ??= System.Text.Encoding.UTF8.GetBytes(m_Text);
-
 		public override string ToString()
 		{
 			return text;
@@ -75,11 +73,6 @@ namespace UnityEngine
 		public static T Load<T>(string path) where T : Object
 		{
 			return Load(path, typeof(T)) as T;
-		}
-
-		public static Object Load(string path)
-		{
-			return Load(path, typeof(Object));
 		}
 
 		public static Object Load(string path, Type systemTypeInstance)
@@ -313,6 +306,5 @@ namespace UnityEngine
 			}
 			return result.ToArray();
 		}
-
 	}
 }

@@ -570,11 +570,6 @@ namespace UnityEngine
 			go.m_Scene?.roots.Remove(go);
 		}
 
-		internal static int GetRootIndex(GameObject go)
-		{
-			return go.m_Scene == null ? 0 : go.m_Scene.roots.IndexOf(go);
-		}
-
 		internal static void SetRootIndex(GameObject go, int index)
 		{
 			if (go.m_Scene == null)
@@ -1054,18 +1049,6 @@ namespace UnityEngine
 					entry.done = true;
 				}
 			}
-		}
-
-		internal static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			foreach (InvokeEntry entry in s_Invokes)
-			{
-				if (!entry.done && (object)entry.owner == owner && (method == null || entry.method == method))
-				{
-					return true;
-				}
-			}
-			return false;
 		}
 
 		private static void TickInvokes()

@@ -10,7 +10,6 @@ namespace UnityEngine
 	public static class JsonUtility
 	{
 		public static readonly JsonSerializerSettings Settings = CreateSettings(false);
-		private static readonly JsonSerializerSettings PrettySettings = CreateSettings(true);
 
 		public static JsonSerializerSettings CreateSettings(bool prettyPrint)
 		{
@@ -21,20 +20,6 @@ namespace UnityEngine
 				ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
 				Formatting = prettyPrint ? Formatting.Indented : Formatting.None
 			};
-		}
-
-		public static string ToJson(object obj)
-		{
-			return ToJson(obj, false);
-		}
-
-		public static string ToJson(object obj, bool prettyPrint)
-		{
-			if (obj == null)
-			{
-				return "";
-			}
-			return JsonConvert.SerializeObject(obj, prettyPrint ? PrettySettings : Settings);
 		}
 
 		public static T FromJson<T>(string json)

@@ -19,8 +19,7 @@ namespace UnityEngine
 		Alpha7 = 55,
 		Alpha8 = 56,
 		Alpha9 = 57,
-		A = 97, B = 98, D = 100, J = 106, K = 107, L = 108, 		N = 110, P = 112, X = 120, Y = 121, Z = 122,
-		Keypad0 = 256,
+		A = 97, D = 100, J = 106, K = 107, 		Keypad0 = 256,
 		Keypad1 = 257,
 		Keypad2 = 258,
 		Keypad3 = 259,
@@ -29,6 +28,6 @@ namespace UnityEngine
 		Keypad6 = 262,
 		Keypad7 = 263,
 		Keypad8 = 264,
-		Keypad9 = 265,
-		F1 = 282, F2 = 283, F3 = 284 	}
+		Keypad9 = 265
+}
 }

@@ -46,11 +46,6 @@ namespace UnityEngine
 			return mask;
 		}
 
-		public static string LayerToName(int layer)
-		{
-			return Names.TryGetValue(layer, out string name) ? name : "";
-		}
-
 		public static int NameToLayer(string layerName)
 		{
 			foreach (KeyValuePair<int, string> pair in Names)

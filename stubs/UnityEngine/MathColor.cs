@@ -41,92 +41,13 @@ namespace UnityEngine
 		public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
 		public static Color clear => new Color(0f, 0f, 0f, 0f);
 
-		public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
-		public float maxColorComponent => Math.Max(Math.Max(r, g), b);
-		public Color gamma => new Color(ToGamma(r), ToGamma(g), ToGamma(b), a);
-		public Color linear => new Color(ToLinear(r), ToLinear(g), ToLinear(b), a);
-
-		private static float ToGamma(float value)
-		{
-			if (value <= 0.0031308f)
-			{
-				return 12.92f * value;
-			}
-			return 1.055f * (float)Math.Pow(value, 1.0 / 2.4) - 0.055f;
-		}
-
-		private static float ToLinear(float value)
-		{
-			if (value <= 0.04045f)
-			{
-				return value / 12.92f;
-			}
-			return (float)Math.Pow((value + 0.055f) / 1.055f, 2.4);
-		}
-
 		public static Color Lerp(Color a, Color b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 		public static Color LerpUnclamped(Color a, Color b, float t) => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-
-		public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
-		{
-			float max = Math.Max(rgbColor.r, Math.Max(rgbColor.g, rgbColor.b));
-			float min = Math.Min(rgbColor.r, Math.Min(rgbColor.g, rgbColor.b));
-			float delta = max - min;
-			V = max;
-			S = max > 0f ? delta / max : 0f;
-			if (delta <= 0f)
-			{
-				H = 0f;
-				return;
-			}
-			float h;
-			if (max == rgbColor.r)
-			{
-				h = (rgbColor.g - rgbColor.b) / delta;
-			}
-			else if (max == rgbColor.g)
-			{
-				h = 2f + (rgbColor.b - rgbColor.r) / delta;
-			}
-			else
-			{
-				h = 4f + (rgbColor.r - rgbColor.g) / delta;
-			}
-			h /= 6f;
-			H = h < 0f ? h + 1f : h;
-		}
-
-		public static Color HSVToRGB(float H, float S, float V)
-		{
-			if (S <= 0f)
-			{
-				return new Color(V, V, V, 1f);
-			}
-			float h = Mathf.Repeat(H, 1f) * 6f;
-			int sector = (int)Math.Floor(h) % 6;
-			float f = h - (float)Math.Floor(h);
-			float p = V * (1f - S);
-			float q = V * (1f - S * f);
-			float t = V * (1f - S * (1f - f));
-			switch (sector)
-			{
-				case 0: return new Color(V, t, p, 1f);
-				case 1: return new Color(q, V, p, 1f);
-				case 2: return new Color(p, V, t, 1f);
-				case 3: return new Color(p, q, V, 1f);
-				case 4: return new Color(t, p, V, 1f);
-				default: return new Color(V, p, q, 1f);
-			}
-		}
 
 		public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
 		public static Color operator -(Color a, Color b) => new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
 		public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
 		public static Color operator *(Color a, float b) => new Color(a.r * b, a.g * b, a.b * b, a.a * b);
-		public static Color operator *(float b, Color a) => new Color(a.r * b, a.g * b, a.b * b, a.a * b);
-		public static Color operator /(Color a, float b) => new Color(a.r / b, a.g / b, a.b / b, a.a / b);
-		public static bool operator ==(Color lhs, Color rhs) => (Vector4)lhs == (Vector4)rhs;
-		public static bool operator !=(Color lhs, Color rhs) => !(lhs == rhs);
 		public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
 		public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
 

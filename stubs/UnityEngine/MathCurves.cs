@@ -61,33 +61,6 @@ namespace UnityEngine
 
 		public int length => m_Keys == null ? 0 : m_Keys.Length;
 
-		public Keyframe this[int index] => m_Keys[index];
-
-		public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
-		public int AddKey(Keyframe key)
-		{
-			List<Keyframe> list = new List<Keyframe>(m_Keys ?? new Keyframe[0]);
-			for (int i = 0; i < list.Count; i++)
-			{
-				if (list[i].time == key.time)
-				{
-					return -1;
-				}
-			}
-			list.Add(key);
-			list.Sort((a, b) => a.time.CompareTo(b.time));
-			m_Keys = list.ToArray();
-			return list.IndexOf(key);
-		}
-
-		public void RemoveKey(int index)
-		{
-			List<Keyframe> list = new List<Keyframe>(m_Keys);
-			list.RemoveAt(index);
-			m_Keys = list.ToArray();
-		}
-
 		public float Evaluate(float time)
 		{
 			if (m_Keys == null || m_Keys.Length == 0)
@@ -202,40 +175,6 @@ namespace UnityEngine
 		[SerializeField]
 		[JsonProperty("mode")]
 		private GradientMode m_Mode;
-
-		public GradientColorKey[] colorKeys
-		{
-			get => (GradientColorKey[])m_ColorKeys.Clone();
-			set
-			{
-				List<GradientColorKey> list = new List<GradientColorKey>(value ?? new GradientColorKey[0]);
-				list.Sort((a, b) => a.time.CompareTo(b.time));
-				m_ColorKeys = list.ToArray();
-			}
-		}
-
-		public GradientAlphaKey[] alphaKeys
-		{
-			get => (GradientAlphaKey[])m_AlphaKeys.Clone();
-			set
-			{
-				List<GradientAlphaKey> list = new List<GradientAlphaKey>(value ?? new GradientAlphaKey[0]);
-				list.Sort((a, b) => a.time.CompareTo(b.time));
-				m_AlphaKeys = list.ToArray();
-			}
-		}
-
-		public GradientMode mode
-		{
-			get => m_Mode;
-			set => m_Mode = value;
-		}
-
-		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-		{
-			this.colorKeys = colorKeys;
-			this.alphaKeys = alphaKeys;
-		}
 
 		public Color Evaluate(float time)
 		{

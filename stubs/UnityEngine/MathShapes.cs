@@ -305,8 +305,6 @@ namespace UnityEngine
 			return m;
 		}
 
-		public static Matrix4x4 Scale(Vector3 vector) => TRS(Vector3.zero, Quaternion.identity, vector);
-
 		public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
 		{
 			Matrix4x4 res = new Matrix4x4();

@@ -7,7 +7,6 @@ namespace UnityEngine
 	{
 		public const float PI = (float)Math.PI;
 		public const float Infinity = float.PositiveInfinity;
-		public const float NegativeInfinity = float.NegativeInfinity;
 		public const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 180f / PI;
 		public static readonly float Epsilon = float.Epsilon;
@@ -21,74 +20,15 @@ namespace UnityEngine
 		public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
 		public static float Sqrt(float f) => (float)Math.Sqrt(f);
 		public static float Abs(float f) => Math.Abs(f);
-		public static int Abs(int value) => Math.Abs(value);
 		public static float Min(float a, float b) => a < b ? a : b;
 		public static int Min(int a, int b) => a < b ? a : b;
 		public static float Max(float a, float b) => a > b ? a : b;
 		public static int Max(int a, int b) => a > b ? a : b;
 
-		public static float Min(params float[] values)
-		{
-			if (values.Length == 0)
-			{
-				return 0f;
-			}
-			float m = values[0];
-			for (int i = 1; i < values.Length; i++)
-			{
-				m = Math.Min(m, values[i]);
-			}
-			return m;
-		}
-
-		public static float Max(params float[] values)
-		{
-			if (values.Length == 0)
-			{
-				return 0f;
-			}
-			float m = values[0];
-			for (int i = 1; i < values.Length; i++)
-			{
-				m = Math.Max(m, values[i]);
-			}
-			return m;
-		}
-
-		public static int Min(params int[] values)
-		{
-			if (values.Length == 0)
-			{
-				return 0;
-			}
-			int m = values[0];
-			for (int i = 1; i < values.Length; i++)
-			{
-				m = Math.Min(m, values[i]);
-			}
-			return m;
-		}
-
-		public static int Max(params int[] values)
-		{
-			if (values.Length == 0)
-			{
-				return 0;
-			}
-			int m = values[0];
-			for (int i = 1; i < values.Length; i++)
-			{
-				m = Math.Max(m, values[i]);
-			}
-			return m;
-		}
-
 		public static float Pow(float f, float p) => (float)Math.Pow(f, p);
 		public static float Exp(float power) => (float)Math.Exp(power);
-		public static float Log(float f) => (float)Math.Log(f);
 		public static float Log(float f, float p) => (float)Math.Log(f, p);
 		public static float Log10(float f) => (float)Math.Log10(f);
-		public static float Ceil(float f) => (float)Math.Ceiling(f);
 		public static float Floor(float f) => (float)Math.Floor(f);
 		public static float Round(float f) => (float)Math.Round(f, MidpointRounding.ToEven);
 		public static int CeilToInt(float f) => (int)Math.Ceiling(f);
@@ -126,16 +66,6 @@ namespace UnityEngine
 		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 		public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
 
-		public static float LerpAngle(float a, float b, float t)
-		{
-			float delta = Repeat(b - a, 360f);
-			if (delta > 180f)
-			{
-				delta -= 360f;
-			}
-			return a + delta * Clamp01(t);
-		}
-
 		public static float InverseLerp(float a, float b, float value)
 		{
 			return a != b ? Clamp01((value - a) / (b - a)) : 0f;
@@ -148,23 +78,6 @@ namespace UnityEngine
 				return target;
 			}
 			return current + Sign(target - current) * maxDelta;
-		}
-
-		public static float MoveTowardsAngle(float current, float target, float maxDelta)
-		{
-			float delta = DeltaAngle(current, target);
-			if (-maxDelta < delta && delta < maxDelta)
-			{
-				return target;
-			}
-			return MoveTowards(current, current + delta, maxDelta);
-		}
-
-		public static float SmoothStep(float from, float to, float t)
-		{
-			t = Clamp01(t);
-			t = -2f * t * t * t + 3f * t * t;
-			return to * t + from * (1f - t);
 		}
 
 		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed = Infinity)
@@ -225,13 +138,6 @@ namespace UnityEngine
 			}
 			return delta;
 		}
-
-		public static bool Approximately(float a, float b)
-		{
-			return Math.Abs(b - a) < Math.Max(0.000001f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
-		}
-
-		public static bool IsPowerOfTwo(int value) => value > 0 && (value & (value - 1)) == 0;
 
 		public static float PerlinNoise(float x, float y)
 		{

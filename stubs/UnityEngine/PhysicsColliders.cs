@@ -1,6 +1,5 @@
 // Stand-in for Unity's colliders (UnityEngine): shapes with world bounds by real math; no simulation.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

@@ -139,12 +139,6 @@ namespace UnityEngine
 			return isKinematic || (velocity.sqrMagnitude < SleepVelocity * SleepVelocity && angularVelocity.sqrMagnitude < SleepVelocity * SleepVelocity);
 		}
 
-		public void Sleep()
-		{
-			velocity = Vector3.zero;
-			angularVelocity = Vector3.zero;
-		}
-
 		internal void FixedStep(float dt)
 		{
 			if (isKinematic)

@@ -31,17 +31,6 @@ namespace UnityEngine
 			return s;
 		}
 
-		public static State state
-		{
-			get => current;
-			set => current = value;
-		}
-
-		public static void InitState(int seed)
-		{
-			current = Seed(seed);
-		}
-
 		private static uint NextUInt()
 		{
 			unchecked
@@ -73,53 +62,6 @@ namespace UnityEngine
 				return (int)(minInclusive - NextUInt() % (uint)((long)minInclusive - maxExclusive));
 			}
 			return minInclusive;
-		}
-
-		public static Vector3 onUnitSphere
-		{
-			get
-			{
-				float z = Range(-1f, 1f);
-				float angle = Range(0f, 2f * Mathf.PI);
-				float r = Mathf.Sqrt(Math.Max(0f, 1f - z * z));
-				return new Vector3(r * Mathf.Cos(angle), r * Mathf.Sin(angle), z);
-			}
-		}
-
-		public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0);
-
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				float angle = Range(0f, 2f * Mathf.PI);
-				float r = Mathf.Sqrt(value);
-				return new Vector2(r * Mathf.Cos(angle), r * Mathf.Sin(angle));
-			}
-		}
-
-		public static Quaternion rotation
-		{
-			get
-			{
-				float u1 = value;
-				float u2 = value * 2f * Mathf.PI;
-				float u3 = value * 2f * Mathf.PI;
-				float a = Mathf.Sqrt(1f - u1);
-				float b = Mathf.Sqrt(u1);
-				return new Quaternion(a * Mathf.Sin(u2), a * Mathf.Cos(u2), b * Mathf.Sin(u3), b * Mathf.Cos(u3));
-			}
-		}
-
-		public static Quaternion rotationUniform => rotation;
-
-		public static Color ColorHSV() => ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
-
-		public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)
-		{
-			Color c = Color.HSVToRGB(Range(hueMin, hueMax), Range(saturationMin, saturationMax), Range(valueMin, valueMax));
-			c.a = Range(alphaMin, alphaMax);
-			return c;
 		}
 	}
 }

@@ -19,15 +19,12 @@ namespace UnityEngine
 
 	public enum ParticleSystemCustomData
 	{
-		Custom1 = 0,
-		Custom2 = 1
+		Custom1 = 0
 	}
 
 	public enum ParticleSystemCurveMode
 	{
 		Constant = 0,
-		Curve = 1,
-		TwoCurves = 2,
 		TwoConstants = 3
 	}
 
@@ -185,15 +182,6 @@ namespace UnityEngine
 			{
 				Simulate();
 				return playing ?? playOnAwake;
-			}
-		}
-
-		public int particleCount
-		{
-			get
-			{
-				Simulate();
-				return alive.Count;
 			}
 		}
 

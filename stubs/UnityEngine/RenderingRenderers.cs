@@ -17,8 +17,6 @@ namespace UnityEngine
 		private static readonly List<Renderer> s_All = new List<Renderer>();
 		[NonSerialized] private bool visible;
 
-		public bool isVisible => visible;
-
 		public Renderer()
 		{
 			s_All.Add(this);

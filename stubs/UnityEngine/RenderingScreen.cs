@@ -6,10 +6,7 @@ namespace UnityEngine
 	public enum CameraClearFlags
 	{
 		Skybox = 1,
-		Color = 2,
-		SolidColor = 2,
-		Depth = 3,
-		Nothing = 4
+		SolidColor = 2
 	}
 
 	public class Camera : Behaviour
@@ -63,7 +60,6 @@ namespace UnityEngine
 	{
 		ExclusiveFullScreen = 0,
 		FullScreenWindow = 1,
-		MaximizedWindow = 2,
 		Windowed = 3
 	}
 
@@ -73,14 +69,7 @@ namespace UnityEngine
 
 		public static int width => current.width;
 		public static int height => current.height;
-		public static Resolution currentResolution => current;
 		public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-
-		public static bool fullScreen
-		{
-			get => fullScreenMode != FullScreenMode.Windowed;
-			set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
-		}
 
 		public static Resolution[] resolutions => new[]
 		{
@@ -111,8 +100,7 @@ namespace UnityEngine
 	public enum CursorLockMode
 	{
 		None = 0,
-		Locked = 1,
-		Confined = 2
+		Locked = 1
 	}
 
 	public static class Cursor

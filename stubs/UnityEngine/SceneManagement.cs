@@ -7,8 +7,7 @@ namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode
 	{
-		Single = 0,
-		Additive = 1
+		Single = 0
 	}
 
 	internal sealed class SceneData
@@ -41,21 +40,7 @@ namespace UnityEngine.SceneManagement
 
 		public string name => m_Data?.name;
 
-		public string path => m_Data == null ? string.Empty : SceneUtility.PathOf(m_Data.name);
-
 		public int buildIndex => m_Data?.buildIndex ?? -1;
-
-		public bool isLoaded => m_Data != null && m_Data.isLoaded;
-
-		public bool IsValid()
-		{
-			return m_Data != null;
-		}
-
-		public GameObject[] GetRootGameObjects()
-		{
-			return m_Data == null ? new GameObject[0] : m_Data.roots.ToArray();
-		}
 
 		public bool Equals(Scene other)
 		{
@@ -70,16 +55,6 @@ namespace UnityEngine.SceneManagement
 		public override int GetHashCode()
 		{
 			return handle;
-		}
-
-		public static bool operator ==(Scene lhs, Scene rhs)
-		{
-			return lhs.handle == rhs.handle;
-		}
-
-		public static bool operator !=(Scene lhs, Scene rhs)
-		{
-			return lhs.handle != rhs.handle;
 		}
 	}
 
@@ -168,22 +143,6 @@ namespace UnityEngine.SceneManagement
 			return new Scene(ActiveData);
 		}
 
-		public static bool SetActiveScene(Scene scene)
-		{
-			if (scene.m_Data == null || !scene.m_Data.isLoaded || !s_Scenes.Contains(scene.m_Data))
-			{
-				return false;
-			}
-			SceneData previous = ActiveData;
-			if (previous == scene.m_Data)
-			{
-				return true;
-			}
-			s_ActiveScene = scene.m_Data;
-			EngineHost.Guard(() => activeSceneChanged?.Invoke(new Scene(previous), scene));
-			return true;
-		}
-
 		public static void LoadScene(string sceneName)
 		{
 			LoadScene(sceneName, LoadSceneMode.Single);
@@ -206,18 +165,6 @@ namespace UnityEngine.SceneManagement
 			{
 				Queue(name, mode, null);
 			}
-		}
-
-		public static AsyncOperation LoadSceneAsync(string sceneName)
-		{
-			return LoadSceneAsync(sceneName, LoadSceneMode.Single);
-		}
-
-		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-		{
-			AsyncOperation operation = new AsyncOperation();
-			Queue(SceneUtility.NameOf(sceneName), mode, operation);
-			return operation;
 		}
 
 		private static string NameOfIndex(int buildIndex)

@@ -17,7 +17,6 @@ namespace Yarn.Unity
 		public string CharacterName;
 		/// <summary>The line's #tags, without the '#' and without the line id.</summary>
 		public string[] Metadata = Array.Empty<string>();
-		public string[] Substitutions = Array.Empty<string>();
 	}
 
 	public class DialogueOption
@@ -62,11 +61,6 @@ namespace Yarn.Unity
 
 		public virtual void DialogueComplete()
 		{
-		}
-
-		public virtual void UserRequestedViewAdvancement()
-		{
-			requestInterrupt?.Invoke();
 		}
 	}
 

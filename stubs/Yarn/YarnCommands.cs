@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
-using System.Text;
 using UnityEngine;
 
 namespace Yarn.Unity
@@ -21,7 +20,8 @@ namespace Yarn.Unity
 		/// </summary>
 		internal static object Run(string commandText)
 		{
-			List<string> args = Split(commandText);
+			// Words as the console splits them: spaces part them, double quotes group them.
+			List<string> args = LMirman.VespaIO.LLAPI.CommandSet.SplitWords(commandText);
 			if (args.Count == 0)
 			{
 				return null;
@@ -87,42 +87,6 @@ namespace Yarn.Unity
 				Debug.LogException(e.InnerException);
 				return null;
 			}
-		}
-
-		/// <summary>Splits on spaces; double quotes group words (the quotes are dropped).</summary>
-		internal static List<string> Split(string text)
-		{
-			List<string> result = new List<string>();
-			StringBuilder current = new StringBuilder();
-			bool quoted = false;
-			bool any = false;
-			foreach (char c in text ?? string.Empty)
-			{
-				if (c == '"')
-				{
-					quoted = !quoted;
-					any = true;
-				}
-				else if (!quoted && char.IsWhiteSpace(c))
-				{
-					if (any)
-					{
-						result.Add(current.ToString());
-						current.Clear();
-						any = false;
-					}
-				}
-				else
-				{
-					current.Append(c);
-					any = true;
-				}
-			}
-			if (any)
-			{
-				result.Add(current.ToString());
-			}
-			return result;
 		}
 
 		private static IEnumerator Wait(float seconds)

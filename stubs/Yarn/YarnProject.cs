@@ -60,15 +60,6 @@ namespace Yarn.Unity
 			}
 		}
 
-		public string[] NodeNames
-		{
-			get
-			{
-				List<string> names = new List<string>(Program.Nodes.Keys);
-				return names.ToArray();
-			}
-		}
-
 		/// <summary>One string table serves every locale.</summary>
 		public Localization GetLocalization(string localeCode)
 		{
@@ -287,8 +278,6 @@ namespace Yarn.Unity
 			strings[id] = text;
 			metadata[id] = tags;
 		}
-
-		public bool ContainsLocalizedString(string key) => strings.ContainsKey(key);
 
 		public string GetLocalizedString(string key) => strings.TryGetValue(key, out string text) ? text : null;
 

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading.Tasks;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.ResourceManagement.ResourceLocations;
 
@@ -33,28 +32,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 		public bool released;
 	}
 
-	public struct AsyncOperationHandle
-	{
-		internal AddressableOperation op;
-
-		public object Result => op?.result;
-		public AsyncOperationStatus Status => op != null ? op.status : AsyncOperationStatus.None;
-		public bool IsDone => op != null;
-		public float PercentComplete => op != null ? 1f : 0f;
-		public Exception OperationException => op?.exception;
-		public bool IsValid() => op != null && !op.released;
-		public object WaitForCompletion() => Result;
-		public Task<object> Task => System.Threading.Tasks.Task.FromResult(Result);
-
-		public event Action<AsyncOperationHandle> Completed
-		{
-			add => value?.Invoke(this);
-			remove
-			{
-			}
-		}
-	}
-
 	// Every load finishes at once: Completed runs as it is subscribed.
 	public struct AsyncOperationHandle<TObject>
 	{
@@ -62,12 +39,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
 		public TObject Result => op != null && op.result is TObject value ? value : default;
 		public AsyncOperationStatus Status => op != null ? op.status : AsyncOperationStatus.None;
-		public bool IsDone => op != null;
-		public float PercentComplete => op != null ? 1f : 0f;
-		public Exception OperationException => op?.exception;
-		public bool IsValid() => op != null && !op.released;
 		public TObject WaitForCompletion() => Result;
-		public Task<TObject> Task => System.Threading.Tasks.Task.FromResult(Result);
 
 		public event Action<AsyncOperationHandle<TObject>> Completed
 		{
@@ -76,8 +48,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 			{
 			}
 		}
-
-		public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle) => new AsyncOperationHandle { op = handle.op };
 	}
 }
 
@@ -148,20 +118,7 @@ namespace UnityEngine.AddressableAssets
 			return Done<IList<TObject>>(assets, null);
 		}
 
-		public static AsyncOperationHandle<IList<TObject>> LoadAssetsAsync<TObject>(object key, Action<TObject> callback)
-		{
-			return LoadAssetsAsync(LoadResourceLocationsAsync(key, typeof(TObject)).Result, callback);
-		}
-
 		public static void Release<TObject>(AsyncOperationHandle<TObject> handle)
-		{
-			if (handle.op != null)
-			{
-				handle.op.released = true;
-			}
-		}
-
-		public static void Release(AsyncOperationHandle handle)
 		{
 			if (handle.op != null)
 			{

@@ -9,8 +9,6 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-	public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
 	public enum PersistentListenerMode
 	{
@@ -110,15 +108,6 @@ namespace UnityEngine.Events
 
 		public int GetPersistentEventCount() => m_PersistentCalls == null ? 0 : m_PersistentCalls.Count;
 
-		public Object GetPersistentTarget(int index) => m_PersistentCalls[index].m_Target;
-
-		public string GetPersistentMethodName(int index) => m_PersistentCalls[index].m_MethodName;
-
-		public void RemoveAllListeners()
-		{
-			Calls.Clear();
-		}
-
 		internal void AddPersistentCall(PersistentCall call)
 		{
 			if (m_PersistentCalls == null)
@@ -182,99 +171,12 @@ namespace UnityEngine.Events
 	{
 		public void AddListener(UnityAction<T0> call) => AddCall(call);
 
-		public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
-
 		public void Invoke(T0 arg0)
 		{
 			foreach (Delegate call in Prepare(new object[] { arg0 }, new[] { typeof(T0) }))
 			{
 				((UnityAction<T0>)call)(arg0);
 			}
-		}
-	}
-
-	[Serializable]
-	public class UnityEvent<T0, T1> : UnityEventBase
-	{
-		public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
-
-		public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
-
-		public void Invoke(T0 arg0, T1 arg1)
-		{
-			foreach (Delegate call in Prepare(new object[] { arg0, arg1 }, new[] { typeof(T0), typeof(T1) }))
-			{
-				((UnityAction<T0, T1>)call)(arg0, arg1);
-			}
-		}
-	}
-
-	[Serializable]
-	public class UnityEvent<T0, T1, T2> : UnityEventBase
-	{
-		public void AddListener(UnityAction<T0, T1, T2> call) => AddCall(call);
-
-		public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveCall(call);
-
-		public void Invoke(T0 arg0, T1 arg1, T2 arg2)
-		{
-			foreach (Delegate call in Prepare(new object[] { arg0, arg1, arg2 }, new[] { typeof(T0), typeof(T1), typeof(T2) }))
-			{
-				((UnityAction<T0, T1, T2>)call)(arg0, arg1, arg2);
-			}
-		}
-	}
-
-	[Serializable]
-	public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
-	{
-		public void AddListener(UnityAction<T0, T1, T2, T3> call) => AddCall(call);
-
-		public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => RemoveCall(call);
-
-		public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
-		{
-			foreach (Delegate call in Prepare(new object[] { arg0, arg1, arg2, arg3 }, new[] { typeof(T0), typeof(T1), typeof(T2), typeof(T3) }))
-			{
-				((UnityAction<T0, T1, T2, T3>)call)(arg0, arg1, arg2, arg3);
-			}
-		}
-	}
-}
-
-namespace UnityEditor.Events
-{
-	using UnityEngine.Events;
-	using Object = UnityEngine.Object;
-
-	/// <summary>The editor's way to wire a persistent listener (tests play the editor's part).</summary>
-	public static class UnityEventTools
-	{
-		public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) => Add(unityEvent, call, PersistentListenerMode.EventDefined);
-
-		public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) => Add(unityEvent, call, PersistentListenerMode.EventDefined);
-
-		public static void AddVoidPersistentListener(UnityEventBase unityEvent, UnityAction call) => Add(unityEvent, call, PersistentListenerMode.Void);
-
-		public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument) => Add(unityEvent, call, PersistentListenerMode.Int).m_IntArgument = argument;
-
-		public static void AddFloatPersistentListener(UnityEventBase unityEvent, UnityAction<float> call, float argument) => Add(unityEvent, call, PersistentListenerMode.Float).m_FloatArgument = argument;
-
-		public static void AddStringPersistentListener(UnityEventBase unityEvent, UnityAction<string> call, string argument) => Add(unityEvent, call, PersistentListenerMode.String).m_StringArgument = argument;
-
-		public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument) => Add(unityEvent, call, PersistentListenerMode.Bool).m_BoolArgument = argument;
-
-		public static void AddObjectPersistentListener<T>(UnityEventBase unityEvent, UnityAction<T> call, T argument) where T : Object => Add(unityEvent, call, PersistentListenerMode.Object).m_ObjectArgument = argument;
-
-		private static PersistentCall Add(UnityEventBase unityEvent, System.Delegate call, PersistentListenerMode mode)
-		{
-			if (!(call.Target is Object target))
-			{
-				throw new System.ArgumentException("A persistent listener must be a method of a UnityEngine.Object", nameof(call));
-			}
-			var persistent = new PersistentCall { m_Target = target, m_MethodName = call.Method.Name, m_Mode = mode };
-			unityEvent.AddPersistentCall(persistent);
-			return persistent;
 		}
 	}
 }

@@ -56,9 +56,7 @@ namespace UnityEngine.Playables
 		public PlayableGraph playableGraph => graph;
 		public PlayState state => m_State;
 		public DirectorWrapMode extrapolationMode { get => m_WrapMode; set => m_WrapMode = value; }
-		public DirectorUpdateMode timeUpdateMode { get => m_TimeUpdateMode; set => m_TimeUpdateMode = value; }
 		public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
-		public double initialTime { get => m_InitialTime; set => m_InitialTime = value; }
 		public double duration => m_PlayableAsset != null ? m_PlayableAsset.duration : 0d;
 
 		public double time
@@ -122,15 +120,7 @@ namespace UnityEngine.Playables
 
 		public void Play()
 		{
-			if (m_PlayableAsset == null)
-			{
-				return;
-			}
-			if (!graph.IsValid())
-			{
-				BuildGraph();
-			}
-			if (m_State == PlayState.Playing)
+			if (!EnsureGraph() || m_State == PlayState.Playing)
 			{
 				return;
 			}
@@ -143,12 +133,6 @@ namespace UnityEngine.Playables
 		{
 			playableAsset = asset;
 			Play();
-		}
-
-		public void Play(PlayableAsset asset, DirectorWrapMode mode)
-		{
-			extrapolationMode = mode;
-			Play(asset);
 		}
 
 		public void Pause()
@@ -190,31 +174,24 @@ namespace UnityEngine.Playables
 
 		public void Evaluate()
 		{
+			if (EnsureGraph())
+			{
+				EvaluateGraph(0f);
+			}
+		}
+
+		/// <summary>Builds the graph if there is an asset and none yet; false when there is no asset.</summary>
+		private bool EnsureGraph()
+		{
 			if (m_PlayableAsset == null)
 			{
-				return;
+				return false;
 			}
 			if (!graph.IsValid())
 			{
 				BuildGraph();
 			}
-			EvaluateGraph(0f);
-		}
-
-		public void RebuildGraph()
-		{
-			double keep = time;
-			bool wasPlaying = m_State == PlayState.Playing;
-			DestroyGraph();
-			m_Time = keep;
-			if (m_PlayableAsset != null)
-			{
-				BuildGraph();
-				if (wasPlaying)
-				{
-					graph.Play();
-				}
-			}
+			return true;
 		}
 
 		public void SetGenericBinding(Object key, Object value)
@@ -227,23 +204,11 @@ namespace UnityEngine.Playables
 
 		public Object GetGenericBinding(Object key) => (object)key != null && bindings.TryGetValue(key, out Object value) ? value : null;
 
-		public void ClearGenericBinding(Object key)
-		{
-			if ((object)key != null)
-			{
-				bindings.Remove(key);
-			}
-		}
-
-		public void SetReferenceValue(PropertyName id, Object value) => references[id] = value;
-
 		public Object GetReferenceValue(PropertyName id, out bool idValid)
 		{
 			idValid = references.TryGetValue(id, out Object value);
 			return value;
 		}
-
-		public void ClearReferenceValue(PropertyName id) => references.Remove(id);
 
 		private void BuildGraph()
 		{

@@ -7,8 +7,7 @@ namespace UnityEngine.Playables
 	public enum PlayState
 	{
 		Paused = 0,
-		Playing = 1,
-		Delayed = 2
+		Playing = 1
 	}
 
 	public enum DirectorWrapMode
@@ -124,8 +123,6 @@ namespace UnityEngine.Playables
 	public struct PlayableHandle
 	{
 		internal PlayableNode node;
-
-		public bool IsValid() => node != null && !node.destroyed;
 	}
 
 	public struct Playable : IPlayable, IEquatable<Playable>
@@ -146,8 +143,6 @@ namespace UnityEngine.Playables
 		public bool Equals(Playable other) => node == other.node;
 		public override bool Equals(object obj) => obj is Playable other && Equals(other);
 		public override int GetHashCode() => node != null ? node.GetHashCode() : 0;
-		public static bool operator ==(Playable a, Playable b) => a.node == b.node;
-		public static bool operator !=(Playable a, Playable b) => a.node != b.node;
 	}
 
 	public struct ScriptPlayable<T> : IPlayable, IEquatable<ScriptPlayable<T>> where T : class, IPlayableBehaviour, new()
@@ -155,8 +150,6 @@ namespace UnityEngine.Playables
 		internal PlayableNode node;
 
 		internal ScriptPlayable(PlayableNode node) => this.node = node;
-
-		public static ScriptPlayable<T> Null => default;
 
 		public static ScriptPlayable<T> Create(PlayableGraph graph, int inputCount = 0)
 		{
@@ -204,7 +197,6 @@ namespace UnityEngine.Playables
 		}
 
 		public static bool IsNull<U>(this U playable) where U : struct, IPlayable => playable.GetHandle().node == null;
-		public static bool IsValid<U>(this U playable) where U : struct, IPlayable => playable.GetHandle().IsValid();
 		public static double GetTime<U>(this U playable) where U : struct, IPlayable => Node(playable).time;
 		public static void SetTime<U>(this U playable, double value) where U : struct, IPlayable => Node(playable).time = value;
 		public static double GetDuration<U>(this U playable) where U : struct, IPlayable => Node(playable).duration;
@@ -302,8 +294,6 @@ namespace UnityEngine.Playables
 				return data;
 			}
 		}
-
-		public static PlayableGraph Create() => Create(null);
 
 		public static PlayableGraph Create(string name) => new PlayableGraph(new PlayableGraphData(name));
 
@@ -437,23 +427,16 @@ namespace UnityEngine
 	{
 		internal readonly string value;
 
-		public PropertyName(string name) => value = name ?? string.Empty;
-
 		public static bool IsNullOrEmpty(PropertyName prop) => string.IsNullOrEmpty(prop.value);
 		public bool Equals(PropertyName other) => (value ?? string.Empty) == (other.value ?? string.Empty);
 		public override bool Equals(object obj) => obj is PropertyName other && Equals(other);
 		public override int GetHashCode() => (value ?? string.Empty).GetHashCode();
 		public override string ToString() => value ?? string.Empty;
-		public static bool operator ==(PropertyName a, PropertyName b) => a.Equals(b);
-		public static bool operator !=(PropertyName a, PropertyName b) => !a.Equals(b);
-		public static implicit operator PropertyName(string name) => new PropertyName(name);
 	}
 
 	public interface IExposedPropertyTable
 	{
-		void SetReferenceValue(PropertyName id, Object value);
 		Object GetReferenceValue(PropertyName id, out bool idValid);
-		void ClearReferenceValue(PropertyName id);
 	}
 
 	[Serializable]

@@ -29,14 +29,6 @@ namespace UnityEngine.Rendering
 			get => m_Value;
 			set => m_Value = value;
 		}
-
-		public void Override(T x)
-		{
-			overrideState = true;
-			value = x;
-		}
-
-		public static implicit operator T(VolumeParameter<T> prop) => prop.m_Value;
 	}
 
 	[Serializable]
@@ -67,25 +59,9 @@ namespace UnityEngine.Rendering
 	}
 
 	[Serializable]
-	public class BoolParameter : VolumeParameter<bool>
-	{
-		public BoolParameter(bool value, bool overrideState = false) : base(value, overrideState)
-		{
-		}
-	}
-
-	[Serializable]
 	public class ColorParameter : VolumeParameter<Color>
 	{
 		public ColorParameter(Color value, bool overrideState = false) : base(value, overrideState)
-		{
-		}
-	}
-
-	[Serializable]
-	public class Vector2Parameter : VolumeParameter<Vector2>
-	{
-		public Vector2Parameter(Vector2 value, bool overrideState = false) : base(value, overrideState)
 		{
 		}
 	}
@@ -133,8 +109,6 @@ namespace UnityEngine.Rendering
 			component = null;
 			return false;
 		}
-
-		public void Remove<T>() where T : VolumeComponent => components.RemoveAll(c => c is T);
 	}
 
 	public class Volume : MonoBehaviour
@@ -142,7 +116,6 @@ namespace UnityEngine.Rendering
 		public bool isGlobal = true;
 		public float weight = 1f;
 		public float priority;
-		public float blendDistance;
 		public VolumeProfile sharedProfile;
 
 		// Reading gives this volume its own copy of the shared profile, as Unity does.
@@ -158,8 +131,6 @@ namespace UnityEngine.Rendering
 			}
 			set => sharedProfile = value;
 		}
-
-		public bool HasInstantiatedProfile() => sharedProfile != null;
 	}
 }
 
@@ -168,23 +139,18 @@ namespace UnityEngine.Rendering.Universal
 	public class Vignette : VolumeComponent
 	{
 		public ColorParameter color = new ColorParameter(Color.black);
-		public Vector2Parameter center = new Vector2Parameter(new Vector2(0.5f, 0.5f));
 		public ClampedFloatParameter intensity = new ClampedFloatParameter(0f, 0f, 1f);
 		public ClampedFloatParameter smoothness = new ClampedFloatParameter(0.2f, 0.01f, 1f);
-		public BoolParameter rounded = new BoolParameter(false);
 	}
 
 	public class LiftGammaGain : VolumeComponent
 	{
-		public Vector4Parameter lift = new Vector4Parameter(new Vector4(1f, 1f, 1f, 0f));
 		public Vector4Parameter gamma = new Vector4Parameter(new Vector4(1f, 1f, 1f, 0f));
-		public Vector4Parameter gain = new Vector4Parameter(new Vector4(1f, 1f, 1f, 0f));
 	}
 
 	public enum CameraRenderType
 	{
-		Base = 0,
-		Overlay = 1
+		Base = 0
 	}
 
 	public enum MsaaQuality
@@ -198,8 +164,5 @@ namespace UnityEngine.Rendering.Universal
 	public class UniversalAdditionalCameraData : MonoBehaviour
 	{
 		public CameraRenderType renderType = CameraRenderType.Base;
-		public bool renderPostProcessing;
-		public bool renderShadows = true;
-		public List<Camera> cameraStack = new List<Camera>();
 	}
 }

@@ -11,12 +11,9 @@ namespace UnityEngine.Timeline
 	{
 		None = 0,
 		Looping = 1,
-		Extrapolation = 2,
 		ClipIn = 4,
 		SpeedMultiplier = 8,
-		Blending = 16,
-		AutoScale = 32,
-		All = -1
+		Blending = 16
 	}
 
 	public interface ITimelineClipAsset
@@ -30,7 +27,6 @@ namespace UnityEngine.Timeline
 		public readonly Type inspectedType;
 
 		public TrackClipTypeAttribute(Type clipClass) => inspectedType = clipClass;
-		public TrackClipTypeAttribute(Type clipClass, bool allowAutoCreate) => inspectedType = clipClass;
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
@@ -95,8 +91,6 @@ namespace UnityEngine.Timeline
 	{
 		public SignalAsset asset;
 		public bool retroactive;
-
-		public PropertyName id => new PropertyName(name);
 	}
 
 	public class TrackAsset : PlayableAsset
@@ -158,14 +152,6 @@ namespace UnityEngine.Timeline
 				clip.duration = length;
 			}
 			return clip;
-		}
-
-		public T CreateMarker<T>(double time) where T : Marker, IMarker
-		{
-			T marker = ScriptableObject.CreateInstance<T>();
-			marker.time = time;
-			m_Markers.Add(marker);
-			return marker;
 		}
 	}
 
@@ -421,7 +407,6 @@ namespace UnityEngine.Playables
 {
 	public interface INotification
 	{
-		PropertyName id { get; }
 	}
 
 	public interface INotificationReceiver

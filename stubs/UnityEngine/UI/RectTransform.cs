@@ -9,16 +9,11 @@ namespace UnityEngine
 		None = 0,
 		AnchoredPositionX = 2,
 		AnchoredPositionY = 4,
-		Rotation = 16,
-		ScaleX = 32,
-		ScaleY = 64,
-		ScaleZ = 128,
 		SizeDeltaX = 4096,
 		SizeDeltaY = 8192,
 		PivotX = 16384,
 		PivotY = 32768,
 		AnchoredPosition = AnchoredPositionX | AnchoredPositionY,
-		Scale = ScaleX | ScaleY | ScaleZ,
 		SizeDelta = SizeDeltaX | SizeDeltaY,
 		Pivot = PivotX | PivotY
 	}

@@ -57,9 +57,7 @@ namespace UnityEngine.UI
 		public enum Transition
 		{
 			None,
-			ColorTint,
-			SpriteSwap,
-			Animation
+			ColorTint
 		}
 
 		private static readonly List<Selectable> enabledSelectables = new List<Selectable>();

@@ -125,32 +125,19 @@ namespace UnityEngine.Video
 			}
 		}
 
-		public void Play()
-		{
-			if (!HasSource)
-			{
-				return;
-			}
-			if (!prepared)
-			{
-				preparePending = true;
-			}
-			playing = true;
-			pausedState = false;
-		}
+		public void Play() => SetPlaying(true);
 
-		public void Pause()
+		public void Pause() => SetPlaying(false);
+
+		private void SetPlaying(bool play)
 		{
 			if (!HasSource)
 			{
 				return;
 			}
-			if (!prepared)
-			{
-				preparePending = true;
-			}
-			playing = false;
-			pausedState = true;
+			Prepare();
+			playing = play;
+			pausedState = !play;
 		}
 
 		public void Stop()
