@@ -13,7 +13,6 @@ namespace UnityEngine
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 		public static bool queriesHitTriggers { get; set; } = true;
 
-		private static readonly HashSet<(Collider, Collider)> Ignored = new HashSet<(Collider, Collider)>();
 		private static readonly Dictionary<(Collider, Collider), bool> Touching = new Dictionary<(Collider, Collider), bool>();
 
 		private static List<Collider> LiveColliders(int layerMask, QueryTriggerInteraction query)
@@ -241,7 +240,7 @@ namespace UnityEngine
 					Collider b = colliders[j];
 					Rigidbody ra = bodies[i];
 					Rigidbody rb = bodies[j];
-					if ((ra == null && rb == null) || (ra != null && ra == rb) || Ignored.Contains((a, b)))
+					if ((ra == null && rb == null) || (ra != null && ra == rb))
 					{
 						continue;
 					}
