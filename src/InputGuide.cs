@@ -100,7 +100,7 @@ namespace ObraNex.ENA4
                 if (preferences.inputGuideContext == DisplayContext.Never || (category == Category.Tutorial && !preferences.showTutorialInputGuides))
                     return false;
                 bool isCleared = !string.IsNullOrWhiteSpace(saveKey) && SaveFile.CurrentSave.GetStruct(DataType.InputGuide, saveKey, false);
-                return preferences.inputGuideContext == DisplayContext.Always || (!isCleared && Array.TrueForAll(prerequisites ?? Array.Empty<Prerequisite>(), prerequisite => prerequisite.IsFulfilled));
+                return preferences.inputGuideContext == DisplayContext.Always || (!isCleared && Array.TrueForAll(prerequisites, prerequisite => prerequisite.IsFulfilled));
             }
         }
 

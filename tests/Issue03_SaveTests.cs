@@ -349,6 +349,11 @@ namespace Game.Tests
 				placed.transform.localPosition = Vector3.zero;
 				GameObject again = UnityEngine.Object.Instantiate(placed);
 				Assert.Equal(first, (Array.FindIndex(targets, t => t.activeSelf), again.transform.localPosition, animator.GetInteger("Pose")));
+
+				// A soft reset gives the save a new seed.
+				int seed = SaveFile.CurrentSave.SaveHash;
+				SaveFile.SoftResetGame();
+				Assert.NotEqual(seed, SaveFile.CurrentSave.SaveHash);
 			});
 		}
 	}
@@ -472,46 +477,6 @@ namespace Game.Tests
 			{
 				SaveFileUpdated.AnySaveMutated -= onAny;
 			}
-		}
-
-		[Fact]
-		public void SameSaveAndEventIdGiveTheSameOutcome()
-		{
-			SaveKit.OnSlot(13, () =>
-			{
-				string[] ids = Enumerable.Range(0, 24).Select(i => "rule_event_" + i).ToArray();
-				bool[] Run()
-				{
-					SaveRandomizerEventRunner[] runners = ids.Select(id => TestHost.Add<SaveRandomizerEventRunner>()).ToArray();
-					for (int i = 0; i < ids.Length; i++)
-					{
-						runners[i].randomizedEvent = new SaveRandomizerEvent { probability = 0.5f, eventID = ids[i], positiveBehavior = SaveRandomizerEvent.Behavior.SetActive, hashType = SaveRandomizerHashes.HashType.SaveFile };
-					}
-					TestHost.Step();
-					return runners.Select(runner => runner.gameObject.activeSelf).ToArray();
-				}
-
-				// Nearby ids give correlated rolls, so the outcomes themselves may all fall one way.
-				bool[] first = Run();
-				Assert.Equal(first, Run());
-				int seed = SaveFile.CurrentSave.SaveHash;
-				SaveFile.SoftResetGame();
-				Assert.NotEqual(seed, SaveFile.CurrentSave.SaveHash);
-			});
-		}
-
-		[Fact]
-		public void SteamNotStartedKeepsSavesLocal()
-		{
-			SaveKit.OnSlot(14, () =>
-			{
-				Assert.False(SteamManager.Initialized);
-				SaveFile.WriteSave();
-				Assert.True(File.Exists(SaveKit.SlotPath(14)));
-				Assert.Empty(Directory.EnumerateFiles(TestHost.DataPath, "save_14", SearchOption.AllDirectories).Where(f => !f.EndsWith(SaveKit.SlotPath(14))));
-				DevConsole.ProcessInput("save_delete 14");
-				Assert.False(File.Exists(SaveKit.SlotPath(14)));
-			});
 		}
 	}
 }

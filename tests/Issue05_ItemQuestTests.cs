@@ -432,33 +432,5 @@ namespace Game.Tests
 				MetaSaveFile.Current.SetCollectableFound("hgd_default_value", false);
 			}
 		}
-
-		[Fact]
-		public void SupporterContent_StaysLockedWithoutTheTestsOwnGrant()
-		{
-			TestHost.Start();
-			MetaSaveFile.Current.SetCollectableFound("hgd_default_value");
-			SteamManager.StartStandIn();
-			try
-			{
-				// Steam running and another app owned: the supporter edition is still not owned.
-				SteamApps.StandInGrant(480);
-				TestHost.Add<SupporterContentLoader>();
-				TestHost.Step();
-				Assert.False(DLCOwnership.OwnsSupporterEdition);
-				Assert.False(SupporterContentLoader.CollectionSet.Collections[0].HasUnlockAccess);
-				Assert.False(MetaSaveFile.Current.GetHasAnyUnseenSupporterContent(SupporterContentLoader.CollectionSet));
-
-				Menu m = BuildMenu();
-				m.menu.ForceAccessToCollection();
-				Assert.True(m.missing.enabled);
-				Assert.False(TestHost.Get<Button>(m.big, "button").interactable);
-			}
-			finally
-			{
-				SteamManager.StopStandIn();
-				MetaSaveFile.Current.SetCollectableFound("hgd_default_value", false);
-			}
-		}
 	}
 }

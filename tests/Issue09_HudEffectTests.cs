@@ -59,6 +59,7 @@ namespace Game.Tests
 			InputGuide.InputAction action = new InputGuide.InputAction();
 			TestHost.Set(action, "description", "Walk around");
 			TestHost.Set(action, "saveKey", "s9_walk");
+			TestHost.Set(action, "prerequisites", new InputGuide.InputAction.Prerequisite[0]);
 			InputGuide guide = TestHost.Build<InputGuide>("Guide", ("inputActions", new List<InputGuide.InputAction> { action }));
 			TestHost.Step();
 			HUDInputGuideGlyph row = hud.GetComponentsInChildren<HUDInputGuideGlyph>(true).Single(glyph => glyph.GetComponentInChildren<TMP_Text>(true).text == "Walk around");

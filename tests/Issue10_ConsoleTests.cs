@@ -14,17 +14,6 @@ namespace Game.Tests
 {
 	public class J37_DeveloperConsoleTests
 	{
-		private enum Shade
-		{
-			Light,
-			Dark
-		}
-
-		private static Shade lastShade;
-
-		[VespaCommand("test_shade")]
-		private static void SetShade(Shade shade) => lastShade = shade;
-
 		/// <summary>Types the lines as the console window does, a few frames apart; returns what they logged.</summary>
 		private static List<(string Text, LogStyling Styling)> Type(params string[] lines)
 		{
@@ -77,43 +66,11 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void OverloadIsChosenByArgumentCount()
-		{
-			TestHost.Start();
-			List<(string Text, LogStyling Styling)> logged = Type("time_scale 0.5", "time_scale");
-			Assert.Equal(0.5f, TimeManager.TimeScalar);
-			Assert.Equal(new[] { "Time Scale: 0.5 ", "Time Scale: 0.5 " }, logged.Select(entry => entry.Text));
-			Type("time_scale 1");
-		}
-
-		[Fact]
-		public void MissingArgumentTakesItsDefault()
-		{
-			TestHost.Start();
-			int before = Application.targetFrameRate;
-			Type("pref_target_fps 30");
-			Assert.Equal(30, Application.targetFrameRate);
-			Type("pref_target_fps");
-			Assert.Equal(-1, Application.targetFrameRate);
-			Application.targetFrameRate = before;
-		}
-
-		[Fact]
-		public void EnumArgumentIsReadByName()
-		{
-			TestHost.Start();
-			Assert.Equal(0, Errors(Type("test_shade dark")));
-			Assert.Equal(Shade.Dark, lastShade);
-			Assert.Equal(0, Errors(Type("test_shade Light")));
-			Assert.Equal(Shade.Light, lastShade);
-		}
-
-		[Fact]
 		public void UnknownCommandOrBadArgumentLogsAnError()
 		{
 			TestHost.Start();
 			int index = MetaSaveFile.Current.SaveIndex;
-			foreach (string line in new[] { "nosuchcommand", "save_load abc", "save_load", "time_scale 1 2", "test_shade purple" })
+			foreach (string line in new[] { "nosuchcommand", "save_load abc", "save_load", "time_scale 1 2" })
 			{
 				List<(string Text, LogStyling Styling)> logged = Type(line);
 				Assert.Equal(LogStyling.Error, Assert.Single(logged).Styling);

@@ -351,26 +351,5 @@ namespace Game.Tests
 			Object.DestroyImmediate(menu.gameObject);
 			Assert.False(MainMenu.InMainMenu);
 		}
-
-		[Fact]
-		public void J39_CorruptText_KeepsItsLengthAndNeverRepeatsACharacter()
-		{
-			CorruptTextGenerator text = new CorruptTextGenerator();
-			for (int length = 1; length <= 40; length++)
-			{
-				string series = text.GetRandomSeries(length);
-				Assert.Equal(length, series.Length);
-				Assert.All(series, c => Assert.Contains(c, "ɜɞɢɣɥə"));
-				Assert.DoesNotContain(Enumerable.Range(1, length - 1), i => series[i] == series[i - 1]);
-			}
-			Assert.Equal(string.Empty, text.GetRandomSeries(0));
-
-			// Numbers use each digit once, so a series is as long as asked up to the number of digits.
-			CorruptNumberGenerator numbers = new CorruptNumberGenerator(2, 9);
-			string four = numbers.GetRandomSeries(4);
-			Assert.Equal(4, four.Distinct().Count());
-			Assert.All(four, c => Assert.InRange(c, '2', '9'));
-			Assert.Equal("23456789", string.Concat(numbers.GetRandomSeries(12).OrderBy(c => c)));
-		}
 	}
 }

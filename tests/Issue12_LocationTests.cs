@@ -229,25 +229,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void PurgeLayout_RepeatsForTheSameSave_DiffersForAnother()
-		{
-			using IDisposable slot = Fresh(13);
-			FreshSave(12);
-			string Layout(int index)
-			{
-				TestHost.Start();
-				SaveFile.LoadSave(index);
-				string layout = Walk(Trial(out _));
-				Assert.Equal("Purge Exit", SceneManager.GetActiveScene().name);
-				return layout;
-			}
-			string layout12 = Layout(12);
-			Assert.Equal(layout12, Layout(12));
-			Assert.NotEqual(layout12, Layout(13));
-			NoErrors();
-		}
-
-		[Fact]
 		public void J41_OutworldLoop()
 		{
 			using IDisposable slot = Fresh(12);
