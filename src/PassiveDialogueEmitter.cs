@@ -55,7 +55,7 @@ namespace ObraNex.ENA4
         public void EnqueueMessage(int index)
         {
             try { PassiveDialogueQueue.Current.EnqueueMessage(requests[index]); }
-            catch (ArgumentOutOfRangeException)
+            catch (IndexOutOfRangeException)
             {
                 Debug.LogError("Tried to enqueue a message but its index was out of range.");
             }

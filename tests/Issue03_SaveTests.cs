@@ -379,6 +379,11 @@ namespace Game.Tests
 				Assert.Equal(3, opened.Data.GetValue(DataType.Generic, "j09_cloud", 0));
 				Assert.True(opened.PeekFile(out SaveFileData local) && local.GetValue(DataType.Generic, "j09_cloud", 0) == 3);
 
+				// A damaged cloud copy leaves the good local save as it is.
+				SteamRemoteStorage.FileWrite(path, new byte[] { 9, 9, 9 }, 3);
+				_ = new RemoteGameFile<SaveFileData>(path, Encryption.DefaultEncryptor);
+				Assert.True(opened.PeekFile(out local) && local.GetValue(DataType.Generic, "j09_cloud", 0) == 3);
+
 				// Deleting removes both copies.
 				DevConsole.ProcessInput("save_delete 38");
 				Assert.False(File.Exists(Path.Combine(TestHost.DataPath, path)));

@@ -52,19 +52,6 @@ namespace Game.Tests
 			return HUDDialogue.Instance;
 		}
 
-		/// <summary>Presses and releases the advance button until the condition holds.</summary>
-		public static void AdvanceUntil(Func<bool> condition, int maxFrames = 600)
-		{
-			for (int i = 0; i < maxFrames && !condition(); i++)
-			{
-				TestHost.Input.SetButton(2, i % 2 == 0);
-				TestHost.Step();
-			}
-			TestHost.Input.SetButton(2, false);
-			TestHost.Step();
-			Assert.True(condition());
-		}
-
 		public static string Text => HUDDialogue.Instance.GetComponentInChildren<TextMeshProUGUI>(true).text;
 	}
 
@@ -95,7 +82,7 @@ namespace Game.Tests
 			Assert.InRange(animator.maxVisibleCharacters, 1, animator.charactersCount - 1);
 
 			// Advancing reaches the options; the second one chosen runs its own line.
-			Issue06.AdvanceUntil(() => HUDDialogue.RevealCursor);
+			TestHost.AdvanceUntil(() => HUDDialogue.RevealCursor);
 			HUDDialogueOptionButton[] options = hud.GetComponentsInChildren<HUDDialogueOptionButton>();
 			Assert.Equal(2, options.Length);
 			options[1].GetComponent<Button>().onClick.Invoke();
@@ -104,7 +91,7 @@ namespace Game.Tests
 			Assert.Equal("Ena: You said no.", Issue06.Text);
 
 			// The end releases the player; the visit and the conversation are in the save.
-			Issue06.AdvanceUntil(() => !HUDDialogue.IsRunning);
+			TestHost.AdvanceUntil(() => !HUDDialogue.IsRunning);
 			Assert.Equal(before, GameContext.Current);
 			Assert.Equal(visits + 1, SaveFile.CurrentSave.NodeHistory.GetNodeVisitCount("S6Flavor"));
 			Assert.Equal(new[] { "Ena: You said no.", "Ena: Hello there." }, SaveFile.CurrentSave.DialogueLog.GetRecentEntries().First().GetRecentLines());
@@ -151,7 +138,7 @@ namespace Game.Tests
 			Assert.Equal("Npc: I am here.", Issue06.Text);
 
 			// At the end the NPC's event ran and the visual hidden by the node stays hidden.
-			Issue06.AdvanceUntil(() => !HUDDialogue.IsRunning);
+			TestHost.AdvanceUntil(() => !HUDDialogue.IsRunning);
 			Assert.Equal(1, waved);
 			Assert.False(visual.activeSelf);
 			Assert.False(GameContext.InActiveDialogue);
@@ -184,11 +171,11 @@ namespace Game.Tests
 
 				// save_write writes once the dialogue is over.
 				Assert.Equal(0, saves);
-				Issue06.AdvanceUntil(() => !HUDDialogue.IsRunning);
+				TestHost.AdvanceUntil(() => !HUDDialogue.IsRunning);
 				Assert.Equal(1, saves);
 
 				HUDDialogue.StartDialogue("S6Revoke");
-				Issue06.AdvanceUntil(() => !HUDDialogue.IsRunning);
+				TestHost.AdvanceUntil(() => !HUDDialogue.IsRunning);
 				Assert.False(Quests.IsQuestInProgress("missingWitch"));
 				Assert.Equal(chocolates, Inventory.GetItemCount("item_chocolates"));
 				Assert.Equal(2, saves);
@@ -217,7 +204,7 @@ namespace Game.Tests
 			TestHost.Step(100);
 			Assert.False(plain.IsActive);
 			Assert.Equal("Ena: After the cutscene.", Issue06.Text);
-			Issue06.AdvanceUntil(() => !HUDDialogue.IsRunning);
+			TestHost.AdvanceUntil(() => !HUDDialogue.IsRunning);
 
 			// A dialogue track reached while another dialogue runs leaves it alone and starts after it.
 			HUDDialogue.StartDialogue("S6Passive", false);
@@ -269,6 +256,8 @@ namespace Game.Tests
 			// Both messages are queued; the first runs passively and reaches the emitter's events.
 			emitter.EnqueueMessage(0);
 			emitter.EnqueueMessage(1);
+			// A bad index is caught and queues nothing.
+			emitter.EnqueueMessage(5);
 			Assert.True(HUDDialogue.IsPassiveDialogueRunning);
 			Assert.Equal("S6PassiveA", HUDDialogue.Instance.LastNodeStarted);
 			Assert.Equal(1, pings);
@@ -331,7 +320,7 @@ namespace Game.Tests
 			Assert.False(ScreenInteractionQueue.HasPendingInteraction);
 			Assert.Equal("S6Call", HUDDialogue.Instance.LastNodeStarted);
 			Assert.False(player.Mover.HasLerpTarget);
-			Issue06.AdvanceUntil(() => !HUDDialogue.IsRunning);
+			TestHost.AdvanceUntil(() => !HUDDialogue.IsRunning);
 
 			// The call runs once: dialing again neither queues it nor moves the player.
 			Dial("5550123");

@@ -77,10 +77,10 @@ namespace Game.Tests
 			SteamManager.StartStandIn();
 			try
 			{
-				// The crane asks; the ask node's <<invoke UseCrane>> opens the puzzle overlay.
+				// The crane asks; read to its end, the ask node's <<invoke UseCrane>> opens the puzzle overlay.
 				crane.TriggerBehavior();
 				Assert.True(HUDDialogue.IsRunning);
-				HUDDialogue.InvokeEvent("UseCrane");
+				TestHost.AdvanceUntil(() => !HUDDialogue.IsRunning);
 				WitchQuestPuzzleOverlay puzzle = Assert.IsType<WitchQuestPuzzleOverlay>(overlays.ActiveInterface);
 				Assert.Equal("witch_quest_puzzle", puzzle.Key);
 				TestHost.Step(110);

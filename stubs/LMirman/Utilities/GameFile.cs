@@ -69,7 +69,7 @@ namespace LMirman.Utilities
 
 		public bool WriteFile()
 		{
-			if (fileType == FileType.ReadOnly)
+			if (fileType == FileType.ReadOnly || !ValidData)
 			{
 				return false;
 			}
