@@ -53,8 +53,8 @@ namespace ObraNex.ENA4
 					return;
 				}
 
-				// The cloud copy overwrites the local one whenever it exists, reads fully and decodes;
-				// no timestamps are compared.
+				// The cloud copy overwrites the local one whenever it exists and reads fully; no
+				// timestamps are compared.
 				LoadData(remoteData);
 				// Persists the cloud data locally; the remote write hook is not attached yet, so
 				// this write stays local.
