@@ -259,9 +259,10 @@ namespace ObraNex.ENA4
                                  return GetElementTarget(newMap, action) == GetElementTarget(map, action);
                              }))
                 {
-                    // Note that repeat Serializations are the fastest way to replace the target of a
-                    // repeat set.
-                    map.Write(actionElementMap);
+                    // The replaced override moves to the end of the list, so it wins over an older
+                    // override on the same element.
+                    overrides.Remove(map);
+                    overrides.Add(newMap);
                     Preferences.FireUpdate(PreferenceCategory.ControlMaps);
                     return;
                 }

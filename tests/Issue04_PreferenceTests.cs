@@ -184,6 +184,18 @@ namespace Game.Tests
 			Assert.Equal(90f, Preferences.Current.player.fieldOfView.Value);
 			Assert.Equal(90f, camera.fieldOfView);
 
+			// With mute in background on, losing focus mutes the audio; regaining it restores it.
+			float Muted()
+			{
+				FMODUnity.RuntimeManager.StudioSystem.getParameterByName("parameter:/Application_MuteOutOfFocus", out float muted);
+				return muted;
+			}
+			Preferences.Current.audio.SetMuteInBackgroundPreference(true);
+			EngineHost.SetFocus(false);
+			Assert.Equal(1f, Muted());
+			EngineHost.SetFocus(true);
+			Assert.Equal(0f, Muted());
+
 			// Bad data resets to defaults and writes them.
 			File.WriteAllText(OptionsScreen.PreferencesPath, "not preferences");
 			Preferences.LoadFromDisk();
@@ -383,7 +395,9 @@ namespace Game.Tests
 			ControlMapperButton jump = OptionsScreen.Row(mapper, ActionID.Jump, Target.Button);
 			GameObject overlay = TestHost.Get<GameObject>(mapper, "overlayObject");
 			Player player = ReInput.players.GetPlayer(0);
+			Image jumpGlyph = TestHost.Get<Image>(jump, "keyboardOutput");
 			Assert.False(TestHost.Get<Button>(jump, "removeOverrideButton").interactable);
+			Assert.False(jumpGlyph.enabled);
 
 			// Listening: the overlay shows and the UI maps are off; Escape is refused.
 			TestHost.Step(15);
@@ -401,6 +415,17 @@ namespace Game.Tests
 			Assert.Equal(KeyCode.J, Assert.Single(OptionsScreen.KeyboardBindings(ActionID.Jump)).keyCode);
 			Assert.True(TestHost.Get<Button>(jump, "removeOverrideButton").interactable);
 			Assert.True(menu.HasPendingChanges);
+			Assert.True(jumpGlyph.enabled);
+			Assert.Equal("J", jumpGlyph.sprite.name);
+
+			// A key another action holds, captured later, moves to the new action and its glyph.
+			ControlMapperButton interact = OptionsScreen.Row(mapper, ActionID.Interact, Target.Button);
+			OptionsScreen.Remap(interact, KeyCode.K);
+			OptionsScreen.Remap(jump, KeyCode.K);
+			Assert.Equal(KeyCode.K, Assert.Single(OptionsScreen.KeyboardBindings(ActionID.Jump)).keyCode);
+			Assert.Empty(OptionsScreen.KeyboardBindings(ActionID.Interact));
+			Assert.Equal("K", jumpGlyph.sprite.name);
+			Assert.False(TestHost.Get<Image>(interact, "keyboardOutput").enabled);
 			Preferences.ResetToDefaults();
 			Assert.Empty(OptionsScreen.KeyboardBindings(ActionID.Jump));
 		}

@@ -449,6 +449,12 @@ namespace FMOD.Studio
 			return RESULT.OK;
 		}
 
+		public RESULT getParameterByName(string name, out float value)
+		{
+			StudioState.GlobalParameters.TryGetValue(StudioState.GetGlobalParameterId(name), out value);
+			return RESULT.OK;
+		}
+
 		public RESULT setParameterByID(PARAMETER_ID id, float value, bool ignoreseekspeed = false)
 		{
 			StudioState.GlobalParameters[id] = value;

@@ -24,7 +24,7 @@ namespace UnityEngine
 
 		public static bool isEditor => false;
 
-		public static bool isFocused => true;
+		public static bool isFocused { get; private set; } = true;
 
 		public static int targetFrameRate { get; set; } = -1;
 
@@ -63,6 +63,12 @@ namespace UnityEngine
 		public static void OpenURL(string url)
 		{
 			Debug.Log($"[Application.OpenURL] {url}");
+		}
+
+		internal static void SetFocus(bool focused)
+		{
+			isFocused = focused;
+			focusChanged?.Invoke(focused);
 		}
 
 		internal static void RaiseLog(string message, string stackTrace, LogType type)

@@ -359,6 +359,12 @@ namespace UnityEngine
 			SceneManager.ProcessPendingLoads();
 		}
 
+		/// <summary>The game window gains or loses focus: Application.isFocused follows and focusChanged is raised.</summary>
+		public static void SetFocus(bool focused)
+		{
+			Guard(() => Application.SetFocus(focused));
+		}
+
 		/// <summary>Runs engine-raised callbacks (scene events...) as Unity does: an exception is logged, not thrown.</summary>
 		internal static void Guard(Action action)
 		{

@@ -1,5 +1,6 @@
-// Stand-in for the input glyphs (LMirman.RewiredGlyphs): a glyph per action, with no art.
+// Stand-in for the input glyphs (LMirman.RewiredGlyphs): the glyph of the element bound to an action, as text with no art.
 using System;
+using System.Linq;
 using Rewired;
 using UnityEngine;
 
@@ -20,20 +21,19 @@ namespace LMirman.RewiredGlyphs
 		Nintendo
 	}
 
-	/// <summary>What to show for an input: a sprite per axis part and a description.</summary>
+	/// <summary>What to show for an input: its text, and a blank sprite named by it.</summary>
 	public class Glyph
 	{
 		private readonly string description;
+		private readonly Sprite sprite;
 
-		public Glyph(string description, bool isInputGlyph, bool isFallbackGlyph, Sprite sprite = null)
+		public Glyph(string description, bool isInputGlyph, bool isFallbackGlyph)
 		{
 			this.description = description;
 			IsInputGlyph = isInputGlyph;
 			IsFallbackGlyph = isFallbackGlyph;
-			Sprite = sprite;
+			sprite = new Sprite { name = description };
 		}
-
-		public Sprite Sprite { get; }
 
 		/// <summary>True when the glyph stands for a real input, not a placeholder.</summary>
 		public bool IsInputGlyph { get; }
@@ -41,7 +41,7 @@ namespace LMirman.RewiredGlyphs
 		/// <summary>True when no input is bound and a placeholder is shown.</summary>
 		public bool IsFallbackGlyph { get; }
 
-		public Sprite GetSprite(AxisRange axisRange) => Sprite;
+		public Sprite GetSprite(AxisRange axisRange) => sprite;
 
 		public string GetDescription(AxisRange axisRange) => description;
 	}
@@ -68,17 +68,26 @@ namespace LMirman.RewiredGlyphs
 			RebuildGlyphs();
 		}
 
-		/// <summary>The glyph of the action for player 0's current device.</summary>
+		/// <summary>The glyph of the action for player 0's preferred device; automatic follows the last device used.</summary>
 		public static Glyph GetCurrentGlyph(int actionId, Pole pole, out AxisRange axisRange, bool forceAxis = false)
 		{
-			ControllerType controller = HardwarePreference == HardwarePreference.Gamepad ? ControllerType.Joystick : ControllerType.Keyboard;
-			return GetGlyph(ReInput.players.GetPlayer(0), controller, actionId, pole, out axisRange, forceAxis);
+			Player player = ReInput.players.GetPlayer(0);
+			Controller last = player.controllers.GetLastActiveController();
+			if (HardwarePreference == HardwarePreference.Gamepad || HardwarePreference == HardwarePreference.Automatic && last != null && last.type == ControllerType.Joystick)
+			{
+				return GetGlyph(player, ControllerType.Joystick, actionId, pole, out axisRange, forceAxis);
+			}
+			Glyph glyph = GetGlyph(player, ControllerType.Keyboard, actionId, pole, out axisRange, forceAxis);
+			return glyph.IsFallbackGlyph ? GetGlyph(player, ControllerType.Mouse, actionId, pole, out axisRange, forceAxis) : glyph;
 		}
 
+		/// <summary>The element bound to the action (and pole; a full axis drives both) in the player's maps for that controller type, else the fallback.</summary>
 		public static Glyph GetGlyph(Player player, ControllerType controllerType, int actionId, Pole pole, out AxisRange axisRange, bool forceAxis = false)
 		{
 			axisRange = forceAxis ? AxisRange.Full : pole == Pole.Positive ? AxisRange.Positive : AxisRange.Negative;
-			return new Glyph($"[{controllerType} {actionId}{(pole == Pole.Negative ? "-" : "")}]", true, false);
+			ActionElementMap bound = player.controllers.maps.GetAllMaps(controllerType).SelectMany(map => map.ElementMapsWithAction(actionId))
+				.FirstOrDefault(map => forceAxis || map.axisContribution == pole || map.elementType == ControllerElementType.Axis && map.axisRange == AxisRange.Full);
+			return bound == null ? new Glyph("Unbound", false, true) : new Glyph(bound.elementIdentifierName, true, false);
 		}
 	}
 }
