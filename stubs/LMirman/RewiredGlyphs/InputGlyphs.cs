@@ -87,7 +87,13 @@ namespace LMirman.RewiredGlyphs
 			axisRange = forceAxis ? AxisRange.Full : pole == Pole.Positive ? AxisRange.Positive : AxisRange.Negative;
 			ActionElementMap bound = player.controllers.maps.GetAllMaps(controllerType).SelectMany(map => map.ElementMapsWithAction(actionId))
 				.FirstOrDefault(map => forceAxis || map.axisContribution == pole || map.elementType == ControllerElementType.Axis && map.axisRange == AxisRange.Full);
-			return bound == null ? new Glyph("Unbound", false, true) : new Glyph(bound.elementIdentifierName, true, false);
+			if (bound == null)
+			{
+				return new Glyph("Unbound", false, true);
+			}
+			// A gamepad's glyph comes from the symbol set the player prefers.
+			bool symbolSet = controllerType == ControllerType.Joystick && SymbolPreference != SymbolPreference.Automatic;
+			return new Glyph(symbolSet ? $"{SymbolPreference} {bound.elementIdentifierName}" : bound.elementIdentifierName, true, false);
 		}
 	}
 }
