@@ -138,6 +138,9 @@ namespace Game.Tests
 				TestHost.Press(RewiredConsts.ActionID.Inventory);
 				InventoryOverlay inventory = Assert.IsType<InventoryOverlay>(overlays.ActiveInterface);
 				TestHost.Step(200);
+				// The pause image behind the screen lays an overlay texture over it.
+				Material pauseImage = GameOverlays.Self.Visuals.InventoryPauseImage.GetComponent<Image>().material;
+				Assert.NotNull(pauseImage.GetTexture(Shader.PropertyToID("_OverlayTex")));
 				Transform tabs = inventory.transform.Find("Functionality/Tabs");
 				List<string> shown = new List<string>();
 				foreach (InventoryItemElement element in tabs.Find("items").GetComponentsInChildren<InventoryItemElement>())
@@ -156,10 +159,14 @@ namespace Game.Tests
 				InventoryQuestElement quest = tabs.Find("quests").GetComponentInChildren<InventoryQuestElement>();
 				Assert.Equal("missingWitch", TestHost.Get<Quest>(quest, "quest").Key);
 
+				// The history list taller than its view, as its layout would size it: the tab scrolls to the newest entry, at the bottom.
+				RectTransform history = (RectTransform)tabs.Find("dialogue history/Scroll/Layout");
+				history.sizeDelta = new Vector2(100f, 1000f);
 				TestHost.Press(RewiredConsts.ActionID.UINextTab);
 				TestHost.Step(60);
-				TMPro.TMP_Text line = tabs.Find("dialogue history/Scroll/Layout").GetComponentInChildren<TMPro.TMP_Text>();
+				TMPro.TMP_Text line = history.GetComponentInChildren<TMPro.TMP_Text>();
 				Assert.Equal("Witch: where did I go?", line.text);
+				Assert.Equal(((RectTransform)history.parent).rect.yMin, history.localPosition.y + history.rect.yMin, 2);
 
 				TestHost.Press(RewiredConsts.ActionID.Inventory);
 				TestHost.Step(60);

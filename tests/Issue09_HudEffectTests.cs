@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using FMOD.Studio;
 using FMODUnity;
+using LMirman.Utilities.UI;
 using LMirman.VespaIO;
 using ObraNex.ENA4;
 using ObraNex.ENA4.Audio;
@@ -329,7 +330,7 @@ namespace Game.Tests
 		public void MusicController_KeyedSurvivesSceneLoadAndHandsOver()
 		{
 			TestHost.Start();
-			MusicController Build(params ParamRef[] parameters)
+			MusicController Build(MusicController.ParamTransferMethod transfer, params ParamRef[] parameters)
 			{
 				GameObject go = new GameObject("Music");
 				go.SetActive(false);
@@ -339,28 +340,39 @@ namespace Game.Tests
 				MusicController controller = go.AddComponent<MusicController>();
 				TestHost.Set(controller, "key", "s9_theme");
 				TestHost.Set(controller, "isScenePersistent", true);
-				TestHost.Set(controller, "paramTransferMethod", MusicController.ParamTransferMethod.ApplyToOther);
+				TestHost.Set(controller, "paramTransferMethod", transfer);
 				go.SetActive(true);
 				return controller;
 			}
 
-			MusicController playing = Build();
+			MusicController playing = Build(MusicController.ParamTransferMethod.ExplictlySetOther);
 			TestHost.Step();
 			EventInstance instance = playing.EventEmitter.EventInstance;
-			SceneManager.LoadScene("S9 Music A");
-			TestHost.Step();
-			Assert.True(playing != null && playing.EventEmitter.IsPlaying());
 
-			// The next scene's controller of the same key hands its parameters over and goes.
-			MusicController newcomer = Build(new ParamRef { Name = "Intensity", Value = 1f });
-			TestHost.Step();
-			Assert.True(newcomer == null);
-			instance.getParameterByName("Intensity", out float intensity);
-			Assert.Equal(1f, intensity);
-			Assert.Same(playing, MusicController.Lookup["S9_THEME"]);
-			SceneManager.LoadScene("S9 Music B");
-			TestHost.Step();
-			Assert.True(playing != null);
+			// The next scene's controller of the same key wakes with the load, hands its parameters over and goes.
+			MusicController newcomer = null;
+			EngineHost.SceneBuilders["S9 Music A"] = _ => newcomer = Build(MusicController.ParamTransferMethod.ApplyToOther, new ParamRef { Name = "Intensity", Value = 1f });
+			// On the default hand-over, a parameter the newcomer does not set goes back to its initial value.
+			EngineHost.SceneBuilders["S9 Music B"] = _ => Build(MusicController.ParamTransferMethod.ExplictlySetOther);
+			try
+			{
+				SceneManager.LoadScene("S9 Music A");
+				TestHost.Step(2);
+				Assert.True(newcomer == null && playing != null && playing.EventEmitter.IsPlaying());
+				instance.getParameterByName("Intensity", out float intensity);
+				Assert.Equal(1f, intensity);
+				Assert.Same(playing, MusicController.Lookup["S9_THEME"]);
+				SceneManager.LoadScene("S9 Music B");
+				TestHost.Step();
+				Assert.True(playing != null);
+				instance.getParameterByName("Intensity", out intensity);
+				Assert.Equal(0f, intensity);
+			}
+			finally
+			{
+				EngineHost.SceneBuilders.Remove("S9 Music A");
+				EngineHost.SceneBuilders.Remove("S9 Music B");
+			}
 
 			// A scene without that key ends it.
 			SceneManager.LoadScene("S9 Quiet");
@@ -398,6 +410,12 @@ namespace Game.Tests
 			Assert.Same(walk[1], npc.sprite);
 			TestHost.Step(12);
 			Assert.Same(walk[0], npc.sprite);
+
+			// On a UI image, the aspect fitter takes the shown sprite's width over height.
+			Sprite wide = Sprite.Create(null, new Rect(0, 0, 16, 9), Vector2.zero);
+			SpriteAnimator portrait = TestHost.Build<SpriteAnimator>("Portrait", new[] { typeof(Image), typeof(AspectRatioFitter), typeof(AspectRatioCalculator) });
+			portrait.Play(Animation(new[] { wide }, SpriteAnimator.AnimationEndBehavior.Restart));
+			Assert.Equal(16f / 9f, portrait.GetComponent<AspectRatioFitter>().aspectRatio, 4);
 
 			// A directional sprite shows the view the camera stands in, from its first frame.
 			Sprite[] views = Issue09.Sprites(4);

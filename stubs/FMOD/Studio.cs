@@ -172,6 +172,24 @@ namespace FMOD.Studio
 
 		internal static readonly Dictionary<PARAMETER_ID, string> LocalParameterNames = new Dictionary<PARAMETER_ID, string>();
 
+		/// <summary>Per event path, the parameters its instances have been given, in the order first given.</summary>
+		internal static readonly Dictionary<string, List<PARAMETER_ID>> EventParameters = new Dictionary<string, List<PARAMETER_ID>>(StringComparer.OrdinalIgnoreCase);
+
+		/// <summary>Makes a parameter known to the event's description, with an id of its own, the first time an instance is given it.</summary>
+		internal static void NoteParameter(string path, string name)
+		{
+			if (!EventParameters.TryGetValue(path, out List<PARAMETER_ID> ids))
+			{
+				EventParameters.Add(path, ids = new List<PARAMETER_ID>());
+			}
+			if (!ids.Exists(id => string.Equals(LocalParameterNames[id], name, StringComparison.OrdinalIgnoreCase)))
+			{
+				PARAMETER_ID id = new PARAMETER_ID { data1 = (uint)LocalParameterNames.Count + 1, data2 = 0x4C4F43 };
+				LocalParameterNames.Add(id, name);
+				ids.Add(id);
+			}
+		}
+
 		/// <summary>A released instance that is not playing is destroyed, raising its DESTROYED callback.</summary>
 		internal static void DestroyIfDone(IntPtr handle)
 		{
@@ -240,7 +258,11 @@ namespace FMOD.Studio
 
 		public RESULT setPitch(float pitch) => StudioState.Change(State, s => s.pitch = pitch);
 
-		public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false) => StudioState.Change(State, s => s.parameters[name] = value);
+		public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false) => StudioState.Change(State, s =>
+		{
+			StudioState.NoteParameter(s.path, name);
+			s.parameters[name] = value;
+		});
 
 		public RESULT getParameterByName(string name, out float value)
 		{
@@ -315,7 +337,7 @@ namespace FMOD.Studio
 		}
 	}
 
-	/// <summary>An event as the banks describe it; the stand-in knows every path it is asked for and no parameters.</summary>
+	/// <summary>An event as the banks describe it; the stand-in knows every path it is asked for and the parameters its instances have been given, each with initial value 0.</summary>
 	public struct EventDescription
 	{
 		public IntPtr handle;
@@ -356,16 +378,20 @@ namespace FMOD.Studio
 			return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
 		}
 
+		private List<PARAMETER_ID> Parameters => getPath(out string path) == RESULT.OK && StudioState.EventParameters.TryGetValue(path, out List<PARAMETER_ID> ids) ? ids : new List<PARAMETER_ID>();
+
 		public RESULT getParameterDescriptionCount(out int count)
 		{
-			count = 0;
+			count = Parameters.Count;
 			return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
 		}
 
 		public RESULT getParameterDescriptionByIndex(int index, out PARAMETER_DESCRIPTION parameter)
 		{
-			parameter = default;
-			return isValid() ? RESULT.ERR_INVALID_PARAM : RESULT.ERR_INVALID_HANDLE;
+			List<PARAMETER_ID> ids = Parameters;
+			bool found = index >= 0 && index < ids.Count;
+			parameter = found ? new PARAMETER_DESCRIPTION { id = ids[index] } : default;
+			return !isValid() ? RESULT.ERR_INVALID_HANDLE : found ? RESULT.OK : RESULT.ERR_INVALID_PARAM;
 		}
 	}
 

@@ -103,6 +103,7 @@ namespace UnityEngine
 		public void SetVector(int nameID, Vector4 value) => values[nameID] = value;
 
 		public void SetTexture(int nameID, Texture value) => values[nameID] = value;
+		public Texture GetTexture(int nameID) => values.TryGetValue(nameID, out object v) ? v as Texture : null;
 
 		public void SetTextureOffset(int nameID, Vector2 value) => values[-nameID] = value;
 		public void SetTextureOffset(string name, Vector2 value) => SetTextureOffset(Shader.PropertyToID(name), value);
