@@ -348,7 +348,7 @@ namespace Game.Tests
 			m.big = TestHost.Build<SupporterContentMenuButton>("Big Content", ("aspectRatioFitter", TestHost.Add<AspectRatioFitter>("Fitter")),
 				("aspectRatioCalculator", TestHost.Add<AspectRatioCalculator>("Aspect")), ("button", TestHost.Add<Button>("Button")),
 				("videoIconImage", TestHost.Add<Image>("Video Icon")), ("thumbnailImage", TestHost.Add<Image>("Thumbnail")), ("lockedMaterial", m.locked));
-			m.collection = TestHost.Build<SupporterCollectionMenuButton>("Collection Button", ("lockedMaterial", m.locked),
+			m.collection = TestHost.Build<SupporterCollectionMenuButton>("Collection Button", new[] { typeof(RectTransform) }, ("lockedMaterial", m.locked),
 				("backgroundImage", TestHost.Add<Image>("Background")), ("dogBase", TestHost.Add<Image>("Dog Base")), ("dogSkin", TestHost.Add<Image>("Dog Skin")),
 				("unseenBadge", TestHost.Add<Image>("Badge")), ("borderImage", TestHost.Add<Image>("Border")));
 

@@ -344,13 +344,14 @@ namespace Game.Tests
 			Issue07.Start();
 			PlayerEquipment equipment = TestHost.Player(Vector3.zero, Issue07.Loadout(("empty", Equipment.ValidateType.Innate, 0, null),
 				("equip_lantern", Equipment.ValidateType.Inventory, 1, null), ("equip_board", Equipment.ValidateType.Inventory, 1, null),
-				("equip_s7", Equipment.ValidateType.Local, 2, null))).Equipment;
+				("equip_s7", Equipment.ValidateType.Local, 2, null)), overlays: true).Equipment;
 			Func<string> current = () => equipment.GetCurrentEquipment()?.Key;
 			Assert.Equal("empty", current());
 
 			// Owned tools join their key's group: the key picks the group's first tool, then the next.
 			Inventory.GrantItem("equip_lantern");
 			Inventory.GrantItem("equip_board");
+			TestHost.Step(60, 0.25f); // the item popups play first
 			TestHost.Press(RInput.Equip2);
 			Assert.Equal("equip_lantern", current());
 			Assert.True(equipment.Equipment[1].GameObject.activeInHierarchy);
@@ -369,21 +370,16 @@ namespace Game.Tests
 			TestHost.Press(RInput.PreviousEquipment);
 			Assert.Equal("equip_s7", current());
 
-			// The cycle picker equips its choice only when it closes.
-			GameObject picker = new GameObject("Equipment Cycle");
-			picker.SetActive(false);
-			EquipmentCycleSelectOverlay overlay = picker.AddComponent<EquipmentCycleSelectOverlay>();
-			foreach (FieldInfo field in typeof(EquipmentCycleSelectOverlay).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
-			{
-				Image image = field.FieldType == typeof(Image) || field.FieldType == typeof(RectTransform) ? new GameObject(field.Name).AddComponent<Image>() : null;
-				field.SetValue(overlay, image == null ? field.GetValue(overlay) : field.FieldType == typeof(Image) ? image : (object)image.rectTransform);
-			}
-			picker.SetActive(true);
-			overlay.Open();
+			// Holding the equipment menu opens the cycle picker; it equips its choice only on release.
+			TestHost.Input.SetButton(ActionID.EquipmentMenu, true);
+			TestHost.Step();
+			Assert.Equal("equipment_cycle", GameOverlays.Instance.ActiveInterface.Key);
 			TestHost.Press(RewiredConsts.Action.UIOverlayRight);
 			TestHost.Press(RewiredConsts.Action.UIOverlayRight);
 			Assert.Equal("equip_s7", current());
-			overlay.Close();
+			TestHost.Input.SetButton(ActionID.EquipmentMenu, false);
+			TestHost.Step();
+			Assert.Null(GameOverlays.Instance.ActiveInterface);
 			Assert.Equal("equip_lantern", current());
 			TestHost.Press(RInput.Equip3);
 

@@ -15,7 +15,8 @@ namespace Game.Tests
 {
 	internal static class Issue08
 	{
-		public static void Click(GameObject root, string path) => root.transform.Find(path).GetComponent<Button>().onClick.Invoke();
+		/// <summary>A left click on the button at the path: it acts only if the button is interactable.</summary>
+		public static void Click(GameObject root, string path) => root.transform.Find(path).GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
 
 		public static bool BusPaused(string path)
 		{
@@ -87,6 +88,16 @@ namespace Game.Tests
 			EngineHost.Exceptions.Clear();
 			OverlayManager overlays = TestHost.SpawnOverlays();
 			OverlayInterface pause = overlays.GetInterface("pause_menu");
+			TestHost.Press(RewiredConsts.ActionID.Pause);
+			Assert.True(pause.GetComponent<Canvas>().enabled);
+
+			// Closed by its key, the menu is hidden and its buttons do nothing.
+			TestHost.Press(RewiredConsts.ActionID.Pause);
+			Assert.False(pause.IsOpen);
+			Assert.False(pause.GetComponent<Canvas>().enabled);
+			Issue08.Click(pause.gameObject, "Panels/main/Quit");
+			Assert.Null(pause.GetComponentInChildren<ENAConfirmationWindow>());
+
 			TestHost.Press(RewiredConsts.ActionID.Pause);
 			Assert.Same(pause, overlays.ActiveInterface);
 			Assert.True(TimeManager.IsPaused);
@@ -164,6 +175,7 @@ namespace Game.Tests
 				TestHost.Press(RewiredConsts.ActionID.Inventory);
 				TestHost.Step(60);
 				Assert.Null(overlays.ActiveInterface);
+				Assert.False(inventory.GetComponent<Canvas>().enabled);
 				Assert.Empty(EngineHost.Exceptions);
 			}
 			finally

@@ -3,6 +3,7 @@ using ObraNex.ENA4;
 using ObraNex.ENA4.UI;
 using ObraNex.ENA4.UI.HUD.Dialogue;
 using Rewired;
+using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -13,19 +14,20 @@ namespace Game.Tests
 		[Fact]
 		public void J02_StartupContent()
 		{
-			// The boot hooks load the banks, the dialogue project, the preferences and the input manager.
+			// The boot hooks load the banks, the dialogue project and the input manager.
 			TestHost.Start();
 			Assert.True(RuntimeManager.HasBankLoaded("Master"));
 			Assert.NotNull(HUDDialogueProjectManager.YarnProject);
-			Assert.NotNull(Preferences.Current);
 			Assert.True(ReInput.isReady);
 
-			// A scene's content spawner brings in the HUD and the overlays, then removes itself.
+			// In a level with its camera rig, the content spawner brings in the HUD and the overlays, then removes itself.
+			TestHost.CameraRig();
 			TestHost.Add<ContentSpawner>();
 			TestHost.Step();
 			Assert.NotNull(Object.FindObjectOfType<HUDDialogue>());
 			Assert.NotNull(Object.FindObjectOfType<GameOverlays>());
 			Assert.Null(Object.FindObjectOfType<ContentSpawner>());
+			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
 }

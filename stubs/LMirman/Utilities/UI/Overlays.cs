@@ -8,7 +8,7 @@ namespace LMirman.Utilities.UI
 	/// <summary>
 	/// An interface the OverlayManager above it can open. Open and Close set IsOpen; opening one
 	/// closes the manager's previously open interface. Open shows an inactive interface object
-	/// (its Awake runs then); Close leaves the object as it is.
+	/// (its Awake runs then); a closed one stays active but is hidden and takes no input.
 	/// </summary>
 	public class OverlayInterface : MonoBehaviour
 	{
@@ -43,6 +43,7 @@ namespace LMirman.Utilities.UI
 				Manager = GetComponentInParent<OverlayManager>();
 			}
 			IsOpen = true;
+			ShowIfOpen();
 			if (Manager != null)
 			{
 				Manager.NotifyOpened(this);
@@ -52,9 +53,24 @@ namespace LMirman.Utilities.UI
 		public virtual void Close()
 		{
 			IsOpen = false;
+			ShowIfOpen();
 			if (Manager != null)
 			{
 				Manager.NotifyClosed(this);
+			}
+		}
+
+		/// <summary>The object's Canvas shows, and its CanvasGroup takes input, only while open.</summary>
+		internal void ShowIfOpen()
+		{
+			if (TryGetComponent(out Canvas canvas))
+			{
+				canvas.enabled = IsOpen;
+			}
+			if (TryGetComponent(out CanvasGroup group))
+			{
+				group.interactable = IsOpen;
+				group.blocksRaycasts = IsOpen;
 			}
 		}
 
@@ -77,6 +93,10 @@ namespace LMirman.Utilities.UI
 		private void Awake()
 		{
 			FindInterfaces();
+			foreach (OverlayInterface overlay in interfaces.Values)
+			{
+				overlay.ShowIfOpen();
+			}
 		}
 
 		private void FindInterfaces()
