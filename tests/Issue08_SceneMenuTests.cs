@@ -85,7 +85,6 @@ namespace Game.Tests
 		[Fact]
 		public void J30_PauseAndOverlays()
 		{
-			EngineHost.Exceptions.Clear();
 			OverlayManager overlays = TestHost.SpawnOverlays();
 			OverlayInterface pause = overlays.GetInterface("pause_menu");
 			TestHost.Press(RewiredConsts.ActionID.Pause);
@@ -133,7 +132,6 @@ namespace Game.Tests
 		[Fact]
 		public void J31_InventoryScreen()
 		{
-			EngineHost.Exceptions.Clear();
 			OverlayManager overlays = TestHost.SpawnOverlays();
 			SaveFile.ResetGame();
 			try

@@ -67,7 +67,6 @@ namespace Game.Tests
 		[Fact]
 		public void J38_Minigames_CraneDialogueOpensThePuzzleAndASolveSavesOnce()
 		{
-			EngineHost.Exceptions.Clear();
 			OverlayManager overlays = TestHost.SpawnOverlays();
 			Issue11.ForgetPuzzle();
 			SaveFile.CurrentSave.SetStruct(DataType.Dialogue, "$witchSpoken", true);
@@ -172,7 +171,6 @@ namespace Game.Tests
 		[Fact]
 		public void J38_Minigame_HoldsItsRestrictionFromStartToTerminate()
 		{
-			EngineHost.Exceptions.Clear();
 			TestHost.Start();
 			CinemachineVirtualCamera virtualCamera = TestHost.Add<CinemachineVirtualCamera>("Minigame Camera");
 			WorldMinigameIntroProperties intro = ScriptableObject.CreateInstance<WorldMinigameIntroProperties>();
@@ -224,7 +222,6 @@ namespace Game.Tests
 		[Fact]
 		public void J38_Vending_HoldingACapsuleBuysItAndSetsItsDialogueFlag()
 		{
-			EngineHost.Exceptions.Clear();
 			TestHost.Start();
 			SaveFile.CurrentSave.RemoveEntry(DataType.DialogueLocal, "$local_US_VM_BuyMayo");
 			Inventory.GrantItem("item_chocolates", 3);
@@ -290,7 +287,6 @@ namespace Game.Tests
 		[Fact]
 		public void J39_GameTimerAndTextEffects_PlayTimeIsSavedAndTextsAreShown()
 		{
-			EngineHost.Exceptions.Clear();
 			TestHost.Start();
 			// The boot made the timer, and it outlives scene loads.
 			Assert.Single(Object.FindObjectsOfType<GameTimer>());
