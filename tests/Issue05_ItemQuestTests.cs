@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using LMirman.Utilities.UI;
 using LMirman.VespaIO;
 using ObraNex.ENA4;
@@ -144,8 +145,10 @@ namespace Game.Tests
 			GameObject hud = Object.Instantiate(Resources.Load<GameObject>("HUD"));
 			TestHost.Step();
 
-			QuestEmitter emitter = TestHost.Build<QuestEmitter>("Quest Emitter");
-			JsonUtility.FromJsonOverwrite("{\"objectiveActions\":[{\"questKey\":\"missingWitch\",\"objectiveKey\":\"witchQuest_puzzleSolved\",\"value\":1}]}", emitter);
+			Type actionType = typeof(QuestEmitter).GetNestedType("ObjectiveAction", BindingFlags.NonPublic);
+			Array actions = Array.CreateInstance(actionType, 1);
+			actions.SetValue(Activator.CreateInstance(actionType, true).Set(("questKey", Quest), ("objectiveKey", "witchQuest_puzzleSolved"), ("value", 1f)), 0);
+			QuestEmitter emitter = TestHost.Build<QuestEmitter>("Quest Emitter", ("objectiveActions", actions));
 			emitter.StartQuest(Quest);
 			Assert.Equal(SaveDataPlayerQuestData.Stage.InProgress, Quests.GetQuestStage(Quest));
 			Assert.Equal("witchQuest_puzzleSolved", Quests.GetCurrentObjective(Quest).Key);
@@ -181,7 +184,8 @@ namespace Game.Tests
 			TestHost.Start();
 			GameObject hud = Object.Instantiate(Resources.Load<GameObject>("HUD"));
 			TestHost.Step();
-			ObraNex.ENA4.Quest quest = JsonUtility.FromJson<ObraNex.ENA4.Quest>("{\"key\":\"s5_two_steps\",\"objectives\":[{\"key\":\"a\"},{\"key\":\"b\"}]}");
+			ObraNex.ENA4.Quest quest = new ObraNex.ENA4.Quest().Set(("key", "s5_two_steps"),
+				("objectives", new List<ObraNex.ENA4.Quest.Objective> { new ObraNex.ENA4.Quest.Objective().Set("key", "a"), new ObraNex.ENA4.Quest.Objective().Set("key", "b") }));
 			Quests.Lookup[quest.Key] = quest;
 			try
 			{
