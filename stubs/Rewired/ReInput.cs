@@ -200,26 +200,9 @@ namespace Rewired
 			}
 		}
 
-		private static Type FindType(string fullName)
-		{
-			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				Type type = assembly.GetType(fullName, false);
-				if (type != null) return type;
-			}
-			try
-			{
-				return Assembly.Load("Game").GetType(fullName, false);
-			}
-			catch (Exception)
-			{
-				return null;
-			}
-		}
-
 		public static IEnumerable<FieldInfo> ConstFields(string typeName)
 		{
-			Type type = FindType(typeName);
+			Type type = UnityEngine.EngineHost.FindType(typeName);
 			if (type == null) return Enumerable.Empty<FieldInfo>();
 			return type.GetFields(BindingFlags.Public | BindingFlags.Static)
 				.Where(field => field.IsLiteral && field.FieldType == typeof(int))

@@ -122,23 +122,39 @@ namespace UnityEngine
 		private static List<(MethodInfo, RuntimeInitializeLoadType)> FindInitializers()
 		{
 			List<(MethodInfo, RuntimeInitializeLoadType)> result = new List<(MethodInfo, RuntimeInitializeLoadType)>();
-			foreach (Assembly assembly in GameAssemblies())
+			foreach ((MethodInfo method, RuntimeInitializeOnLoadMethodAttribute attribute) in MethodsWith<RuntimeInitializeOnLoadMethodAttribute>())
 			{
-				foreach (Type type in TypesOf(assembly))
+				if (method.IsStatic && method.GetParameters().Length == 0 && !method.ContainsGenericParameters)
 				{
-					foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					{
-						RuntimeInitializeOnLoadMethodAttribute attribute = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
-						if (attribute != null && method.GetParameters().Length == 0 && !method.ContainsGenericParameters)
-						{
-							result.Add((method, attribute.loadType));
-						}
-					}
+					result.Add((method, attribute.loadType));
 				}
 			}
 			// Unity sets no order within one load type; here it is by type name, so that the meta save
 			// (MetaSaveFile.LoadSave) is read before the save slot that it names (SaveFile.InitializeSave).
 			result.Sort((a, b) => string.CompareOrdinal(a.Item1.DeclaringType?.FullName, b.Item1.DeclaringType?.FullName));
+			return result;
+		}
+
+		/// <summary>
+		/// The methods (static and instance, of any access) declared in the game's assemblies that carry a T, each with its
+		/// T: the lookup of [RuntimeInitializeOnLoadMethod]s here, and of the console's and Yarn's commands.
+		/// </summary>
+		internal static List<(MethodInfo method, T attribute)> MethodsWith<T>() where T : Attribute
+		{
+			List<(MethodInfo, T)> result = new List<(MethodInfo, T)>();
+			foreach (Assembly assembly in GameAssemblies())
+			{
+				foreach (Type type in TypesOf(assembly))
+				{
+					foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						foreach (T attribute in method.GetCustomAttributes<T>())
+						{
+							result.Add((method, attribute));
+						}
+					}
+				}
+			}
 			return result;
 		}
 

@@ -4,13 +4,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
+using LMirman.VespaIO.LLAPI;
 using UnityEngine;
 
 namespace Yarn.Unity
 {
 	internal static class YarnCommands
 	{
-		private static readonly string[] SkippedAssemblies = { "System", "Microsoft", "mscorlib", "netstandard", "Newtonsoft", "JetBrains", "xunit", "testhost", "NuGet" };
 		private static Dictionary<string, MethodInfo> commands;
 		private static int scannedAssemblyCount;
 
@@ -21,7 +21,7 @@ namespace Yarn.Unity
 		internal static object Run(string commandText)
 		{
 			// Words as the console splits them: spaces part them, double quotes group them.
-			List<string> args = LMirman.VespaIO.LLAPI.CommandSet.SplitWords(commandText);
+			List<string> args = CommandSet.SplitWords(commandText);
 			if (args.Count == 0)
 			{
 				return null;
@@ -62,7 +62,7 @@ namespace Yarn.Unity
 			{
 				if (i < args.Count)
 				{
-					if (!TryConvert(args[i], parameters[i].ParameterType, out values[i]))
+					if (!CommandSet.TryConvert(args[i], parameters[i].ParameterType, out values[i]))
 					{
 						Debug.LogError($"Yarn: command \"{name}\": \"{args[i]}\" is not a {parameters[i].ParameterType.Name} (<<{commandText}>>).");
 						return null;
@@ -96,124 +96,16 @@ namespace Yarn.Unity
 
 		private static MethodInfo Find(string name)
 		{
-			Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
-			if (commands == null || (!commands.ContainsKey(name) && assemblies.Length != scannedAssemblyCount))
+			if (commands == null || (!commands.ContainsKey(name) && AppDomain.CurrentDomain.GetAssemblies().Length != scannedAssemblyCount))
 			{
-				Scan(assemblies);
-			}
-			return commands.TryGetValue(name, out MethodInfo method) ? method : null;
-		}
-
-		private static void Scan(Assembly[] assemblies)
-		{
-			commands = new Dictionary<string, MethodInfo>();
-			scannedAssemblyCount = assemblies.Length;
-			foreach (Assembly assembly in assemblies)
-			{
-				if (assembly.IsDynamic || Array.Exists(SkippedAssemblies, prefix => assembly.GetName().Name.StartsWith(prefix, StringComparison.Ordinal)))
+				commands = new Dictionary<string, MethodInfo>();
+				foreach ((MethodInfo method, YarnCommandAttribute attribute) in EngineHost.MethodsWith<YarnCommandAttribute>())
 				{
-					continue;
+					commands.TryAdd(attribute.Name ?? method.Name, method);
 				}
-				Type[] types;
-				try
-				{
-					types = assembly.GetTypes();
-				}
-				catch (ReflectionTypeLoadException e)
-				{
-					types = e.Types;
-				}
-				foreach (Type type in types)
-				{
-					if (type == null)
-					{
-						continue;
-					}
-					foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-					{
-						YarnCommandAttribute attribute = method.GetCustomAttribute<YarnCommandAttribute>();
-						if (attribute != null)
-						{
-							string commandName = attribute.Name ?? method.Name;
-							if (!commands.ContainsKey(commandName))
-							{
-								commands.Add(commandName, method);
-							}
-						}
-					}
-				}
+				scannedAssemblyCount = AppDomain.CurrentDomain.GetAssemblies().Length;
 			}
-		}
-
-		private static bool TryConvert(string text, Type type, out object value)
-		{
-			value = null;
-			if (type == typeof(string))
-			{
-				value = text;
-				return true;
-			}
-			if (type == typeof(bool))
-			{
-				bool ok = bool.TryParse(text, out bool flag);
-				value = flag;
-				return ok;
-			}
-			if (type == typeof(int))
-			{
-				if (int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int number))
-				{
-					value = number;
-					return true;
-				}
-				bool ok = float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float real);
-				value = (int)real;
-				return ok;
-			}
-			if (type == typeof(float))
-			{
-				bool ok = float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float real);
-				value = real;
-				return ok;
-			}
-			if (type == typeof(double))
-			{
-				bool ok = double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double real);
-				value = real;
-				return ok;
-			}
-			if (type.IsEnum)
-			{
-				try
-				{
-					value = Enum.Parse(type, text, true);
-					return true;
-				}
-				catch (ArgumentException)
-				{
-					return false;
-				}
-			}
-			if (type == typeof(GameObject))
-			{
-				value = GameObject.Find(text);
-				return true;
-			}
-			if (typeof(Component).IsAssignableFrom(type))
-			{
-				GameObject holder = GameObject.Find(text);
-				value = holder != null ? holder.GetComponent(type) : null;
-				return true;
-			}
-			try
-			{
-				value = Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
-				return true;
-			}
-			catch (Exception)
-			{
-				return false;
-			}
+			return commands.TryGetValue(name, out MethodInfo found) ? found : null;
 		}
 	}
 }

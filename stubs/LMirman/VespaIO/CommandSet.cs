@@ -15,95 +15,28 @@ namespace LMirman.VespaIO.LLAPI
 	/// </summary>
 	public static class CommandSet
 	{
-		private static readonly string[] SkippedAssemblyPrefixes = { "System", "Microsoft", "mscorlib", "netstandard", "Newtonsoft", "JetBrains", "xunit", "testhost" };
-		private const BindingFlags StaticMethods = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-
 		private static readonly Dictionary<string, List<MethodInfo>> Commands = new Dictionary<string, List<MethodInfo>>(StringComparer.OrdinalIgnoreCase);
 		private static readonly Dictionary<string, List<MethodInfo>> Autofills = new Dictionary<string, List<MethodInfo>>(StringComparer.OrdinalIgnoreCase);
 		private static int scannedAssemblyCount = -1;
 
-		private static bool IsSkipped(string assemblyName)
-		{
-			return SkippedAssemblyPrefixes.Any(prefix => (assemblyName ?? string.Empty).StartsWith(prefix, StringComparison.Ordinal));
-		}
-
-		/// <summary>Loads the assemblies that the loaded game assemblies reference, so their commands are found.</summary>
-		private static Assembly[] LoadGameAssemblies()
-		{
-			int count;
-			Assembly[] assemblies;
-			do
-			{
-				assemblies = AppDomain.CurrentDomain.GetAssemblies();
-				count = assemblies.Length;
-				HashSet<string> loaded = new HashSet<string>(assemblies.Select(assembly => assembly.GetName().Name));
-				foreach (Assembly assembly in assemblies.Where(assembly => !assembly.IsDynamic && !IsSkipped(assembly.GetName().Name)))
-				{
-					foreach (AssemblyName reference in assembly.GetReferencedAssemblies())
-					{
-						if (!IsSkipped(reference.Name) && loaded.Add(reference.Name))
-						{
-							try
-							{
-								Assembly.Load(reference);
-							}
-							catch (Exception)
-							{
-								// Not to be found: it holds no commands we can run.
-							}
-						}
-					}
-				}
-			}
-			while (AppDomain.CurrentDomain.GetAssemblies().Length != count);
-			return assemblies;
-		}
-
 		private static void Refresh()
 		{
-			Assembly[] assemblies = LoadGameAssemblies();
-			if (assemblies.Length == scannedAssemblyCount)
+			if (AppDomain.CurrentDomain.GetAssemblies().Length == scannedAssemblyCount)
 			{
 				return;
 			}
 
-			scannedAssemblyCount = assemblies.Length;
 			Commands.Clear();
 			Autofills.Clear();
-			foreach (Assembly assembly in assemblies)
+			foreach ((MethodInfo method, VespaCommandAttribute command) in UnityEngine.EngineHost.MethodsWith<VespaCommandAttribute>())
 			{
-				if (assembly.IsDynamic || IsSkipped(assembly.GetName().Name))
-				{
-					continue;
-				}
-
-				foreach (Type type in GetTypes(assembly))
-				{
-					foreach (MethodInfo method in type.GetMethods(StaticMethods | BindingFlags.Instance))
-					{
-						foreach (VespaCommandAttribute command in method.GetCustomAttributes<VespaCommandAttribute>())
-						{
-							Add(Commands, command.Key, method);
-						}
-						foreach (CommandAutofillAttribute autofill in method.GetCustomAttributes<CommandAutofillAttribute>())
-						{
-							Add(Autofills, autofill.Key, method);
-						}
-					}
-				}
+				Add(Commands, command.Key, method);
 			}
-		}
-
-		private static IEnumerable<Type> GetTypes(Assembly assembly)
-		{
-			try
+			foreach ((MethodInfo method, CommandAutofillAttribute autofill) in UnityEngine.EngineHost.MethodsWith<CommandAutofillAttribute>())
 			{
-				return assembly.GetTypes();
+				Add(Autofills, autofill.Key, method);
 			}
-			catch (ReflectionTypeLoadException exception)
-			{
-				return exception.Types.Where(type => type != null);
-			}
+			scannedAssemblyCount = AppDomain.CurrentDomain.GetAssemblies().Length;
 		}
 
 		private static void Add(Dictionary<string, List<MethodInfo>> table, string key, MethodInfo method)
