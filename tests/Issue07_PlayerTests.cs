@@ -88,7 +88,7 @@ namespace Game.Tests
 		{
 			PersistentCall call = New<PersistentCall>(("m_Target", target), ("m_MethodName", method), ("m_BoolArgument", argument ?? false),
 				("m_Mode", argument.HasValue ? PersistentListenerMode.Bool : PersistentListenerMode.Void));
-			typeof(UnityEventBase).GetMethod("AddPersistentCall", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(unityEvent, new object[] { call });
+			TestHost.Get<System.Collections.Generic.List<PersistentCall>>(unityEvent, "m_PersistentCalls").Add(call);
 		}
 
 		public static GameObject Effect(string name, params Type[] extra)

@@ -6,8 +6,6 @@ namespace Cinemachine
 {
 	public interface ICinemachineCamera
 	{
-		int Priority { get; set; }
-		CameraState State { get; }
 	}
 
 	[System.Serializable]
@@ -203,7 +201,6 @@ namespace Cinemachine
 	{
 		public bool m_IgnoreTimeScale;
 		public CinemachineBlend ActiveBlend => null;
-		public CameraState CurrentCameraState { get; private set; } = CameraState.Default;
 		public Camera OutputCamera => GetComponent<Camera>();
 
 		// Cuts only: the live camera is the top one, with no blend.
@@ -227,7 +224,6 @@ namespace Cinemachine
 			vcam.InvokeExtensions(CinemachineCore.Stage.Aim, ref state, dt);
 			vcam.InvokeExtensions(CinemachineCore.Stage.Noise, ref state, dt);
 			vcam.InvokeExtensions(CinemachineCore.Stage.Finalize, ref state, dt);
-			CurrentCameraState = state;
 			transform.SetPositionAndRotation(state.FinalPosition, state.FinalOrientation);
 			Camera camera = OutputCamera;
 			if (camera != null)

@@ -18,7 +18,6 @@ namespace DG.Tweening
 			Scale,
 			Color,
 			Fade,
-			Text,
 			PunchPosition,
 			PunchRotation,
 			PunchScale,

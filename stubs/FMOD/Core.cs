@@ -16,7 +16,6 @@ namespace FMOD
 	[Flags]
 	public enum MODE : uint
 	{
-		DEFAULT = 0x00000000,
 		LOOP_NORMAL = 0x00000002,
 		CREATECOMPRESSEDSAMPLE = 0x00000200,
 		NONBLOCKING = 0x00010000
@@ -76,11 +75,6 @@ namespace FMOD
 	public struct StringWrapper
 	{
 		private IntPtr nativeUtf8Ptr;
-
-		public StringWrapper(IntPtr ptr)
-		{
-			nativeUtf8Ptr = ptr;
-		}
 
 		public static implicit operator string(StringWrapper wrapper)
 		{

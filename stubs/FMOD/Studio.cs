@@ -1,7 +1,6 @@
 // Stand-in for the FMOD Studio API (FMOD): event instances, descriptions, buses and parameters keep their state; nothing is heard.
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 
 namespace FMOD.Studio
 {
@@ -14,16 +13,13 @@ namespace FMOD.Studio
 	public enum PLAYBACK_STATE
 	{
 		PLAYING,
-		SUSTAINING,
 		STOPPED,
 		STARTING
 	}
 
 	public enum LOADING_STATE
 	{
-		UNLOADING,
 		UNLOADED,
-		LOADING,
 		LOADED,
 		ERROR
 	}
@@ -276,42 +272,6 @@ namespace FMOD.Studio
 			StudioState.Instance state = State;
 			group = new ChannelGroup(state != null && state.started ? handle : IntPtr.Zero);
 			return group.handle == IntPtr.Zero ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-		}
-
-		/// <summary>Stand-in (not FMOD API): raises a timeline beat on this instance's callback, as the playing music would.</summary>
-		public void StandInTimelineBeat()
-		{
-			StudioState.Instance state = State;
-			if (state?.callback == null || (state.callbackMask & EVENT_CALLBACK_TYPE.TIMELINE_BEAT) == 0) return;
-			IntPtr properties = Marshal.AllocHGlobal(Marshal.SizeOf<TIMELINE_BEAT_PROPERTIES>());
-			try
-			{
-				Marshal.StructureToPtr(new TIMELINE_BEAT_PROPERTIES { bar = 1, beat = 1, tempo = 120f, timesignatureupper = 4, timesignaturelower = 4 }, properties, false);
-				state.callback(EVENT_CALLBACK_TYPE.TIMELINE_BEAT, handle, properties);
-			}
-			finally
-			{
-				Marshal.FreeHGlobal(properties);
-			}
-		}
-
-		/// <summary>Stand-in (not FMOD API): raises a named timeline marker on this instance's callback.</summary>
-		public void StandInTimelineMarker(string markerName)
-		{
-			StudioState.Instance state = State;
-			if (state?.callback == null || (state.callbackMask & EVENT_CALLBACK_TYPE.TIMELINE_MARKER) == 0) return;
-			IntPtr name = Marshal.StringToCoTaskMemUTF8(markerName);
-			IntPtr properties = Marshal.AllocHGlobal(Marshal.SizeOf<TIMELINE_MARKER_PROPERTIES>());
-			try
-			{
-				Marshal.StructureToPtr(new TIMELINE_MARKER_PROPERTIES { name = new StringWrapper(name) }, properties, false);
-				state.callback(EVENT_CALLBACK_TYPE.TIMELINE_MARKER, handle, properties);
-			}
-			finally
-			{
-				Marshal.FreeHGlobal(properties);
-				Marshal.FreeCoTaskMem(name);
-			}
 		}
 	}
 

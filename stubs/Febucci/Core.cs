@@ -16,12 +16,9 @@ namespace Febucci.UI.Core
 
 	public static class TAnimBuilder
 	{
-		public static bool GlobalDatabaseInitialized { get; private set; }
-
 		/// <summary>Loads the built-in effects; nothing to load here.</summary>
 		public static void InitializeGlobalDatabase()
 		{
-			GlobalDatabaseInitialized = true;
 		}
 	}
 }

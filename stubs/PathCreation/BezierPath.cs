@@ -5,11 +5,6 @@ using UnityEngine;
 
 namespace PathCreation
 {
-	public enum PathSpace
-	{
-		xyz
-	}
-
 	public enum EndOfPathInstruction
 	{
 		Loop,
@@ -29,7 +24,6 @@ namespace PathCreation
 
 		[SerializeField] private List<Vector3> points = new List<Vector3>();
 		[SerializeField] private bool isClosed;
-		[SerializeField] private PathSpace space = PathSpace.xyz;
 
 		public BezierPath()
 			: this(Vector3.zero)
@@ -37,21 +31,18 @@ namespace PathCreation
 		}
 
 		/// <summary>A default three-anchor curve around the centre.</summary>
-		public BezierPath(Vector3 centre, bool isClosed = false, PathSpace space = PathSpace.xyz)
-			: this(new[] { centre + new Vector3(-2f, 0f, 0f), centre + new Vector3(0f, 0f, 2f), centre + new Vector3(2f, 0f, 0f) }, isClosed, space)
+		public BezierPath(Vector3 centre, bool isClosed = false)
+			: this(new[] { centre + new Vector3(-2f, 0f, 0f), centre + new Vector3(0f, 0f, 2f), centre + new Vector3(2f, 0f, 0f) }, isClosed)
 		{
 		}
 
-		public BezierPath(IEnumerable<Vector3> anchors, bool isClosed = false, PathSpace space = PathSpace.xyz)
+		public BezierPath(IEnumerable<Vector3> anchors, bool isClosed = false)
 		{
 			this.isClosed = isClosed;
-			this.space = space;
 			points = AutoControls(new List<Vector3>(anchors), isClosed);
 		}
 
 		public bool IsClosed => isClosed;
-
-		public PathSpace Space => space;
 
 		public int NumSegments => Math.Max(0, isClosed ? Full.Count / 3 : (Full.Count - 1) / 3);
 

@@ -1,4 +1,4 @@
-// Stand-in for Rewired's controllers (Rewired): keyboard, mouse, joysticks and custom controllers whose buttons, keys, pointer and motors a test sets and the game reads.
+// Stand-in for Rewired's controllers (Rewired): keyboard, mouse, joysticks and custom controllers whose buttons, keys and motors a test sets and the game reads.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -34,7 +34,6 @@ namespace Rewired
 		public ControllerType type { get; }
 		public int axisCount { get; }
 		public int buttonCount { get; }
-		public bool isConnected { get; internal set; } = true;
 
 		public virtual Element GetElementById(int elementIdentifierId)
 		{
@@ -93,29 +92,14 @@ namespace Rewired
 	/// <summary>Axes 0 (X), 1 (Y), 2 (wheel); buttons 0 left, 1 right, 2 middle, 3..6 extra.</summary>
 	public class Mouse : Controller
 	{
-		private Vector2 position;
-		private Vector2 previousPosition;
-		private int changeFrame = -1;
-
 		internal Mouse() : base(ControllerType.Mouse, "Mouse", 3, 7)
 		{
 		}
 
-		public Vector2 screenPosition => Time.frameCount > changeFrame || Time.frameCount < changeFrame ? position : previousPosition;
+		/// <summary>Nothing moves the pointer here: it stays at the origin.</summary>
+		public Vector2 screenPosition => Vector2.zero;
 
-		public Vector2 screenPositionDelta => Time.frameCount == changeFrame + 1 ? position - previousPosition : Vector2.zero;
-
-		/// <summary>Stand-in (not Rewired API): the host moves the pointer; the move shows as the delta of the next frame.</summary>
-		public void SetScreenPosition(Vector2 newPosition)
-		{
-			if (changeFrame != Time.frameCount)
-			{
-				previousPosition = position;
-				changeFrame = Time.frameCount;
-			}
-			position = newPosition;
-			ReInput.MarkActive(this);
-		}
+		public Vector2 screenPositionDelta => Vector2.zero;
 	}
 
 	/// <summary>A gamepad: 6 axes, 16 buttons and 2 vibration motors that keep the level set (until its duration ends).</summary>
@@ -167,15 +151,11 @@ namespace Rewired
 
 	public class ControllerStatusChangedEventArgs
 	{
-		public ControllerStatusChangedEventArgs(string name, int controllerId, ControllerType controllerType)
+		public ControllerStatusChangedEventArgs(ControllerType controllerType)
 		{
-			this.name = name;
-			this.controllerId = controllerId;
 			this.controllerType = controllerType;
 		}
 
-		public string name { get; }
-		public int controllerId { get; }
 		public ControllerType controllerType { get; }
 	}
 

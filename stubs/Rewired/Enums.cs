@@ -33,8 +33,7 @@ namespace Rewired
 	[Flags]
 	public enum ModifierKeyFlags
 	{
-		None = 0,
-		Control = 1
+		None = 0
 	}
 
 	public enum InputActionType
@@ -56,10 +55,7 @@ namespace Rewired
 	{
 		public ActionIdPropertyAttribute(Type type)
 		{
-			Type = type;
 		}
-
-		public Type Type { get; }
 	}
 }
 

@@ -45,12 +45,6 @@ namespace Rewired
 		/// <summary>Stand-in (not Rewired API): the host sets an action's value (-1..1); seen from the next frame.</summary>
 		public void SetAxis(int actionId, float value) => Action(actionId).Set(value);
 
-		/// <summary>Stand-in (not Rewired API): as SetButton, by action name.</summary>
-		public void SetButton(string actionName, bool pressed) => Action(actionName)?.Set(pressed ? 1f : 0f);
-
-		/// <summary>Stand-in (not Rewired API): as SetAxis, by action name.</summary>
-		public void SetAxis(string actionName, float value) => Action(actionName)?.Set(value);
-
 		private bool Read(InputValue value, System.Func<InputValue, bool> read) => isPlaying && value != null && read(value);
 
 		private float ReadAxis(InputValue value) => isPlaying && value != null ? value.Value : 0f;

@@ -19,9 +19,7 @@ namespace Rewired
 		public static bool isReady { get; private set; }
 
 		public static event Action InitializedEvent;
-		public static event Action ShutDownEvent;
 		public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
-		public static event Action<ControllerStatusChangedEventArgs> ControllerPreDisconnectEvent;
 		public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
 
 		public static PlayerHelper players { get; private set; } = new PlayerHelper();
@@ -45,7 +43,6 @@ namespace Rewired
 				return;
 			}
 			isReady = false;
-			ShutDownEvent?.Invoke();
 		}
 
 		internal static void MarkActive(Controller controller)
@@ -60,21 +57,19 @@ namespace Rewired
 			Joystick joystick = new Joystick(name);
 			controllers.JoystickList.Add(joystick);
 			MarkActive(joystick);
-			ControllerConnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(joystick.name, joystick.id, joystick.type));
+			ControllerConnectedEvent?.Invoke(new ControllerStatusChangedEventArgs(joystick.type));
 			return joystick;
 		}
 
-		/// <summary>Stand-in (not Rewired API): a gamepad is unplugged; PreDisconnect, then Disconnected are raised.</summary>
+		/// <summary>Stand-in (not Rewired API): a gamepad is unplugged; ControllerDisconnectedEvent is raised.</summary>
 		public static void StandInDisconnectJoystick(Joystick joystick)
 		{
 			if (joystick == null || !controllers.JoystickList.Contains(joystick))
 			{
 				return;
 			}
-			ControllerStatusChangedEventArgs args = new ControllerStatusChangedEventArgs(joystick.name, joystick.id, joystick.type);
-			ControllerPreDisconnectEvent?.Invoke(args);
+			ControllerStatusChangedEventArgs args = new ControllerStatusChangedEventArgs(joystick.type);
 			controllers.JoystickList.Remove(joystick);
-			joystick.isConnected = false;
 			if (controllers.LastActive.TryGetValue(ControllerType.Joystick, out Controller last) && last == joystick)
 			{
 				controllers.LastActive.Remove(ControllerType.Joystick);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace TMPro
@@ -20,15 +19,13 @@ namespace TMPro
 	public enum HorizontalAlignmentOptions
 	{
 		Left = 1,
-		Center = 2,
-		Right = 4
+		Center = 2
 	}
 
 	public enum VerticalAlignmentOptions
 	{
 		Top = 256,
-		Middle = 512,
-		Bottom = 1024
+		Middle = 512
 	}
 
 	public abstract class TMP_Text : MaskableGraphic
@@ -187,7 +184,7 @@ namespace TMPro
 		}
 	}
 
-	public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
+	public class TMP_Dropdown : Selectable
 	{
 		[Serializable]
 		public class OptionData
@@ -227,7 +224,6 @@ namespace TMPro
 		[SerializeField] private List<OptionData> m_Options = new List<OptionData>();
 		[SerializeField] private int m_Value;
 		[SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
-		[NonSerialized] private GameObject m_Blocker;
 
 		public TMP_Text captionText
 		{
@@ -302,27 +298,6 @@ namespace TMPro
 			RefreshShownValue();
 		}
 
-		/// <summary>Opens the list: here only the blocker that closes it is made.</summary>
-		public void Show()
-		{
-			if (!IsActive() || !IsInteractable() || m_Blocker != null)
-			{
-				return;
-			}
-			Canvas canvas = GetComponentInParent<Canvas>();
-			m_Blocker = CreateBlocker(canvas != null ? canvas.rootCanvas : null);
-		}
-
-		public void Hide()
-		{
-			if (m_Blocker != null)
-			{
-				GameObject blocker = m_Blocker;
-				m_Blocker = null;
-				DestroyBlocker(blocker);
-			}
-		}
-
 		protected virtual GameObject CreateBlocker(Canvas rootCanvas)
 		{
 			var blocker = new GameObject("Blocker");
@@ -337,15 +312,5 @@ namespace TMPro
 		{
 			Destroy(blocker);
 		}
-
-		protected override void OnDisable()
-		{
-			Hide();
-			base.OnDisable();
-		}
-
-		public virtual void OnPointerClick(PointerEventData eventData) => Show();
-
-		public virtual void OnSubmit(BaseEventData eventData) => Show();
 	}
 }

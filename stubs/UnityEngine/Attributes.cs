@@ -20,87 +20,57 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public class TooltipAttribute : PropertyAttribute
 	{
-		public readonly string tooltip;
-
 		public TooltipAttribute(string tooltip)
 		{
-			this.tooltip = tooltip;
 		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public class HeaderAttribute : PropertyAttribute
 	{
-		public readonly string header;
-
 		public HeaderAttribute(string header)
 		{
-			this.header = header;
 		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public class SpaceAttribute : PropertyAttribute
 	{
-		public readonly float height;
-
-		public SpaceAttribute()
-		{
-			height = 8f;
-		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class RangeAttribute : PropertyAttribute
 	{
-		public readonly float min;
-		public readonly float max;
-
 		public RangeAttribute(float min, float max)
 		{
-			this.min = min;
-			this.max = max;
 		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class MinAttribute : PropertyAttribute
 	{
-		public readonly float min;
-
 		public MinAttribute(float min)
 		{
-			this.min = min;
 		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class TextAreaAttribute : PropertyAttribute
 	{
-		public readonly int minLines;
-		public readonly int maxLines;
-
 		public TextAreaAttribute()
 		{
-			minLines = 3;
-			maxLines = 3;
 		}
 
 		public TextAreaAttribute(int minLines, int maxLines)
 		{
-			this.minLines = minLines;
-			this.maxLines = maxLines;
 		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public class InspectorNameAttribute : PropertyAttribute
 	{
-		public readonly string displayName;
-
 		public InspectorNameAttribute(string displayName)
 		{
-			this.displayName = displayName;
 		}
 	}
 
@@ -142,18 +112,12 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class AddComponentMenu : Attribute
 	{
-		public readonly string componentMenu;
-		public readonly int componentOrder;
-
 		public AddComponentMenu(string menuName)
 		{
-			componentMenu = menuName;
 		}
 
 		public AddComponentMenu(string menuName, int order)
 		{
-			componentMenu = menuName;
-			componentOrder = order;
 		}
 	}
 
@@ -183,11 +147,8 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
 	public sealed class ContextMenu : Attribute
 	{
-		public readonly string menuItem;
-
 		public ContextMenu(string itemName)
 		{
-			menuItem = itemName;
 		}
 	}
 }
@@ -197,11 +158,8 @@ namespace UnityEngine.Serialization
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public class FormerlySerializedAsAttribute : Attribute
 	{
-		public string oldName { get; }
-
 		public FormerlySerializedAsAttribute(string oldName)
 		{
-			this.oldName = oldName;
 		}
 	}
 }

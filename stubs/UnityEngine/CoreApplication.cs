@@ -69,13 +69,6 @@ namespace UnityEngine
 		{
 			logMessageReceived?.Invoke(message, stackTrace, type);
 		}
-
-		internal static void ResetEvents()
-		{
-			quitting = null;
-			focusChanged = null;
-			logMessageReceived = null;
-		}
 	}
 
 	public static class Debug

@@ -66,11 +66,6 @@ namespace UnityEngine
 		{
 			return m_GameObject.GetComponentInParent<T>(includeInactive);
 		}
-
-		public T[] GetComponentsInParent<T>()
-		{
-			return m_GameObject.GetComponentsInParent<T>(false);
-		}
 	}
 
 	public class Behaviour : Component

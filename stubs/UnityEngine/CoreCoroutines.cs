@@ -90,8 +90,6 @@ namespace UnityEngine
 
 		public bool isDone { get; private set; }
 
-		public float progress { get; internal set; }
-
 		public bool allowSceneActivation { get; set; } = true;
 
 		internal void SetDone()
@@ -101,7 +99,6 @@ namespace UnityEngine
 				return;
 			}
 			isDone = true;
-			progress = 1f;
 			Action<AsyncOperation> handlers = m_Completed;
 			m_Completed = null;
 			handlers?.Invoke(this);

@@ -297,26 +297,6 @@ namespace UnityEngine
 			return default;
 		}
 
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			List<T> results = new List<T>();
-			for (Transform t = m_Transform; (object)t != null; t = t.m_Parent)
-			{
-				GameObject go = t.m_GameObject;
-				if (includeInactive || go.activeInHierarchy || go.m_IsTemplate)
-				{
-					foreach (Component component in go.m_Components)
-					{
-						if (component is T result)
-						{
-							results.Add(result);
-						}
-					}
-				}
-			}
-			return results.ToArray();
-		}
-
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			bool received = EngineHost.SendMessageTo(this, methodName, value);

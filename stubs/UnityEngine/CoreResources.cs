@@ -60,11 +60,6 @@ namespace UnityEngine
 	{
 		private static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
 
-		internal static void ClearCache()
-		{
-			s_Cache.Clear();
-		}
-
 		private static string FileOf(string path, string extension)
 		{
 			return Path.Combine(AppContext.BaseDirectory, "Resources", path.Replace('\\', '/').TrimStart('/') + extension);

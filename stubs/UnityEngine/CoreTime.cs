@@ -14,21 +14,6 @@ namespace UnityEngine
 		private static float s_TimeScale = 1f;
 		private static float s_FixedDeltaTime = 0.02f;
 
-		internal static void Reset()
-		{
-			s_Time = 0d;
-			s_UnscaledTime = 0d;
-			s_DeltaTime = 0f;
-			s_UnscaledDeltaTime = 0f;
-			s_FixedTime = 0d;
-			s_LevelLoadTime = 0d;
-			s_InFixedStep = false;
-			s_FrameCount = 0;
-			s_TimeScale = 1f;
-			s_FixedDeltaTime = 0.02f;
-			maximumDeltaTime = 1f / 3f;
-		}
-
 		public static float time => s_InFixedStep ? (float)s_FixedTime : (float)s_Time;
 
 		public static float deltaTime => s_InFixedStep ? s_FixedDeltaTime : s_DeltaTime;

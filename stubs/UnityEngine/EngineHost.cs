@@ -13,7 +13,7 @@ namespace UnityEngine
 	/// The host loop. Boot() runs the [RuntimeInitializeOnLoadMethod]s and loads the first scene;
 	/// Step(seconds) runs one frame: Start, FixedUpdate + Physics.HostFixedStep (as many fixed steps as fit),
 	/// Update, Invoke timers, coroutines, LateUpdate, WaitForEndOfFrame,
-	/// pending destroys, pending scene loads. Reset() destroys everything and clears scenes, time and events.
+	/// pending destroys, pending scene loads.
 	/// </summary>
 	public static class EngineHost
 	{
@@ -386,41 +386,6 @@ namespace UnityEngine
 			{
 				Report(e);
 			}
-		}
-
-		/// <summary>Destroys every scene object and runtime ScriptableObject (OnDisable/OnDestroy run; assets loaded by Resources stay valid
-		/// but are loaded afresh next time), clears scenes, time, scene/application events, SceneBuilders, BuildScenes and Exceptions.</summary>
-		public static void Reset()
-		{
-			foreach (GameObject go in s_GameObjects.ToArray())
-			{
-				if ((object)go.m_Transform.m_Parent == null)
-				{
-					DestroyNow(go);
-				}
-			}
-			foreach (ScriptableObject scriptable in s_Scriptables.ToArray())
-			{
-				if (!scriptable.m_IsAsset)
-				{
-					DestroyNow(scriptable);
-				}
-			}
-			s_GameObjects.Clear();
-			s_Behaviours.Clear();
-			s_Scriptables.Clear();
-			s_Coroutines.Clear();
-			s_Invokes.Clear();
-			s_Destroys.Clear();
-			s_FixedSteps = 0;
-			Time.Reset();
-			SceneManager.Reset();
-			Application.ResetEvents();
-			Resources.ClearCache();
-			SceneBuilders.Clear();
-			BuildScenes = DefaultBuildScenes();
-			Exceptions.Clear();
-			Running = true;
 		}
 
 		// ---------------------------------------------------------------- messages

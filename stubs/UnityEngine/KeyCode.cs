@@ -4,11 +4,7 @@ namespace UnityEngine
 	public enum KeyCode
 	{
 		None = 0,
-		Tab = 9,
-		Return = 13,
-		Pause = 19,
 		Escape = 27,
-		Space = 32,
 		Alpha0 = 48,
 		Alpha1 = 49,
 		Alpha2 = 50,

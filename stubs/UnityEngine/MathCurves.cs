@@ -156,7 +156,6 @@ namespace UnityEngine
 
 	public enum GradientMode
 	{
-		Blend = 0,
 		Fixed = 1
 	}
 

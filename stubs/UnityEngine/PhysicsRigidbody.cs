@@ -20,7 +20,6 @@ namespace UnityEngine
 	[Flags]
 	public enum RigidbodyConstraints
 	{
-		None = 0,
 		FreezePositionX = 2,
 		FreezePositionY = 4,
 		FreezePositionZ = 8,

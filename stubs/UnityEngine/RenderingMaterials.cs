@@ -206,7 +206,6 @@ namespace UnityEngine
 
 	public enum RenderTextureFormat
 	{
-		ARGB32 = 0,
 		Default = 7
 	}
 

@@ -12,7 +12,6 @@ namespace UnityEngine
 
 	public enum ParticleSystemShapeType
 	{
-		Sphere = 0,
 		Cone = 4,
 		Box = 5
 	}

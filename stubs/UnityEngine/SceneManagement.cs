@@ -122,17 +122,6 @@ namespace UnityEngine.SceneManagement
 			}
 		}
 
-		internal static void Reset()
-		{
-			s_ActiveScene = null;
-			s_DontDestroyScene = null;
-			s_Scenes.Clear();
-			s_PendingLoads.Clear();
-			sceneLoaded = null;
-			sceneUnloaded = null;
-			activeSceneChanged = null;
-		}
-
 		internal static void RaiseSceneLoaded(SceneData data, LoadSceneMode mode)
 		{
 			EngineHost.Guard(() => sceneLoaded?.Invoke(new Scene(data), mode));
@@ -180,10 +169,6 @@ namespace UnityEngine.SceneManagement
 
 		private static void Queue(string name, LoadSceneMode mode, AsyncOperation operation)
 		{
-			if (operation != null)
-			{
-				operation.progress = 0.9f;
-			}
 			s_PendingLoads.Add(new PendingLoad { name = name, mode = mode, operation = operation });
 		}
 

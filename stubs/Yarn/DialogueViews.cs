@@ -104,11 +104,8 @@ namespace Yarn.Unity
 	[AttributeUsage(AttributeTargets.Method)]
 	public class YarnFunctionAttribute : Attribute
 	{
-		public string Name { get; set; }
-
 		public YarnFunctionAttribute(string name = null)
 		{
-			Name = name;
 		}
 	}
 }

@@ -28,19 +28,12 @@ namespace Yarn
 			public enum OpCode
 			{
 				JumpTo,
-				Jump,
 				RunLine,
 				RunCommand,
 				AddOption,
 				ShowOptions,
-				PushString,
-				PushFloat,
-				PushBool,
-				PushNull,
-				JumpIfFalse,
 				Pop,
 				CallFunc,
-				PushVariable,
 				StoreVariable,
 				Stop,
 				RunNode
@@ -61,7 +54,6 @@ namespace Yarn
 	{
 		public enum ValueOneofCase
 		{
-			None,
 			StringValue,
 			BoolValue,
 			FloatValue

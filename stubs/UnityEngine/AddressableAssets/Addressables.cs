@@ -10,8 +10,6 @@ namespace UnityEngine.ResourceManagement.ResourceLocations
 	public interface IResourceLocation
 	{
 		string InternalId { get; }
-		string PrimaryKey { get; }
-		Type ResourceType { get; }
 	}
 }
 
@@ -58,8 +56,6 @@ namespace UnityEngine.AddressableAssets
 		private sealed class Location : IResourceLocation
 		{
 			public string InternalId { get; set; }
-			public string PrimaryKey { get; set; }
-			public Type ResourceType { get; set; }
 		}
 
 		private static AsyncOperationHandle<T> Done<T>(object result, string error)
@@ -86,7 +82,7 @@ namespace UnityEngine.AddressableAssets
 		}
 
 		// A label names a folder under Resources: its locations are the files in it.
-		public static AsyncOperationHandle<IList<IResourceLocation>> LoadResourceLocationsAsync(object key, Type type = null)
+		public static AsyncOperationHandle<IList<IResourceLocation>> LoadResourceLocationsAsync(object key)
 		{
 			List<IResourceLocation> locations = new List<IResourceLocation>();
 			string label = key?.ToString() ?? string.Empty;
@@ -98,7 +94,7 @@ namespace UnityEngine.AddressableAssets
 				foreach (string file in files)
 				{
 					string address = label + "/" + Path.GetFileNameWithoutExtension(file);
-					locations.Add(new Location { InternalId = address, PrimaryKey = address, ResourceType = type });
+					locations.Add(new Location { InternalId = address });
 				}
 			}
 			return Done<IList<IResourceLocation>>(locations, null);

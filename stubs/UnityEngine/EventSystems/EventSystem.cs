@@ -101,14 +101,7 @@ namespace UnityEngine.EventSystems
 		}
 	}
 
-	public abstract class AbstractEventData
-	{
-		protected bool m_Used;
-
-		public virtual void Reset() => m_Used = false;
-	}
-
-	public class BaseEventData : AbstractEventData
+	public class BaseEventData
 	{
 		private readonly EventSystem m_EventSystem;
 
@@ -126,17 +119,9 @@ namespace UnityEngine.EventSystems
 
 	public class PointerEventData : BaseEventData
 	{
-		public enum InputButton
-		{
-			Left = 0,
-			Right = 1
-		}
-
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem)
 		{
 		}
-
-		public InputButton button { get; set; }
 	}
 
 	public enum MoveDirection
@@ -202,18 +187,9 @@ namespace UnityEngine.EventSystems
 		void OnDeselect(BaseEventData eventData);
 	}
 
-	public interface IMoveHandler : IEventSystemHandler
-	{
-		void OnMove(AxisEventData eventData);
-	}
-
 	public interface ISubmitHandler : IEventSystemHandler
 	{
 		void OnSubmit(BaseEventData eventData);
-	}
-
-	public interface ICancelHandler : IEventSystemHandler
-	{
 	}
 
 	public static class ExecuteEvents

@@ -108,15 +108,6 @@ namespace UnityEngine.Events
 
 		public int GetPersistentEventCount() => m_PersistentCalls == null ? 0 : m_PersistentCalls.Count;
 
-		internal void AddPersistentCall(PersistentCall call)
-		{
-			if (m_PersistentCalls == null)
-			{
-				m_PersistentCalls = new List<PersistentCall>();
-			}
-			m_PersistentCalls.Add(call);
-		}
-
 		private List<Delegate> Calls => m_Calls ??= new List<Delegate>();
 
 		protected void AddCall(Delegate call)

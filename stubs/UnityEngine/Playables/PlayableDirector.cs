@@ -7,8 +7,7 @@ namespace UnityEngine.Playables
 	// A root behaviour that evaluates its own inputs (the timeline's).
 	internal interface IDirectedEvaluator
 	{
-		void Evaluate(PlayableNode root, float deltaTime, PlayableDirector director);
-		void Pause(PlayableNode root);
+		void Evaluate(PlayableNode root, PlayableDirector director);
 	}
 
 	public class PlayableDirector : Behaviour, IExposedPropertyTable
@@ -26,7 +25,6 @@ namespace UnityEngine.Playables
 		[NonSerialized] private PlayState m_State = PlayState.Paused;
 
 		public event Action<PlayableDirector> played;
-		public event Action<PlayableDirector> paused;
 		public event Action<PlayableDirector> stopped;
 
 		public PlayableAsset playableAsset
@@ -135,30 +133,6 @@ namespace UnityEngine.Playables
 			Play();
 		}
 
-		public void Pause()
-		{
-			if (m_State != PlayState.Playing)
-			{
-				return;
-			}
-			m_State = PlayState.Paused;
-			if (graph.IsValid() && graph.GetRootPlayableCount() > 0 && graph.GetRootPlayable(0).node.behaviour is IDirectedEvaluator evaluator)
-			{
-				evaluator.Pause(graph.GetRootPlayable(0).node);
-			}
-			paused?.Invoke(this);
-		}
-
-		public void Resume()
-		{
-			if (m_State == PlayState.Playing || !graph.IsValid())
-			{
-				return;
-			}
-			m_State = PlayState.Playing;
-			graph.Play();
-		}
-
 		// The graph is destroyed and the time goes back to the initial time.
 		public void Stop()
 		{
@@ -239,7 +213,7 @@ namespace UnityEngine.Playables
 			Playable root = graph.GetRootPlayable(0);
 			if (root.node.behaviour is IDirectedEvaluator evaluator)
 			{
-				evaluator.Evaluate(root.node, dt, this);
+				evaluator.Evaluate(root.node, this);
 			}
 			else
 			{

@@ -19,7 +19,6 @@ namespace UnityEngine.Playables
 
 	public enum DirectorUpdateMode
 	{
-		DSPClock = 0,
 		GameTime = 1,
 		UnscaledGameTime = 2,
 		Manual = 3
@@ -29,14 +28,11 @@ namespace UnityEngine.Playables
 	{
 		public enum EvaluationType
 		{
-			Evaluate = 0,
 			Playback = 1
 		}
 
-		public float deltaTime { get; internal set; }
 		public float weight { get; internal set; }
 		public float effectiveWeight { get; internal set; }
-		public float effectiveSpeed { get; internal set; }
 		public EvaluationType evaluationType { get; internal set; }
 	}
 
@@ -347,7 +343,7 @@ namespace UnityEngine.Playables
 				root.time += deltaTime * root.speed;
 				if (root.behaviour is IDirectedEvaluator evaluator)
 				{
-					evaluator.Evaluate(root, deltaTime, graph.resolver as PlayableDirector);
+					evaluator.Evaluate(root, graph.resolver as PlayableDirector);
 				}
 				else
 				{
@@ -373,14 +369,12 @@ namespace UnityEngine.Playables
 
 	internal static class PlayableEvaluator
 	{
-		public static FrameData Frame(float deltaTime, float weight, double speed)
+		public static FrameData Frame(float weight)
 		{
 			return new FrameData
 			{
-				deltaTime = deltaTime,
 				weight = weight,
 				effectiveWeight = weight,
-				effectiveSpeed = (float)speed,
 				evaluationType = FrameData.EvaluationType.Playback
 			};
 		}
@@ -392,7 +386,7 @@ namespace UnityEngine.Playables
 			{
 				return;
 			}
-			FrameData info = Frame(deltaTime, weight, node.speed);
+			FrameData info = Frame(weight);
 			node.behaviour?.PrepareFrame(new Playable(node), info);
 			for (int i = 0; i < node.inputs.Count; i++)
 			{

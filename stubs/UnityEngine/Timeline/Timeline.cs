@@ -9,7 +9,6 @@ namespace UnityEngine.Timeline
 	[Flags]
 	public enum ClipCaps
 	{
-		None = 0,
 		Looping = 1,
 		ClipIn = 4,
 		SpeedMultiplier = 8,
@@ -24,17 +23,17 @@ namespace UnityEngine.Timeline
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public class TrackClipTypeAttribute : Attribute
 	{
-		public readonly Type inspectedType;
-
-		public TrackClipTypeAttribute(Type clipClass) => inspectedType = clipClass;
+		public TrackClipTypeAttribute(Type clipClass)
+		{
+		}
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public class TrackColorAttribute : Attribute
 	{
-		public readonly Color color;
-
-		public TrackColorAttribute(float r, float g, float b) => color = new Color(r, g, b);
+		public TrackColorAttribute(float r, float g, float b)
+		{
+		}
 	}
 
 	[Serializable]
@@ -98,8 +97,6 @@ namespace UnityEngine.Timeline
 		[SerializeField] private List<TimelineClip> m_Clips = new List<TimelineClip>();
 		[SerializeField] private List<Marker> m_Markers = new List<Marker>();
 		public bool muted;
-
-		public TimelineAsset timelineAsset { get; internal set; }
 
 		public IEnumerable<TimelineClip> GetClips() => m_Clips.ToArray();
 		public IEnumerable<IMarker> GetMarkers() => m_Markers.ToArray();
@@ -184,7 +181,6 @@ namespace UnityEngine.Timeline
 					m_MarkerTrack = CreateInstance<MarkerTrack>();
 					m_MarkerTrack.name = "Markers";
 				}
-				m_MarkerTrack.timelineAsset = this;
 				return m_MarkerTrack;
 			}
 		}
@@ -216,7 +212,6 @@ namespace UnityEngine.Timeline
 			{
 				if (track != null)
 				{
-					track.timelineAsset = this;
 					tracks.Add(track);
 				}
 			}
@@ -227,7 +222,6 @@ namespace UnityEngine.Timeline
 		{
 			T track = CreateInstance<T>();
 			track.name = name ?? typeof(T).Name;
-			track.timelineAsset = this;
 			m_Tracks.Add(track);
 			return track;
 		}
@@ -291,7 +285,7 @@ namespace UnityEngine.Timeline
 			lastTime = double.NegativeInfinity;
 		}
 
-		public void Evaluate(PlayableNode root, float deltaTime, PlayableDirector director)
+		public void Evaluate(PlayableNode root, PlayableDirector director)
 		{
 			double t = root.time;
 			if (t < lastTime)
@@ -322,7 +316,7 @@ namespace UnityEngine.Timeline
 						entry.active[i] = isActive;
 						continue;
 					}
-					FrameData info = PlayableEvaluator.Frame(deltaTime, weight, clip.timeScale);
+					FrameData info = PlayableEvaluator.Frame(weight);
 					if (isActive)
 					{
 						node.time = (t - clip.start) * clip.timeScale + clip.clipIn;
@@ -342,7 +336,7 @@ namespace UnityEngine.Timeline
 						node.behaviour?.OnBehaviourPause(new Playable(node), info);
 					}
 				}
-				FrameData mixerInfo = PlayableEvaluator.Frame(deltaTime, 1f, 1d);
+				FrameData mixerInfo = PlayableEvaluator.Frame(1f);
 				mixer.behaviour?.PrepareFrame(new Playable(mixer), mixerInfo);
 				mixer.behaviour?.ProcessFrame(new Playable(mixer), mixerInfo, binding);
 				SendSignals(entry.track, t, binding, director, root);
@@ -389,7 +383,7 @@ namespace UnityEngine.Timeline
 						if (node != null && !node.destroyed)
 						{
 							node.state = PlayState.Paused;
-							node.behaviour?.OnBehaviourPause(new Playable(node), PlayableEvaluator.Frame(0f, 0f, 1d));
+							node.behaviour?.OnBehaviourPause(new Playable(node), PlayableEvaluator.Frame(0f));
 						}
 					}
 				}

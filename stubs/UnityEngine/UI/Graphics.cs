@@ -57,13 +57,7 @@ namespace UnityEngine.UI
 
 	public class Image : MaskableGraphic
 	{
-		public enum Type
-		{
-			Simple
-		}
-
 		[SerializeField] private Sprite m_Sprite;
-		[SerializeField] private Type m_Type;
 		[SerializeField] private float m_FillAmount = 1;
 		[SerializeField] private float m_PixelsPerUnitMultiplier = 1;
 
@@ -71,12 +65,6 @@ namespace UnityEngine.UI
 		{
 			get => m_Sprite;
 			set => m_Sprite = value;
-		}
-
-		public Type type
-		{
-			get => m_Type;
-			set => m_Type = value;
 		}
 
 		public float fillAmount

@@ -80,15 +80,13 @@ namespace UnityEngine.UI
 	{
 		public enum ScaleMode
 		{
-			ConstantPixelSize,
-			ScaleWithScreenSize
+			ScaleWithScreenSize = 1
 		}
 
 		public enum ScreenMatchMode
 		{
-			MatchWidthOrHeight,
-			Expand,
-			Shrink
+			Expand = 1,
+			Shrink = 2
 		}
 
 		[SerializeField] private ScaleMode m_UiScaleMode;

@@ -6,7 +6,6 @@ namespace UnityEngine
 	[Flags]
 	public enum DrivenTransformProperties
 	{
-		None = 0,
 		AnchoredPositionX = 2,
 		AnchoredPositionY = 4,
 		SizeDeltaX = 4096,
@@ -174,8 +173,7 @@ namespace UnityEngine
 	public enum RenderMode
 	{
 		ScreenSpaceOverlay,
-		ScreenSpaceCamera,
-		WorldSpace
+		WorldSpace = 2
 	}
 
 	[RequireComponent(typeof(RectTransform))]
@@ -222,19 +220,6 @@ namespace UnityEngine
 		{
 			get => m_ScaleFactor;
 			set => m_ScaleFactor = value;
-		}
-
-		public Canvas rootCanvas
-		{
-			get
-			{
-				Canvas root = this;
-				foreach (Canvas canvas in GetComponentsInParent<Canvas>())
-				{
-					root = canvas;
-				}
-				return root;
-			}
 		}
 	}
 

@@ -52,7 +52,7 @@ namespace UnityEngine.UI
 	}
 
 	[RequireComponent(typeof(RectTransform))]
-	public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+	public class Selectable : UIBehaviour
 	{
 		public enum Transition
 		{
@@ -67,10 +67,6 @@ namespace UnityEngine.UI
 		[SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
 		[SerializeField] private Graphic m_TargetGraphic;
 		[SerializeField] private bool m_Interactable = true;
-
-		[NonSerialized] private bool isPointerInside;
-		[NonSerialized] private bool isPointerDown;
-		[NonSerialized] private bool hasSelection;
 
 		public Navigation navigation
 		{
@@ -88,12 +84,6 @@ namespace UnityEngine.UI
 		{
 			get => m_Colors;
 			set => m_Colors = value;
-		}
-
-		public Image image
-		{
-			get => m_TargetGraphic as Image;
-			set => m_TargetGraphic = value;
 		}
 
 		/// <summary>Turning it off while selected clears the selection, as Unity does.</summary>
@@ -143,24 +133,18 @@ namespace UnityEngine.UI
 		{
 			base.OnEnable();
 			enabledSelectables.Add(this);
-			if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
-			{
-				hasSelection = true;
-			}
 		}
 
 		protected override void OnDisable()
 		{
 			enabledSelectables.Remove(this);
-			isPointerInside = false;
-			isPointerDown = false;
-			hasSelection = false;
 			base.OnDisable();
 		}
 
-		protected bool IsPressed() => IsActive() && IsInteractable() && isPointerDown;
+		/// <summary>No pointer events reach the controls here, so none is pressed or under the pointer.</summary>
+		protected bool IsPressed() => false;
 
-		protected bool IsHighlighted() => IsActive() && IsInteractable() && isPointerInside && !isPointerDown && !hasSelection;
+		protected bool IsHighlighted() => false;
 
 		public virtual void Select()
 		{
@@ -236,38 +220,9 @@ namespace UnityEngine.UI
 				eventData.selectedObject = target.gameObject;
 			}
 		}
-
-		public virtual void OnPointerDown(PointerEventData eventData)
-		{
-			if (eventData.button != PointerEventData.InputButton.Left)
-			{
-				return;
-			}
-			if (IsInteractable() && m_Navigation.mode != Navigation.Mode.None && EventSystem.current != null)
-			{
-				EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-			}
-			isPointerDown = true;
-		}
-
-		public virtual void OnPointerUp(PointerEventData eventData)
-		{
-			if (eventData.button == PointerEventData.InputButton.Left)
-			{
-				isPointerDown = false;
-			}
-		}
-
-		public virtual void OnPointerEnter(PointerEventData eventData) => isPointerInside = true;
-
-		public virtual void OnPointerExit(PointerEventData eventData) => isPointerInside = false;
-
-		public virtual void OnSelect(BaseEventData eventData) => hasSelection = true;
-
-		public virtual void OnDeselect(BaseEventData eventData) => hasSelection = false;
 	}
 
-	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+	public class Button : Selectable
 	{
 		[Serializable]
 		public class ButtonClickedEvent : UnityEvent
@@ -281,27 +236,9 @@ namespace UnityEngine.UI
 			get => m_OnClick;
 			set => m_OnClick = value;
 		}
-
-		private void Press()
-		{
-			if (IsActive() && IsInteractable())
-			{
-				m_OnClick.Invoke();
-			}
-		}
-
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (eventData.button == PointerEventData.InputButton.Left)
-			{
-				Press();
-			}
-		}
-
-		public virtual void OnSubmit(BaseEventData eventData) => Press();
 	}
 
-	public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+	public class Toggle : Selectable
 	{
 		[Serializable]
 		public class ToggleEvent : UnityEvent<bool>
@@ -365,24 +302,6 @@ namespace UnityEngine.UI
 			SetGroup(null);
 			base.OnDisable();
 		}
-
-		private void InternalToggle()
-		{
-			if (IsActive() && IsInteractable())
-			{
-				isOn = !isOn;
-			}
-		}
-
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (eventData.button == PointerEventData.InputButton.Left)
-			{
-				InternalToggle();
-			}
-		}
-
-		public virtual void OnSubmit(BaseEventData eventData) => InternalToggle();
 	}
 
 	public class ToggleGroup : UIBehaviour
@@ -435,8 +354,7 @@ namespace UnityEngine.UI
 		{
 			LeftToRight,
 			RightToLeft,
-			BottomToTop,
-			TopToBottom
+			TopToBottom = 3
 		}
 
 		[Serializable]
@@ -586,8 +504,6 @@ namespace UnityEngine.UI
 
 	public enum CanvasUpdate
 	{
-		Prelayout = 0,
-		Layout = 1,
 		PostLayout = 2
 	}
 

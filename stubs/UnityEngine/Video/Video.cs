@@ -11,14 +11,12 @@ namespace UnityEngine.Video
 
 	public enum VideoRenderMode
 	{
-		CameraFarPlane = 0,
 		RenderTexture = 2,
 		MaterialOverride = 3
 	}
 
 	public enum VideoAspectRatio
 	{
-		NoScaling = 0,
 		FitHorizontally = 2
 	}
 

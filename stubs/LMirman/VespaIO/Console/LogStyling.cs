@@ -4,7 +4,6 @@ namespace LMirman.VespaIO.Console
 	public enum LogStyling
 	{
 		Plain,
-		Warning,
 		Error
 	}
 }
