@@ -13,7 +13,7 @@ namespace UnityEngine
 	/// The host loop. Boot() runs the [RuntimeInitializeOnLoadMethod]s and loads the first scene;
 	/// Step(seconds) runs one frame: Start, FixedUpdate + Physics.HostFixedStep (as many fixed steps as fit),
 	/// Update, Invoke timers, coroutines, LateUpdate, WaitForEndOfFrame,
-	/// pending destroys, pending scene loads. Reset() destroys everything and clears scenes, time and events.
+	/// pending destroys, pending scene loads.
 	/// </summary>
 	public static class EngineHost
 	{
@@ -122,23 +122,39 @@ namespace UnityEngine
 		private static List<(MethodInfo, RuntimeInitializeLoadType)> FindInitializers()
 		{
 			List<(MethodInfo, RuntimeInitializeLoadType)> result = new List<(MethodInfo, RuntimeInitializeLoadType)>();
-			foreach (Assembly assembly in GameAssemblies())
+			foreach ((MethodInfo method, RuntimeInitializeOnLoadMethodAttribute attribute) in MethodsWith<RuntimeInitializeOnLoadMethodAttribute>())
 			{
-				foreach (Type type in TypesOf(assembly))
+				if (method.IsStatic && method.GetParameters().Length == 0 && !method.ContainsGenericParameters)
 				{
-					foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					{
-						RuntimeInitializeOnLoadMethodAttribute attribute = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
-						if (attribute != null && method.GetParameters().Length == 0 && !method.ContainsGenericParameters)
-						{
-							result.Add((method, attribute.loadType));
-						}
-					}
+					result.Add((method, attribute.loadType));
 				}
 			}
 			// Unity sets no order within one load type; here it is by type name, so that the meta save
 			// (MetaSaveFile.LoadSave) is read before the save slot that it names (SaveFile.InitializeSave).
 			result.Sort((a, b) => string.CompareOrdinal(a.Item1.DeclaringType?.FullName, b.Item1.DeclaringType?.FullName));
+			return result;
+		}
+
+		/// <summary>
+		/// The methods (static and instance, of any access) declared in the game's assemblies that carry a T, each with its
+		/// T: the lookup of [RuntimeInitializeOnLoadMethod]s here, and of the console's and Yarn's commands.
+		/// </summary>
+		internal static List<(MethodInfo method, T attribute)> MethodsWith<T>() where T : Attribute
+		{
+			List<(MethodInfo, T)> result = new List<(MethodInfo, T)>();
+			foreach (Assembly assembly in GameAssemblies())
+			{
+				foreach (Type type in TypesOf(assembly))
+				{
+					foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						foreach (T attribute in method.GetCustomAttributes<T>())
+						{
+							result.Add((method, attribute));
+						}
+					}
+				}
+			}
 			return result;
 		}
 
@@ -376,41 +392,6 @@ namespace UnityEngine
 			{
 				Report(e);
 			}
-		}
-
-		/// <summary>Destroys every scene object and runtime ScriptableObject (OnDisable/OnDestroy run; assets loaded by Resources stay valid
-		/// but are loaded afresh next time), clears scenes, time, scene/application events, SceneBuilders, BuildScenes and Exceptions.</summary>
-		public static void Reset()
-		{
-			foreach (GameObject go in s_GameObjects.ToArray())
-			{
-				if ((object)go.m_Transform.m_Parent == null)
-				{
-					DestroyNow(go);
-				}
-			}
-			foreach (ScriptableObject scriptable in s_Scriptables.ToArray())
-			{
-				if (!scriptable.m_IsAsset)
-				{
-					DestroyNow(scriptable);
-				}
-			}
-			s_GameObjects.Clear();
-			s_Behaviours.Clear();
-			s_Scriptables.Clear();
-			s_Coroutines.Clear();
-			s_Invokes.Clear();
-			s_Destroys.Clear();
-			s_FixedSteps = 0;
-			Time.Reset();
-			SceneManager.Reset();
-			Application.ResetEvents();
-			Resources.ClearCache();
-			SceneBuilders.Clear();
-			BuildScenes = DefaultBuildScenes();
-			Exceptions.Clear();
-			Running = true;
 		}
 
 		// ---------------------------------------------------------------- messages
