@@ -194,7 +194,7 @@ namespace ObraNex.ENA4.Audio.Components
                 // Marker Event Callback
                 if (type == EVENT_CALLBACK_TYPE.TIMELINE_MARKER)
                 {
-                    // StringToHGlobalAnsi allocates memory that is never freed here. Only bytes up
+                    // StringToHGlobalAnsi allocates memory that is freed after copying. Only bytes up
                     // to the first zero byte are decoded.
                     IntPtr name = Marshal.StringToHGlobalAnsi((string)((TIMELINE_MARKER_PROPERTIES)Marshal.PtrToStructure(parameters, typeof(TIMELINE_MARKER_PROPERTIES))).name);
                     int i = 0;
@@ -204,6 +204,7 @@ namespace ObraNex.ENA4.Audio.Components
                     }
                     byte[] stringBytes = new byte[i];
                     Marshal.Copy(name, stringBytes, 0, stringBytes.Length);
+                    Marshal.FreeHGlobal(name);
                     string result = Encoding.UTF8.GetString(stringBytes, 0, i);
 
                     // A marker named exactly "BEAT" raises BeatEvent as well as real timeline
