@@ -126,6 +126,8 @@ namespace ObraNex.ENA4
                     yield return null;
                 }
 
+                if (hasExecuted) yield break;
+
                 // After the ring, speed and view are pinned at their slowest while the effect
                 // plays for another 3.5 s.
                 viewer.SetFOVOverride(SlowDownFOV);
