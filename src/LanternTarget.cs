@@ -243,7 +243,7 @@ namespace ObraNex.ENA4
                 if (boxCollider != null)
                 {
                     var transform = boxCollider.transform;
-                    return Physics.CheckBox(transform.position + boxCollider.center,
+                    return Physics.CheckBox(transform.TransformPoint(boxCollider.center),
                                             Vector3.Scale(boxCollider.size, transform.lossyScale) / 2f +
                                             offsetVector,
                                             transform.rotation,
