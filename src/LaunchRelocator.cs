@@ -45,7 +45,7 @@ namespace ObraNex.ENA4
                 // The point checked is a quarter unit ahead of the player, so the view turns
                 // toward the hazard in front.
                 Vector3 fwdOffset = Vector3.Normalize(PlayerCore.Instance.HorizontalPoint.forward) * 0.25f;
-                lookTarget.position = other.ClosestPoint(player.gameObject.transform.position + fwdOffset);
+                lookTarget.position = GetComponent<Collider>().ClosestPoint(player.gameObject.transform.position + fwdOffset);
                 RelocatePlayer(player);
             }
         }
