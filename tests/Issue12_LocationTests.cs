@@ -286,6 +286,8 @@ namespace Game.Tests
 			BuildingFallEvent fall = Building(out _, out _);
 			GameObject alexWanderer = new GameObject("Alex Wanderer");
 			TestHost.Off<WandererQuestController>().Set(("alexWanderers", new[] { alexWanderer }), ("ascensionController", TestHost.Off<AscensionControllerUSBright>())).On();
+			// An ascension whose music controller is not in the scene leaves the music alone.
+			TestHost.Off<AscensionControllerUSBright>().Set("musicControllerTargeter", TestHost.Add<ObraNex.ENA4.Audio.Components.MusicControllerTargeter>()).On();
 			HoarderAlexStateController alex = TestHost.Add<HoarderAlexStateController>();
 			NeighbourLobbyShuffle lobby = TestHost.Off<NeighbourLobbyShuffle>().Set(("quest", Resources.Load<QuestAsset>("Collections/Quests/missingWitch"))).On();
 			Func<int> questDone = Count(lobby, "onEvaluateQuestComplete");

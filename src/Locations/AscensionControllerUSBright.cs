@@ -66,11 +66,15 @@ namespace ObraNex.ENA4.Locations
 
         /// <summary>
         /// Runs every frame, so the board and synth layers follow the player and the segment flag;
-        /// these two parameters are never set anywhere else. Unlike the other methods it does not
-        /// check MusicEvent for null.
+        /// these two parameters are never set anywhere else. Like the other methods it skips the
+        /// update when MusicEvent is missing.
         /// </summary>
         private void Update()
         {
+            if (musicControllerTargeter.Target == null || MusicEvent == null)
+            {
+                return;
+            }
             // The board layer plays only while ascending and either the player stands on a
             // humanboard or the layer is forced.
             MusicEvent.SetParameter(ParamNameBoardClimb, IsAscending && UseHumanboardMusicLayer ? 1f : 0f);
