@@ -22,6 +22,12 @@ namespace ObraNex.ENA4.Locations
         private void Start()
         {
             timelineDirector = GetComponent<PlayableDirector>();
+            timelineDirector.stopped += OnTimelineStopped;
+        }
+
+        private void OnTimelineStopped(PlayableDirector director)
+        {
+            onTimelineFinish.Invoke();
         }
 
         /// <summary>
