@@ -16,9 +16,8 @@ namespace ObraNex.ENA4
         {
             if (baseVolume == null)
             {
-                // With no renderer assigned, it uses the first one found on this object or its
-                // parents.
-                baseVolume = GetComponentInParent<Renderer>();
+                // With no renderer assigned, it uses the first one found on its parents.
+                baseVolume = transform.parent != null ? transform.parent.GetComponentInParent<Renderer>() : null;
             }
             UpdateParticleBounds();
         }
