@@ -122,6 +122,11 @@ namespace ObraNex.ENA4
             SetTimeValue(0);
         }
 
+        private void OnDestroy()
+        {
+            oobSFXEvent.release();
+        }
+
         private void UpdateState()
         {
             // Leaving the last trigger changes nothing here; the visuals fade out through Update
@@ -135,7 +140,6 @@ namespace ObraNex.ENA4
                 if (playbackState != PLAYBACK_STATE.PLAYING)
                 {
                     oobSFXEvent.start();
-                    oobSFXEvent.release();
                 }
             }
 
