@@ -273,6 +273,7 @@ namespace ObraNex.ENA4
 			{
 				// First show keys of existing (or active) quests, to make things easier to fill out. Active quests are
 				// typically anything that the player has had a role in (anything that has seen existence in the game).
+				if (SaveFile.CurrentSave != null)
 				foreach (var metaProgress in SaveFile.CurrentSave.QuestData.AllQuestProgress)
 				{
 					// Makes much more sense to modify quests that are already active
@@ -352,6 +353,7 @@ namespace ObraNex.ENA4
 			
 			// First show keys of existing (or active) quests, to make things easier to fill out. Active quests are typically
 			// anything that the player has had a role in (anything that has seen existence in the game).
+			if (SaveFile.CurrentSave != null)
 			foreach (var metaProgress in SaveFile.CurrentSave.QuestData.AllQuestProgress)
 			{
 				// Hiding finalized quests because attempting to complete or fail them won't do anything.
