@@ -160,6 +160,7 @@ namespace ObraNex.ENA4.Rendering
         {
             // The old clip's renderers are hidden while the new clip prepares.
             SetRendererState(false);
+            activeTransitionQueued |= isActive;
             videoPlayer.clip = videoClip;
             videoPlayer.Prepare();
         }
