@@ -36,6 +36,11 @@ namespace ObraNex.ENA4.Rendering
         private void LateUpdate()
         {
             if (!followActive) return;
+            if (target == null)
+            {
+                Start();
+                if (target == null) return;
+            }
 
             // lookTargetOffset is added in world space to shift the point being looked at.
             Vector3 direction = target.position - headBone.position + lookTargetOffset;
