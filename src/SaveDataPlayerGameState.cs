@@ -111,6 +111,7 @@ namespace ObraNex.ENA4
 
 		public void SetMilestone(Milestone milestone) {
 			milestoneProgress |= (int)milestone;
+			SaveFileUpdated.NotifyDirty(SaveMutationTarget.GameState);
 			// The check reads progress after the OR, so once LonelyDoor is held every later call
 			// requests the unlock again.
 			bool unlockPlayerEndgameAchievement = milestone.HasFlag(Milestone.LonelyDoor) || ((Milestone)milestoneProgress).HasFlag(Milestone.LonelyDoor);
