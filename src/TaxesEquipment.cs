@@ -86,7 +86,10 @@ namespace ObraNex.ENA4
                     {
                         position = new Vector3(Random.Range(bounds.min.x, bounds.max.x), Random.Range(bounds.min.y, bounds.max.y), Random.Range(bounds.min.z, bounds.max.z))
                     };
-                    particleSystem.Emit(emitParam, 1);
+                    if (particleSystem)
+                    {
+                        particleSystem.Emit(emitParam, 1);
+                    }
                 }
             }
         }
