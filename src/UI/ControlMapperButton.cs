@@ -110,7 +110,7 @@ namespace ObraNex.ENA4.UI
                                 player.controllers.Mouse,
                                 0,
                                 0
-                            ).AllMaps.Any(HasMatch);
+                            )?.AllMaps.Any(HasMatch) ?? true;
                         }
                         break;
                     case ControllerType.Joystick:
@@ -120,7 +120,7 @@ namespace ObraNex.ENA4.UI
                                 player.controllers.GetJoystick(),
                                 0,
                                 0
-                            ).AllMaps.Any(HasMatch);
+                            )?.AllMaps.Any(HasMatch) ?? true;
                         }
                         break;
                 }
