@@ -42,9 +42,17 @@ namespace Game.Tests
 		{
 			TestHost.Start();
 			DevConsole.ConsoleActive = true;
-			TestHost.Add<DevConsoleContext>("Dev Console");
+			DevConsoleContext context = TestHost.Add<DevConsoleContext>("Dev Console");
 			TestHost.Step();
 			Assert.False(GameContext.CanControlPlayer);
+
+			// Turned off while open, the console's object gives the menus their input back.
+			Rewired.Player.ControllerHelper controllers = Rewired.ReInput.players.GetPlayer(0).controllers;
+			Rewired.ControllerMap menus = controllers.maps.GetMap(controllers.Keyboard, RewiredConsts.Category.UI, 0);
+			Assert.False(menus.enabled);
+			context.gameObject.SetActive(false);
+			Assert.True(menus.enabled);
+			context.gameObject.SetActive(true);
 
 			// Start a quest, write the save with a quoted entrance, forget both in memory and read them back.
 			string quest = Quests.Lookup.Keys.First();

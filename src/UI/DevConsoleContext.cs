@@ -28,6 +28,11 @@ namespace ObraNex.ENA4.UI
         {
             GameContext.RemoveRestriction(this);
             SceneManager.activeSceneChanged -= SceneManagerOnActiveSceneChanged;
+            if (lastPostedState && Rewired.ReInput.isReady)
+            {
+                Rewired.ReInput.players.GetPlayer(0).controllers.maps.SetMapsEnabled(true, "UI");
+                lastPostedState = false;
+            }
         }
 
         private void Update()
