@@ -174,7 +174,7 @@ namespace ObraNex.ENA4.UI
 			int i = 0;
 			foreach (Equipment candidate in candidates)
 			{
-				if (PlayerCore.Instance.Equipment.GetIsCurrentEquipment(candidate.Key))
+				if (candidate != null && PlayerCore.Instance.Equipment.GetIsCurrentEquipment(candidate.Key))
 				{
 					SetCandidate(i, direction);
 					return;
