@@ -87,7 +87,11 @@ namespace ObraNex.ENA4.UI.HUD.Dialogue
 				{
 					StartDialogue(instance);
 				}
-				// instance is used here without a null check, unlike the start check above.
+				if (instance == null)
+				{
+					return;
+				}
+				// instance is known to exist from here on, for ending, advancing and visibility.
 				if (canFinishDialogue && didEndDialogue == false && instance.IsDialogueRunning && instance.LastNodeStarted == node && didStartDialogue)
 				{
 					EndDialogue(instance);
