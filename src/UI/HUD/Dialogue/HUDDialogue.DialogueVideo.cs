@@ -117,10 +117,11 @@ namespace ObraNex.ENA4.UI.HUD.Dialogue
 
                         const float dieAfterSeconds = 2;
                         float waitTillTime = Time.time + dieAfterSeconds;
-                        while (videoPlayer.isPrepared == false && Time.time < waitTillTime) yield return null;
+                        while (CurrentVideo == video && videoPlayer.isPrepared == false && Time.time < waitTillTime) yield return null;
                     IsPreparingVideo = false;
 
-                    while (hudDialogue.LineNumber == previousLineNumber) yield return null;
+                    while (CurrentVideo == video && hudDialogue.LineNumber == previousLineNumber) yield return null;
+                    if (CurrentVideo != video) yield break;
                 
                     videoPlayer.time = Math.Max(startTime, 0);
                     videoPlayer.Play();
