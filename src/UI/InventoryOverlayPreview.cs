@@ -116,6 +116,14 @@ namespace ObraNex.ENA4.UI
             var scaleFactor = previewImage.canvas.scaleFactor;
             var width = Mathf.RoundToInt(rect.width * scaleFactor);
             var height = Mathf.RoundToInt(rect.height * scaleFactor);
+            if (renderTexture != null)
+            {
+                Destroy(renderTexture);
+            }
+            if (videoTexture != null)
+            {
+                Destroy(videoTexture);
+            }
             renderTexture = new RenderTexture(width, height, 0, RenderTextureFormat.Default);
             previewImage.texture = renderTexture;
             preview.SetRenderTarget(renderTexture);
