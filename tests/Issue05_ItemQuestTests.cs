@@ -76,6 +76,20 @@ namespace Game.Tests
 
 				DevConsole.ProcessInput("item_purge item_chocolates");
 				Assert.False(Inventory.HasItem("item_chocolates"));
+
+				// The scene's popup opens with control back; cut short by its object turning off, it closes and the next one runs.
+				GameContext.RemoveRestriction(cutscene);
+				ItemAcquiredOverlay popup = TestHost.SpawnOverlays().GetComponentInChildren<ItemAcquiredOverlay>(true);
+				DevConsole.ProcessInput("item_grant item_chocolates 1");
+				TestHost.Step(3);
+				Assert.True(popup.IsOpen);
+				popup.gameObject.SetActive(false);
+				popup.gameObject.SetActive(true);
+				Assert.False(popup.IsOpen);
+				DevConsole.ProcessInput("item_purge item_chocolates");
+				DevConsole.ProcessInput("item_grant item_chocolates 1");
+				TestHost.Step(3);
+				Assert.True(popup.IsOpen);
 			}
 			finally
 			{

@@ -58,6 +58,7 @@ namespace ObraNex.ENA4.UI
 		private bool popupRunning;
 
 		private Player player;
+		private IEnumerator popupRoutine;
 
 		public override bool RevealInput => false;
 
@@ -76,6 +77,7 @@ namespace ObraNex.ENA4.UI
 		private void OnDisable()
 		{
 			SaveDataPlayerInventory.OnItemGranted -= PlayerInventoryOnItemGranted;
+			(popupRoutine as System.IDisposable)?.Dispose();
 		}
 		private void Update()
 		{
@@ -132,14 +134,15 @@ namespace ObraNex.ENA4.UI
 				return;
 			}
 
-			StartCoroutine(RunPopup(item));
+			popupRoutine = RunPopup(item);
+			StartCoroutine(popupRoutine);
 		}
 		private IEnumerator RunPopup(Item item)
 		{
 			// Setup
 			popupRunning = true;
-			// The finally block resets state and closes the overlay even if the coroutine is
-			// stopped or the object disabled mid-popup.
+			// The finally block resets state and closes the overlay even if the object is
+			// disabled mid-popup, as OnDisable disposes the routine.
 			try
 			{
 				AudioEvent.PlayOneShotIfDefined(popupPlayEventRef);
@@ -202,6 +205,7 @@ namespace ObraNex.ENA4.UI
 				itemIconRectTransform.anchoredPosition = Vector2.zero;
 				animator.enabled = false;
 				popupRunning = false;
+				popupRoutine = null;
 				Close();
 			}
 		}
