@@ -76,7 +76,7 @@ namespace ObraNex.ENA4.UI
             int listIndex = 0;
 
             // assign the lines in a round robin fashion to each queue
-            string[] lines = textAsset.text.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = textAsset.text.Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string line in lines)
             {
                 lists[listIndex].Enqueue(line);
