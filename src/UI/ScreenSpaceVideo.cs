@@ -152,7 +152,7 @@ public class ScreenSpaceVideo : MonoBehaviour
 
         // The player is registered before Prepare is called, so IsClipPreloaded can report false
         // until preparation finishes.
-        PreloadedPlayers.Add(videoClip, player);
+        PreloadedPlayers[videoClip] = player;
 
         player.SetClip(videoClip);
         player.Player.Prepare();
