@@ -256,7 +256,7 @@ public class ScreenSpaceVideoPlayableBehaviour : PlayableBehaviour
             if (Application.isPlaying && !hasStartedAudio)
             {
                 audioInstance = RuntimeManager.CreateInstance(videoAudioRef);
-                audioInstance.setTimelinePosition(Mathf.RoundToInt((float)videoPlayer.time * 1000f));
+                audioInstance.setTimelinePosition(Mathf.RoundToInt((float)(videoPlayer != null ? videoPlayer.time : 0d) * 1000f));
                 audioInstance.start();
 
                 hasStartedAudio = true;
@@ -271,7 +271,10 @@ public class ScreenSpaceVideoPlayableBehaviour : PlayableBehaviour
             audioInstance.setVolume(0);
             audioInstance.setPaused(true);
             // Sets the audio position 16 ms ahead of the video for when playback resumes.
-            audioInstance.setTimelinePosition(Mathf.RoundToInt((float)videoPlayer.time * 1000f) + 16);
+            if (videoPlayer != null)
+            {
+                audioInstance.setTimelinePosition(Mathf.RoundToInt((float)videoPlayer.time * 1000f) + 16);
+            }
         }
     }
 
@@ -306,7 +309,7 @@ public class ScreenSpaceVideoPlayableBehaviour : PlayableBehaviour
 
         if (audioInstance.getTimelinePosition(out var msPosition) == FMOD.RESULT.OK)
         {
-            var seconds = (float) videoPlayer.clockTime;
+            var seconds = (float) videoPlayer.time;
 
             // FMOD playback is not rate-matched, so audio is held paused whenever the time scale
             // differs from 1 by more than 5%.
