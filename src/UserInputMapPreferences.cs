@@ -152,7 +152,7 @@ namespace ObraNex.ENA4
                 return ElementTargetType.Button;
             }
 
-            if (assignment.type == ElementAssignmentType.Button)
+            if (assignment.type == ElementAssignmentType.Button || assignment.type == ElementAssignmentType.KeyboardKey)
             {
                 // A button drives one half of the axis, depending on its contribution.
                 if (assignment.axisContribution != Pole.Positive)

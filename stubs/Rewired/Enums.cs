@@ -44,6 +44,7 @@ namespace Rewired
 
 	public enum ElementAssignmentType
 	{
+		KeyboardKey,
 		Button,
 		FullAxis,
 		SplitAxis

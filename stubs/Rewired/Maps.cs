@@ -38,7 +38,7 @@ namespace Rewired
 
 		public ElementAssignment(ControllerType controllerType, ControllerElementType elementType, int elementIdentifierId, AxisRange axisRange, KeyCode keyboardKey, ModifierKeyFlags modifierKeyFlags, int actionId, Pole axisContribution, bool invert)
 		{
-			type = elementType == ControllerElementType.Button ? ElementAssignmentType.Button : axisRange == AxisRange.Full ? ElementAssignmentType.FullAxis : ElementAssignmentType.SplitAxis;
+			type = controllerType == ControllerType.Keyboard ? ElementAssignmentType.KeyboardKey : elementType == ControllerElementType.Button ? ElementAssignmentType.Button : axisRange == AxisRange.Full ? ElementAssignmentType.FullAxis : ElementAssignmentType.SplitAxis;
 			elementMapId = -1;
 			this.elementIdentifierId = controllerType == ControllerType.Keyboard && keyboardKey != KeyCode.None ? (int)keyboardKey : elementIdentifierId;
 			this.axisRange = axisRange;
@@ -116,7 +116,7 @@ namespace Rewired
 			{
 				id = nextElementMapId++,
 				actionId = assignment.actionId,
-				elementType = assignment.type == ElementAssignmentType.Button ? ControllerElementType.Button : ControllerElementType.Axis,
+				elementType = assignment.type is ElementAssignmentType.KeyboardKey or ElementAssignmentType.Button ? ControllerElementType.Button : ControllerElementType.Axis,
 				elementIdentifierId = assignment.elementIdentifierId,
 				elementIdentifierName = element?.name ?? string.Empty,
 				axisRange = assignment.axisRange,
