@@ -19,7 +19,7 @@ using Yarn.Unity;
 namespace Game.Tests
 {
 	/// <summary>The scene side of dialogue: the HUD from the ContentSpawner, nodes of a test project, a player.</summary>
-	internal static class Issue06
+	internal static class DialogueKit
 	{
 		/// <summary>A scene's ContentSpawner spawns the HUD; the dialogue runs the given nodes (a node is its title then its lines).</summary>
 		public static HUDDialogue Hud(params string[][] nodes)
@@ -60,7 +60,7 @@ namespace Game.Tests
 		[Fact]
 		public void J18_Dialogue()
 		{
-			HUDDialogue hud = Issue06.Hud(new[] { "S6Flavor", "Ena: Hello there.", "-> Yes", "    Ena: You said yes.", "-> No", "    Ena: You said no." });
+			HUDDialogue hud = DialogueKit.Hud(new[] { "S6Flavor", "Ena: Hello there.", "-> Yes", "    Ena: You said yes.", "-> No", "    Ena: You said no." });
 			int visits = SaveFile.CurrentSave.NodeHistory.GetNodeVisitCount("S6Flavor");
 			FlavorTextInteractable flavor = TestHost.Off<FlavorTextInteractable>("Sign");
 			TestHost.Set(flavor, "startNode", "S6Flavor");
@@ -78,7 +78,7 @@ namespace Game.Tests
 			// The line is typed out one character at a time.
 			TextAnimator animator = hud.GetComponentInChildren<TextAnimator>();
 			TestHost.Step(3);
-			Assert.Equal("Ena: Hello there.", Issue06.Text);
+			Assert.Equal("Ena: Hello there.", DialogueKit.Text);
 			Assert.InRange(animator.maxVisibleCharacters, 1, animator.charactersCount - 1);
 
 			// Advancing reaches the options; the second one chosen runs its own line.
@@ -88,7 +88,7 @@ namespace Game.Tests
 			options[1].GetComponent<Button>().onClick.Invoke();
 			Assert.False(HUDDialogue.RevealCursor);
 			TestHost.Step();
-			Assert.Equal("Ena: You said no.", Issue06.Text);
+			Assert.Equal("Ena: You said no.", DialogueKit.Text);
 
 			// The end releases the player; the visit and the conversation are in the save.
 			TestHost.AdvanceUntil(() => !HUDDialogue.IsRunning);
@@ -100,7 +100,7 @@ namespace Game.Tests
 		[Fact]
 		public void J18_NpcDialogueWaitsForPlayerAndRefusesSecondStart()
 		{
-			PlayerCore player = Issue06.Player(null, new[] { "S6Npc", "<<npc_set_visible false>>", "Npc: I am here.", "<<invoke waved>>" }, new[] { "S6Other", "Npc: Another." });
+			PlayerCore player = DialogueKit.Player(null, new[] { "S6Npc", "<<npc_set_visible false>>", "Npc: I am here.", "<<invoke waved>>" }, new[] { "S6Other", "Npc: Another." });
 			int waved = 0;
 			NPCInteractable npc = TestHost.Off<NPCInteractable>("Npc");
 			npc.transform.position = new Vector3(2f, 1.5f, 3f);
@@ -135,7 +135,7 @@ namespace Game.Tests
 			HUDDialogue.StartCharacterDialogue("S6Other");
 			TestHost.Step(3);
 			Assert.Equal("S6Npc", HUDDialogue.Instance.LastNodeStarted);
-			Assert.Equal("Npc: I am here.", Issue06.Text);
+			Assert.Equal("Npc: I am here.", DialogueKit.Text);
 
 			// At the end the NPC's event ran and the visual hidden by the node stays hidden.
 			TestHost.AdvanceUntil(() => !HUDDialogue.IsRunning);
@@ -150,7 +150,7 @@ namespace Game.Tests
 		[Fact]
 		public void J19_YarnCommandsAndVariables()
 		{
-			HUDDialogue hud = Issue06.Hud(
+			HUDDialogue hud = DialogueKit.Hud(
 				new[] { "S6Grant", "<<set $saveData_s6_flag to true>>", "<<set $local_s6_count to 3>>", "<<set $s6_mood to \"calm\">>", "<<quest_start missingWitch>>", "<<item_grant item_chocolates 2>>", "<<save_write>>", "Ena: Granted." },
 				new[] { "S6Revoke", "<<quest_revoke missingWitch>>", "<<item_revoke item_chocolates 2>>", "<<save_write>>", "Ena: Revoked." });
 			int chocolates = Inventory.GetItemCount("item_chocolates");
@@ -189,7 +189,7 @@ namespace Game.Tests
 		[Fact]
 		public void Cutscene_YieldedCommandWaitsForTheEnd_TrackWaitsForRunningDialogue()
 		{
-			HUDDialogue hud = Issue06.Hud(
+			HUDDialogue hud = DialogueKit.Hud(
 				new[] { "S6Watch", "<<cutscene_play_yielded S6Plain>>", "Ena: After the cutscene." },
 				new[] { "S6Passive", "Ena: A passive line that lasts a while." },
 				new[] { "S6Track", "Ena: First clip.", "Ena: Second clip." });
@@ -200,10 +200,10 @@ namespace Game.Tests
 			HUDDialogue.StartDialogue("S6Watch");
 			Assert.True(plain.IsActive);
 			TestHost.Step(30);
-			Assert.NotEqual("Ena: After the cutscene.", Issue06.Text);
+			Assert.NotEqual("Ena: After the cutscene.", DialogueKit.Text);
 			TestHost.Step(100);
 			Assert.False(plain.IsActive);
-			Assert.Equal("Ena: After the cutscene.", Issue06.Text);
+			Assert.Equal("Ena: After the cutscene.", DialogueKit.Text);
 			TestHost.AdvanceUntil(() => !HUDDialogue.IsRunning);
 
 			// A dialogue track reached while another dialogue runs leaves it alone and starts after it.
@@ -217,7 +217,7 @@ namespace Game.Tests
 			Assert.Equal("S6Track", hud.LastNodeStarted);
 			Assert.True(hud.HasDirector);
 			TestHost.Step(60);
-			Assert.Equal("Ena: Second clip.", Issue06.Text);
+			Assert.Equal("Ena: Second clip.", DialogueKit.Text);
 			TestHost.Step(60);
 			Assert.False(HUDDialogue.IsRunning);
 		}
@@ -245,7 +245,7 @@ namespace Game.Tests
 		[Fact]
 		public void J20_PassiveMessagesAndPhone()
 		{
-			Issue06.Hud(new[] { "S6PassiveA", "<<invoke ping>>", "Ena: First message." }, new[] { "S6PassiveB", "Ena: Second message." });
+			DialogueKit.Hud(new[] { "S6PassiveA", "<<invoke ping>>", "Ena: First message." }, new[] { "S6PassiveB", "Ena: Second message." });
 			int pings = 0;
 			PassiveDialogueEmitter emitter = TestHost.Off<PassiveDialogueEmitter>("Radio");
 			DialogueEventRunner runner = emitter.gameObject.AddComponent<DialogueEventRunner>();
@@ -281,7 +281,7 @@ namespace Game.Tests
 			TestHost.Set(other, "onDialEventIdentifier", "s6_other");
 			TestHost.Set(other, "numberValue", 5550199ul);
 			TestHost.Set(phonebook, "numbers", new[] { call, other });
-			PlayerCore player = Issue06.Player(core => core.gameObject.AddComponent<PlayerPhoneDial>().Set("phonebook", phonebook), new[] { "S6Call", "Froggy: Hello?" });
+			PlayerCore player = DialogueKit.Player(core => core.gameObject.AddComponent<PlayerPhoneDial>().Set("phonebook", phonebook), new[] { "S6Call", "Froggy: Hello?" });
 
 			// The scene's call: a listener for each number, the call emitter moving the player to its spot.
 			PhoneCallEmitter emitter = TestHost.Off<PhoneCallEmitter>("Phone");

@@ -26,7 +26,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-	internal static class Issue09
+	internal static class HudEffectKit
 	{
 		/// <summary>The letterbox filter outlives scenes: drops requests other tests left, as a fresh start has none.</summary>
 		public static void ClearLetterbox()
@@ -48,7 +48,7 @@ namespace Game.Tests
 		{
 			TestHost.Start();
 			GameObject hud = Object.Instantiate(Resources.Load<GameObject>("HUD"));
-			PlayerCore player = Issue09.Player();
+			PlayerCore player = HudEffectKit.Player();
 			TestHost.Step(2);
 
 			// A save plays the save notice.
@@ -117,7 +117,7 @@ namespace Game.Tests
 		public void J33_ScreenEffects()
 		{
 			TestHost.Start();
-			Issue09.Player();
+			HudEffectKit.Player();
 
 			// A fade emitter spawns its effect through the manager and fades it in, then out.
 			GameObject template = TestHost.Build<ScreenSpaceEffect>("Fade Effect", new[] { typeof(Image) }).gameObject;
@@ -133,7 +133,7 @@ namespace Game.Tests
 			Assert.False(fadeImage.enabled);
 
 			// A letterbox emitter draws 4:3 side bars on the 16:9 screen for its duration.
-			Issue09.ClearLetterbox();
+			HudEffectKit.ClearLetterbox();
 			Type entryType = typeof(LetterboxFilterEmitter).GetNestedType("LetterboxInstance", BindingFlags.NonPublic);
 			object entry = Activator.CreateInstance(entryType, true);
 			TestHost.Set(TestHost.Get<object>(entry, "fitParameters"), "ratio", new Vector2Int(4, 3));
@@ -162,7 +162,7 @@ namespace Game.Tests
 			// A character animation is shown full screen, between the bars of a 21:9 letterbox, and a stop hides it.
 			LetterboxFilter.SetFit(new LetterboxFilter.FitParameters(21, 9, LetterboxFilter.FitMode.UseHorizontals, Color.black, 0f, 0f, this));
 			SpriteAnimator.Animation talk = new SpriteAnimator.Animation();
-			Sprite[] face = Issue09.Sprites(1);
+			Sprite[] face = HudEffectKit.Sprites(1);
 			TestHost.Set(talk, "sprites", face);
 			ScreenSpaceCharacter.SetScalingMode(PivotedLayoutElement.ScalingMode.Letterbox);
 			ScreenSpaceCharacter.Play(talk);
@@ -182,7 +182,7 @@ namespace Game.Tests
 		public void J34_ScreenShakeAndVibration()
 		{
 			TestHost.Start();
-			Issue09.Player();
+			HudEffectKit.Player();
 			TestHost.Step();
 
 			// An emitter's shake reaches the camera through the player's viewer and ends with its duration.
@@ -222,7 +222,7 @@ namespace Game.Tests
 		public void ShakeInstances_ExpireAndScaleByPreference()
 		{
 			TestHost.Start();
-			PlayerViewer viewer = Issue09.Player().Viewer;
+			PlayerViewer viewer = HudEffectKit.Player().Viewer;
 			TestHost.Step();
 			Preferences.Current.accessibility.screenShakeScalar.Value = 0.5f;
 			try
@@ -398,10 +398,10 @@ namespace Game.Tests
 		public void J36_SpritesAndAnimation()
 		{
 			TestHost.Start();
-			Issue09.Player();
+			HudEffectKit.Player();
 
 			// A keyed sprite animation advances a frame every interval.
-			Sprite[] walk = Issue09.Sprites(3);
+			Sprite[] walk = HudEffectKit.Sprites(3);
 			SpriteAnimator.SAnimationClip clip = new SpriteAnimator.SAnimationClip { key = "walk", animation = Animation(walk, SpriteAnimator.AnimationEndBehavior.Restart) };
 			SpriteAnimator animator = TestHost.Build<SpriteAnimator>("Npc", new[] { typeof(SpriteRenderer) }, ("animationClips", new[] { clip }));
 			SpriteRenderer npc = animator.GetComponent<SpriteRenderer>();
@@ -419,7 +419,7 @@ namespace Game.Tests
 			Assert.Equal(16f / 9f, portrait.GetComponent<AspectRatioFitter>().aspectRatio, 4);
 
 			// A directional sprite shows the view the camera stands in, from its first frame.
-			Sprite[] views = Issue09.Sprites(4);
+			Sprite[] views = HudEffectKit.Sprites(4);
 			DirectionalSpriteFrames frames = ScriptableObject.CreateInstance<DirectionalSpriteFrames>();
 			TestHost.Set(frames, "directionFrames", views.Select(view =>
 			{
@@ -483,8 +483,8 @@ namespace Game.Tests
 		public void SpriteAnimation_EndBehaviours()
 		{
 			TestHost.Start();
-			Sprite[] idle = Issue09.Sprites(1);
-			Sprite[] wave = Issue09.Sprites(2);
+			Sprite[] idle = HudEffectKit.Sprites(1);
+			Sprite[] wave = HudEffectKit.Sprites(2);
 			SpriteRenderer Run(SpriteAnimator.AnimationEndBehavior end)
 			{
 				SpriteAnimator animator = TestHost.Build<SpriteAnimator>(end.ToString(), new[] { typeof(SpriteRenderer) },
@@ -506,13 +506,13 @@ namespace Game.Tests
 		}
 	}
 
-	public class Issue09_RuleTests
+	public class HudEffectRules
 	{
 		[Fact]
 		public void Letterbox_OldestRequestWinsAndClearsByKey()
 		{
 			TestHost.Start();
-			Issue09.ClearLetterbox();
+			HudEffectKit.ClearLetterbox();
 			object first = new object();
 			object second = new object();
 			LetterboxFilter.SetFit(new LetterboxFilter.FitParameters(4, 3, LetterboxFilter.FitMode.UseVerticals, Color.black, 0f, 0f, first));

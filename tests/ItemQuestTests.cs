@@ -20,8 +20,8 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-	/// <summary>The issue 5 tests' own values and readings.</summary>
-	internal static class Issue05Scene
+	/// <summary>The item and quest tests' own values and readings.</summary>
+	internal static class ItemQuestKit
 	{
 		public const uint SupporterEditionAppId = 3416090;
 
@@ -170,7 +170,7 @@ namespace Game.Tests
 			// Its only objective done, the quest completes.
 			emitter.SetObjectiveCompletion(0);
 			Assert.True(Quests.IsQuestCompleted(Quest));
-			Assert.Equal(new[] { "ЗАКАЗ ПРИНЯТ", "ЗАКАЗ ВЫПОЛНЕН" }, Issue05Scene.Banners(hud));
+			Assert.Equal(new[] { "ЗАКАЗ ПРИНЯТ", "ЗАКАЗ ВЫПОЛНЕН" }, ItemQuestKit.Banners(hud));
 
 			QuestAsset asset = Resources.Load<QuestAsset>("Collections/Quests/missingWitch");
 			QuestFailSuccessEmitter failSuccess = TestHost.Build<QuestFailSuccessEmitter>("Fail Success", ("quests", new[] { asset }));
@@ -214,7 +214,7 @@ namespace Game.Tests
 				DevConsole.ProcessInput("quest_objective s5_two_steps a 1");
 				Assert.True(Quests.IsQuestCompleted(quest.Key));
 				Assert.Null(Quests.GetCurrentObjective(quest.Key));
-				Assert.Equal(new[] { "ЗАКАЗ ПРИНЯТ", "ЗАКАЗ ОБНОВЛЁН", "ЗАКАЗ ВЫПОЛНЕН" }, Issue05Scene.Banners(hud));
+				Assert.Equal(new[] { "ЗАКАЗ ПРИНЯТ", "ЗАКАЗ ОБНОВЛЁН", "ЗАКАЗ ВЫПОЛНЕН" }, ItemQuestKit.Banners(hud));
 			}
 			finally
 			{
@@ -431,7 +431,7 @@ namespace Game.Tests
 
 				// Only a test's own grant unlocks.
 				SteamManager.StartStandIn();
-				SteamApps.StandInGrant(Issue05Scene.SupporterEditionAppId);
+				SteamApps.StandInGrant(ItemQuestKit.SupporterEditionAppId);
 				Assert.True(DLCOwnership.OwnsContent(DLCOwnership.DLCType.SupporterEdition));
 				(_, raised) = BuildInitializer();
 				TestHost.Step();

@@ -15,12 +15,12 @@ using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
 using UnityEngine.Timeline;
 using Xunit;
-using static Game.Tests.Issue12;
+using static Game.Tests.LocationKit;
 
 namespace Game.Tests
 {
 	/// <summary>Level events as a scene holds them: objects set up as the editor leaves them, saves in slots 12 and 13.</summary>
-	internal static class Issue12
+	internal static class LocationKit
 	{
 		public static GameObject Child(GameObject parent, string name, bool active = true)
 		{
@@ -187,7 +187,7 @@ namespace Game.Tests
 		}
 	}
 
-	public class Issue12_LocationTests
+	public class LocationTests
 	{
 		[Fact]
 		public void J40_PurgeTrial()

@@ -21,7 +21,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-	internal static class Issue11
+	internal static class MinigameKit
 	{
 		/// <summary>The crane the puzzle belongs to, as the scene holds it.</summary>
 		public static WitchQuestPuzzleInteractable Crane(UnityEvent onClose = null, UnityEvent onSolve = null)
@@ -68,10 +68,10 @@ namespace Game.Tests
 		public void J38_Minigames_CraneDialogueOpensThePuzzleAndASolveSavesOnce()
 		{
 			OverlayManager overlays = TestHost.SpawnOverlays();
-			Issue11.ForgetPuzzle();
+			MinigameKit.ForgetPuzzle();
 			SaveFile.CurrentSave.SetStruct(DataType.Dialogue, "$witchSpoken", true);
 			int closes = 0, solves = 0;
-			WitchQuestPuzzleInteractable crane = Issue11.Crane(TestHost.Event(() => closes++), TestHost.Event(() => solves++));
+			WitchQuestPuzzleInteractable crane = MinigameKit.Crane(TestHost.Event(() => closes++), TestHost.Event(() => solves++));
 			TestHost.Step();
 			SteamManager.StartStandIn();
 			try
@@ -88,7 +88,7 @@ namespace Game.Tests
 				Vector2Int position = default;
 				foreach (Direction direction in solution)
 				{
-					position = Issue11.Slide(puzzle, direction);
+					position = MinigameKit.Slide(puzzle, direction);
 				}
 				TestHost.Step(10);
 
@@ -104,7 +104,7 @@ namespace Game.Tests
 			finally
 			{
 				SteamManager.StopStandIn();
-				Issue11.ForgetPuzzle();
+				MinigameKit.ForgetPuzzle();
 			}
 		}
 
@@ -112,8 +112,8 @@ namespace Game.Tests
 		public void J38_SlidePuzzle_RefusesBlockedAndSameAxisMovesAndResetsOffTheBoard()
 		{
 			OverlayManager overlays = TestHost.SpawnOverlays();
-			Issue11.ForgetPuzzle();
-			Issue11.Crane();
+			MinigameKit.ForgetPuzzle();
+			MinigameKit.Crane();
 			try
 			{
 				overlays.SetActiveInterface("witch_quest_puzzle");
@@ -122,21 +122,21 @@ namespace Game.Tests
 				Animator guide = puzzle.GetComponentInChildren<WitchQuestControlGuide>().GetComponent<Animator>();
 				TestHost.Step(110);
 
-				Assert.Equal(new Vector2Int(7, 11), Issue11.Slide(puzzle, Direction.Down));
-				Assert.Equal(new Vector2Int(3, 11), Issue11.Slide(puzzle, Direction.Left));
-				Assert.Equal(new Vector2Int(3, 2), Issue11.Slide(puzzle, Direction.Down));
+				Assert.Equal(new Vector2Int(7, 11), MinigameKit.Slide(puzzle, Direction.Down));
+				Assert.Equal(new Vector2Int(3, 11), MinigameKit.Slide(puzzle, Direction.Left));
+				Assert.Equal(new Vector2Int(3, 2), MinigameKit.Slide(puzzle, Direction.Down));
 				// After a slide down, the same axis is refused.
 				Assert.False(puzzle.GetDirectionValid(Direction.Up));
-				Assert.Equal(new Vector2Int(3, 2), Issue11.Slide(puzzle, Direction.Up));
+				Assert.Equal(new Vector2Int(3, 2), MinigameKit.Slide(puzzle, Direction.Up));
 
 				// The ship obstacle right of (3, 2) blocks the move: no step, and the move still stops.
-				Assert.Equal(new Vector2Int(3, 2), Issue11.Slide(puzzle, Direction.Right));
+				Assert.Equal(new Vector2Int(3, 2), MinigameKit.Slide(puzzle, Direction.Right));
 				Assert.False(TestHost.Get<EventInstance>(audio, "travelEventInstance").isValid());
 				Assert.False(guide.GetBool("Is Inputting"));
 				Assert.Equal((int)Direction.None, guide.GetInteger("Direction"));
 
 				// Sliding off the board puts the player back at the start and marks the save as reset.
-				Assert.Equal(new Vector2Int(7, 12), Issue11.Slide(puzzle, Direction.Left));
+				Assert.Equal(new Vector2Int(7, 12), MinigameKit.Slide(puzzle, Direction.Left));
 				Assert.True(SaveFile.CurrentSave.GetValue(DataType.Generic, "witchQuest_puzzleEverReset", false));
 				Assert.False(SaveFile.CurrentSave.GetValue(DataType.Generic, WitchQuestPuzzleInteractable.WitchQuestPuzzleKey, false));
 			}
@@ -144,7 +144,7 @@ namespace Game.Tests
 			{
 				// Closing gives back the letterbox the puzzle asked for.
 				overlays.SetActiveInterface((OverlayInterface)null);
-				Issue11.ForgetPuzzle();
+				MinigameKit.ForgetPuzzle();
 			}
 		}
 
@@ -266,7 +266,7 @@ namespace Game.Tests
 				Assert.True(EngineHost.StepUntil(() => EventSystem.current.currentSelectedGameObject == mayo.gameObject, 120));
 				Assert.True(cursed.GetComponent<Selectable>().interactable);
 
-				Issue11.Hold(AL.Confirm, () => !overlay.IsOpen);
+				MinigameKit.Hold(AL.Confirm, () => !overlay.IsOpen);
 				Assert.True(SaveFile.CurrentSave.GetValue(DataType.DialogueLocal, "$local_US_VM_BuyMayo", false));
 				Assert.False(SaveFile.CurrentSave.GetValue(DataType.DialogueLocal, "$local_US_VM_BuyCursedObject", false));
 				Assert.True(cancelGuide.activeSelf);

@@ -16,7 +16,7 @@ using Image = UnityEngine.UI.Image;
 namespace Game.Tests
 {
 	/// <summary>The player tests' scene parts: boxes, prefabs, loadouts and relocators, their serialized fields set as the editor would.</summary>
-	internal static class Issue07
+	internal static class PlayerKit
 	{
 		private static int errors;
 		private static GameObject prefabs;
@@ -105,7 +105,7 @@ namespace Game.Tests
 		[Fact]
 		public void J21_PlayerBodyAndView()
 		{
-			Issue07.Start();
+			PlayerKit.Start();
 			// A scene change carries the entrance flag; the new scene has a default and a flagged entrance.
 			SceneChanger changer = new SceneChanger("Hub");
 			changer.SetDestination("Hub", "north");
@@ -143,16 +143,16 @@ namespace Game.Tests
 			Assert.Equal(player.Viewer.PlayerRotation, player.HorizontalPoint.eulerAngles.y, 1);
 			Assert.Equal(player.Viewer.CameraAngle, player.ViewPoint.eulerAngles.x, 1);
 			new SceneChanger("Hub").CommitToScene();
-			Issue07.Done();
+			PlayerKit.Done();
 		}
 	}
 
-	public class Issue07_BodyRules
+	public class BodyRules
 	{
 		[Fact]
 		public void RestrictionsStackAndLiftPerOwner()
 		{
-			Issue07.Start();
+			PlayerKit.Start();
 			PlayerCore player = TestHost.Player(Vector3.zero);
 			object cutscene = new object(), prompt = new object();
 			GameContext.SetRestriction(cutscene, GameContext.RestrictContext.Cutscene);
@@ -177,15 +177,15 @@ namespace Game.Tests
 			UnityEngine.Object.Destroy(scripted);
 			TestHost.Step();
 			Assert.True(GameContext.CanPlayerInteract && GameContext.CanUseEquipment && GameContext.CanOpenOverlay);
-			Issue07.Done();
+			PlayerKit.Done();
 		}
 
 		[Fact]
 		public void SlowZoneCapsWalkAndSprintSpeeds()
 		{
-			Issue07.Start();
+			PlayerKit.Start();
 			PlayerCore player = TestHost.Player(Vector3.zero);
-			SlowZone zone = TestHost.On(Issue07.Box<SlowZone>(Vector3.up, new Vector3(4f, 2f, 4f), true, ("preventJump", true)));
+			SlowZone zone = TestHost.On(PlayerKit.Box<SlowZone>(Vector3.up, new Vector3(4f, 2f, 4f), true, ("preventJump", true)));
 			TestHost.Input.SetAxis(ActionID.MoveH, 1f);
 			TestHost.Step(30);
 			Assert.True(player.BodyRegionObserver.InSlowZone);
@@ -201,13 +201,13 @@ namespace Game.Tests
 			TestHost.Step(90);
 			Assert.False(player.BodyRegionObserver.InSlowZone);
 			Assert.Equal(player.Config.SprintSpeed, player.Mover.Velocity.x, 1);
-			Issue07.Done();
+			PlayerKit.Done();
 		}
 
 		[Fact]
 		public void MoveAndLookTargetsAreReachedAndClearedByTheirOwner()
 		{
-			Issue07.Start();
+			PlayerKit.Start();
 			PlayerCore player = TestHost.Player(Vector3.zero);
 			Transform spot = TestHost.Point(new Vector3(2f, 0f, 3f)), subject = TestHost.Point(new Vector3(-5f, 1.25f, 3f));
 			MoveAndLookTargetEmitter emitter = TestHost.Set(TestHost.Add<MoveAndLookTargetEmitter>(), ("moveTarget", spot), ("lookTarget", subject));
@@ -228,7 +228,7 @@ namespace Game.Tests
 			Assert.False(player.Mover.HasLerpTarget || player.Viewer.HasLookAtTarget);
 			TestHost.Step(20);
 			Assert.True(Vector3.Distance(spot.position, player.Mover.Position) > 0.5f);
-			Issue07.Done();
+			PlayerKit.Done();
 		}
 	}
 
@@ -237,17 +237,17 @@ namespace Game.Tests
 		[Fact]
 		public void J22_Interaction()
 		{
-			Issue07.Start();
+			PlayerKit.Start();
 			PlayerCore player = TestHost.Player(Vector3.zero);
-			Interactable door = TestHost.On(Issue07.Box<Interactable>(new Vector3(0f, 1.25f, 2f), Vector3.one * 0.5f, false));
+			Interactable door = TestHost.On(PlayerKit.Box<Interactable>(new Vector3(0f, 1.25f, 2f), Vector3.one * 0.5f, false));
 
 			// The marker is pending until the door is used: an "All" group with no obstructing conditions.
 			GameObject marker = new GameObject("Marker");
 			marker.SetActive(false);
 			InteractionPendingEvaluator evaluator = TestHost.Set(marker.AddComponent<InteractionPendingEvaluator>(), ("evaluationGroups", new[]
 			{
-				Issue07.New<InteractionPendingEvaluator.EvaluationGroup>(("obstructingConditionStyle", InteractionPendingEvaluator.ConditionStyle.All),
-					("pendingConditions", new[] { Issue07.New<InteractionPendingEvaluator.Condition>(("criteria", InteractionPendingEvaluator.Criteria.InteractableTriggerCountSum),
+				PlayerKit.New<InteractionPendingEvaluator.EvaluationGroup>(("obstructingConditionStyle", InteractionPendingEvaluator.ConditionStyle.All),
+					("pendingConditions", new[] { PlayerKit.New<InteractionPendingEvaluator.Condition>(("criteria", InteractionPendingEvaluator.Criteria.InteractableTriggerCountSum),
 						("interactableTargets", new[] { door }), ("interactableTriggerCount", 1), ("invertOutput", true)) }))
 			}));
 			InteractionPendingUnityEventRunner runner = TestHost.Set(marker.AddComponent<InteractionPendingUnityEventRunner>(), ("evaluator", evaluator));
@@ -265,25 +265,25 @@ namespace Game.Tests
 
 			// A cinematic door that asks first starts its question and turns the player toward its subject.
 			Transform subject = TestHost.Point(new Vector3(6f, 1.25f, 4f));
-			TestHost.On(Issue07.Box<CinematicDoorInteractable>(new Vector3(3f, 1.25f, 0f), Vector3.one * 0.5f, false, ("askBeforeEnter", true), ("askNode", "Start"), ("LookAt", subject)));
+			TestHost.On(PlayerKit.Box<CinematicDoorInteractable>(new Vector3(3f, 1.25f, 0f), Vector3.one * 0.5f, false, ("askBeforeEnter", true), ("askNode", "Start"), ("LookAt", subject)));
 			player.Viewer.ImmediatelySetRotation(0f, 90f);
 			TestHost.Step(4);
 			TestHost.Press(PlayerControls.Player.Interact, 30);
 			Assert.True(HUDDialogue.IsRunning && player.Viewer.HasLookAtTarget && player.Viewer.GetAtLookAtTarget(3f));
 			HUDDialogue.KillCurrentDialogue();
 			player.Viewer.ClearLookTarget();
-			Issue07.Done();
+			PlayerKit.Done();
 		}
 	}
 
-	public class Issue07_InteractionRules
+	public class InteractionRules
 	{
 		[Fact]
 		public void HoldTimeCooldownAndRangeGateTheTrigger()
 		{
-			Issue07.Start();
+			PlayerKit.Start();
 			PlayerCore player = TestHost.Player(Vector3.zero);
-			Interactable lever = TestHost.On(Issue07.Box<Interactable>(new Vector3(0f, 1.25f, 3f), Vector3.one * 0.5f, false,
+			Interactable lever = TestHost.On(PlayerKit.Box<Interactable>(new Vector3(0f, 1.25f, 3f), Vector3.one * 0.5f, false,
 				("condition", Interactable.TriggerCondition.OnKeyHeld), ("timeRequired", 0.5f), ("interactionCooldown", 1f)));
 			TestHost.Step();
 
@@ -296,28 +296,28 @@ namespace Game.Tests
 			Assert.Equal(0, lever.TriggerCount);
 
 			// A full hold fires; holding on through the 1 s cooldown fires again only after it.
-			Issue07.Hold(ActionID.Interact, 32);
+			PlayerKit.Hold(ActionID.Interact, 32);
 			Assert.Equal(1, lever.TriggerCount);
 			Assert.False(lever.IsReady);
 			TestHost.Input.SetButton(ActionID.Interact, true);
 			TestHost.Step(40);
 			Assert.Equal(1, lever.TriggerCount);
-			Issue07.Hold(ActionID.Interact, 30);
+			PlayerKit.Hold(ActionID.Interact, 30);
 			Assert.Equal(2, lever.TriggerCount);
 
 			// Out of its range the crosshair finds nothing.
 			TestHost.Set(lever, ("interactionRange", 2f));
 			TestHost.Step(3);
 			Assert.Null(player.Interactor.Target);
-			Issue07.Done();
+			PlayerKit.Done();
 		}
 
 		[Fact]
 		public void SwitchingTargetsResetsTheOldOne()
 		{
-			Issue07.Start();
+			PlayerKit.Start();
 			PlayerCore player = TestHost.Player(Vector3.zero);
-			Interactable[] pair = Array.ConvertAll(new[] { -1.5f, 1.5f }, x => TestHost.On(Issue07.Box<Interactable>(new Vector3(x, 1.25f, 1.5f), Vector3.one * 0.5f,
+			Interactable[] pair = Array.ConvertAll(new[] { -1.5f, 1.5f }, x => TestHost.On(PlayerKit.Box<Interactable>(new Vector3(x, 1.25f, 1.5f), Vector3.one * 0.5f,
 				false, ("condition", Interactable.TriggerCondition.OnKeyHeld), ("timeRequired", 2f))));
 			player.Viewer.ImmediatelySetRotation(0f, -45f);
 			TestHost.Step(4);
@@ -332,7 +332,7 @@ namespace Game.Tests
 			Assert.Same(pair[1], player.Interactor.Target);
 			Assert.False(pair[0].InputDown || pair[1].InputDown);
 			Assert.Equal(0f, pair[0].GetHeldProgress());
-			Issue07.Done();
+			PlayerKit.Done();
 		}
 	}
 
@@ -341,8 +341,8 @@ namespace Game.Tests
 		[Fact]
 		public void J23_Equipment()
 		{
-			Issue07.Start();
-			PlayerEquipment equipment = TestHost.Player(Vector3.zero, Issue07.Loadout(("empty", Equipment.ValidateType.Innate, 0, null),
+			PlayerKit.Start();
+			PlayerEquipment equipment = TestHost.Player(Vector3.zero, PlayerKit.Loadout(("empty", Equipment.ValidateType.Innate, 0, null),
 				("equip_lantern", Equipment.ValidateType.Inventory, 1, null), ("equip_board", Equipment.ValidateType.Inventory, 1, null),
 				("equip_s7", Equipment.ValidateType.Local, 2, null)), overlays: true).Equipment;
 			Func<string> current = () => equipment.GetCurrentEquipment()?.Key;
@@ -402,7 +402,7 @@ namespace Game.Tests
 			Inventory.PurgeItem("equip_lantern");
 			Inventory.PurgeItem("equip_board");
 			SaveFile.CurrentSave.Inventory.lastEquipmentIndex = 0;
-			Issue07.Done();
+			PlayerKit.Done();
 		}
 	}
 
@@ -411,16 +411,16 @@ namespace Game.Tests
 		[Fact]
 		public void J24_Tools()
 		{
-			Issue07.Start();
-			GameObject lantern = Issue07.Prefab("Lantern", typeof(Animator), typeof(InputGuide), typeof(LanternEquipment));
+			PlayerKit.Start();
+			GameObject lantern = PlayerKit.Prefab("Lantern", typeof(Animator), typeof(InputGuide), typeof(LanternEquipment));
 			TestHost.Set(lantern.GetComponent<LanternEquipment>(), ("fanBlades", new GameObject("Fan")), ("fanBladeRenderer", new GameObject("Blades").AddComponent<MeshRenderer>()),
-				("lanternThrowable", Issue07.Prefab("Thrown Lantern", typeof(Rigidbody), typeof(SphereCollider), typeof(LanternInteractable))));
-			GameObject board = Issue07.Prefab("Board", typeof(Animator), typeof(InputGuide), typeof(AnimationAudioTrigger), typeof(BoardEquipment));
+				("lanternThrowable", PlayerKit.Prefab("Thrown Lantern", typeof(Rigidbody), typeof(SphereCollider), typeof(LanternInteractable))));
+			GameObject board = PlayerKit.Prefab("Board", typeof(Animator), typeof(InputGuide), typeof(AnimationAudioTrigger), typeof(BoardEquipment));
 			TestHost.Set(board.GetComponent<BoardEquipment>(), ("animationAudioTrigger", board.GetComponent<AnimationAudioTrigger>()),
 				("itemAnimator", board.GetComponent<Animator>()), ("hoverShakeTarget", new GameObject("Shake").transform));
-			PlayerCore player = TestHost.Player(Vector3.zero, Issue07.Loadout(("equip_lantern", Equipment.ValidateType.Innate, 0, lantern),
+			PlayerCore player = TestHost.Player(Vector3.zero, PlayerKit.Loadout(("equip_lantern", Equipment.ValidateType.Innate, 0, lantern),
 				("equip_board", Equipment.ValidateType.Innate, 1, board)));
-			BoxCollider hidden = TestHost.On(Issue07.Box<LanternTarget>(new Vector3(0f, 1f, 2f), Vector3.one, false)).GetComponent<BoxCollider>();
+			BoxCollider hidden = TestHost.On(PlayerKit.Box<LanternTarget>(new Vector3(0f, 1f, 2f), Vector3.one, false)).GetComponent<BoxCollider>();
 
 			// Lantern: use toggles its light (kept in the save), and the light reveals a lantern target's collider.
 			Assert.Equal(LanternLocationType.Equipment, LanternProperties.Location);
@@ -435,7 +435,7 @@ namespace Game.Tests
 			Assert.True(SaveFile.CurrentSave.GetValue(DataType.Generic, "lantern_equipment_toggled", false));
 
 			// Secondary charges and throws it; it waits 7.5 s at its goal before coming back, or is called back sooner.
-			Issue07.Hold(ActionID.EquipmentUseSecondary, 30);
+			PlayerKit.Hold(ActionID.EquipmentUseSecondary, 30);
 			TestHost.Step(80);
 			LanternInteractable thrown = LanternInteractable.Current;
 			Assert.Equal(LanternLocationType.Interactable, LanternProperties.Location);
@@ -449,7 +449,7 @@ namespace Game.Tests
 			Assert.Equal(LanternLocationType.Equipment, LanternProperties.Location);
 
 			// Board: looking at a hole, a held use plants the board; a held secondary recalls it.
-			BoardTarget hole = Issue07.Box<BoardTarget>(new Vector3(0f, 0f, 2.5f), Vector3.one);
+			BoardTarget hole = PlayerKit.Box<BoardTarget>(new Vector3(0f, 0f, 2.5f), Vector3.one);
 			hole.gameObject.layer = 9;
 			int placed = 0;
 			TestHost.Set(hole, ("interactable", hole.gameObject.AddComponent<Interactable>()), ("collider", new GameObject("Ramp").AddComponent<BoxCollider>()),
@@ -461,37 +461,37 @@ namespace Game.Tests
 			TestHost.On(hole);
 			TestHost.Press(RInput.Equip2);
 			player.Viewer.ImmediatelySetRotation(30f, 0f);
-			Issue07.Hold(ActionID.EquipmentUse, 60);
+			PlayerKit.Hold(ActionID.EquipmentUse, 60);
 			Assert.True(placed == 1 && BoardTarget.IsPlaced);
-			Issue07.Hold(ActionID.EquipmentUseSecondary, 100);
+			PlayerKit.Hold(ActionID.EquipmentUseSecondary, 100);
 			Assert.False(BoardTarget.IsPlaced);
-			Issue07.Done();
+			PlayerKit.Done();
 		}
 	}
 
-	public class Issue07_ToolRules
+	public class ToolRules
 	{
 		[Fact]
 		public void MagnetsHandsTaxesAndKnifeActOnTheirInput()
 		{
-			Issue07.Start();
-			GameObject hands = Issue07.Prefab("Hands", typeof(Animator), typeof(HandsEquipment));
+			PlayerKit.Start();
+			GameObject hands = PlayerKit.Prefab("Hands", typeof(Animator), typeof(HandsEquipment));
 			TestHost.Set(hands.GetComponent<HandsEquipment>(), ("handsAnimator", hands.GetComponent<Animator>()));
-			GameObject crow = Issue07.Prefab("Crow", typeof(CrowMagnetEquipment));
+			GameObject crow = PlayerKit.Prefab("Crow", typeof(CrowMagnetEquipment));
 			TestHost.Set(crow.GetComponent<CrowMagnetEquipment>(), ("tempVisual", new GameObject("Visual").AddComponent<SpriteRenderer>()));
-			GameObject taxes = Issue07.Prefab("Taxes", typeof(TMPro.TextMeshProUGUI), typeof(TaxesEquipment));
+			GameObject taxes = PlayerKit.Prefab("Taxes", typeof(TMPro.TextMeshProUGUI), typeof(TaxesEquipment));
 			ParticleSystem coins = new GameObject("Coins").AddComponent<ParticleSystem>();
 			coins.transform.SetParent(taxes.transform);
 			TestHost.Set(taxes.GetComponent<TaxesEquipment>(), ("particleSystem", coins));
-			GameObject knife = Issue07.Prefab("Knife", typeof(InputGuide), typeof(TMPro.TextMeshProUGUI), typeof(KnifeEquipment));
+			GameObject knife = PlayerKit.Prefab("Knife", typeof(InputGuide), typeof(TMPro.TextMeshProUGUI), typeof(KnifeEquipment));
 			TestHost.Set(knife.GetComponent<KnifeEquipment>(), ("infoText", knife.GetComponent<TMPro.TextMeshProUGUI>()), ("sceneChanger", new SceneChanger("Outworld")));
-			PlayerCore player = TestHost.Player(Vector3.zero, Issue07.Loadout(("magnet", Equipment.ValidateType.Innate, 0, Issue07.Prefab("Magnet", typeof(MagnetEquipment))),
+			PlayerCore player = TestHost.Player(Vector3.zero, PlayerKit.Loadout(("magnet", Equipment.ValidateType.Innate, 0, PlayerKit.Prefab("Magnet", typeof(MagnetEquipment))),
 				("crow", Equipment.ValidateType.Innate, 1, crow), ("hands", Equipment.ValidateType.Innate, 2, hands), ("taxes", Equipment.ValidateType.Innate, 3, taxes),
 				("knife", Equipment.ValidateType.Innate, 4, knife)));
 
 			// Magnet: secondary pulls the player toward the target in view.
 			TestHost.Add<MagnetTarget>().transform.position = new Vector3(0f, 5f, 10f);
-			Issue07.Hold(ActionID.EquipmentUseSecondary, 90);
+			PlayerKit.Hold(ActionID.EquipmentUseSecondary, 90);
 			Assert.True(player.Mover.Velocity.z > 5f);
 			TestHost.Step(120);
 
@@ -514,23 +514,23 @@ namespace Game.Tests
 
 			// Taxes: secondary draws coins from a deposit in front, use spends them.
 			TestHost.Press(RInput.Equip4);
-			TaxesTarget deposit = TestHost.On(Issue07.Box<TaxesTarget>(player.ViewPoint.position + player.ViewPoint.forward * 2f, Vector3.one, false));
+			TaxesTarget deposit = TestHost.On(PlayerKit.Box<TaxesTarget>(player.ViewPoint.position + player.ViewPoint.forward * 2f, Vector3.one, false));
 			int purse = SaveFile.CurrentSave.Inventory.TaxesCurrency;
-			Issue07.Hold(ActionID.EquipmentUseSecondary, 6);
+			PlayerKit.Hold(ActionID.EquipmentUseSecondary, 6);
 			Assert.True(SaveFile.CurrentSave.Inventory.TaxesCurrency > purse && deposit.CurrencyPercentage < 1f);
-			Issue07.Hold(ActionID.EquipmentUse, 30);
+			PlayerKit.Hold(ActionID.EquipmentUse, 30);
 			Assert.Equal(0, SaveFile.CurrentSave.Inventory.TaxesCurrency);
 
 			// Knife: a full charge is refused in a knife lock (the blocked line plays), else it changes the scene.
 			TestHost.Press(RInput.Equip5);
-			PlayerRegionZone zone = TestHost.On(Issue07.Box<PlayerRegionZone>(player.Mover.Position, Vector3.one * 4f, true, ("regionType", PlayerRegion.RegionType.KnifeLock)));
-			Issue07.Hold(ActionID.EquipmentUse, 170);
+			PlayerRegionZone zone = TestHost.On(PlayerKit.Box<PlayerRegionZone>(player.Mover.Position, Vector3.one * 4f, true, ("regionType", PlayerRegion.RegionType.KnifeLock)));
+			PlayerKit.Hold(ActionID.EquipmentUse, 170);
 			Assert.Equal("Knife_Blocked", HUDDialogue.Instance.LastNodeStarted);
 			HUDDialogue.KillCurrentDialogue();
 			zone.gameObject.SetActive(false);
-			Issue07.Hold(ActionID.EquipmentUse, 170);
+			PlayerKit.Hold(ActionID.EquipmentUse, 170);
 			Assert.Equal("Outworld", SceneManager.GetActiveScene().name);
-			Issue07.Done();
+			PlayerKit.Done();
 		}
 	}
 
@@ -539,10 +539,10 @@ namespace Game.Tests
 		[Fact]
 		public void J25_RelocationAndBounds()
 		{
-			Issue07.Start();
+			PlayerKit.Start();
 			PlayerCore player = TestHost.Player(new Vector3(0f, 0f, 26f));
 			// A pit volume past the floor's edge is out of bounds: after its time the player is back on the last safe ground.
-			PlayerRelocator pit = Issue07.Relocator<PlayerRelocator>(new Vector3(0f, -6f, 40f), new Vector3(20f, 10f, 20f), PlayerRelocator.RelocateType.LastSafePosition, null, 0.2f, false);
+			PlayerRelocator pit = PlayerKit.Relocator<PlayerRelocator>(new Vector3(0f, -6f, 40f), new Vector3(20f, 10f, 20f), PlayerRelocator.RelocateType.LastSafePosition, null, 0.2f, false);
 			OOBController bounds = TestHost.Set(pit.gameObject.AddComponent<OOBController>(), ("timeTillRelocate", 1f), ("oobSFXEventRef", FMODUnity.EventReference.Find("event:/SFX/OOB")));
 			TestHost.Set(pit.gameObject.AddComponent<OOBTrigger>(), ("controller", bounds));
 			TestHost.On(pit);
@@ -560,14 +560,14 @@ namespace Game.Tests
 
 			// A relocator trigger sends the player to its destination, facing its forward.
 			Transform destination = TestHost.Point(new Vector3(-10f, 0f, 0f), 180f);
-			TestHost.On(Issue07.Relocator<RelocatorTrigger>(safe.position + Vector3.up, Vector3.one * 2f, PlayerRelocator.RelocateType.Destination, destination));
+			TestHost.On(PlayerKit.Relocator<RelocatorTrigger>(safe.position + Vector3.up, Vector3.one * 2f, PlayerRelocator.RelocateType.Destination, destination));
 			TestHost.Step(3);
 			Assert.Equal(destination.position.ToString(), player.Mover.Position.ToString());
 			Assert.Equal(180f, player.Viewer.PlayerRotation, 1);
 
 			// A launch hazard throws the player back to the last safe ground in an arc, without control meanwhile.
 			TestHost.Step(40);
-			TestHost.On(Issue07.Box<LaunchRelocator>(new Vector3(-10f, 1f, -4f), Vector3.one * 2f));
+			TestHost.On(PlayerKit.Box<LaunchRelocator>(new Vector3(-10f, 1f, -4f), Vector3.one * 2f));
 			TestHost.Input.SetAxis(ActionID.MoveV, 1f);
 			TestHost.Step(40);
 			TestHost.Release();
@@ -583,19 +583,19 @@ namespace Game.Tests
 			player.Mover.Teleport(new Vector3(0f, -60f, 0f));
 			TestHost.Step(160);
 			Assert.Equal(landing.position.ToString(), player.Mover.Position.ToString());
-			Issue07.Done();
+			PlayerKit.Done();
 		}
 	}
 
-	public class Issue07_RelocationRules
+	public class RelocationRules
 	{
 		[Fact]
 		public void LastSafeGroundRelocationKeepsOrZeroesVelocityAsSet()
 		{
-			Issue07.Start();
+			PlayerKit.Start();
 			PlayerCore player = TestHost.Player(Vector3.zero);
-			PlayerRelocator keep = TestHost.On(Issue07.Relocator<PlayerRelocator>(Vector3.down * 20f, Vector3.one, PlayerRelocator.RelocateType.LastSafePosition));
-			PlayerRelocator stop = TestHost.On(Issue07.Relocator<PlayerRelocator>(Vector3.down * 20f, Vector3.one, PlayerRelocator.RelocateType.LastSafePosition, null, 0f, false));
+			PlayerRelocator keep = TestHost.On(PlayerKit.Relocator<PlayerRelocator>(Vector3.down * 20f, Vector3.one, PlayerRelocator.RelocateType.LastSafePosition));
+			PlayerRelocator stop = TestHost.On(PlayerKit.Relocator<PlayerRelocator>(Vector3.down * 20f, Vector3.one, PlayerRelocator.RelocateType.LastSafePosition, null, 0f, false));
 			TestHost.Input.SetAxis(ActionID.MoveV, 1f);
 			TestHost.Step(90);
 			Assert.True(player.Mover.TryGetLastSafePosition(out PlayerMover.SafeLocation safe, true));
@@ -609,7 +609,7 @@ namespace Game.Tests
 			stop.RelocatePlayer();
 			Assert.Equal(safe.position.ToString(), player.Mover.Position.ToString());
 			Assert.Equal(Vector3.zero, player.Mover.Velocity);
-			Issue07.Done();
+			PlayerKit.Done();
 		}
 	}
 
@@ -618,8 +618,8 @@ namespace Game.Tests
 		[Fact]
 		public void J26_StatusAndTransformation()
 		{
-			Issue07.Start();
-			GameObject poisonEffect = Issue07.Effect("Poison");
+			PlayerKit.Start();
+			GameObject poisonEffect = PlayerKit.Effect("Poison");
 			PlayerCore player = TestHost.Player(Vector3.zero, null, core =>
 			{
 				TestHost.Set(core.Config, ("swimSustainTime", 1f));
@@ -639,7 +639,7 @@ namespace Game.Tests
 
 			// Breath: a head under water runs out of air, and the water's suffocation action resets the player.
 			Transform shore = TestHost.Point(new Vector3(8f, 0f, 0f));
-			PlayerRegionZone water = Issue07.Box<PlayerRegionZone>(Vector3.up, new Vector3(4f, 3f, 4f));
+			PlayerRegionZone water = PlayerKit.Box<PlayerRegionZone>(Vector3.up, new Vector3(4f, 3f, 4f));
 			TestHost.On(TestHost.Set(water.gameObject.AddComponent<SuffocationResetPosition>(), ("resetLocation", shore)));
 			TestHost.Step(30);
 			Assert.True(player.HeadRegionObserver.InWaterZone && player.Status.SustainPercentage < 0.6f);
@@ -647,7 +647,7 @@ namespace Game.Tests
 			Assert.Equal(shore.position.ToString(), player.Mover.Position.ToString());
 
 			// Poison: the body in a poison zone plays the poison screen effect until it leaves.
-			PlayerRegionZone poison = TestHost.On(Issue07.Box<PlayerRegionZone>(shore.position, Vector3.one * 3f, true, ("regionType", PlayerRegion.RegionType.Poison)));
+			PlayerRegionZone poison = TestHost.On(PlayerKit.Box<PlayerRegionZone>(shore.position, Vector3.one * 3f, true, ("regionType", PlayerRegion.RegionType.Poison)));
 			TestHost.Step(3);
 			ScreenSpaceEffect effect = ScreenSpaceEffectManager.FindScreenSpaceEffect(poisonEffect);
 			Assert.Equal(ScreenSpaceEffect.State.Active, effect.CurrentState);
@@ -657,7 +657,7 @@ namespace Game.Tests
 
 			// Transformation: the emitter puts the form's config and appearance on the player, and takes them off.
 			Transformation form = TestHost.Set(ScriptableObject.CreateInstance<Transformation>(), ("key", "frog"), ("canCommunicate", false),
-				("playerConfig", TestHost.Set(ScriptableObject.CreateInstance<PlayerConfig>(), ("walkSpeed", 2f))), ("transformationAppearance", Issue07.Prefab("Frog")));
+				("playerConfig", TestHost.Set(ScriptableObject.CreateInstance<PlayerConfig>(), ("walkSpeed", 2f))), ("transformationAppearance", PlayerKit.Prefab("Frog")));
 			TransformationEmitter emitter = TestHost.Set(TestHost.Add<TransformationEmitter>(), ("transformationConfig", form));
 			Transform model = TestHost.Get<Transform>(player.Transformation, "thirdPersonModel");
 			emitter.ApplyTransformation();
@@ -673,20 +673,20 @@ namespace Game.Tests
 			Assert.False(player.Transformation.Active);
 			Assert.Equal(6f, player.Mover.Velocity.z, 1);
 			Assert.Equal(0, model.childCount);
-			Issue07.Done();
+			PlayerKit.Done();
 		}
 	}
 
-	public class Issue07_TransformationRules
+	public class TransformationRules
 	{
 		[Fact]
 		public void ATimedFormOverridesConfigAndAppearanceUntilItRunsOut()
 		{
-			Issue07.Start();
-			PlayerCore player = TestHost.Player(Vector3.zero, Issue07.Loadout(("empty", Equipment.ValidateType.Innate, 0, null)));
+			PlayerKit.Start();
+			PlayerCore player = TestHost.Player(Vector3.zero, PlayerKit.Loadout(("empty", Equipment.ValidateType.Innate, 0, null)));
 			PlayerConfig own = player.Config;
 			Transformation[] forms = Array.ConvertAll(new[] { "A", "B" }, key => TestHost.Set(ScriptableObject.CreateInstance<Transformation>(), ("key", key),
-				("playerConfig", ScriptableObject.CreateInstance<PlayerConfig>()), ("transformationAppearance", Issue07.Prefab(key))));
+				("playerConfig", ScriptableObject.CreateInstance<PlayerConfig>()), ("transformationAppearance", PlayerKit.Prefab(key))));
 			Transform model = TestHost.Get<Transform>(player.Transformation, "thirdPersonModel");
 
 			// A second form replaces the first, config and appearance; tools are put away meanwhile.
@@ -704,7 +704,7 @@ namespace Game.Tests
 			Assert.Same(own, player.Config);
 			Assert.Equal(0, model.childCount);
 			Assert.Equal("empty", player.Equipment.GetCurrentEquipment().Key);
-			Issue07.Done();
+			PlayerKit.Done();
 		}
 	}
 
@@ -713,12 +713,12 @@ namespace Game.Tests
 		[Fact]
 		public void J27_PlatformsAndTriggers()
 		{
-			Issue07.Start();
+			PlayerKit.Start();
 			PlayerCore player = TestHost.Player(new Vector3(0f, 0f, -20f));
 			Vector3 pad = new Vector3(2f, 0.5f, 2f);
 
 			// A jump pad launches the player to its height; a repulsion pad sets the velocity it gives.
-			TestHost.On(Issue07.Box<JumpLaunchPlatform>(new Vector3(0f, 0.25f, 0f), pad));
+			TestHost.On(PlayerKit.Box<JumpLaunchPlatform>(new Vector3(0f, 0.25f, 0f), pad));
 			player.Mover.Teleport(Vector3.zero);
 			float top = 0f;
 			for (int i = 0; i < 60; i++, top = Mathf.Max(top, player.Mover.Position.y))
@@ -726,13 +726,13 @@ namespace Game.Tests
 				TestHost.Step();
 			}
 			Assert.InRange(top, 1.8f, 2.2f);
-			TestHost.On(Issue07.Box<RepulsionPlatform>(new Vector3(6f, 0.25f, 0f), pad, true, ("directionMethod", 2), ("magnitudeMethod", 1)));
+			TestHost.On(PlayerKit.Box<RepulsionPlatform>(new Vector3(6f, 0.25f, 0f), pad, true, ("directionMethod", 2), ("magnitudeMethod", 1)));
 			player.Mover.Teleport(new Vector3(6f, 0f, 0f));
 			TestHost.Step(2);
 			Assert.InRange(player.Mover.Velocity.y, 9.5f, 10f);
 
 			// Wind carries the player while inside.
-			TestHost.On(Issue07.Box<WindTrigger>(new Vector3(-10f, 1f, 0f), new Vector3(4f, 2f, 4f), true, ("impulseDirection", new Vector3(4f, 0f, 0f))));
+			TestHost.On(PlayerKit.Box<WindTrigger>(new Vector3(-10f, 1f, 0f), new Vector3(4f, 2f, 4f), true, ("impulseDirection", new Vector3(4f, 0f, 0f))));
 			player.Mover.Teleport(new Vector3(-11f, 0f, 0f), true, false);
 			TestHost.Step(30);
 			Assert.InRange(player.Mover.Position.x, -9.2f, -8.8f);
@@ -741,7 +741,7 @@ namespace Game.Tests
 			GameObject path = new GameObject("Path");
 			path.SetActive(false);
 			UnstablePlatformDirector director = path.AddComponent<UnstablePlatformDirector>();
-			UnstablePlatform[] platforms = Array.ConvertAll(new[] { 10f, 13f }, x => Issue07.Box<UnstablePlatform>(new Vector3(x, -0.25f, 10f), pad, false));
+			UnstablePlatform[] platforms = Array.ConvertAll(new[] { 10f, 13f }, x => PlayerKit.Box<UnstablePlatform>(new Vector3(x, -0.25f, 10f), pad, false));
 			foreach (UnstablePlatform platform in platforms)
 			{
 				platform.gameObject.AddComponent<Animator>();
@@ -760,10 +760,10 @@ namespace Game.Tests
 			GameObject lamp = new GameObject("Lamp");
 			lamp.SetActive(false);
 			Interactable bell = TestHost.Add<Interactable>();
-			GenericTrigger area = Issue07.Box<GenericTrigger>(new Vector3(0f, 1f, -10f), Vector3.one * 3f, true, ("lingerInterval", 0.25f));
-			Issue07.Wire(TestHost.Get<UnityEvent>(area, "OnEnter"), lamp, "SetActive", true);
-			Issue07.Wire(TestHost.Get<UnityEvent>(area, "OnExit"), lamp, "SetActive", false);
-			Issue07.Wire(TestHost.Get<UnityEvent>(area, "OnLinger"), bell, "TriggerBehavior");
+			GenericTrigger area = PlayerKit.Box<GenericTrigger>(new Vector3(0f, 1f, -10f), Vector3.one * 3f, true, ("lingerInterval", 0.25f));
+			PlayerKit.Wire(TestHost.Get<UnityEvent>(area, "OnEnter"), lamp, "SetActive", true);
+			PlayerKit.Wire(TestHost.Get<UnityEvent>(area, "OnExit"), lamp, "SetActive", false);
+			PlayerKit.Wire(TestHost.Get<UnityEvent>(area, "OnLinger"), bell, "TriggerBehavior");
 			TestHost.On(area);
 			player.Mover.Teleport(new Vector3(0f, 0f, -10f));
 			TestHost.Step(40);
@@ -790,15 +790,15 @@ namespace Game.Tests
 			Assert.Equal(1, reacted);
 
 			// A nightmare looked at long enough plays its effect and takes the player to its scene.
-			GameObject nightmare = Issue07.Effect("Nightmare", typeof(NightmareScreenSpaceEffect));
+			GameObject nightmare = PlayerKit.Effect("Nightmare", typeof(NightmareScreenSpaceEffect));
 			TestHost.Set(nightmare.GetComponent<NightmareScreenSpaceEffect>(), ("image", new GameObject("Image").AddComponent<Image>()));
-			TestHost.On(Issue07.Box<NightmareTrigger>(new Vector3(0f, 1.25f, -18.5f), Vector3.one * 3f, true, ("nightmarePrefab", nightmare), ("delayTime", 0.5f),
+			TestHost.On(PlayerKit.Box<NightmareTrigger>(new Vector3(0f, 1.25f, -18.5f), Vector3.one * 3f, true, ("nightmarePrefab", nightmare), ("delayTime", 0.5f),
 				("commitTime", 0.3f), ("angleCutoff", 30f), ("sceneChanger", new SceneChanger("Outworld"))));
 			TestHost.Step(20);
 			Assert.Equal(ScreenSpaceEffect.State.Inactive, ScreenSpaceEffectManager.FindScreenSpaceEffect(nightmare).CurrentState);
 			TestHost.Step(40);
 			Assert.Equal("Outworld", SceneManager.GetActiveScene().name);
-			Issue07.Done();
+			PlayerKit.Done();
 		}
 	}
 }

@@ -402,7 +402,7 @@ namespace Game.Tests
 		}
 	}
 
-	public class Issue03_SaveRules
+	public class SaveRules
 	{
 		[Fact]
 		public void MissingOrCorruptFileBecomesFreshSave()

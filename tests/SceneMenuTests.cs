@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	internal static class Issue08
+	internal static class SceneMenuKit
 	{
 		/// <summary>A left click on the button at the path: it acts only if the button is interactable.</summary>
 		public static void Click(GameObject root, string path) => root.transform.Find(path).GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
@@ -94,25 +94,25 @@ namespace Game.Tests
 			TestHost.Press(RewiredConsts.ActionID.Pause);
 			Assert.False(pause.IsOpen);
 			Assert.False(pause.GetComponent<Canvas>().enabled);
-			Issue08.Click(pause.gameObject, "Panels/main/Quit");
+			SceneMenuKit.Click(pause.gameObject, "Panels/main/Quit");
 			Assert.Null(pause.GetComponentInChildren<ENAConfirmationWindow>());
 
 			TestHost.Press(RewiredConsts.ActionID.Pause);
 			Assert.Same(pause, overlays.ActiveInterface);
 			Assert.True(TimeManager.IsPaused);
 			Assert.Equal(0f, Time.timeScale);
-			Assert.True(Issue08.BusPaused("bus:/Music"));
+			Assert.True(SceneMenuKit.BusPaused("bus:/Music"));
 			Assert.False(GameContext.CanControlPlayer);
 
 			// Return to menu asks first; cancelling keeps the game paused here.
-			Issue08.Click(pause.gameObject, "Panels/main/Return To Menu");
+			SceneMenuKit.Click(pause.gameObject, "Panels/main/Return To Menu");
 			ENAConfirmationWindow window = pause.GetComponentInChildren<ENAConfirmationWindow>();
 			window.Cancel();
 			TestHost.Step(3);
 			Assert.True(pause.IsOpen);
 			Assert.NotEqual("Menu", SceneManager.GetActiveScene().name);
 
-			Issue08.Click(pause.gameObject, "Panels/main/Return To Menu");
+			SceneMenuKit.Click(pause.gameObject, "Panels/main/Return To Menu");
 			window = pause.GetComponentInChildren<ENAConfirmationWindow>();
 			window.Confirm();
 			Assert.True(window.IsOpen);
@@ -122,7 +122,7 @@ namespace Game.Tests
 			TestHost.Step();
 			Assert.False(TimeManager.IsPaused);
 			Assert.Equal(1f, Time.timeScale);
-			Assert.False(Issue08.BusPaused("bus:/Music"));
+			Assert.False(SceneMenuKit.BusPaused("bus:/Music"));
 			Assert.Empty(EngineHost.Exceptions);
 		}
 	}
@@ -315,7 +315,7 @@ namespace Game.Tests
 		}
 	}
 
-	public class Issue08_SceneMenuRules
+	public class SceneMenuRules
 	{
 		[Fact]
 		public void SceneTransitions_EmitterNeedsAPlayerAndAnimatedTransitionKeepsItsTimings()
@@ -379,7 +379,7 @@ namespace Game.Tests
 				Assert.False(inventory.IsOpen);
 				Assert.False(TimeManager.IsPaused);
 				Assert.Equal(1f, Time.timeScale);
-				Assert.False(Issue08.BusPaused("bus:/SFX"));
+				Assert.False(SceneMenuKit.BusPaused("bus:/SFX"));
 
 				TestHost.Press(RewiredConsts.ActionID.Inventory);
 				Assert.Same(inventory, overlays.ActiveInterface);
@@ -391,16 +391,16 @@ namespace Game.Tests
 				TestHost.Press(RewiredConsts.ActionID.UICancel);
 				Assert.Null(overlays.ActiveInterface);
 				Assert.False(TimeManager.IsPaused);
-				Assert.False(Issue08.BusPaused("bus:/Ambience"));
+				Assert.False(SceneMenuKit.BusPaused("bus:/Ambience"));
 
 				// Quitting asks first.
 				bool quit = false;
 				Application.quitting += () => quit = true;
 				TestHost.Press(RewiredConsts.ActionID.Pause);
-				Issue08.Click(pause.gameObject, "Panels/main/Quit");
+				SceneMenuKit.Click(pause.gameObject, "Panels/main/Quit");
 				pause.GetComponentInChildren<ENAConfirmationWindow>().Cancel();
 				Assert.False(quit);
-				Issue08.Click(pause.gameObject, "Panels/main/Quit");
+				SceneMenuKit.Click(pause.gameObject, "Panels/main/Quit");
 				TestHost.Step(130);
 				pause.GetComponentInChildren<ENAConfirmationWindow>().Confirm();
 				Assert.True(quit);
