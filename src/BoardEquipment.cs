@@ -4,6 +4,7 @@ using ObraNex.ENA4.Audio.Components;
 using NaughtyAttributes;
 using Rewired;
 using UnityEngine;
+using ActionID = RewiredConsts.ActionID;
 
 namespace ObraNex.ENA4
 {
@@ -117,11 +118,11 @@ namespace ObraNex.ENA4
 				lastTarget = currentTarget;
 			}
 			
-			bool btnPressed = player.GetButtonDown(31);
-			bool btn2Pressed = player.GetButtonDown(32);
+			bool btnPressed = player.GetButtonDown(ActionID.EquipmentUse);
+			bool btn2Pressed = player.GetButtonDown(ActionID.EquipmentUseSecondary);
 			// While no charge runs this watches the secondary button, but a release only matters
 			// once charging has begun.
-			bool btnReleased = player.GetButtonUp(chargeState == ChargeState.ChargePrimary ? 31 : 32);
+			bool btnReleased = player.GetButtonUp(chargeState == ChargeState.ChargePrimary ? ActionID.EquipmentUse : ActionID.EquipmentUseSecondary);
 			// Planting starts only while no board is placed, and recalling only while one is.
 			if (chargeState == ChargeState.None && btnPressed && playerCore.ControlEnabled && !BoardTarget.IsPlaced)
 			{

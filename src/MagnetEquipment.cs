@@ -1,6 +1,7 @@
 using ObraNex.ENA4.Rendering;
 using Rewired;
 using UnityEngine;
+using ActionID = RewiredConsts.ActionID;
 
 namespace ObraNex.ENA4
 {
@@ -48,7 +49,7 @@ namespace ObraNex.ENA4
 
         private void FixedUpdate()
         {
-            bool isMagnetEnabled = player.GetButton(32);
+            bool isMagnetEnabled = player.GetButton(ActionID.EquipmentUseSecondary);
 
             // Acceleration eases between the bounds at jerk per second, so the pull builds up,
             // e.g. 0 to 40 takes 2 seconds at 20.

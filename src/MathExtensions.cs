@@ -7,6 +7,7 @@ using Color = UnityEngine.Color;
 using Random = UnityEngine.Random;
 using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
+using ActionID = RewiredConsts.ActionID;
 
 namespace ObraNex.ENA4
 {
@@ -112,11 +113,11 @@ namespace ObraNex.ENA4
 	        Vector2 sensitivity = Preferences.Current.player.LookSensitivity;
 	        // Mouse look is scaled by frame time; stick look is left per-frame and damped by ten
 	        // instead.
-	        Vector2 mouseLook = player.GetAxis2D(4, 3);
+	        Vector2 mouseLook = player.GetAxis2D(ActionID.LookH, ActionID.LookV);
 	        mouseLook *= sensitivity;
 	        mouseLook *= Time.deltaTime * 100f;
 	        
-	        Vector2 stickLook   = player.GetAxis2D(10, 11);
+	        Vector2 stickLook   = player.GetAxis2D(ActionID.LookHMouse, ActionID.LookVMouse);
 	        stickLook *= sensitivity;
 	        stickLook /= 10f;
 	        

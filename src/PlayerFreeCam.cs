@@ -2,6 +2,7 @@ using Cinemachine;
 using LMirman.Utilities;
 using Rewired;
 using UnityEngine;
+using ActionID = RewiredConsts.ActionID;
 
 namespace ObraNex.ENA4
 {
@@ -76,19 +77,19 @@ namespace ObraNex.ENA4
             transform.rotation = Quaternion.Euler(cameraAngle, cameraRotation, 0f);
 
             float height = 0f;
-            if (player.GetButton(2))
+            if (player.GetButton(ActionID.Jump))
             {
                 height += 1f;
             }
-            if (player.GetButton(14))
+            if (player.GetButton(ActionID.Crouch))
             {
                 height -= 1f;
             }
-            Vector2 move = player.GetAxis2D(0, 1);
-            // Holding button 12 adds baseSpeed per second on top of the current speed, and it
+            Vector2 move = player.GetAxis2D(ActionID.MoveH, ActionID.MoveV);
+            // Holding Sprint adds baseSpeed per second on top of the current speed, and it
             // drops back to baseSpeed as soon as the button is let go. After 2 s held, speed is 10
             // + 2×10 = 30.
-            speed = player.GetButton(12) ? speed + Time.deltaTime * baseSpeed : baseSpeed;
+            speed = player.GetButton(ActionID.Sprint) ? speed + Time.deltaTime * baseSpeed : baseSpeed;
 
             // Vertical movement uses world up, but forward and right follow the camera, so looking
             // down and moving forward also lowers the camera.

@@ -2,6 +2,7 @@ using System;
 using FMODUnity;
 using ObraNex.ENA4.Rendering;
 using UnityEngine;
+using ActionID = RewiredConsts.ActionID;
 
 namespace ObraNex.ENA4
 {
@@ -49,7 +50,7 @@ namespace ObraNex.ENA4
                 // A pending interaction runs when its delay has passed, or earlier on an interact
                 // press if manual execution is allowed. The same press is also passed to Target
                 // below.
-                if((pendingInteraction.canExecuteManually && player.Input.GetButtonDown(5)) || pendingInteractionTimer >= pendingInteraction.executeAfter)
+                if((pendingInteraction.canExecuteManually && player.Input.GetButtonDown(ActionID.Interact)) || pendingInteractionTimer >= pendingInteraction.executeAfter)
                 {
                     // Execute interaction!
                     ScreenInteractionQueue.ExecutePendingInteraction();
@@ -68,7 +69,7 @@ namespace ObraNex.ENA4
             if(Target == null)
             {
                 // If we just pressed the key and no interactable target exists anyway, play a fail sound.
-                if (player.ControlEnabled && player.Input.GetButtonDown(5))
+                if (player.ControlEnabled && player.Input.GetButtonDown(ActionID.Interact))
                 {
                     PlayInteractAudio(false);
                 }
@@ -77,15 +78,15 @@ namespace ObraNex.ENA4
         
             // Down, up and held are checked on their own, so one frame can give more than one
             // call.
-            if (player.Input.GetButtonDown(5))
+            if (player.Input.GetButtonDown(ActionID.Interact))
             {
                 Target.KeyDown();
             }
-            if (player.Input.GetButtonUp(5))
+            if (player.Input.GetButtonUp(ActionID.Interact))
             {
                 Target.KeyUp();
             }
-            if (player.Input.GetButton(5))
+            if (player.Input.GetButton(ActionID.Interact))
             {
                 Target.KeyHeld(Time.deltaTime);
             }

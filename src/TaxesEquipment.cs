@@ -2,6 +2,7 @@ using Rewired;
 using UnityEngine;
 using LMirman.VespaIO;
 using TMPro;
+using ActionID = RewiredConsts.ActionID;
 
 namespace ObraNex.ENA4
 {
@@ -49,16 +50,16 @@ namespace ObraNex.ENA4
 
         private void FixedUpdate()
         {
-            // Button 31 spends one coin each physics step, whatever the name says.
-            bool isDepositing = player.GetButton(31);
+            // EquipmentUse spends one coin each physics step, whatever the name says.
+            bool isDepositing = player.GetButton(ActionID.EquipmentUse);
             if (isDepositing)
             {
                 SaveFile.CurrentSave.Inventory.WithdrawTaxes(1);
             }
 
-            // Button 32 draws from deposits inside a 6 unit sphere centred 2 units in front of the
-            // view.
-            bool isWithdrawing = player.GetButton(32);
+            // EquipmentUseSecondary draws from deposits inside a 6 unit sphere centred 2 units in
+            // front of the view.
+            bool isWithdrawing = player.GetButton(ActionID.EquipmentUseSecondary);
             if (isWithdrawing)
             {
                 hitCount = Physics.OverlapSphereNonAlloc(playerCore.ViewPoint.position +

@@ -2,6 +2,7 @@ using System.Collections;
 using NaughtyAttributes;
 using Rewired;
 using UnityEngine;
+using ActionID = RewiredConsts.ActionID;
 
 namespace ObraNex.ENA4.UI
 {
@@ -36,8 +37,8 @@ namespace ObraNex.ENA4.UI
             bool isScrolling = true;
             while (t < scrollTime)
             {
-                // Button 1 stops automatic scrolling; holding or pressing DialogueSkip resumes it.
-                if (player.GetButtonDown(1))
+                // MoveV stops automatic scrolling; holding or pressing DialogueSkip resumes it.
+                if (player.GetButtonDown(ActionID.MoveV))
                     isScrolling = false;
 
                 if (player.GetButtonDown("DialogueSkip"))

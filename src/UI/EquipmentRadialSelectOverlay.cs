@@ -11,6 +11,7 @@ using NaughtyAttributes;
 using Rewired;
 using UnityEngine;
 using UnityEngine.UI;
+using ActionID = RewiredConsts.ActionID;
 
 namespace ObraNex.ENA4.UI
 {
@@ -316,14 +317,14 @@ namespace ObraNex.ENA4.UI
 
             // Mouse movement adds up into a virtual stick position. At 1/250, about 250 units of
             // travel reach the ring edge.
-            Vector2 mouseInput = this.player.GetAxis2D(10, 11) / 250f;
+            Vector2 mouseInput = this.player.GetAxis2D(ActionID.LookHMouse, ActionID.LookVMouse) / 250f;
             if (mouseInput.magnitude > 0f)
             {
                 this.useController = false;
                 this.input += mouseInput;
             }
             
-            Vector2 controllerInput = this.player.GetAxis2D(4, 3) * 1.5f;
+            Vector2 controllerInput = this.player.GetAxis2D(ActionID.LookH, ActionID.LookV) * 1.5f;
             // Once past 0.1 magnitude the stick takes over and keeps control until the mouse moves
             // again. Stick input is absolute rather than summed, and the 1.5 scale lets it reach
             // the edge before full tilt.
@@ -372,13 +373,13 @@ namespace ObraNex.ENA4.UI
 
             // Confirm closes with the current pick. Cancel clears the pick first, so Close applies
             // nothing.
-            if (this.lastNearest != null && this.player.GetButtonDown(31))
+            if (this.lastNearest != null && this.player.GetButtonDown(ActionID.EquipmentUse))
             {
                 this.Close();
                 return;
             }
             
-            if (this.player.GetButtonDown(32))
+            if (this.player.GetButtonDown(ActionID.EquipmentUseSecondary))
             {
                 this.lastNearest?.SetSelection(false);
                 this.lastNearest = null;

@@ -13,6 +13,7 @@ using JetBrains.Annotations;
 using NaughtyAttributes;
 using Rewired;
 using UnityEngine;
+using ActionID = RewiredConsts.ActionID;
 
 namespace ObraNex.ENA4.UI
 {
@@ -162,7 +163,7 @@ namespace ObraNex.ENA4.UI
             }
 
             // During dialogue the pause button first closes whatever overlay is open.
-            if (HUDDialogue.IsRunning && Instance.ActiveInterface && this.player.GetButtonDown(7))
+            if (HUDDialogue.IsRunning && Instance.ActiveInterface && this.player.GetButtonDown(ActionID.Pause))
             {
                 Instance.ActiveInterface.RequestClose();
                 return;
@@ -171,16 +172,16 @@ namespace ObraNex.ENA4.UI
             {
                 // In this restricted state the pause button opens dialogue_skip instead, ignoring
                 // blocks.
-                this.CheckInput(this.player.GetButtonDown(7),
+                this.CheckInput(this.player.GetButtonDown(ActionID.Pause),
                     "dialogue_skip", DialogueSkipperOverlay.GetCanOpenSkipOverlay, ignoreBlocks: true,
                     allowForceOpen: true);
             }
             else
             {
-                this.CheckInput(this.player.GetButtonDown(7), "pause_menu",
+                this.CheckInput(this.player.GetButtonDown(ActionID.Pause), "pause_menu",
                     null, allowForceOpen: true);
                 CheckInputResult invResult =
-                    this.CheckInput(this.player.GetButtonDown(15),
+                    this.CheckInput(this.player.GetButtonDown(ActionID.Inventory),
                         "inventory", GetCanOpenInventory);
                 PlayErrorSoundOnInvalid(invResult);
             }

@@ -4,6 +4,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
+using ActionID = RewiredConsts.ActionID;
 
 namespace ObraNex.ENA4.UI
 {
@@ -201,7 +202,7 @@ namespace ObraNex.ENA4.UI
         public void UpdateInput()
         {
             var mouse = player.controllers.Mouse;
-            var controllerRotate = player.GetAxis2D(4, 3)
+            var controllerRotate = player.GetAxis2D(ActionID.LookH, ActionID.LookV)
                 * Time.deltaTime * joystickRotateSensitivity;
 
             if (isDragging)

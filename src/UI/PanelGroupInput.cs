@@ -1,6 +1,7 @@
 using LMirman.Utilities.UI;
 using Rewired;
 using UnityEngine;
+using ActionID = RewiredConsts.ActionID;
 
 namespace ObraNex.ENA4.UI
 {
@@ -19,9 +20,9 @@ namespace ObraNex.ENA4.UI
 
         private void Update()
         {
-            // Action 37 is the back action; ignored while a UI field has focus so typing is not
+            // UICancel is the back action; ignored while a UI field has focus so typing is not
             // treated as navigation back.
-            if (player.GetButtonDown(37) && !UIFunctions.IsFocused)
+            if (player.GetButtonDown(ActionID.UICancel) && !UIFunctions.IsFocused)
             {   
                 // Both groups are called if present; either component may be absent.
                 if (panelGroup != null)

@@ -6,6 +6,7 @@ using LMirman.Utilities;
 using LMirman.Utilities.UI;
 using Rewired;
 using UnityEngine;
+using ActionID = RewiredConsts.ActionID;
 
 namespace ObraNex.ENA4.UI
 {
@@ -168,7 +169,7 @@ namespace ObraNex.ENA4.UI
             if (IsOpen && !isBusy)
             {
                 // Get the directional input
-                Vector2 input = ReInput.players.GetPlayer(0).GetAxis2D(0, 1).normalized;
+                Vector2 input = ReInput.players.GetPlayer(0).GetAxis2D(ActionID.MoveH, ActionID.MoveV).normalized;
                 Direction direction = GetDirectionFromVector(input);
 
                 // Try to move the player

@@ -17,6 +17,7 @@ namespace ObraNex.ENA4.UI.HUD.Dialogue {
     using UnityEngine;
     using UnityEngine.UI;
     using Yarn.Unity;
+    using ActionID = RewiredConsts.ActionID;
 
     [PublicAPI]
     public partial class HUDDialogue : DialogueViewBase {
@@ -1696,11 +1697,11 @@ namespace ObraNex.ENA4.UI.HUD.Dialogue {
         }
 
         /// <summary>
-        /// Button 7 suppresses advancing for that frame even if a general advance button is also
+        /// Pause suppresses advancing for that frame even if a general advance button is also
         /// pressed.
         /// </summary>
         private bool GetAdvanceButtonDown() {
-            if (player.GetButtonDown(7)) return false;
+            if (player.GetButtonDown(ActionID.Pause)) return false;
 
             // Otherwise, one of the general advance buttons
             return MathExtensions.GetAdvanceButtonDown(player);
