@@ -111,17 +111,17 @@ namespace ObraNex.ENA4
         public static Vector2 GetPlayerLook(this Player player)
         {
 	        Vector2 sensitivity = Preferences.Current.player.LookSensitivity;
-	        // Mouse look is scaled by frame time; stick look is left per-frame and damped by ten
+	        // Stick look is scaled by frame time; mouse look is left per-frame and damped by ten
 	        // instead.
-	        Vector2 mouseLook = player.GetAxis2D(ActionID.LookH, ActionID.LookV);
-	        mouseLook *= sensitivity;
-	        mouseLook *= Time.deltaTime * 100f;
-	        
-	        Vector2 stickLook   = player.GetAxis2D(ActionID.LookHMouse, ActionID.LookVMouse);
+	        Vector2 stickLook = player.GetAxis2D(ActionID.LookH, ActionID.LookV);
 	        stickLook *= sensitivity;
-	        stickLook /= 10f;
+	        stickLook *= Time.deltaTime * 100f;
 	        
-	        return mouseLook + stickLook;
+	        Vector2 mouseLook   = player.GetAxis2D(ActionID.LookHMouse, ActionID.LookVMouse);
+	        mouseLook *= sensitivity;
+	        mouseLook /= 10f;
+	        
+	        return stickLook + mouseLook;
         }
 
         [Pure]
