@@ -267,8 +267,7 @@ namespace ObraNex.ENA4.UI
 				{
 					AudioEvent.PlayOneShotIfDefined(cycleSelectionEventRef);
 					// A sudden change of the reel makes for a residual visual, overcome this by adding the instant rotation to the real rotation
-					RectTransform rt;
-					(rt = reelImage.rectTransform).localRotation *= Quaternion.Euler(0f, 0f, -offsetRotation);
+					reelImage.rectTransform.localRotation *= Quaternion.Euler(0f, 0f, -offsetRotation);
 				}
 				// Uses frame time, so the loop lasts at least cycleTiming and always ends with one
 				// frame at t below 1. The finally block snaps to the end state.
